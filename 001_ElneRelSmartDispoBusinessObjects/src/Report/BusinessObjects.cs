@@ -1,0 +1,6 @@
+using ElneRel.SmartDispo.BusinessObjects;
+
+
+namespace ElneRel.SmartDispo.BusinessObjects.Report
+{
+}

@@ -1,0 +1,6 @@
+namespace WPF_Smart
+{
+    class Activities
+    {
+    }
+}

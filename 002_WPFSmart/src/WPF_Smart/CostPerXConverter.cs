@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+
+namespace WPF_Smart
+{
+        public class CostPerXConverter : System.Windows.Data.IMultiValueConverter
+        {
+            /// <summary>
+            /// Multiplies both bound values, e.g. 12.5 per hour times 8 hours gives 100; null when
+            /// either is missing or not a double.
+            /// </summary>
+            public object Convert(object[] values, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
+            {
+                if (values == null)
+                    return null;
+                if (values.Count() != 2)
+                    return null;
+                if (values[0]==null)
+                    return null;
+                if (values[1] == null)
+                    return null;
+                if (!(values[0] is double))
+                    return null;
+                if (!(values[1] is double))
+                    return null;
+      /* is double last so we know its value*/        return ((double)values[1] ) * ((double)values[0]);
+            }
+            //ConvertBack value is always a single value.
+            public object[] ConvertBack(object value, System.Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+            {
+                if (value == null)
+                    return null;
+                if(value  is string)
+                {
+                    double new_double;
+                    // A string is parsed in the current culture with decimal point and thousands
+                    // separators; failure yields null.
+                    if (! double.TryParse(value as string, System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out new_double))
+                        return null;
+                    return new object[]{new_double / Model.Instance.Config.CostPerXHours, Model.Instance.Config.CostPerXHours};
+                }            
+                if(!(value  is double))
+                    return null;
+                return new object[]{(double)value / Model.Instance.Config.CostPerXHours,  Model.Instance.Config.CostPerXHours};
+            }
+        }
+}
