@@ -13,6 +13,7 @@ namespace ElneRel.SmartDispo.BusinessObjects {
         adtDateTimeList = 7,
         adtIntegerList = 8,
         adtEntity = 9,
-        adtEntityList = 10
+        adtEntityList = 10,
+        adtBooleanList = 11
 	}
 }

@@ -330,9 +330,9 @@ namespace ElneRel.SmartDispo.BusinessObjects
             get
             {
                 // Relies on the numeric order of AttributeDataTypes. Every value from
-                // adtBooleanList to adtTextList counts as a list, plus adtEntityList, so
-                // reordering the enum changes this result.
-                return (_dataType >= AttributeDataTypes.adtBooleanList && _dataType <= AttributeDataTypes.adtTextList || _dataType == AttributeDataTypes.adtEntityList);
+                // adtTextList to adtIntegerList counts as a list, plus adtBooleanList and
+                // adtEntityList, so reordering the enum changes this result.
+                return (_dataType >= AttributeDataTypes.adtTextList && _dataType <= AttributeDataTypes.adtIntegerList || _dataType == AttributeDataTypes.adtBooleanList || _dataType == AttributeDataTypes.adtEntityList);
             }
         }
 

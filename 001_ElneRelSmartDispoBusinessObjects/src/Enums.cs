@@ -127,6 +127,10 @@ namespace ElneRel.SmartDispo.BusinessObjects
     public enum ResourceTypes
     {
         rtInvalid = 0,
+        /// <summary>
+        /// No resource: the same value as rtInvalid, which the rights lists leave out.
+        /// </summary>
+        rtNone = rtInvalid,
         rtAsset = 1,
         rtAssetType = 2,
         rtAttributeType = 3,
@@ -267,6 +271,10 @@ namespace ElneRel.SmartDispo.BusinessObjects
     public enum ThresholdTypes
     {
         ttValue=0,
+        /// <summary>
+        /// An absolute amount, days for date conditions: the same threshold as ttValue.
+        /// </summary>
+        ttDays=ttValue,
         ttPercent=1
     }
 
