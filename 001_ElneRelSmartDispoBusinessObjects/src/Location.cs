@@ -279,12 +279,11 @@ namespace ElneRel.SmartDispo.BusinessObjects
 			}
 			set
 			{
-				Coordinate.DisplayCoord = value;
-				// _coord is the object just parsed into; setting Latitude first clears _coord,
-				// which is why Longitude reads it again through the field only after Latitude when
-				// the value is unchanged.
-				this.Latitude = _coord.Y;
-				this.Longitude = _coord.X;
+				// Kept in a local: setting Latitude clears _coord when the value changes.
+				Coordinate parsed = Coordinate;
+				parsed.DisplayCoord = value;
+				this.Latitude = parsed.Y;
+				this.Longitude = parsed.X;
 			}
 		}
 
