@@ -7,7 +7,6 @@ using ElneRel.SmartDispo.DBLogic;
 using System.Windows.Controls.Primitives;
 using WPF_Smart.Controls;
 using System.Text.RegularExpressions;
-using WWS.Common.Localization;
 
 namespace WPF_Smart
 {

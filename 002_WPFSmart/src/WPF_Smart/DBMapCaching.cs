@@ -1,6 +1,6 @@
 using ElneRel.SmartDispo.DBLogic;
 using System.Security.Cryptography;
-using PELLERIX.Maps;
+using WWS.Maps;
 
 namespace WPF_Smart
 {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using PELLERIX.Common;
+using WWS.Common;
 using System.Windows.Input;
 using System.Globalization;
 using System.Windows.Threading;

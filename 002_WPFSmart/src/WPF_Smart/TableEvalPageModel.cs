@@ -3,7 +3,6 @@ using ElneRel.SmartDispo.BusinessObjects;
 using Wildcards = ElneRel.SmartDispo.BusinessObjects.Wildcards;
 using ElneRel.SmartDispo.DBLogic;
 using System.Collections.ObjectModel;
-using WWS.CommonPCL;
 using GeoData = ElneRel.SmartDispo.BusinessObjects.GeoData;
 using WWS.Common;
 using System.IO;

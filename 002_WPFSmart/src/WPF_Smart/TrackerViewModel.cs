@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using WPF_Smart.Controls;
-using PELLERIX.Common;
+using WWS.Common;
 
 namespace WPF_Smart
 {

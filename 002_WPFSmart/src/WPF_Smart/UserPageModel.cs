@@ -9,7 +9,7 @@ using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
 using Microsoft.Win32;
 using WPF_Smart.Controls;
-using PELLERIX.Common;
+using WWS.Common;
 
 #endregion
 

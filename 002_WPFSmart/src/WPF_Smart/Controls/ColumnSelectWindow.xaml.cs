@@ -224,7 +224,7 @@ namespace WPF_Smart.Controls
                 return false;
 
             Rect bounds = VisualTreeHelper.GetDescendantBounds(target);
-            Point mousePos = PELLERIX.Common.MouseUtilities.GetMousePosition(target);
+            Point mousePos = WWS.Common.MouseUtilities.GetMousePosition(target);
             return bounds.Contains(mousePos);
         }
 

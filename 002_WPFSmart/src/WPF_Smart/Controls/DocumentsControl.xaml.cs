@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ElneRel.SmartDispo.Client;
 using System.Collections.ObjectModel;
-using PELLERIX.Common;
+using WWS.Common;
 using System.Windows.Input;
 using System.Linq;
 using Infragistics.Windows.DataPresenter;

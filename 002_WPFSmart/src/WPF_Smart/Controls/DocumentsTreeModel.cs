@@ -22,9 +22,9 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
 using WPF_Smart.Logic;
-using PELLERIX.Common;
-using PELLERIX.Controls;
-using PELLERIX.Controls.Trace;
+using WWS.Common;
+using WWS.Controls;
+using WWS.Trace;
 
 namespace WPF_Smart.Controls
 {

@@ -3,7 +3,6 @@ using ElneRel.SmartDispo.DBLogic;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using WWS.CommonPCL;
 
 namespace WPF_Smart.Controls
 {

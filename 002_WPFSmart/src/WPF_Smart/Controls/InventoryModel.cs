@@ -4,7 +4,6 @@ using System.ComponentModel;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
 using WWS.Common;
-using WWS.Controls.Controls.BusinessData;
 
 namespace WPF_Smart.Controls
 {

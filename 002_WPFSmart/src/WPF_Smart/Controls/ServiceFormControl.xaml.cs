@@ -11,7 +11,6 @@ using OBMENO.SMART.Forms;
 using System.Windows.Threading;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using TimelineControls.Logic;
 
 namespace WPF_Smart.Controls {
     public partial class ServiceFormControl : UserControl, INotifyPropertyChanged {

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using PELLERIX.Common;
+using WWS.Common;
 
 namespace WPF_Smart.Controls
 {

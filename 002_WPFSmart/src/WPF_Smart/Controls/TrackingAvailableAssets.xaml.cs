@@ -7,7 +7,7 @@ using ElneRel.SmartDispo.DBLogic;
 using OBMENO.SMART.Map;
 
 
-using PELLERIX.Common;
+using WWS.Common;
 using System.Diagnostics.CodeAnalysis;
 
 namespace WPF_Smart.Controls

@@ -1,5 +1,5 @@
 using System.Linq;
-using PELLERIX.Common;
+using WWS.Common;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.Client;
 using ElneRel.SmartDispo.DBLogic;

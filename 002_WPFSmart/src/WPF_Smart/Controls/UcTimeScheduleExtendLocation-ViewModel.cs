@@ -2,7 +2,7 @@ using ElneRel.SmartDispo.BusinessObjects;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using PELLERIX.Common;
+using WWS.Common;
 using System.Windows.Input;
 
 

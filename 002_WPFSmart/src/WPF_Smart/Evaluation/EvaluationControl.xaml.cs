@@ -40,10 +40,10 @@ namespace WPF_Smart.Evaluation {
 
 			// Each manager is not kept in a field. It hooks into its list view to allow reordering
 			// columns by dragging.
-			new PELLERIX.Common.ListViewDragDropManager<EvaluationColumn>(lvLocationColumns);
-			new PELLERIX.Common.ListViewDragDropManager<EvaluationColumn>(lvAssetColumns);
-			new PELLERIX.Common.ListViewDragDropManager<EvaluationColumn>(lvTimestampEvaluationColumns);
-			new PELLERIX.Common.ListViewDragDropManager<EvaluationColumn>(lvTimestampColumns);
+			new WWS.Common.ListViewDragDropManager<EvaluationColumn>(lvLocationColumns);
+			new WWS.Common.ListViewDragDropManager<EvaluationColumn>(lvAssetColumns);
+			new WWS.Common.ListViewDragDropManager<EvaluationColumn>(lvTimestampEvaluationColumns);
+			new WWS.Common.ListViewDragDropManager<EvaluationColumn>(lvTimestampColumns);
 		}
 
 		public EvaluationModel.EvaluationTypeEnum EvaluationType {

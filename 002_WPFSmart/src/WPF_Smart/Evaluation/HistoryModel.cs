@@ -6,7 +6,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using WPF_Smart.Controls;
-using PELLERIX.Common;
+using WWS.Common;
 
 namespace WPF_Smart.Evaluation
 {

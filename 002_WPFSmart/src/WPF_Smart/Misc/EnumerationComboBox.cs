@@ -7,7 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using PELLERIX.Common;
+using WWS.Common;
 
 namespace WPF_Smart.Misc
 {

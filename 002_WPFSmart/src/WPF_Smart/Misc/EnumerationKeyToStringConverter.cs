@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Globalization;
 using System.Windows.Data;
-using PELLERIX.Common;
+using WWS.Common;
 
 namespace WPF_Smart.Misc
 {

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using WPF_Smart.Controls;
 using WPF_Smart.General;
-using PELLERIX.Common;
+using WWS.Common;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
 using Infragistics.Windows.DataPresenter;

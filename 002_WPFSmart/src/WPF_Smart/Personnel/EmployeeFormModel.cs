@@ -12,7 +12,7 @@ namespace WPF_Smart.Personnel
     /// <summary>
     /// ModelView für das Mitarbeiter-Formular
     /// </summary>
-    public class EmployeeFormModel : PELLERIX.Common.ViewModelBase
+    public class EmployeeFormModel : ViewModelBase
     {
         /// <summary>
         /// Null while no employee is shown; the setter below clears and reloads the dependent lists
@@ -318,7 +318,7 @@ namespace WPF_Smart.Personnel
         {
             get
             {
-                return new PELLERIX.Common.RelayCommand(param => this.CreateAbsence(),
+                return new WWS.Common.RelayCommand(param => this.CreateAbsence(),
                                                            param => this.CanCreateAbsence());
             }
         }
@@ -327,7 +327,7 @@ namespace WPF_Smart.Personnel
         {
             get
             {
-                return new PELLERIX.Common.RelayCommand(param => this.DeleteAbsence(),
+                return new WWS.Common.RelayCommand(param => this.DeleteAbsence(),
                                                            param => this.CanDeleteAbsence());
             }
         }
@@ -336,7 +336,7 @@ namespace WPF_Smart.Personnel
         {
             get
             {
-                return new PELLERIX.Common.RelayCommand(param => this.EditAbsence(),
+                return new WWS.Common.RelayCommand(param => this.EditAbsence(),
                                                            param => this.CanEditAbsence());
             }
         }
@@ -345,7 +345,7 @@ namespace WPF_Smart.Personnel
         {
             get
             {
-                return new PELLERIX.Common.RelayCommand(param => this.CreateTimestamp(),
+                return new WWS.Common.RelayCommand(param => this.CreateTimestamp(),
                                                            param => this.CanCreateTimestamp());
             }
         }
@@ -354,7 +354,7 @@ namespace WPF_Smart.Personnel
         {
             get
             {
-                return new PELLERIX.Common.RelayCommand(param => this.DeleteTimestamp(),
+                return new WWS.Common.RelayCommand(param => this.DeleteTimestamp(),
                                                            param => this.CanDeleteTimestamp());
             }
         }
@@ -363,7 +363,7 @@ namespace WPF_Smart.Personnel
         {
             get
             {
-                return new PELLERIX.Common.RelayCommand(param => this.EditTimestamp(),
+                return new WWS.Common.RelayCommand(param => this.EditTimestamp(),
                                                            param => this.CanEditTimestamp());
             }
         }

@@ -2,7 +2,7 @@ using ElneRel.SmartDispo.BusinessObjects;
 using System;
 using System.ComponentModel;
 using System.Windows.Input;
-using PELLERIX.Common;
+using WWS.Common;
 using WPF_Smart.Common;
 using System.Windows;
 

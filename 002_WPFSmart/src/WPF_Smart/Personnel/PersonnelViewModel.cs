@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Input;
 using ElneRel.SmartDispo.DBLogic;
-using PELLERIX.Common;
+using WWS.Common;
 using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Win32;

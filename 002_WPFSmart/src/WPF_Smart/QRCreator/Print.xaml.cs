@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using ElneRel.SmartDispo.DBLogic;
-using PELLERIX.Common;
+using WWS.Common;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
 using System.Diagnostics.CodeAnalysis;

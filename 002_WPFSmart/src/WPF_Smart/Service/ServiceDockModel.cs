@@ -5,7 +5,7 @@ using ElneRel.SmartDispo.LocationService;
 using ElneRel.SmartDispo.TimelineService;
 using System.Windows;
 using WPF_Smart.Windows;
-using PELLERIX.Common;
+using WWS.Common;
 
 namespace WPF_Smart.Service
 {

@@ -4,7 +4,7 @@ using System.Windows;
 using System.ComponentModel;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using PELLERIX.Common;
+using WWS.Common;
 using WPF_Smart;
 
 namespace OBMENO.SMART.Dispo

@@ -1,4 +1,3 @@
-using CSharpExtensions;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.Client;
 using ElneRel.SmartDispo.DBLogic;

@@ -14,8 +14,6 @@ using ElneRel.SmartDispo.Client;
 using WPF_Smart;
 
 using WWS;
-using WWS.Service;
-using WWS.Common.Security;
 using WWS.Common;
 
 namespace OBMENO.SMART.Forms

@@ -13,8 +13,6 @@ using ElneRel.SmartDispo.Client;
 using WPF_Smart;
 
 using WWS;
-using WWS.Service;
-using WWS.Common.Security;
 using WWS.Common;
 using System.IO;
 using System.Linq;
