@@ -25,6 +25,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             "Origin", "LastMaintenance", "Notes", "LastPositionLongitude", "LastPositionLatitude", "LastPositionID",
             "LastPositionAt", "LastPositionBy",
             "LastTimestampID", "LastTimestamp", "LastTimestampBy", "ServiceState", "CostCenter",
+            "DefaultLocationID", "RentalEquipment", "RentalPeriodStart", "RentalPeriodEnd",
             "ImportKey", "Status", "Version", "CreatedAt", "CreatedBy", "DeletedAt",
             "DeletedBy", "ModifiedAt", "ModifiedBy"
         };
@@ -54,6 +55,10 @@ namespace ElneRel.SmartDispo.BusinessObjects
         private long? _lastTimestampBy;
         private ServiceStates _ServiceState;
         private string _CostCenter;
+        private long? _defaultLocationID;
+        private bool _rentalEquipment;
+        private DateTime? _rentalPeriodStart;
+        private DateTime? _rentalPeriodEnd;
 
         private List<TrackerAsset> _tracker;
         private List<Tracker> _assignedTrackers;
@@ -133,6 +138,10 @@ namespace ElneRel.SmartDispo.BusinessObjects
             _NotPlanable = node._NotPlanable;
             _ServiceState = node._ServiceState;
             _CostCenter = node._CostCenter;
+            _defaultLocationID = node._defaultLocationID;
+            _rentalEquipment = node._rentalEquipment;
+            _rentalPeriodStart = node._rentalPeriodStart;
+            _rentalPeriodEnd = node._rentalPeriodEnd;
         }
 
         /// <summary>
@@ -532,6 +541,89 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 _CostCenter = value;
                 OnPropertyChanged("CostCenter");
             }
+        }
+
+        /// <summary>
+        /// The location the asset goes back to when it is not planned elsewhere.
+        /// </summary>
+        [DataMember]
+        public long? DefaultLocationID
+        {
+            get { return _defaultLocationID; }
+            set
+            {
+                _defaultLocationID = value;
+                OnPropertyChanged("DefaultLocationID");
+                OnPropertyChanged("DefaultLocation");
+            }
+        }
+
+        /// <summary>
+        /// Resolved from DefaultLocationID on every read; setting null clears the ID.
+        /// </summary>
+        [XmlIgnore, IgnoreDataMember]
+        public Location DefaultLocation
+        {
+            get
+            {
+                if (_defaultLocationID.HasValue && Common.DatabaseHelper != null)
+                    return Common.DatabaseHelper.GetLocation(_defaultLocationID.Value);
+                return null;
+            }
+            set { DefaultLocationID = value == null ? (long?)null : value.LocationID; }
+        }
+
+        /// <summary>
+        /// Marks rented equipment; RentalPeriodStart and RentalPeriodEnd (UTC) give the rental
+        /// period.
+        /// </summary>
+        [DataMember]
+        public bool RentalEquipment
+        {
+            get { return _rentalEquipment; }
+            set
+            {
+                _rentalEquipment = value;
+                OnPropertyChanged("RentalEquipment");
+            }
+        }
+
+        [DataMember]
+        public DateTime? RentalPeriodStart
+        {
+            get { return _rentalPeriodStart; }
+            set
+            {
+                _rentalPeriodStart = value;
+                OnPropertyChanged("RentalPeriodStart");
+                OnPropertyChanged("RentalPeriodStartLocal");
+            }
+        }
+
+        [XmlIgnore, IgnoreDataMember]
+        public DateTime? RentalPeriodStartLocal
+        {
+            get { return _rentalPeriodStart.HasValue ? _rentalPeriodStart.Value.ToLocalTime() : (DateTime?)null; }
+            set { RentalPeriodStart = value.HasValue ? value.Value.ToUniversalTime() : (DateTime?)null; }
+        }
+
+        [DataMember]
+        public DateTime? RentalPeriodEnd
+        {
+            get { return _rentalPeriodEnd; }
+            set
+            {
+                _rentalPeriodEnd = value;
+                OnPropertyChanged("RentalPeriodEnd");
+                OnPropertyChanged("RentalPeriodEndLocal");
+            }
+        }
+
+        [XmlIgnore, IgnoreDataMember]
+        public DateTime? RentalPeriodEndLocal
+        {
+            get { return _rentalPeriodEnd.HasValue ? _rentalPeriodEnd.Value.ToLocalTime() : (DateTime?)null; }
+            set { RentalPeriodEnd = value.HasValue ? value.Value.ToUniversalTime() : (DateTime?)null; }
         }
 
         /// <summary>

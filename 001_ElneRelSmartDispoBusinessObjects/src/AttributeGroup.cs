@@ -11,10 +11,11 @@ namespace ElneRel.SmartDispo.BusinessObjects
     {
         private long _attributeGroupID;
         private string _name;
+        private long? _parentGroupID;
         private List<AttributeGroup_AttributeType> _attributeTypes;
 
         public static string TableName = "attributegroup";
-        public static List<string> Columns = new List<string> { "AttributeGroupID", "Name", "ImportKey", "Status", "Version", "CreatedAt", "CreatedBy", "DeletedAt", "DeletedBy", "ModifiedAt", "ModifiedBy" };
+        public static List<string> Columns = new List<string> { "AttributeGroupID", "Name", "ParentGroupID", "ImportKey", "Status", "Version", "CreatedAt", "CreatedBy", "DeletedAt", "DeletedBy", "ModifiedAt", "ModifiedBy" };
         public static string PrimaryKey = "AttributeGroupID";
 
         public AttributeGroup()
@@ -33,6 +34,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         {
             this._attributeGroupID = ag._attributeGroupID;
             this._name = ag._name;
+            this._parentGroupID = ag._parentGroupID;
             this._attributeTypes = new List<AttributeGroup_AttributeType>();
             foreach (AttributeGroup_AttributeType at in ag._attributeTypes)
             {
@@ -65,6 +67,47 @@ namespace ElneRel.SmartDispo.BusinessObjects
         {
             get { return this._name; }
             set { this._name = value; this.OnPropertyChanged("Name"); }
+        }
+
+        /// <summary>
+        /// The group this group extends; its attribute types come before the group's own.
+        /// </summary>
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public long? ParentGroupID
+        {
+            get { return this._parentGroupID; }
+            set { this._parentGroupID = value; this.OnPropertyChanged("ParentGroupID"); this.OnPropertyChanged("ParentGroup"); }
+        }
+
+        /// <summary>
+        /// Resolved from ParentGroupID on every read; setting null clears the ID.
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore, System.Runtime.Serialization.IgnoreDataMember]
+        public AttributeGroup ParentGroup
+        {
+            get
+            {
+                if (this._parentGroupID.HasValue && Common.DatabaseHelper != null)
+                    return Common.DatabaseHelper.GetAttributeGroup(this._parentGroupID.Value);
+                return null;
+            }
+            set { this.ParentGroupID = value == null ? (long?)null : value.AttributeGroupID; }
+        }
+
+        /// <summary>
+        /// The parent, its parent and so on, nearest first. A chain that leads back to a group
+        /// already listed ends there.
+        /// </summary>
+        public List<AttributeGroup> GetParents()
+        {
+            List<AttributeGroup> parents = new List<AttributeGroup>();
+            AttributeGroup p = this.ParentGroup;
+            while (p != null && p.AttributeGroupID != this._attributeGroupID && !parents.Exists(a => a.AttributeGroupID == p.AttributeGroupID))
+            {
+                parents.Add(p);
+                p = p.ParentGroup;
+            }
+            return parents;
         }
         [System.Runtime.Serialization.DataMemberAttribute()]
         public List<AttributeGroup_AttributeType> AttributeTypes

@@ -65,6 +65,14 @@ namespace ElneRel.SmartDispo.BusinessObjects
         /// clone loads it again through ParentID.
         /// </summary>
         public Category(Category node)
+            : this(node, true)
+        {
+        }
+
+        /// <summary>
+        /// Without content the copy gets empty children and asset lists.
+        /// </summary>
+        private Category(Category node, bool withContent)
             : base(node)
         {
             this._categoryID = node._categoryID;
@@ -77,10 +85,12 @@ namespace ElneRel.SmartDispo.BusinessObjects
             this._parentCategory = null;
 
             this._children = new List<Category>();
+            this._assets = new List<Asset>();
+            if (!withContent)
+                return;
             foreach (Category c in node._children)
                 this._children.Add(new Category(c));
 
-            this._assets = new List<Asset>();
             if (node._assets != null)
             {
                 foreach (Asset a in node._assets)
@@ -91,6 +101,15 @@ namespace ElneRel.SmartDispo.BusinessObjects
         public override EntityBase Clone()
         {
             return new Category(this);
+        }
+
+        /// <summary>
+        /// A copy of the category's own values, without children and assets, for building a
+        /// filtered tree.
+        /// </summary>
+        public Category SimpleClone()
+        {
+            return new Category(this, false);
         }
 
         protected override long GetEntityID()

@@ -37,6 +37,13 @@ namespace ElneRel.SmartDispo.BusinessObjects
             new Tuple<ResourceTypes, string>(ResourceTypes.rtForm, "Formulare"),
             new Tuple<ResourceTypes, string>(ResourceTypes.rtAssetAvailability, "Freimeldung"),
             new Tuple<ResourceTypes, string>(ResourceTypes.rtEvaluation, "Auswertung"),
+            new Tuple<ResourceTypes, string>(ResourceTypes.rtEmployee, "Mitarbeiter"),
+            new Tuple<ResourceTypes, string>(ResourceTypes.rtEmployeeTimestamp, "Mitarbeiter-Erfassungen"),
+            new Tuple<ResourceTypes, string>(ResourceTypes.rtEmployeeAbsenceTimespan, "Abwesenheiten"),
+            new Tuple<ResourceTypes, string>(ResourceTypes.rtEnumerations, "Auswahllisten"),
+            new Tuple<ResourceTypes, string>(ResourceTypes.rtCrew, "Dispoplangruppen"),
+            new Tuple<ResourceTypes, string>(ResourceTypes.rtServiceReport, "Meldungen"),
+            new Tuple<ResourceTypes, string>(ResourceTypes.rtInventory, "Inventur"),
         };
 
         /// <summary>

@@ -10,6 +10,44 @@ namespace ElneRel.SmartDispo.BusinessObjects
     [DataContract]
     public class Configuration : EntityBase
     {
+        #region Key names
+
+        // The keys of the user and global configuration entries the client reads and writes; each
+        // value is the key's own name, as in ConfigurationNames.
+        public const string CLEARLOCATIONONNEW = "CLEARLOCATIONONNEW";
+        public const string DAYSQRSCANRED = "DAYSQRSCANRED";
+        public const string DAYSQRSCANYELLOW = "DAYSQRSCANYELLOW";
+        public const string DISPO_CONFIG = "DISPO_CONFIG";
+        public const string DISPO_SNAPTOTYPE = "DISPO_SNAPTOTYPE";
+        public const string DOCUMENTTHUMBNAILSIZE = "DOCUMENTTHUMBNAILSIZE";
+        public const string EDITNEWASSET = "EDITNEWASSET";
+        public const string EDITNEWASSETTYPE = "EDITNEWASSETTYPE";
+        public const string EDITPICTURE_PENCOLOR = "EDITPICTURE_PENCOLOR";
+        public const string EDITPICTURE_PENWIDTH = "EDITPICTURE_PENWIDTH";
+        public const string FONTSIZE = "FONTSIZE";
+        public const string HIDECATTREEERP = "HIDECATTREEERP";
+        public const string HIDECATTREEICON = "HIDECATTREEICON";
+        public const string HIDECATTREENAME = "HIDECATTREENAME";
+        public const string HIDECATTREESERIAL = "HIDECATTREESERIAL";
+        public const string HIDECATTREESTATE = "HIDECATTREESTATE";
+        public const string HIDECATTREETYPE = "HIDECATTREETYPE";
+        public const string HIDECOMPLETEDDNOTES = "HIDECOMPLETEDDNOTES";
+        public const string HOURSNOGNSSRED = "HOURSNOGNSSRED";
+        public const string HOURSNOGNSSYELLOW = "HOURSNOGNSSYELLOW";
+        public const string OPENMAX2MENUS = "OPENMAX2MENUS";
+        public const string ORDERASSETSBYNAME = "ORDERASSETSBYNAME";
+        public const string QRARRANGEMENT = "QRARRANGEMENT";
+        public const string SHOWMENUTEXT = "SHOWMENUTEXT";
+        public const string SHOWSERVER = "SHOWSERVER";
+        public const string SHOWSUBMENUICONS = "SHOWSUBMENUICONS";
+        public const string SYNCDISPO = "SYNCDISPO";
+        public const string TABLECONTROLSORTALL = "TABLECONTROLSORTALL";
+        public const string TRACKERTIMEFRAMEEND = "TRACKERTIMEFRAMEEND";
+        public const string TRACKERTIMEFRAMESIZE = "TRACKERTIMEFRAMESIZE";
+        public const string TRACKERTIMEFRAMESTART = "TRACKERTIMEFRAMESTART";
+
+        #endregion
+
         #region Constructors
 
         public Configuration()

@@ -20,6 +20,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
             "ItemID",
             "RefOrderItemID",
             "Comment",
+            "OrderedBy",
+            "OrderedAt",
             "ImportKey",
             "Status",
             "Version",
@@ -42,6 +44,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
         private Int64?   _refOrderItemID;
         private OrderItem _refOrderItem;
         private string _comment;
+        private Int64? _orderedBy;
+        private DateTime? _orderedAt;
 
 	    /// <summary>
 	    /// New items default to an amount of one and an empty comment.
@@ -64,6 +68,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
             this._itemID            = d._itemID;
             this._refOrderItemID    = d._refOrderItemID;
             this._comment           = d._comment;
+            this._orderedBy         = d._orderedBy;
+            this._orderedAt         = d._orderedAt;
         }
 
         public override EntityBase Clone() { return new DeliveryItem(this); }
@@ -247,6 +253,39 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 this._comment = value;
                 this.OnPropertyChanged("Comment");
             }
+        }
+
+        /// <summary>
+        /// ID of the user who ordered the item, and when (UTC).
+        /// </summary>
+        [DataMember]
+        public Int64? OrderedBy
+        {
+            get { return this._orderedBy; }
+            set
+            {
+                this._orderedBy = value;
+                this.OnPropertyChanged("OrderedBy");
+            }
+        }
+
+        [DataMember]
+        public DateTime? OrderedAt
+        {
+            get { return this._orderedAt; }
+            set
+            {
+                this._orderedAt = value;
+                this.OnPropertyChanged("OrderedAt");
+                this.OnPropertyChanged("OrderedAtLocal");
+            }
+        }
+
+        [XmlIgnore, IgnoreDataMember]
+        public DateTime? OrderedAtLocal
+        {
+            get { return this._orderedAt.HasValue ? this._orderedAt.Value.ToLocalTime() : (DateTime?)null; }
+            set { OrderedAt = value.HasValue ? value.Value.ToUniversalTime() : (DateTime?)null; }
         }
     }
 }

@@ -19,7 +19,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
             "EntityID",
             "EntityType",
             "DocumentType",
-            "FileReferenceID"
+            "FileReferenceID",
+            "VirtualFolder"
         };
 
         public static string PrimaryKey = "DocumentID";
@@ -30,6 +31,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         private string     _documentType;
         private Int64      _fileReferenceID;
         private FileReference _fileReference;
+        private string     _virtualFolder;
 
         public Document() 
         {
@@ -50,6 +52,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             this._documentType   = node._documentType;
             this._fileReferenceID= node._fileReferenceID;
             this._fileReference  = node._fileReference;
+            this._virtualFolder  = node._virtualFolder;
         }
 
         /// <summary>
@@ -153,6 +156,20 @@ namespace ElneRel.SmartDispo.BusinessObjects
             {
                 this._fileReference = value;
                 this.OnPropertyChanged("FileReference");
+            }
+        }
+
+        /// <summary>
+        /// The folder path the document is shown under in the documents tree.
+        /// </summary>
+        [DataMember]
+        public string VirtualFolder
+        {
+            get { return this._virtualFolder; }
+            set
+            {
+                this._virtualFolder = value;
+                this.OnPropertyChanged("VirtualFolder");
             }
         }
     }

@@ -1213,6 +1213,54 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 case EntityTypes.etAssetAvailability:
                     result = new AssetAvailability();
                     break;
+
+                case EntityTypes.etOrganizationalUnit:
+                    result = new OrganizationalUnit();
+                    break;
+
+                case EntityTypes.etEmployee:
+                    result = new Employee();
+                    break;
+
+                case EntityTypes.etEmployeeTimestamp:
+                    result = new EmployeeTimestamp();
+                    break;
+
+                case EntityTypes.etEmployeeAbsenceTimespan:
+                    result = new EmployeeAbsenceTimespan();
+                    break;
+
+                case EntityTypes.etEmployeeLocationTimespan:
+                    result = new EmployeeLocationTimespan();
+                    break;
+
+                case EntityTypes.etEnumerations:
+                    result = new Enumerations();
+                    break;
+
+                case EntityTypes.etWorkTimeShift:
+                    result = new WorkTimeShift();
+                    break;
+
+                case EntityTypes.etCrew:
+                    result = new Crew();
+                    break;
+
+                case EntityTypes.etCrewLocationTimespan:
+                    result = new CrewLocationTimespan();
+                    break;
+
+                case EntityTypes.etServiceReport:
+                    result = new ServiceReport();
+                    break;
+
+                case EntityTypes.etInventory:
+                    result = new Inventory();
+                    break;
+
+                case EntityTypes.etInventoryItem:
+                    result = new InventoryItem();
+                    break;
             }
             return result;
         }

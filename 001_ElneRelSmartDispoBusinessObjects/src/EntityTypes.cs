@@ -30,6 +30,18 @@ namespace ElneRel.SmartDispo.BusinessObjects
         etServiceType = 20,
         etServiceTask = 21,
         etForm = 22,
-        etAssetAvailability = 23
+        etAssetAvailability = 23,
+        etOrganizationalUnit = 24,
+        etEmployee = 25,
+        etEmployeeTimestamp = 26,
+        etEmployeeAbsenceTimespan = 27,
+        etEmployeeLocationTimespan = 28,
+        etEnumerations = 29,
+        etWorkTimeShift = 30,
+        etCrew = 31,
+        etCrewLocationTimespan = 32,
+        etServiceReport = 33,
+        etInventory = 34,
+        etInventoryItem = 35
 	}
 }

@@ -155,7 +155,14 @@ namespace ElneRel.SmartDispo.BusinessObjects
         rtServiceTask = 22,
         rtForm = 23,
         rtAssetAvailability = 24,
-        rtEvaluation = 25
+        rtEvaluation = 25,
+        rtEmployee = 26,
+        rtEmployeeTimestamp = 27,
+        rtEmployeeAbsenceTimespan = 28,
+        rtEnumerations = 29,
+        rtCrew = 30,
+        rtServiceReport = 31,
+        rtInventory = 32
     }
 
     public enum SchedulerActions

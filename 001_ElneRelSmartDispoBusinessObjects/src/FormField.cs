@@ -23,6 +23,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         private FormField _ParentField;
         private FormPage _ParentPage;
         private ObservableCollection<FormField> _subFields;
+        private Document _editPictureDocument;
         #endregion
 
         /// <summary>
@@ -82,6 +83,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             _AttributeTypeID = f._AttributeTypeID;
             _config = f._config;
             _position = f._position;
+            _editPictureDocument = f._editPictureDocument;
             _subFields = new ObservableCollection<FormField>();
             foreach (FormField subField in f._subFields)
             {
@@ -281,6 +283,17 @@ namespace ElneRel.SmartDispo.BusinessObjects
         {
             get { return _subFields; }
             set { _subFields = value; OnPropertyChanged("SubFields"); }
+        }
+
+        /// <summary>
+        /// The picture an edit-picture field draws on; the drawing is kept in the field's
+        /// attribute.
+        /// </summary>
+        [DataMember]
+        public Document EditPictureDocument
+        {
+            get { return _editPictureDocument; }
+            set { _editPictureDocument = value; OnPropertyChanged("EditPictureDocument"); }
         }
 
         [XmlIgnore]

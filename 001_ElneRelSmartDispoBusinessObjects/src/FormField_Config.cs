@@ -32,6 +32,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         bool _mandatory = false;
         FormFieldConfigContainerType _containerType;
         FormFieldTextStyle _textStyle;
+        string _initValuePath;
 
         FormField _parent;
 
@@ -474,6 +475,10 @@ namespace ElneRel.SmartDispo.BusinessObjects
         public int? FixListEntries { get => _fixListEntires; set { _fixListEntires = value; OnPropertyChanged("FixListEntries"); } }
         public ObservableCollection<LocalizedString> PossibleListNames { get => _possibleListNames; set { _possibleListNames = value; OnPropertyChanged("PossibleListNames"); } }
         public bool Mandatory { get => _mandatory; set { _mandatory = value; OnPropertyChanged("Mandatory"); } }
+        /// <summary>
+        /// Dot-separated path the field's initial value is taken from; null when none.
+        /// </summary>
+        public string InitValuePath { get => _initValuePath; set { _initValuePath = value; OnPropertyChanged("InitValuePath"); } }
 
         /// <summary>
         /// Setting the same value raises no events. A change also notifies the three flag views,
@@ -657,6 +662,10 @@ namespace ElneRel.SmartDispo.BusinessObjects
                         else if (reader.Name == "Mandatory")
                         {
                             _mandatory = reader.ReadElementContentAsString() == "1";
+                        }
+                        else if (reader.Name == "InitValuePath")
+                        {
+                            _initValuePath = reader.ReadElementContentAsString();
                         }
                         else if (reader.Name == "SelectMode")
                         {
@@ -894,6 +903,9 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 writer.WriteElementString("Mandatory", _mandatory ? "1" : "0");
 
                 writer.WriteElementString("SelectMode", _selectMode.ToString());
+
+                if (!string.IsNullOrEmpty(_initValuePath))
+                    writer.WriteElementString("InitValuePath", _initValuePath);
 
                 // The element is only written if at least one override is set, and only the set
                 // ones become attributes. On load, a missing attribute reads back as null.

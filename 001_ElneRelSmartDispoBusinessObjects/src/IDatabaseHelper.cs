@@ -61,6 +61,11 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
         AssetAvailability GetCurrentAvailability(long assetID);
 
+        /// <summary>
+        /// The entry of the value list enumTypeKey with the given KeyValue, or null.
+        /// </summary>
+        Enumerations GetEnumeration(string enumTypeKey, int keyValue);
+
 
     }
 }

@@ -486,6 +486,52 @@ namespace ElneRel.SmartDispo.BusinessObjects
 				OnPropertyChanged("ContactPersons");
 			}
 		}
+
+		/// <summary>
+		/// The main responsibles among the contact persons, e.g. "Muster, Anna; Berg, Tom".
+		/// </summary>
+		[XmlIgnore]
+		[IgnoreDataMember]
+		public string MainResponsibles
+		{
+			get { return ContactNames(LocationContactFunctions.MainResponsible, false); }
+		}
+
+		/// <summary>
+		/// The main responsibles by surname only, e.g. "Muster, Berg".
+		/// </summary>
+		[XmlIgnore]
+		[IgnoreDataMember]
+		public string MainResponsiblesShort
+		{
+			get { return ContactNames(LocationContactFunctions.MainResponsible, true); }
+		}
+
+		[XmlIgnore]
+		[IgnoreDataMember]
+		public string Deputies
+		{
+			get { return ContactNames(LocationContactFunctions.Deputy, false); }
+		}
+
+		/// <summary>
+		/// Contacts of the given function in list order; contacts whose user cannot be found are
+		/// left out.
+		/// </summary>
+		private string ContactNames(LocationContactFunctions function, bool surnameOnly)
+		{
+			List<string> names = new List<string>();
+			if (_contactPersons != null)
+			{
+				foreach (Location_Contact c in _contactPersons)
+				{
+					User u = c.UserFunctionEnum == function ? c.UserObject : null;
+					if (u != null)
+						names.Add(surnameOnly ? u.Surname : u.LegalName);
+				}
+			}
+			return string.Join(surnameOnly ? ", " : "; ", names);
+		}
 		#endregion properties
 	}
 }

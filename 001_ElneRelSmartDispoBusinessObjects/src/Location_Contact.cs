@@ -19,6 +19,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 																"Position",
 																"UserID",
 																"UserFunction",
+																"UserRole",
 																"ImportKey"
 																};
 		public static string PrimaryKey = "Location_ContactID";
@@ -29,6 +30,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 		private int _position;
 		private long _userID;
 		private int _UserFunction;
+		private string _userRole;
 		private string _ImportKey;
 
 		/// <summary>
@@ -51,6 +53,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 			_position = f._position;
 			_userID = f._userID;
 			_UserFunction = f._UserFunction;
+			_userRole = f._userRole;
 			_ImportKey = f._ImportKey;
 		}
 		public override int GetHashCode()
@@ -144,6 +147,20 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 OnPropertyChanged("UserFunctionEnum");
             }
         }
+
+		/// <summary>
+		/// The contact's role at the location, as free text.
+		/// </summary>
+		[DataMember]
+		public string UserRole
+		{
+			get { return _userRole; }
+			set
+			{
+				_userRole = value;
+				OnPropertyChanged("UserRole");
+			}
+		}
 
 		[DataMember]
 		public string ImportKey

@@ -46,6 +46,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             _ServiceStarted = st._ServiceStarted;
             _EstimatedEnd = st._EstimatedEnd;
             _StartedBy = st._StartedBy;
+            _Cost = st._Cost;
 
             _conditions = new List<ServiceTask_Condition>();
             foreach (var cond in st._conditions)
@@ -110,7 +111,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
         #region db access
         public static string TableName = "servicetask";
-        public static List<string> Columns = new List<string> { "ServiceTaskID", "ServiceTypeID", "AssetID", "Name", "Description", "Form", "State", "ServiceDate", "Result", "ResponsibleUserID", "FinalUserID", "FinalDate", "WhereText", "Ticketnumber", "FreeText", "ServiceStarted", "StartedBy", "EstimatedEnd", "ImportKey", "Status", "Version", "CreatedAt", "CreatedBy", "DeletedAt", "DeletedBy", "ModifiedAt", "ModifiedBy" };
+        public static List<string> Columns = new List<string> { "ServiceTaskID", "ServiceTypeID", "AssetID", "Name", "Description", "Form", "State", "ServiceDate", "Result", "ResponsibleUserID", "FinalUserID", "FinalDate", "WhereText", "Ticketnumber", "FreeText", "ServiceStarted", "StartedBy", "EstimatedEnd", "Cost", "ImportKey", "Status", "Version", "CreatedAt", "CreatedBy", "DeletedAt", "DeletedBy", "ModifiedAt", "ModifiedBy" };
         public static string PrimaryKey = "ServiceTaskID";
         #endregion db access
 
@@ -165,6 +166,11 @@ namespace ElneRel.SmartDispo.BusinessObjects
         }
         [DataMember]
         public Int32? Result { get { return _Result; } set { _Result = value; OnPropertyChanged(nameof(Result)); } }
+        /// <summary>
+        /// The cost of the service; null while none is known.
+        /// </summary>
+        [DataMember]
+        public Double? Cost { get { return _Cost; } set { _Cost = value; OnPropertyChanged(nameof(Cost)); } }
         [DataMember]
         public Int64? ResponsibleUserID { get { return _ResponsibleUserID; } set { _ResponsibleUserID = value; OnPropertyChanged(nameof(ResponsibleUserID)); } }
         [DataMember]
@@ -394,6 +400,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         private Nullable<DateTime> _ServiceStarted;
         private Nullable<Int64> _StartedBy;
         private Nullable<DateTime> _EstimatedEnd;
+        private Nullable<Double> _Cost;
         private List<ServiceTask_Condition> _conditions;
 
         private ServiceType _serviceType;

@@ -17,6 +17,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         private long? _trackerTypeID;
         private string _name;
         private DateTime? _lastTimestamp;
+        private double? _batteryLevel;
         private List<TrackerAsset> _assets;
         private List<Asset> _assignedAssets;
 
@@ -37,6 +38,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             _trackerTypeID = node._trackerTypeID;
             _name = node._name;
             _lastTimestamp = node._lastTimestamp;
+            _batteryLevel = node._batteryLevel;
             // node._assets must not be null here, or the loop throws.
             _assets = new List<TrackerAsset>();
             foreach (TrackerAsset l in node._assets)
@@ -59,6 +61,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             "TrackerTypeID",
             "Name",
             "LastTimestamp",
+            "BatteryLevel",
             "ImportKey",
             "Status",
             "Version",
@@ -189,6 +192,20 @@ namespace ElneRel.SmartDispo.BusinessObjects
             {
                 _lastTimestamp = value;
                 OnPropertyChanged("LastTimestamp");
+            }
+        }
+
+        /// <summary>
+        /// The battery level the tracker last reported; null when it reports none.
+        /// </summary>
+        [DataMember]
+        public double? BatteryLevel
+        {
+            get { return _batteryLevel; }
+            set
+            {
+                _batteryLevel = value;
+                OnPropertyChanged("BatteryLevel");
             }
         }
 

@@ -38,6 +38,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             this._userID = tt._userID;
             this._relation = tt._relation;
             this._amount = tt._amount;
+            this._isCorrection = tt._isCorrection;
         }
         #endregion
 
@@ -255,6 +256,21 @@ namespace ElneRel.SmartDispo.BusinessObjects
             }
         }
 
+        /// <summary>
+        /// Marks a stamp entered or changed by hand to correct the recorded data.
+        /// </summary>
+        private bool _isCorrection = false;
+        [DataMemberAttribute()]
+        public bool IsCorrection
+        {
+            get { return _isCorrection; }
+            set
+            {
+                _isCorrection = value;
+                OnPropertyChanged("IsCorrection");
+            }
+        }
+
         #region Ignored Properties
         [XmlIgnore, IgnoreDataMember]
         public Coordinate Position
@@ -447,6 +463,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 "UserID", 
                 "Relation", 
                 "Amount", 
+                "IsCorrection", 
                 "ImportKey", 
                 "Status",
                 "Version", 

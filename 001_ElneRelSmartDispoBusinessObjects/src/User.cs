@@ -49,6 +49,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             this._title = u._title;
             this._comments = u._comments;
             this._isAdmin = u._isAdmin;
+            this._employeeID = u._employeeID;
             // Rights lists are copied item by item, so editing the copy leaves the source's rights
             // unchanged.
             this._resourceRights = new List<ResourceRights>();
@@ -209,6 +210,34 @@ namespace ElneRel.SmartDispo.BusinessObjects
             {
                 _isAdmin = value;
                 OnPropertyChanged("IsAdmin");
+            }
+        }
+
+        private long? _employeeID;
+
+        /// <summary>
+        /// The employee this user is, if any.
+        /// </summary>
+        [DataMemberAttribute()]
+        public long? EmployeeID
+        {
+            get { return _employeeID; }
+            set
+            {
+                _employeeID = value;
+                OnPropertyChanged("EmployeeID");
+                OnPropertyChanged("Employee");
+            }
+        }
+
+        [XmlIgnore, IgnoreDataMember]
+        public Employee Employee
+        {
+            get
+            {
+                if (_employeeID.HasValue && Common.DatabaseHelper != null)
+                    return Common.DatabaseHelper.GetEntity(EntityTypes.etEmployee, _employeeID.Value) as Employee;
+                return null;
             }
         }
 
@@ -386,6 +415,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 "Mobile",
                 "Title",
                 "Comments",
+                "EmployeeID",
                 "ImportKey", 
                 "Status",
                 "Version", 

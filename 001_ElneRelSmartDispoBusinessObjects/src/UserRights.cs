@@ -915,6 +915,16 @@ namespace ElneRel.SmartDispo.BusinessObjects
             // service tasks.
             get { return Can(ResourceTypes.rtServiceTask, UserRightTypes.urtStartStopService); }
         }
+
+        /// <summary>
+        /// Can close servicetasks
+        /// </summary>
+        public bool CanCloseServiceTask
+        {
+            // Closing is a start/stop of the task, so it checks the same bit as
+            // CanStartStopServiceTask.
+            get { return Can(ResourceTypes.rtServiceTask, UserRightTypes.urtStartStopService); }
+        }
         #endregion
 
         #region History
@@ -954,6 +964,179 @@ namespace ElneRel.SmartDispo.BusinessObjects
         {
             // No delete check is offered for evaluations.
             get { return CanCreate(ResourceTypes.rtEvaluation); }
+        }
+        #endregion
+
+        #region Employee
+
+        /// <summary>
+        /// Can modify employees. Read rights will be included in this result.
+        /// </summary>
+        public bool CanWriteEmployee
+        {
+            get { return CanWrite(ResourceTypes.rtEmployee); }
+        }
+
+        /// <summary>
+        /// Can create new employees
+        /// </summary>
+        public bool CanCreateEmployee
+        {
+            get { return CanCreate(ResourceTypes.rtEmployee); }
+        }
+
+        /// <summary>
+        /// Can delete employees
+        /// </summary>
+        public bool CanDeleteEmployee
+        {
+            get { return CanDelete(ResourceTypes.rtEmployee); }
+        }
+        #endregion
+
+        #region EmployeeTimestamp
+
+        /// <summary>
+        /// Can modify employeetimestamps. Read rights will be included in this result.
+        /// </summary>
+        public bool CanWriteEmployeeTimestamp
+        {
+            get { return CanWrite(ResourceTypes.rtEmployeeTimestamp); }
+        }
+
+        /// <summary>
+        /// Can create new employeetimestamps
+        /// </summary>
+        public bool CanCreateEmployeeTimestamp
+        {
+            get { return CanCreate(ResourceTypes.rtEmployeeTimestamp); }
+        }
+
+        /// <summary>
+        /// Can delete employeetimestamps
+        /// </summary>
+        public bool CanDeleteEmployeeTimestamp
+        {
+            get { return CanDelete(ResourceTypes.rtEmployeeTimestamp); }
+        }
+        #endregion
+
+        #region EmployeeAbsenceTimespan
+
+        /// <summary>
+        /// Can modify employeeabsencetimespans. Read rights will be included in this result.
+        /// </summary>
+        public bool CanWriteEmployeeAbsenceTimespan
+        {
+            get { return CanWrite(ResourceTypes.rtEmployeeAbsenceTimespan); }
+        }
+
+        /// <summary>
+        /// Can create new employeeabsencetimespans
+        /// </summary>
+        public bool CanCreateEmployeeAbsenceTimespan
+        {
+            get { return CanCreate(ResourceTypes.rtEmployeeAbsenceTimespan); }
+        }
+
+        /// <summary>
+        /// Can delete employeeabsencetimespans
+        /// </summary>
+        public bool CanDeleteEmployeeAbsenceTimespan
+        {
+            get { return CanDelete(ResourceTypes.rtEmployeeAbsenceTimespan); }
+        }
+        #endregion
+
+        #region Enumerations
+
+        /// <summary>
+        /// Can modify enumerations. Read rights will be included in this result.
+        /// </summary>
+        public bool CanWriteEnumerations
+        {
+            get { return CanWrite(ResourceTypes.rtEnumerations); }
+        }
+
+        /// <summary>
+        /// Can delete enumerations
+        /// </summary>
+        public bool CanDeleteEnumerations
+        {
+            get { return CanDelete(ResourceTypes.rtEnumerations); }
+        }
+        #endregion
+
+        #region Crew
+
+        /// <summary>
+        /// Can modify crews. Read rights will be included in this result.
+        /// </summary>
+        public bool CanWriteCrew
+        {
+            get { return CanWrite(ResourceTypes.rtCrew); }
+        }
+
+        /// <summary>
+        /// Can create new crews
+        /// </summary>
+        public bool CanCreateCrew
+        {
+            get { return CanCreate(ResourceTypes.rtCrew); }
+        }
+
+        /// <summary>
+        /// Can delete crews
+        /// </summary>
+        public bool CanDeleteCrew
+        {
+            get { return CanDelete(ResourceTypes.rtCrew); }
+        }
+        #endregion
+
+        #region ServiceReport
+
+        /// <summary>
+        /// Can modify servicereports. Read rights will be included in this result.
+        /// </summary>
+        public bool CanWriteServiceReport
+        {
+            get { return CanWrite(ResourceTypes.rtServiceReport); }
+        }
+
+        /// <summary>
+        /// Can delete servicereports
+        /// </summary>
+        public bool CanDeleteServiceReport
+        {
+            get { return CanDelete(ResourceTypes.rtServiceReport); }
+        }
+        #endregion
+
+        #region Inventory
+
+        /// <summary>
+        /// Can modify inventories. Read rights will be included in this result.
+        /// </summary>
+        public bool CanWriteInventory
+        {
+            get { return CanWrite(ResourceTypes.rtInventory); }
+        }
+
+        /// <summary>
+        /// Can create new inventories
+        /// </summary>
+        public bool CanCreateInventory
+        {
+            get { return CanCreate(ResourceTypes.rtInventory); }
+        }
+
+        /// <summary>
+        /// Can delete inventories
+        /// </summary>
+        public bool CanDeleteInventory
+        {
+            get { return CanDelete(ResourceTypes.rtInventory); }
         }
         #endregion
     }

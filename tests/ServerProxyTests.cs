@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using ElneRel.SmartDispo.BusinessObjects;
+using ElneRel.SmartDispo.DBLogic;
+using ElneRel.SmartDispo.StandInServer;
+using Xunit;
+
+namespace SmartDispo.Tests
+{
+    /// <summary>
+    /// The client proxy against the server stand-in, on a free loopback port with a fresh data
+    /// folder per test.
+    /// </summary>
+    public class ServerProxyTests : IDisposable
+    {
+        readonly string _folder = Path.Combine(Path.GetTempPath(), "smartdispo-" + Guid.NewGuid().ToString("N"));
+        readonly string _url;
+        Server _server;
+        readonly SmartDispoClientProxy _admin;
+
+        public ServerProxyTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            _url = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            StartServer();
+            _admin = SignIn();
+        }
+
+        void StartServer()
+        {
+            _server = new Server(int.Parse(_url.Split(':')[1]), _folder);
+            _server.Start();
+        }
+
+        SmartDispoClientProxy SignIn()
+        {
+            var proxy = new SmartDispoClientProxy(_url);
+            Assert.True(proxy.Login(Server.StartUser, "admin"), proxy.LastError_Message);
+            return proxy;
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void SignInResumeAndSignOutWithTheLicenceRefused()
+        {
+            var proxy = new SmartDispoClientProxy(_url);
+            Assert.False(proxy.Login("admin", "wrong"));
+            Assert.Equal(ErrorCodes.Refused, proxy.LastError_Status);
+
+            Assert.True(proxy.Login("Admin", "admin"));
+            Assert.True(proxy.CurrentUser.IsAdmin);
+            Assert.Empty(proxy.License.Features);
+            Assert.False(proxy.License.DispoEnabled);
+            Assert.True(proxy.License.ValidUntil < DateTime.UtcNow);
+
+            // App.Restart splits the cookie on ';' and '=' and parses the date in the "de" culture.
+            var cookie = proxy.SessionCookie.Split(';').Select(p => p.Split('=')).ToDictionary(p => p[0].Trim(), p => p[1]);
+            Assert.True(DateTime.TryParse(cookie["expires"], new CultureInfo("de"), DateTimeStyles.None, out DateTime expires));
+            Assert.True(expires > DateTime.Now);
+            var resumed = new SmartDispoClientProxy(_url);
+            Assert.True(resumed.ResumeSession(cookie["SmartDispoSession"]));
+            long userID = proxy.CurrentUser.UserID;
+            Assert.Equal(userID, resumed.CurrentUser.UserID);
+
+            proxy.Logout();
+            Assert.Null(resumed.GetUser(userID));
+            Assert.Equal(ErrorCodes.NotSignedIn, resumed.LastError_Status);
+        }
+
+        [Fact]
+        public async Task EntitiesAreStoredVersionedAndLogged()
+        {
+            var created = _admin.CreateAttributeGroup(new AttributeGroup { Name = "Tools" });
+            var copy = _admin.GetAttributeGroup(created.AttributeGroupID);
+            copy.Name = "Tools 2";
+            var updated = _admin.UpdateAttributeGroup(copy);
+            Assert.True(updated.Version > created.Version);
+
+            // The data folder keeps it over a restart of the server.
+            _server.Dispose();
+            StartServer();
+            var proxy = SignIn();
+            Assert.Equal("Tools 2", proxy.GetAttributeGroup(created.AttributeGroupID).Name);
+
+            created.Name = "stale";
+            Assert.Null(proxy.UpdateAttributeGroup(created));
+            Assert.Equal(ErrorCodes.VersionConflict, proxy.LastError_Status);
+
+            Assert.True(proxy.DeleteAttributeGroup(updated));
+            Assert.Null(proxy.GetAttributeGroup(created.AttributeGroupID));
+            Assert.Equal(ErrorCodes.NotFound, proxy.LastError_Status);
+
+            var history = await proxy.GetHistoryAsync2(ResourceTypes.rtAttributeGroup, created.AttributeGroupID, null, null,
+                DateTime.UtcNow.AddMinutes(-5), null, null, OrderByItem.GetDefault(nameof(History.HistoryID)), null);
+            Assert.Equal(new[] { "CreateAttributeGroup", "UpdateAttributeGroup", "DeleteAttributeGroup" }, history.Select(h => h.Operation));
+        }
+
+        [Fact]
+        public void ListQueryFiltersSortsAndPages()
+        {
+            var start = new DateTime(2026, 1, 1, 8, 0, 0, DateTimeKind.Utc);
+            for (int i = 0; i < 8; i++)
+                Assert.NotNull(_admin.AddTrackerTimestamp(new TrackerTimestamp { TrackerID = 1 + i % 2, Timestamp = start.AddHours(i) }));
+
+            // Tracker 1 has hours 0, 2, 4, 6; from hour 1 on, newest first, the second one is hour 4.
+            var page = _admin.GetTrackerTimestamps(1, null, start.AddHours(1).ToLocalTime(), null,
+                OrderByItem.GetDefaultDescending("Timestamp"), new SelectLimit(1, 1));
+            Assert.Equal(start.AddHours(4), Assert.Single(page).Timestamp);
+        }
+
+        [Fact]
+        public void ChangeFeedRaisesTheNotificationsAndLocksHoldOffOthers()
+        {
+            var other = SignIn();
+            long since = _admin.GetChanges(0).CurrentVersion;
+
+            var group = _admin.CreateAttributeGroup(new AttributeGroup { Name = "Locked" });
+            var reference = new EntityReference(group);
+            Assert.True(_admin.LockEntity(reference));
+            Assert.False(other.LockEntity(reference));
+            group.Name = "Changed";
+            Assert.Null(other.UpdateAttributeGroup(group));
+            Assert.Equal(ErrorCodes.Refused, other.LastError_Status);
+            Assert.True(_admin.UnlockEntity(reference));
+            Assert.True(other.DeleteAttributeGroup(other.UpdateAttributeGroup(group)));
+
+            var seen = new List<string>();
+            _admin.EntityCreatedNotification += (t, id, v) => seen.Add("created " + t + " " + id);
+            _admin.EntityUpdatedNotification += (t, id, v) => seen.Add("updated");
+            _admin.EntityDeletedNotification += (t, id, v) => seen.Add("deleted");
+            _admin.EntityLockedNotification += (t, id, v) => seen.Add("locked");
+            _admin.EntityUnlockedNotification += (t, id, v) => seen.Add("unlocked");
+            ChangeSet changes = _admin.GetChanges(since);
+            _admin.RaiseNotifications(changes);
+            Assert.Equal(new[] { "created etAttributeGroup " + group.AttributeGroupID, "locked", "unlocked", "updated", "deleted" }, seen);
+            Assert.Empty(_admin.GetChanges(changes.CurrentVersion).Changes);
+        }
+
+        [Fact]
+        public void UserConfigurationBelongsToItsUser()
+        {
+            long me = _admin.CurrentUser.UserID;
+            Assert.NotNull(_admin.CreateConfiguration(new Configuration { Name = "FONTSIZE", Value = "14", UserID = me }));
+            Assert.NotNull(_admin.CreateConfiguration(new Configuration { Name = "PWDLength", Value = "8" }));
+            Assert.Null(_admin.CreateConfiguration(new Configuration { Name = "FONTSIZE", Value = "9", UserID = me + 1 }));
+            Assert.Equal(ErrorCodes.Refused, _admin.LastError_Status);
+            Assert.Equal(2, _admin.GetAll(EntityTypes.etConfiguration).Count);
+        }
+
+        [Fact]
+        public async Task OverlapsAreRefusedWithTheirCodes()
+        {
+            var day = new DateTime(2026, 3, 2, 0, 0, 0, DateTimeKind.Utc);
+            Assert.NotNull(await _admin.CreateCrewLocationTimespanAsync(new CrewLocationTimespan { CrewID = 1, Start = day, End = day.AddDays(5) }));
+            Assert.NotNull(await _admin.CreateCrewLocationTimespanAsync(new CrewLocationTimespan { CrewID = 2, Start = day }));
+            Assert.Null(await _admin.CreateCrewLocationTimespanAsync(new CrewLocationTimespan { CrewID = 1, Start = day.AddDays(4) }));
+            Assert.Equal(-514, _admin.LastError_Status);
+
+            Assert.Null(_admin.CreateInventory(new Inventory { Name = "Q1", StartDate = day.AddDays(9), EndDate = day.AddDays(8) }));
+            Assert.Equal(-510, _admin.LastError_Status);
+        }
+
+        [Fact]
+        public async Task FileUploadAndDownload()
+        {
+            var content = new byte[200000];
+            new Random(1).NextBytes(content);
+            string path = Path.Combine(_folder, "upload.bin");
+            File.WriteAllBytes(path, content);
+
+            FileReference file = await _admin.UploadFile2Async(path, null, null, (pos, length) => { });
+            Assert.Equal("upload.bin", file.FileName);
+            Assert.Equal(content.Length, file.FileLength);
+            Assert.Equal(content, _admin.GetFileContent(file.FileReferenceID));
+        }
+    }
+}
