@@ -12,8 +12,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
     [DataContract]
     public class Employee : EntityBase
     {
-        public const string FunctionEnumTypeKey = "EMPLOYEE_FUNCTIONKEY";
-        public const string GroupEnumTypeKey = "EMPLOYEE_GROUPKEY";
+        private const string FunctionEnumTypeKey = "EMPLOYEE_FUNCTIONKEY";
+        private const string GroupEnumTypeKey = "EMPLOYEE_GROUPKEY";
 
         private long _employeeID;
         private string _firstName;

@@ -14,7 +14,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
     [DataContract]
     public class EmployeeAbsenceTimespan : EntityBase, INotifyPropertyChanging
     {
-        public const string ReasonEnumTypeKey = "EMPLOYEEABSENCETIMESPAN_REASON";
+        private const string ReasonEnumTypeKey = "EMPLOYEEABSENCETIMESPAN_REASON";
 
         private long _employeeAbsenceTimespanID;
         private long _employeeID;

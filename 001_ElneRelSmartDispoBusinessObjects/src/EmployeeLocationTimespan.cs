@@ -13,7 +13,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
     [DataContract]
     public class EmployeeLocationTimespan : EntityBase
     {
-        public const string ReasonEnumTypeKey = "EMPLOYEELOCATIONTIMESPAN_REASON";
+        private const string ReasonEnumTypeKey = "EMPLOYEELOCATIONTIMESPAN_REASON";
 
         private long _employeeLocationTimespanID;
         private long _employeeID;
