@@ -28,6 +28,7 @@ namespace ElneRel.SmartDispo.DBLogic
 
         public Asset CreateAsset(Asset asset) => Invoke<Asset>("CreateAsset", asset);
         public Asset UpdateAsset(Asset asset) => Invoke<Asset>("UpdateAsset", asset);
+        public bool DeleteAsset(Asset asset) => Invoke<bool>("DeleteAsset", asset);
 
         /// <summary>
         /// IDs of the assets with tracker timestamps in the time span that carry no location.
@@ -86,12 +87,16 @@ namespace ElneRel.SmartDispo.DBLogic
         public List<Category> GetCategories(long? parentID, string name, bool withArchived)
             => Invoke<List<Category>>("GetCategories", parentID, name, withArchived);
         public Category CreateCategory(Category category) => Invoke<Category>("CreateCategory", category);
+        public Category UpdateCategory(Category category) => Invoke<Category>("UpdateCategory", category);
 
         #endregion
 
         #region Location
 
         public Location GetLocation(long locationID, bool full) => Invoke<Location>("GetLocation", locationID, full);
+        public Location CreateLocation(Location location) => Invoke<Location>("CreateLocation", location);
+        public Location UpdateLocation(Location location) => Invoke<Location>("UpdateLocation", location);
+        public bool DeleteLocation(Location location) => Invoke<bool>("DeleteLocation", location);
 
         #endregion
 
@@ -102,6 +107,8 @@ namespace ElneRel.SmartDispo.DBLogic
         public Tracker UpdateTracker(Tracker tracker) => Invoke<Tracker>("UpdateTracker", tracker);
         public Task<Tracker> UpdateTrackerAsync2(Tracker tracker) => InvokeAsync<Tracker>("UpdateTracker", tracker);
         public Task<bool> DeleteTrackerAsync2(Tracker tracker) => InvokeAsync<bool>("DeleteTracker", tracker);
+        public TrackerType CreateTrackerType(TrackerType trackerType) => Invoke<TrackerType>("CreateTrackerType", trackerType);
+        public TrackerType UpdateTrackerType(TrackerType trackerType) => Invoke<TrackerType>("UpdateTrackerType", trackerType);
 
         #endregion
 
@@ -163,6 +170,7 @@ namespace ElneRel.SmartDispo.DBLogic
         /// </summary>
         public List<ServiceTask> GetServiceTasks(long? assetID = null, bool? active = null, long? serviceTypeID = null, ServiceStates? state = null, DateTime? from = null, DateTime? to = null)
             => Invoke<List<ServiceTask>>("GetServiceTasks", assetID, active, serviceTypeID, state, from, to);
+        public ServiceTask CreateServiceTask(ServiceTask task) => Invoke<ServiceTask>("CreateServiceTask", task);
         public ServiceClient.UpdateServiceTaskResult UpdateServiceTask(ServiceTask task) => Invoke<ServiceClient.UpdateServiceTaskResult>("UpdateServiceTask", task);
         public bool DeleteServiceTask(ServiceTask task) => Invoke<bool>("DeleteServiceTask", task);
         public Task<bool> DeleteServiceTaskAsync2(ServiceTask task) => InvokeAsync<bool>("DeleteServiceTask", task);

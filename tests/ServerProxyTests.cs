@@ -19,38 +19,23 @@ namespace SmartDispo.Tests
     /// </summary>
     public class ServerProxyTests : IDisposable
     {
-        readonly string _folder = Path.Combine(Path.GetTempPath(), "smartdispo-" + Guid.NewGuid().ToString("N"));
-        readonly string _url;
-        Server _server;
+        readonly LoopbackServer _loopback = new LoopbackServer();
         readonly SmartDispoClientProxy _admin;
 
         public ServerProxyTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            _url = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            StartServer();
             _admin = SignIn();
         }
 
-        void StartServer()
-        {
-            _server = new Server(int.Parse(_url.Split(':')[1]), _folder);
-            _server.Start();
-        }
-
-        SmartDispoClientProxy SignIn()
-        {
-            var proxy = new SmartDispoClientProxy(_url);
-            Assert.True(proxy.Login(Server.StartUser, "admin"), proxy.LastError_Message);
-            return proxy;
-        }
+        string _url => _loopback.Url;
+        string _folder => _loopback.Folder;
+        Server _server => _loopback.Server;
+        void StartServer() => _loopback.Start();
+        SmartDispoClientProxy SignIn() => _loopback.SignIn();
 
         public void Dispose()
         {
-            _server.Dispose();
-            Directory.Delete(_folder, true);
+            _loopback.Dispose();
         }
 
         [Fact]

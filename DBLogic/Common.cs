@@ -1,0 +1,23 @@
+using System;
+
+namespace ElneRel.SmartDispo.DBLogic
+{
+    public static class Common
+    {
+        /// <summary>
+        /// True when every word of search occurs in text, in any case; an empty search finds
+        /// everything.
+        /// </summary>
+        public static bool SearchCompare(string search, string text)
+        {
+            if (string.IsNullOrWhiteSpace(search))
+                return true;
+            if (text == null)
+                return false;
+            foreach (string word in search.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+                if (text.IndexOf(word, StringComparison.CurrentCultureIgnoreCase) < 0)
+                    return false;
+            return true;
+        }
+    }
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using ElneRel.SmartDispo.BusinessObjects;
+using ElneRel.SmartDispo.DBLogic;
+using Xunit;
+
+namespace SmartDispo.Tests
+{
+    /// <summary>
+    /// The data model sets the business objects' database helper, a static of the library, so its
+    /// tests run alone.
+    /// </summary>
+    [CollectionDefinition(nameof(DataModelTests), DisableParallelization = true)]
+    public class DataModelCollection
+    {
+    }
+
+    /// <summary>
+    /// DataModel.Instance signed in to the server stand-in, with a second client ("other") that
+    /// writes beside it. The model is made without a synchronization context, so the cache changes
+    /// its lists and raises its events on its own thread.
+    /// </summary>
+    [Collection(nameof(DataModelTests))]
+    public class DataModelTests : IDisposable
+    {
+        readonly LoopbackServer _server = new LoopbackServer();
+        readonly SmartDispoClientProxy _other;
+        readonly DataModel _model;
+
+        public DataModelTests()
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            _model = DataModel.Instance;
+            SynchronizationContext.SetSynchronizationContext(context);
+            _other = _server.SignIn();
+        }
+
+        public void Dispose()
+        {
+            _model.AppShutdown(false);
+            ElneRel.SmartDispo.BusinessObjects.Common.SetClientDBHelper(null);
+            _server.Dispose();
+        }
+
+        void SignIn()
+        {
+            using (var loaded = new ManualResetEventSlim())
+            {
+                DataModel.DataLoadedHandler handler = loaded.Set;
+                _model.OnDataLoaded += handler;
+                Assert.True(_model.Login(_server.Url, "admin", "admin"), _model.Client.LastError_Message);
+                Assert.True(loaded.Wait(15000));
+                _model.OnDataLoaded -= handler;
+            }
+        }
+
+        /// <summary>
+        /// Waits for a sync run that began after the call.
+        /// </summary>
+        void WaitForSync()
+        {
+            using (var ended = new SemaphoreSlim(0))
+            {
+                DataCache.CacheSyncEndedHandler handler = () => ended.Release();
+                _model.DataCache.OnCacheSyncEnded += handler;
+                Assert.True(ended.Wait(15000) && ended.Wait(15000));
+                _model.DataCache.OnCacheSyncEnded -= handler;
+            }
+        }
+
+        [Fact]
+        public async Task SignInLoadsTheListsAndWritesShowAtOnce()
+        {
+            Crew crew = await _other.CreateCrewAsync(new Crew { Name = "Crew A" });
+            SignIn();
+            Assert.True(_model.DataCache.IsInitialRunDone);
+            Assert.Equal("admin", Assert.Single(_model.UserList).Username);
+            Assert.Equal("Crew A", _model.CrewList.Get(crew.CrewID).Name);
+            Assert.True(_model.CurrentUserRights.IsAdmin);
+            Assert.Same(_model.DataCache, ElneRel.SmartDispo.BusinessObjects.Common.DatabaseHelper);
+
+            UserGroup group = _model.Client.CreateUserGroup(new UserGroup { Name = "Drivers" });
+            Assert.Same(group, _model.UserGroupList.Get(group.UserGroupID));
+            Assert.True(_model.Client.DeleteUserGroup(group));
+            Assert.Null(_model.UserGroupList.Get(group.UserGroupID));
+
+            // The plain proxy leaves the lists to the sync.
+            UserGroup plain = _model.DataCache.InternalClient.CreateUserGroup(new UserGroup { Name = "Import" });
+            Assert.Null(_model.UserGroupList.Get(plain.UserGroupID));
+        }
+
+        [Fact]
+        public async Task ChangesOfAnotherClientArriveThroughTheSync()
+        {
+            AssetType type = _other.CreateAssetType(new AssetType { Name = "Crane" });
+            Asset asset = _other.CreateAsset(new Asset { Name = "C1", AssetTypeID = type.AssetTypeID });
+            Tracker tracker = _other.CreateTracker(new Tracker { TrackerIdentifier = "T1" });
+            SignIn();
+
+            // The business object looks its type up through Common.DatabaseHelper, the cache.
+            Asset cached = _model.AssetList.Get(asset.AssetID);
+            Assert.Equal("Crane", cached.AssetType.Name);
+            var raised = new List<string>();
+            cached.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+            var notified = new List<string>();
+            _model.Client.EntityUpdatedNotification += (t, id, v) => notified.Add(t + " " + id);
+            List<EntityBase> changedAssets = null;
+            _model.DataCache.OnAssetsChanged += list => changedAssets = list;
+
+            type.Name = "Tower crane";
+            _other.UpdateAssetType(type);
+            asset.Name = "C1b";
+            _other.UpdateAsset(asset);
+            Assert.True(await _other.DeleteTrackerAsync2(tracker));
+            WaitForSync();
+
+            Assert.Equal("Tower crane", cached.AssetType.Name);
+            Assert.Equal(new[] { "AssetTypeID", "AssetType" }, raised);
+            Assert.Equal("C1b", _model.AssetList.Get(asset.AssetID).Name);
+            Assert.Equal(asset.AssetID, Assert.Single(changedAssets).EntityID);
+            Assert.Equal(new[] { "etAssetType " + type.AssetTypeID, "etAsset " + asset.AssetID }, notified);
+            Assert.Null(_model.TrackerList.Get(tracker.TrackerID));
+        }
+
+        [Fact]
+        public async Task UserConfigurationRoundTrips()
+        {
+            SignIn();
+            Assert.Equal(14.0, _model.GetUserConfigurationAsDouble(Configuration.FONTSIZE, 14.0));
+            Assert.True(_model.SetUserConfiguration(Configuration.FONTSIZE, 16.5));
+            Assert.True(_model.SetUserConfiguration(Configuration.FONTSIZE, 18.0));
+            Assert.True(await _model.SetUserConfigurationAsync(Configuration.SHOWSERVER, false));
+            Assert.True(_model.SetConfiguration("PWDLength", "8"));
+            Assert.Contains(_model.UserConfigurations, c => c.Name == Configuration.FONTSIZE && c.Value == "18");
+            Assert.DoesNotContain(_model.UserConfigurations, c => c.Name == "PWDLength");
+
+            // A fresh load reads them back from the server.
+            SignIn();
+            Assert.Equal(18.0, _model.GetUserConfigurationAsDouble(Configuration.FONTSIZE, 14.0));
+            Assert.False(_model.GetUserConfigurationAsBool(Configuration.SHOWSERVER, true));
+            Assert.Equal(8, _model.GetConfigurationAsInteger("PWDLength", 6));
+            Assert.Null(_model.GetUserConfiguration("PWDLength"));
+        }
+
+        [Fact]
+        public void AppShutdownRaisesItsEventsInOrderWithTheSessionOpen()
+        {
+            SignIn();
+            var order = new List<string>();
+            Action before = () => order.Add("before");
+            Action shutdown = () => order.Add(_model.SetUserConfiguration(Configuration.DISPO_CONFIG, "<config/>") ? "saved" : "not saved");
+            _model.OnBeforeShutdown += before;
+            _model.OnShutdown += shutdown;
+            _model.AppShutdown(false);
+            _model.OnBeforeShutdown -= before;
+            _model.OnShutdown -= shutdown;
+
+            Assert.Equal(new[] { "before", "saved" }, order);
+            Assert.False(_model.DataLoaded);
+            Assert.NotNull(_model.Client.GetUser(_model.CurrentUser.UserID));
+        }
+
+        [Fact]
+        public void ServiceThresholdDateReadsTheConfiguredDays()
+        {
+            ServiceType type = _other.CreateServiceType(new ServiceType
+            {
+                Name = "Inspection",
+                Conditions = new List<ServiceType_Condition>
+                {
+                    new ServiceType_Condition { ServiceTypeConditionID = 1, ConditionType = ConditionTypes.ctTime, Intervall = 30, IntervallUnit = IntervallUnits.iuDays }
+                }
+            });
+            Assert.NotNull(_other.CreateConfiguration(new Configuration { Name = ConfigurationNames.ServiceThresholdDays, Value = "5" }));
+            SignIn();
+
+            var start = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var condition = new ServiceTask_Condition { ServiceTypeConditionID = 1, BaseDate = start, ServiceTask = new ServiceTask { ServiceTypeID = type.ServiceTypeID } };
+            Assert.Equal(start.AddDays(25), condition.ThresholdDate);
+        }
+    }
+}
