@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace ElneRel.SmartDispo.DBLogic
 {
@@ -18,6 +19,14 @@ namespace ElneRel.SmartDispo.DBLogic
                 if (text.IndexOf(word, StringComparison.CurrentCultureIgnoreCase) < 0)
                     return false;
             return true;
+        }
+
+        /// <summary>
+        /// The same over the values of a row (joined by spaces), e.g. the displayed cells of a grid row.
+        /// </summary>
+        public static bool SearchCompare(string search, IEnumerable<string> values)
+        {
+            return SearchCompare(search, values == null ? null : string.Join(" ", values));
         }
     }
 }

@@ -79,6 +79,7 @@ namespace ElneRel.SmartDispo.DBLogic
         public AttributeGroup UpdateAttributeGroup(AttributeGroup group) => Invoke<AttributeGroup>("UpdateAttributeGroup", group);
         public bool DeleteAttributeGroup(AttributeGroup group) => Invoke<bool>("DeleteAttributeGroup", group);
         public AttributeType CreateAttributeType(AttributeType type) => Invoke<AttributeType>("CreateAttributeType", type);
+        public AttributeType UpdateAttributeType(AttributeType type) => Invoke<AttributeType>("UpdateAttributeType", type);
 
         /// <summary>
         /// A parentID gives the children of that category and name filters by part of the name;
@@ -139,6 +140,7 @@ namespace ElneRel.SmartDispo.DBLogic
         /// A Password set on the user becomes the user's new password; it is never sent back.
         /// </summary>
         public User UpdateUser(User user) => Invoke<User>("UpdateUser", user);
+        public User CreateUser(User user) => Invoke<User>("CreateUser", user);
         public bool DeleteUser(User user) => Invoke<bool>("DeleteUser", user);
         public UserGroup GetUserGroup(long id) => Invoke<UserGroup>("GetUserGroup", id);
         public UserGroup CreateUserGroup(UserGroup group) => Invoke<UserGroup>("CreateUserGroup", group);

@@ -28,6 +28,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             "Key",
             "IsAnonym",
             "ConfidentialityLevel",
+            "IsReadOnly",
             "ImportKey",
             "Status",
             "Version",
@@ -64,6 +65,11 @@ namespace ElneRel.SmartDispo.BusinessObjects
         private int _ConfidentialityLevel;
 
         /// <summary>
+        /// Values of a read-only attribute type are shown but never edited by hand.
+        /// </summary>
+        private bool _isReadOnly;
+
+        /// <summary>
         /// A new instance is a text attribute with an empty name and a null Key. The ID stays 0,
         /// which makes Equals compare by reference until an ID is assigned.
         /// </summary>
@@ -91,6 +97,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             this._key = at._key;
             this._isAnonym = at._isAnonym;
             this._ConfidentialityLevel = at._ConfidentialityLevel;
+            this._isReadOnly = at._isReadOnly;
         }
 
         public override EntityBase Clone()
@@ -275,6 +282,21 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 this._ConfidentialityLevel = value;
                 this.OnPropertyChanged("ConfidentialityLevel");
                 this.OnPropertyChanged("IsConfidential");
+            }
+        }
+
+        [DataMember]
+        public bool IsReadOnly
+        {
+            get
+            {
+                return this._isReadOnly;
+            }
+
+            set
+            {
+                this._isReadOnly = value;
+                this.OnPropertyChanged("IsReadOnly");
             }
         }
 

@@ -18,6 +18,12 @@ namespace ElneRel.SmartDispo.BusinessObjects {
 		avfFloat    = 16, 
 	    
 		avfDateTime = 33, 
-		avfDate     = 34
+		avfDate     = 34,
+
+		/// <summary>
+		/// Text kept as it is typed, and a web address shown as a link.
+		/// </summary>
+		avfText     = 64,
+		avfURL      = 65
 	} 
 }

@@ -50,7 +50,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
         emFile = 4,
         emPhoto = 5,
         emSignature = 6,
-        smTristate =7
+        smTristate =7,
+        emEditPicture = 8
     }
 
     public enum FormFieldConfigContainerType
@@ -111,13 +112,21 @@ namespace ElneRel.SmartDispo.BusinessObjects
         ltBaustelle=1,
         ltLager=2,
         ltWerkstatt=3,
-        ltWerk=4
+        ltWerk=4,
+        /// <summary>
+        /// A location whose assets count as available for tracking.
+        /// </summary>
+        ReadOnlyLocation=5
     }
 
     public enum RelationType
     {
         rtAbsolute,
-        rtRelative
+        rtRelative,
+        /// <summary>
+        /// A location inserted into an asset's history by hand.
+        /// </summary>
+        Insert
     }
 
     /// <summary>
@@ -295,7 +304,14 @@ namespace ElneRel.SmartDispo.BusinessObjects
         /// 0x40 is a single bit apart from the low codes 0 to 3, so it can be tested separately
         /// from them.
         /// </summary>
-        tsExtendedData=0x40        
+        tsExtendedData=0x40,
+        /// <summary>
+        /// The client's further codes: extended data that carries a position, data sent again
+        /// by the tracker, and the extended type of a daily activity pattern.
+        /// </summary>
+        ExtendedPos=0x41,
+        ResendingData=0x80,
+        ListOnly=0x81
     }
 
     /// <summary>

@@ -323,6 +323,17 @@ namespace ElneRel.SmartDispo.BusinessObjects
 				}
 			}
 		}
+		/// <summary>
+		/// The order of the span's order item, looked up on each read; null without an order item.
+		/// </summary>
+		public Order Order {
+			get {
+				if (!_OrderItemID.HasValue || Common.DatabaseHelper == null)
+					return null;
+				OrderItem item = Common.DatabaseHelper.GetOrderItem (_OrderItemID.Value);
+				return item == null ? null : item.Order;
+			}
+		}
 		public Asset asset{ 
 			get{ 
 				return _asset;

@@ -20,6 +20,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         public TimeLineSpanList(Asset parentasset)
         {
             asset = parentasset;
+            stamplist.Asset = parentasset;
         }
 
         public TimeLineSpan SelectedSpan

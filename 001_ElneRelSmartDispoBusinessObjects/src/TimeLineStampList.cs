@@ -13,6 +13,11 @@ namespace ElneRel.SmartDispo.BusinessObjects
         private ITimestampWriteCache Cache;
         public bool NeedsUpdate;
 
+        /// <summary>
+        /// The asset the stamps belong to; the write cache keeps its pending writes per asset.
+        /// </summary>
+        public Asset Asset { get; set; }
+
         private TimeKeyList<AssetTimestamp> stamplist = new TimeKeyList<AssetTimestamp>();
 
         public TimeLineStampList()

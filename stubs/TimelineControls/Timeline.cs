@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
@@ -14,11 +15,34 @@ using System.Windows.Threading;
 namespace OBMENO.Controls.TimelineControls
 {
     /// <summary>
+    /// Where a double click on the timeline hit: the row, the bar (null on the empty area) and
+    /// the time under the mouse.
+    /// </summary>
+    public class TimelineClickEventArgs : EventArgs
+    {
+        public TimelineClickEventArgs(IDataRow row, IDataItem item, DateTime time)
+        {
+            Row = row;
+            Item = item;
+            Time = time;
+        }
+
+        public IDataRow Row { get; private set; }
+
+        public IDataItem Item { get; private set; }
+
+        public DateTime Time { get; private set; }
+    }
+
+    public delegate void TimelineClickEventHandler(object sender, TimelineClickEventArgs e);
+
+    /// <summary>
     /// Draws the rows of its DataSource against time: a header column on the left (RowHeaderTemplate,
     /// a pin box), a time axis on top, and per row its ranges as tinted blocks and its items as bars
     /// (content by ItemTemplateSelector, inner spans as darker blocks). The visible window is
     /// Minimum..Maximum: drag the empty area to move it, Ctrl+wheel to zoom, wheel to scroll rows.
-    /// The header column's width is the "columns state".
+    /// The header column's width is the "columns state". A double click on a row raises
+    /// TimelineDoubleClick.
     /// </summary>
     public class Timeline : UserControl
     {
@@ -41,6 +65,8 @@ namespace OBMENO.Controls.TimelineControls
         private readonly Canvas _body = new Canvas { ClipToBounds = true, Background = Brushes.White };
         private readonly ScrollBar _scroll = new ScrollBar { Orientation = Orientation.Vertical, SmallChange = 1, LargeChange = 5 };
         private List<IDataRow> _rows = new List<IDataRow>();
+        // The rows as last drawn: row, top and height in the body.
+        private readonly List<Tuple<IDataRow, double, double>> _drawnRows = new List<Tuple<IDataRow, double, double>>();
         private bool _redrawQueued;
         private Point? _panStart;
         private DateTime _panMinimum;
@@ -131,6 +157,8 @@ namespace OBMENO.Controls.TimelineControls
             set { SetValue(RowHeaderTemplateProperty, value); }
         }
         #endregion
+
+        public event TimelineClickEventHandler TimelineDoubleClick;
 
         #region public methods
         /// <summary>
@@ -243,6 +271,7 @@ namespace OBMENO.Controls.TimelineControls
             _axis.Children.Clear();
             _headers.Children.Clear();
             _body.Children.Clear();
+            _drawnRows.Clear();
             double width = _body.ActualWidth;
             if (width <= 0 || Maximum <= Minimum)
                 return;
@@ -252,7 +281,11 @@ namespace OBMENO.Controls.TimelineControls
             int first = (int)_scroll.Value;
             int shown = 0;
             for (int i = first; i < _rows.Count && y < _body.ActualHeight; i++, shown++)
-                y += DrawRow(_rows[i], y, width);
+            {
+                double height = DrawRow(_rows[i], y, width);
+                _drawnRows.Add(Tuple.Create(_rows[i], y, height));
+                y += height;
+            }
             _scroll.Maximum = Math.Max(0, _rows.Count - 1);
             _scroll.ViewportSize = Math.Max(1, shown);
         }
@@ -369,7 +402,10 @@ namespace OBMENO.Controls.TimelineControls
                 AddBlock(inner, X(span.Start, width) - x0, X(span.End, width) - x0, 0, LineHeight - 4, InnerSpanBrush);
             Grid content = new Grid();
             content.Children.Add(inner);
-            content.Children.Add(new ContentPresenter { Content = item.Data, ContentTemplateSelector = ItemTemplateSelector });
+            // Bound, so a bar whose data is loaded later shows it then.
+            ContentPresenter presenter = new ContentPresenter { ContentTemplateSelector = ItemTemplateSelector };
+            presenter.SetBinding(ContentPresenter.ContentProperty, new Binding("Data") { Source = item });
+            content.Children.Add(presenter);
             Border bar = new Border
             {
                 Width = Math.Max(2, x1 - x0),
@@ -379,6 +415,7 @@ namespace OBMENO.Controls.TimelineControls
                 BorderThickness = new Thickness(1),
                 ClipToBounds = true,
                 Child = content,
+                Tag = item,
             };
             Add(_body, bar, x0, y + 2);
         }
@@ -443,6 +480,11 @@ namespace OBMENO.Controls.TimelineControls
 
         private void Body_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            if (e.ClickCount == 2)
+            {
+                RaiseDoubleClick(e);
+                return;
+            }
             // Only the empty area (and the shading and grid lines on it) moves the window.
             if (e.OriginalSource is Border || e.OriginalSource is TextBlock)
                 return;
@@ -450,6 +492,26 @@ namespace OBMENO.Controls.TimelineControls
             _panMinimum = Minimum;
             _panMaximum = Maximum;
             _body.CaptureMouse();
+        }
+
+        private void RaiseDoubleClick(MouseButtonEventArgs e)
+        {
+            Point position = e.GetPosition(_body);
+            var hit = _drawnRows.FirstOrDefault(r => position.Y >= r.Item2 && position.Y < r.Item2 + r.Item3);
+            if (hit == null || _body.ActualWidth <= 0)
+                return;
+            // The bar is the Border whose Tag holds the item, up from what was clicked.
+            IDataItem item = null;
+            for (DependencyObject element = e.OriginalSource as DependencyObject; element != null && element != _body; element = VisualTreeHelper.GetParent(element))
+            {
+                if (element is Border border && border.Tag is IDataItem)
+                {
+                    item = (IDataItem)border.Tag;
+                    break;
+                }
+            }
+            DateTime time = Minimum + TimeSpan.FromTicks((long)(position.X / _body.ActualWidth * (Maximum - Minimum).Ticks));
+            TimelineDoubleClick?.Invoke(this, new TimelineClickEventArgs(hit.Item1, item, time));
         }
 
         private void Body_MouseMove(object sender, MouseEventArgs e)

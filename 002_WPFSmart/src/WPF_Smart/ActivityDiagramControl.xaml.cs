@@ -10,6 +10,7 @@ using System.Windows.Media.Effects;
 using System.Diagnostics.CodeAnalysis;
 using System;
 using ElneRel.SmartDispo.BusinessObjects;
+using BusinessObjects = ElneRel.SmartDispo.BusinessObjects;
 using System.Text.RegularExpressions;
 
 namespace WPF_Smart
@@ -942,7 +943,7 @@ namespace WPF_Smart
             long ActivityPatternDaily_attributetypeID = -1;
             // The key is compared case-insensitively. If no attribute type matches, the ID stays
             // -1 and nothing is loaded.
-            foreach( AttributeType t in Model.Instance.GetAttributeTypes( EntityTypes.Asset ) )
+            foreach( AttributeType t in Model.Instance.GetAttributeTypes( EntityTypes.etAsset ) )
             {
                 if( t.Key != null && t.Key.ToUpper().CompareTo( "ACTIVITYPATTERNDAILY" ) == 0 )
                 {
@@ -956,7 +957,7 @@ namespace WPF_Smart
                 return;
             }
 
-            var prop_type = Model.Instance.GetFixAttributeType( "EXTENDEDTYPE", EntityTypes.Asset );
+            var prop_type = Model.Instance.GetFixAttributeType( "EXTENDEDTYPE", EntityTypes.etAsset );
             if( prop_type == null )
             {
                 Redraw();
@@ -964,7 +965,7 @@ namespace WPF_Smart
             }
             long prop_type_id = prop_type.AttributeTypeID;
 
-            var prop_type_op = Model.Instance.GetFixAttributeType( "OPHOURS", EntityTypes.Asset );
+            var prop_type_op = Model.Instance.GetFixAttributeType( "OPHOURS", EntityTypes.etAsset );
             if( prop_type_op == null )
             {
                 Redraw();

@@ -52,8 +52,8 @@ namespace WPF_Smart
 
         protected override void OnExit(ExitEventArgs e) {
             // Restart keeps the session alive for the new process, so logout is skipped while
-            // restarting.
-            if(Model.Instance.Client.CurrentUser != null && !IsRestarting) {
+            // restarting. Without any sign-in (login cancelled) there is no client.
+            if(Model.Instance.Client?.CurrentUser != null && !IsRestarting) {
                 Model.Instance.Client.Logout();
             }
             base.OnExit(e);

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using WPF_Smart.Controls;
 using Infragistics.Controls.Menus;
-using ElneRel.SmartDispo.BusinessObjects.Helper;
-using WPF_Smart.Support;
 using ElneRel.SmartDispo.Client;
 using ElneRel.SmartDispo.BusinessObjects;
 

@@ -288,7 +288,7 @@ namespace WPF_Smart
       // non-deleted asset in list order wins. A null ErpID throws here.
       Dictionary<string, Asset> assetDic = new Dictionary<string, Asset>();
       foreach (var a in Model.Instance.AssetList)
-        if (a.Status != ContentStatus.Deleted)
+        if (a.StatusEnum != StatusValues.svDeleted)
         {
           string erp = a.ErpID.ToLower();
           if (!assetDic.ContainsKey(erp))

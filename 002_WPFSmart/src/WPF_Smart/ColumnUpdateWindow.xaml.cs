@@ -192,9 +192,9 @@ namespace WPF_Smart
 
             #region AttributeTypes
             // Only active attribute types are offered as target fields.
-            foreach (AttributeType type in Model.Instance.GetAttributeTypes(EntityTypes.Asset))
+            foreach (AttributeType type in Model.Instance.GetAttributeTypes(EntityTypes.etAsset))
             {
-                if (type.Status == DataStatus.Active)
+                if (type.StatusEnum == StatusValues.svNormal)
                 {
                     this.Properties.Add(new LocalProperties(
                         type.Name,
@@ -203,11 +203,11 @@ namespace WPF_Smart
                         {
                             switch (type.DataType)
                             {
-                                case AttributeDataTypes.Text:
+                                case AttributeDataTypes.adtText:
                                     a.SetAttributeValue(type.AttributeTypeID, (o == null) ? null : o.ToString());
                                     break;
-                                case AttributeDataTypes.Int:
-                                    if (type.ValueFormat == AttributeValueFormats.Boolean)
+                                case AttributeDataTypes.adtInteger:
+                                    if (type.ValueFormat == AttributeValueFormats.avfBoolean)
                                     {
                                         // An unreadable boolean leaves the attribute unchanged and
                                         // still counts as success.
@@ -227,7 +227,7 @@ namespace WPF_Smart
                                         }
                                     } 
                                     break;
-                                case AttributeDataTypes.Decimal:
+                                case AttributeDataTypes.adtDouble:
                                     // A value that is already a double is stored as is, which
                                     // avoids a culture-dependent round trip through text.
                                     if (o is double)
@@ -247,7 +247,7 @@ namespace WPF_Smart
                                         }
                                     }
                                     break;
-                                case AttributeDataTypes.DateTime:
+                                case AttributeDataTypes.adtDateTime:
                                     // A DateTime value is stored directly. Any other value is
                                     // parsed as text.
                                     if (o is DateTime)

@@ -51,9 +51,9 @@ namespace WPF_Smart
             }
 
             // Kilometer oder Zeit
-            if (servicetype_condition.IntervallUnit == IntervallUnits.km)
+            if (servicetype_condition.IntervallUnit == IntervallUnits.iuFloatValue)
             {
-                if (servicetype_condition.ThresholdType == ThresholdTypes.Percent)
+                if (servicetype_condition.ThresholdType == ThresholdTypes.ttPercent)
                 {
                     if (ThresholdValue == null)
                         ThresholdValue = Model.Instance.Config.ServiceThresholdPercent;
@@ -80,7 +80,7 @@ namespace WPF_Smart
                 TimeSpan span = new TimeSpan();
 
                 double intervall = 0;
-                if (servicetype_condition.ThresholdType == ThresholdTypes.Percent)
+                if (servicetype_condition.ThresholdType == ThresholdTypes.ttPercent)
                 {
                     if (ThresholdValue == null)
                         ThresholdValue = Model.Instance.Config.ServiceThresholdPercent;
@@ -101,27 +101,27 @@ namespace WPF_Smart
 
                 switch (servicetype_condition.IntervallUnit)
                 {
-                    case IntervallUnits.Min:
-                        // Per-unit factors are taken as shown: Min multiplies by 60 minutes, h by
-                        // 24 hours, days by 7*24 hours.
+                    case IntervallUnits.iuHours:
+                        // Per-unit factors: hours multiply by 60 minutes, days by 24 hours, weeks
+                        // by 7*24 hours.
                         span = new TimeSpan(0, 0, (int)(intervall * 60), 0) - span;
                         break;
 
-                    case IntervallUnits.h:
+                    case IntervallUnits.iuDays:
                         span = new TimeSpan(0, (int)(intervall * 24), 0, 0) - span;
                         break;
 
-                    case IntervallUnits.days:
+                    case IntervallUnits.iuWeeks:
                         span = new TimeSpan(0, (int)(intervall * 7 * 24), 0, 0) - span;
                         break;
 
-                    case IntervallUnits.months:
+                    case IntervallUnits.iuMonths:
                         // Months count as 30 days and years as 365 days; any unlisted unit falls
                         // through to years.
                         span = new TimeSpan(0, (int)(intervall * 30 * 24), 0, 0) - span;
                         break;
 
-                    case IntervallUnits.years:
+                    case IntervallUnits.iuYears:
                     default:
                         span = new TimeSpan(0, (int)(intervall * 365 * 24), 0, 0) - span;
                         break;

@@ -22,7 +22,7 @@ namespace WPF_Smart
                 {
                     // The base object type deliberately shows an empty name rather than a resource
                     // lookup.
-                    case EntityTypes.etObject:
+                    case EntityTypes.etInvalid:
                         return "";
                     case EntityTypes.etAsset:
                         // TryFindResource returns null when the key is missing, so a missing
@@ -30,7 +30,7 @@ namespace WPF_Smart
                         return (string)Application.Current.TryFindResource("ConverterAsset");
                     case EntityTypes.etAssetType:
                         return (string)Application.Current.TryFindResource("ConverterAssetType");
-                    case EntityTypes.etAssetCategory:
+                    case EntityTypes.etCategory:
                         return (string)Application.Current.TryFindResource("ConverterAssetCat");
                     case EntityTypes.etLocation:
                         return (string)Application.Current.TryFindResource("ConverterLocation");
@@ -117,24 +117,24 @@ namespace WPF_Smart
                 // name.
                 switch ((AttributeDataTypes)value)
                 {
-                    case AttributeDataTypes.adtDate:
+                    case AttributeDataTypes.adtDateTime:
                         // FindResource throws when the key is missing, unlike the TryFindResource
                         // calls used for entity types, so every key here must exist in the
                         // application resources.
                         return (string)Application.Current.FindResource("ConverterTime");
-                    case AttributeDataTypes.adtFloat:
+                    case AttributeDataTypes.adtDouble:
                         return (string)Application.Current.FindResource("ConverterDouble");
-                    case AttributeDataTypes.adtString:
+                    case AttributeDataTypes.adtText:
                         return (string)Application.Current.FindResource("ConverterText");
                     case AttributeDataTypes.adtInteger:
                         return (string)Application.Current.FindResource("ConverterInt");
                     case AttributeDataTypes.adtEntity:
                         return (string)Application.Current.FindResource("ConverterEntity");
-                    case AttributeDataTypes.adtDateList:
+                    case AttributeDataTypes.adtDateTimeList:
                         return (string)Application.Current.FindResource("ConverterTimeList");
-                    case AttributeDataTypes.adtFloatList:
+                    case AttributeDataTypes.adtDoubleList:
                         return (string)Application.Current.FindResource("ConverterDoubleList");
-                    case AttributeDataTypes.adtStringList:
+                    case AttributeDataTypes.adtTextList:
                         return (string)Application.Current.FindResource("ConverterTextList");
                     case AttributeDataTypes.adtIntegerList:
                         return (string)Application.Current.FindResource("ConverterIntList");
@@ -334,10 +334,10 @@ namespace WPF_Smart
                 // shows no image.
                 switch ((DeliveryType)value)
                 {
-                    case DeliveryType.dtIssuingDocument:
+                    case DeliveryType.dtDelivery:
                         return new BitmapImage(new Uri("/Smart;component/Bilder/lieferscheine-g-01.png", UriKind.Relative));
 
-                    case DeliveryType.dtCommissioning:
+                    case DeliveryType.dtPicking:
                         return new BitmapImage(new Uri("/Smart;component/Bilder/kommissionierung_g-01.png", UriKind.Relative));
 
                 }

@@ -304,7 +304,7 @@ namespace WPF_Smart
 
             Delivery d = viewmodel.SelectedDelivery;
             // The two branches differ only in the prompt text: delivery note or picking list.
-            if (d.DeliveryType == DeliveryType.Delivery)
+            if (d.DeliveryType == DeliveryType.dtDelivery)
             {
                 // Missing locations or items show as an empty name or a count of 0 in the prompt
                 // instead of failing.

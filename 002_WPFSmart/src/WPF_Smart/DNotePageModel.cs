@@ -10,7 +10,7 @@ using System.Globalization;
 using System.Windows.Threading;
 using System.Collections.Specialized;
 using System.Runtime.CompilerServices;
-using DNoteDrafts;
+using static WPF_Smart.DNoteDrafts;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -196,8 +196,8 @@ namespace WPF_Smart
         }
 
         /// <summary>
-        /// Spans already at their target are marked in progress. Occupied and Preparation spans
-        /// among them become InUse. Returns with no transport needed are marked staying. Each span
+        /// Spans already at their target are marked in progress. Reserved and FixReserved spans
+        /// among them become Delivered. Returns with no transport needed are marked staying. Each span
         /// is then written back through its list.
         /// </summary>
         public void CheckStays()
@@ -207,9 +207,9 @@ namespace WPF_Smart
                 span.ProcessingState |= TimeLineSpanProcessing.inprogress;
                 if (span.list != null)
                 {
-                    if (span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.Occupied || span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.Preparation)
+                    if (span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_Reserved || span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_FixReserved)
                     {
-                        span.spantype = Model.Instance.GetSpanType(TimeLineSpan.TimeLineSpanTypes.InUse);
+                        span.spantype = Model.Instance.GetSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Delivered);
                     }
                     span.list.Change(span.from, span);
                 }
@@ -345,15 +345,15 @@ namespace WPF_Smart
 
         /// <summary>
         /// Decides for one booking span whether an outbound delivery and/or a return trip is due.
-        /// It adds each one as a draft note, a picking entry, or both. Only Occupied, Preparation
-        /// and Repair spans are considered. lastid is the location the asset comes from, or 0 if
+        /// It adds each one as a draft note, a picking entry, or both. Only Reserved, FixReserved
+        /// and Maintenance spans are considered. lastid is the location the asset comes from, or 0 if
         /// unknown.
         /// </summary>
         private void CheckSpan(TimeLineSpan span, long lastid)
         {
-            if (span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.Occupied
-                && span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.Preparation
-                && span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.Repair
+            if (span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.TLST_Reserved
+                && span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.TLST_FixReserved
+                && span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.TLST_Maintenance
                 )
                 return;
             // Spans starting after the outer deadline, and spans that ended more than a week ago,
@@ -740,7 +740,7 @@ namespace WPF_Smart
             {
                 if (item.RefOrderItem != null && item.RefOrderItem.Order != null)
                 {
-                    if (item.Delivery != null && item.Delivery.DeliveryType == DeliveryType.Delivery)
+                    if (item.Delivery != null && item.Delivery.DeliveryType == DeliveryType.dtDelivery)
                     {
                         if (!item.RefOrderItem.CompletedAt.HasValue)
                         {
@@ -763,7 +763,7 @@ namespace WPF_Smart
         {
             if (SelectedDelivery != null)
             {
-                String file = ElneRel.SmartDispo.DBLogic.FileManager.Instance.GetRenderEntityTempFile(EntityTypes.Delivery, SelectedDelivery.DeliveryID, SelectedDelivery.Name + ".pdf");
+                String file = ElneRel.SmartDispo.DBLogic.FileManager.Instance.GetRenderEntityTempFile(EntityTypes.etDelivery, SelectedDelivery.DeliveryID, SelectedDelivery.Name + ".pdf");
                 ElneRel.SmartDispo.DBLogic.FileManager.Instance.OpenFile(file, false);
             }
         }
@@ -1177,7 +1177,7 @@ namespace WPF_Smart
                     if (asset != null)
                     {
                         var spanlist = new TimeLineSpanList(asset);
-                        spanlist.InsertTimestamps(assetts.Timestamps, Model.Instance.CurrentUserRights.CanDeleteAssetTimestamp);
+                        spanlist.InsertTimestamps(assetts.Timestamps);
                         asset.SpanList = spanlist ;
                     }
                 }

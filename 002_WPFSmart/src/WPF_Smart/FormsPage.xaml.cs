@@ -81,17 +81,17 @@ namespace WPF_Smart
         }
 
         /// <summary>
-        /// Only plain form entities are listed. With search text set, a form matches on the
+        /// Only forms for service tasks are listed. With search text set, a form matches on the
         /// space-joined values of its grid row, so any visible column can be searched.
         /// </summary>
         private bool formFilter(Form f)
         {
-            if (f.FormEntityType != EntityTypes.Form)
+            if (f.FormEntityType != EntityTypes.etServiceTask)
                 return false;
             if (!String.IsNullOrWhiteSpace(_SearchText))
             {
                 String rowValuesString = String.Join(" ", dgForms.GetRowValues(f));
-                return Common.SearchCompare(_SearchText, rowValuesString);
+                return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_SearchText, rowValuesString);
             }
             return true;
         }
@@ -113,7 +113,7 @@ namespace WPF_Smart
         /// </summary>
         private void ButtonAddForm_Click(object sender, RoutedEventArgs e)
         {
-            Form f = new Form() { Name = "Formular", IsTemplate = true, FormEntityType = EntityTypes.Form };
+            Form f = new Form() { Name = "Formular", IsTemplate = true, FormEntityType = EntityTypes.etServiceTask };
             FormPage page = new FormPage();
             page.FormID = f.FormID;
             page.Name = "Page" + f.Pages.Count.ToString();

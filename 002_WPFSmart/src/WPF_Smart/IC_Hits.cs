@@ -1,5 +1,4 @@
 using ElneRel.SmartDispo.BusinessObjects;
-using ElneRel.SmartDispo.BusinessObjects.Pocoso.IO;
 using System;
 using System.IO.Compression;
 using System.Runtime.InteropServices.ComTypes;

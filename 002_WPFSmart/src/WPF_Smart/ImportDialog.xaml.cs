@@ -143,7 +143,7 @@ namespace WPF_Smart {
             return 0;
         }
         private void createAttribCombos() {
-            List<AttributeType> attribList = Model.Instance.GetAttributeTypes(EntityTypes.Asset);
+            List<AttributeType> attribList = Model.Instance.GetAttributeTypes(EntityTypes.etAsset);
             ImportControlModel.StaticInstance.ImportAttribList = new List<AttributeType>();
             viewmodel.combolist.Clear();
             foreach(AttributeType at in attribList)
@@ -194,7 +194,7 @@ namespace WPF_Smart {
             while (ImportControlModel.StaticInstance.ImportAttribList.Count > 500)//number is taken from import
                 ImportControlModel.StaticInstance.ImportAttribList.RemoveAt(500);
             int num1asbf = ImportControlModel.StaticInstance.ImportAttribList.Count;
-            List<AttributeType> attribTypeList = Model.Instance.GetAttributeTypes(EntityTypes.AssetType);
+            List<AttributeType> attribTypeList = Model.Instance.GetAttributeTypes(EntityTypes.etAssetType);
             List<AttributeType> sortedTypeList = new List<AttributeType>();
             foreach (AttributeType at in attribTypeList)
                 if (!at.DeletedAt.HasValue) {

@@ -321,7 +321,7 @@ namespace WPF_Smart
             ti.Timestamp = DateTime.UtcNow;
             ti.TrackerStatus = 0;
             ti.Amount = 1;
-            ti.RelationEnum = RelationType.Asset;
+            ti.RelationEnum = RelationType.rtAbsolute;
             // QR trackers are preferred over other assigned trackers.
             ti.Tracker = (asset.AssignedQRTrackers.Count > 0) ? asset.AssignedQRTrackers[0] : asset.AssignedTrackers[0];
 
@@ -643,7 +643,7 @@ namespace WPF_Smart
                         int atx = ImportControlModel.StaticInstance.ImportAttribIndices[atrb];
                         if (atx >= 0)
                         {
-                            bool isAssetTypeAttrib = (ImportControlModel.StaticInstance.ImportAttribList[atrb].EntityType == EntityTypes.AssetTypes);
+                            bool isAssetTypeAttrib = (ImportControlModel.StaticInstance.ImportAttribList[atrb].EntityType == EntityTypes.etAssetType);
 
                             if (isAssetTypeAttrib && a.AssetTypeID == null)
                             { 

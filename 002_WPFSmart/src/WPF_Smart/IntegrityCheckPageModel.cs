@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
-using ElneRel.SmartDispo.BusinessObjects.QueryMessages;
 using System.Collections.ObjectModel;
 using System.Windows;
 
@@ -416,7 +415,7 @@ namespace WPF_Smart
             {
 				// Finished tasks are checked only for a missing type or a missing form, and never
 				// reach the state checks below.
-				if(task.IsDone)
+				if(!task.IsActive)
                 {
                     if (task.ServiceType is null)
                     {
@@ -475,20 +474,15 @@ namespace WPF_Smart
 
 					switch (task.State)
 					{
-						case ServiceStates.CheckFliped:
-						case ServiceStates.Directive:
-						case ServiceStates.InitDone:
-						case ServiceStates.Done:
-						case ServiceStates.DoneByBridge:
-						case ServiceStates.final_revised:
-						case ServiceStates.fixed_deadline:
+						case ServiceStates.ssNoServices:
+						case ServiceStates.ssOK:
+						case ServiceStates.ssBeforeDate:
 
 							break;
 
 
 
-						case ServiceStates.Warning2:
-						case ServiceStates.@long:
+						case ServiceStates.ssServiceInProgress:
 
 							if (task.ServiceStartedLocal != null)
 							{
@@ -502,23 +496,22 @@ namespace WPF_Smart
 
 							break;
 
-						case ServiceStates.karenz:
-						case ServiceStates.karenz2:
+						case ServiceStates.ssAfterDate:
+						case ServiceStates.ssExceeded:
 
-							string msgkarenz = (task.State == ServiceStates.karenz) ? GetResource("ssAfterDate") : GetResource("ssExceeded");
+							string msgkarenz = (task.State == ServiceStates.ssAfterDate) ? GetResource("ssAfterDate") : GetResource("ssExceeded");
 
 							worker_AddError(String.Format(GetResource("serviceError"), task.Name, task.Ticketnumber, task.Asset.Name, task.Asset.ErpID, msgkarenz), String.Format(GetResource("serviceError"), task.Name, task.Ticketnumber, task.Asset.Name, task.Asset.ErpID, msgkarenz));
 
 							break;
 
-						case ServiceStates.Overwritten:
-						case ServiceStates.NeedInput:
-						case ServiceStates.Warning1:
-						case ServiceStates.warning3:
+						case ServiceStates.ssServiceOverdone:
+						case ServiceStates.ssNeedInput:
+						case ServiceStates.ssWarning:
 
-							// karenz2 cannot reach this case, so the first branch never fires;
+							// ssExceeded cannot reach this case, so the first branch never fires;
 							// NeedInput gets its own text and all the others the generic warning.
-							string msg = task.State == ServiceStates.karenz2 ? GetResource("ssServiceOverdone") : task.State == ServiceStates.NeedInput ? GetResource("ssNeedInput") : GetResource("ssWarning");
+							string msg = task.State == ServiceStates.ssExceeded ? GetResource("ssServiceOverdone") : task.State == ServiceStates.ssNeedInput ? GetResource("ssNeedInput") : GetResource("ssWarning");
 
 							worker_AddWarning(String.Format(GetResource("serviceWarning"), task.Name, task.Ticketnumber, task.Asset.Name, task.Asset.ErpID, msg));
 
@@ -618,7 +611,7 @@ namespace WPF_Smart
 				// its own text.
 				if (delivery.Name == null || ((delivery.Name != null) && (delivery.Name.Length < 1)))
 				{
-					if (delivery.DeliveryType == DeliveryType.Transfer)
+					if (delivery.DeliveryType == DeliveryType.dtDelivery)
 					{
 						worker_AddError(String.Format(GetResource("CheckDNotesError1"), delivery.DeliveryTime.ToShortDateString(), delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name),
 												 String.Format(GetResource("CheckDNotesError2"), delivery.CreatedAt,delivery.CreatedByUser?.LegalName, delivery.DeliveryTime, delivery.DeliveryItems?.Count, delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name), false, null, null);
@@ -636,7 +629,7 @@ namespace WPF_Smart
                 {
 					if(delivery.CompletedOn == null)
                     {
-						if (delivery.DeliveryType == DeliveryType.Transfer)
+						if (delivery.DeliveryType == DeliveryType.dtDelivery)
                         {
 							worker_AddError(String.Format(GetResource("OverdueTicket"),delivery.Name, delivery.DeliveryTime.ToShortDateString(), delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name), 
 								String.Format(GetResource("OverdueTicket2"), delivery.Name,delivery.CreatedAt, delivery.CreatedByUser?.LegalName, delivery.DeliveryTime,delivery.DeliveryItems?.Count, delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name), false, null, null);
@@ -657,7 +650,7 @@ namespace WPF_Smart
 						{
 							if (delivery.ConfirmedOn == null)
                             {
-								if (delivery.DeliveryType == DeliveryType.Transfer)
+								if (delivery.DeliveryType == DeliveryType.dtDelivery)
 								{
 									worker_AddWarning(String.Format(GetResource("ConfirmationMissing"),delivery.Name, delivery.DeliveryTime.ToShortDateString(), delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name), 
 										String.Format(GetResource("ConfirmationMissing2"), delivery.Name, delivery.CreatedAt, delivery.CreatedByUser.LegalName, delivery.CompletedOn, delivery.DeliveryTime,delivery.DeliveryItems?.Count, delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name));
@@ -1217,7 +1210,7 @@ namespace WPF_Smart
 				if(asset != null)
                 {
 					TimeLineSpanList timestamps = new TimeLineSpanList(asset);
-					timestamps.InsertTimestamps(tmp.Timestamps,Model.Instance.CurrentUserRights.CanDeleteAssetTimestamp);
+					timestamps.InsertTimestamps(tmp.Timestamps);
 					spans.Add(timestamps);
 				}
             }
@@ -1265,7 +1258,7 @@ namespace WPF_Smart
 
 					// Only system-closed, system-reserved and open-for-rental spans are checked;
 					// the missing-location error above still applies to all types.
-					if (span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.EclosedBySystem && span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.IndividualReservationBySystem && span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.OpenForRental)
+					if (span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.TLST_FixReserved && span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.TLST_Reserved && span.spantype.typeid != TimeLineSpan.TimeLineSpanTypes.TLST_Released)
 						continue;
 
 					if (span.from > earlyest)
@@ -1280,7 +1273,7 @@ namespace WPF_Smart
                         continue;
                     }
 
-                    if (span.from <= earlyest && (int)span.ProcessingState < (int)ProcessingState.processed)
+                    if (span.from <= earlyest && (int)span.ProcessingState < (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_DeliveryConfirmed)
 					{
 						// The start of the transfer is the previous span's location in this
 						// asset's list, falling back to the default location. previousLocID only
@@ -1331,7 +1324,7 @@ namespace WPF_Smart
 							}
 
 
-							if(span.ProcessingState < ProcessingState.TransferCreated && span.from < startDelivery)
+							if(span.ProcessingState < (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_DeliveryPrepared && span.from < startDelivery)
                             {
                                 worker_AddWarning(String.Format(GetResource("MissingDelivNote"), span.asset.Name, span.from.ToShortDateString(), span.until.ToShortDateString(), span.location.Name), String.Format(GetResource("MissingDelivNote2"), span.asset.Name, span.asset.ErpID, span.from, span.until, span.location.Name));
                             }
@@ -1345,7 +1338,7 @@ namespace WPF_Smart
 
 					// The return side: an ended span without a closing is checked for a transfer
 					// from its location back to the default pickup location.
-					if(span.until < earlyest && (int)span.ProcessingState < (int)ProcessingState.ClosingCreated)
+					if(span.until < earlyest && (int)span.ProcessingState < (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_EndTransportPrepared)
                     {
 						long start = 0;
 						if (span.LocationID != null)
@@ -1413,7 +1406,7 @@ namespace WPF_Smart
 								}
 							}
 
-                            if (span.ProcessingState < ProcessingState.TransferCreated && startTransferback < startDelivery)
+                            if (span.ProcessingState < (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_DeliveryPrepared && startTransferback < startDelivery)
                             {
                                 worker_AddWarning(String.Format(GetResource("NotCreatedDelNote"), span.asset.Name, span.from.ToShortDateString(), span.until.ToShortDateString(), span.location.Name), String.Format(GetResource("NotCreatedDelNote2"), span.asset.Name, span.asset.ErpID, span.from, span.until, span.location.Name));
 

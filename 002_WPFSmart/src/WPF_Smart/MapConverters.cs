@@ -326,7 +326,7 @@ namespace WPF_Smart
 
             // The attribute type is looked up by its fixed key on every call. If it is missing, or
             // the stamp has no numeric value for it, nothing is shown.
-            AttributeType accuracyAttType = Model.Instance.GetFixAttributeType("POSITIONACCURACY", EntityTypes.TrackerTimestamp);
+            AttributeType accuracyAttType = Model.Instance.GetFixAttributeType("POSITIONACCURACY", EntityTypes.etTrackerTimestamp);
 
             if (accuracyAttType == null)
                 return null;
@@ -432,7 +432,7 @@ namespace WPF_Smart
                 // Position and Extended are compared as raw uint values, while Lock and Unlock are
                 // compared through TrackerStatusEnum. Both forms must stay consistent if the
                 // status mapping changes.
-                if (trackerStamp.TrackerStatus == (uint)ElneRel.SmartDispo.BusinessObjects.TrackerStatus.Position)
+                if (trackerStamp.TrackerStatus == (uint)ElneRel.SmartDispo.BusinessObjects.TrackerStatus.tsPosition)
                     return (String)App.Current.FindResource("TTS_Position");
                 else if (trackerStamp.TrackerStatus == (uint)ElneRel.SmartDispo.BusinessObjects.TrackerStatus.ExtendedPos)
                 {
@@ -441,17 +441,17 @@ namespace WPF_Smart
                     if (trackerStamp.Position != null)
                         return (String)App.Current.FindResource("TTS_Position");
                 }
-                else if (trackerStamp.TrackerStatusEnum == ElneRel.SmartDispo.BusinessObjects.TrackerStatus.Lock)
+                else if (trackerStamp.TrackerStatusEnum == ElneRel.SmartDispo.BusinessObjects.TrackerStatus.tsLockAsset)
                 {
                     return (String)App.Current.FindResource("TTS_Lock");
                 }
-                else if (trackerStamp.TrackerStatusEnum == ElneRel.SmartDispo.BusinessObjects.TrackerStatus.Unlock)
+                else if (trackerStamp.TrackerStatusEnum == ElneRel.SmartDispo.BusinessObjects.TrackerStatus.tsUnlockAsset)
                 {
                     return (String)App.Current.FindResource("TTS_Unlock");
                 }
-                else if (trackerStamp.TrackerStatus == (uint)ElneRel.SmartDispo.BusinessObjects.TrackerStatus.Extended)
+                else if (trackerStamp.TrackerStatus == (uint)ElneRel.SmartDispo.BusinessObjects.TrackerStatus.tsExtendedData)
                 {
-                    AttributeType extendedType = Model.Instance.GetFixAttributeType("EXTENDEDTYPE", EntityTypes.TrackerTimestamp);
+                    AttributeType extendedType = Model.Instance.GetFixAttributeType("EXTENDEDTYPE", EntityTypes.etTrackerTimestamp);
 
                     if (extendedType == null)
                         return (String)App.Current.FindResource("TTS_Extended");
@@ -467,7 +467,7 @@ namespace WPF_Smart
                     switch ((uint)intValue)
                     {
                         case 1:
-                            AttributeType reportType = Model.Instance.GetFixAttributeType("REPORTTYPE", EntityTypes.TrackerTimestamp);
+                            AttributeType reportType = Model.Instance.GetFixAttributeType("REPORTTYPE", EntityTypes.etTrackerTimestamp);
 
                             if (reportType == null)
                                 return (String)App.Current.FindResource("TTS_Report");

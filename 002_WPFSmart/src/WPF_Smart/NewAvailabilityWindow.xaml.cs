@@ -96,7 +96,7 @@ namespace WPF_Smart
 			}
 
 			// Location is read without a null check, so it must be set before this button is used.
-			if(this.Location.LocationTypeEnum == LocationTypes.Lager)
+			if(this.Location.LocationTypeEnum == LocationTypes.ltLager)
 			{
 				// Any answer other than Yes, including Cancel or closing the box, stops the save
 				// for a storage location.

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using ElneRel.SmartDispo.BusinessObjects;
-using ElneRel.WWS.Common;
 
 namespace WPF_Smart
 {
@@ -109,9 +108,9 @@ namespace WPF_Smart
                 return;
             }
 
-            // For a Firma location the user must answer Yes; No or Cancel leaves the dialog open
+            // For a storage (Lager) location the user must answer Yes; No or Cancel leaves the dialog open
             // without creating anything.
-            if (viewmodel.Location.LocationTypeEnum == LocationTypes.Firma
+            if (viewmodel.Location.LocationTypeEnum == LocationTypes.ltLager
                 && MessageBox.Show((string)FindResource("Lager"), (string)FindResource("Warning"), MessageBoxButton.YesNoCancel, MessageBoxImage.Question) != MessageBoxResult.Yes)
             {
                 return;

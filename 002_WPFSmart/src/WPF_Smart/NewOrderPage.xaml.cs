@@ -8,7 +8,6 @@ using System.ComponentModel;
 using WPF_Smart.Controls;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using WPF_Smart.Reports;
 using System.Windows.Xps.Packaging;
 
 
@@ -137,7 +136,7 @@ namespace WPF_Smart
             OrderItem i = new OrderItem()
             {
                 ItemID = e.cat.CategoryID,
-                ItemType = (int)ItemTyp.Category,
+                ItemType = (int)EntityTypes.etCategory,
                 Amount = 1,
                 StartDate = NewOrder.StartDate.Value,
                 EndDate = NewOrder.EndDate.Value
@@ -161,7 +160,7 @@ namespace WPF_Smart
             OrderItem oi = new OrderItem()
             {
                 ItemID = TypeSelect.SelectedType.AssetTypeID,
-                ItemType = (int)ItemTyp.Type,
+                ItemType = (int)EntityTypes.etAssetType,
                 Amount = 1,
                 StartDate = NewOrder.StartDate.Value,
                 EndDate = NewOrder.EndDate.Value
@@ -295,7 +294,7 @@ namespace WPF_Smart
             OrderItem i = new OrderItem()
             {
                 ItemID = ((Asset)AssetSelect.SelectedItem).AssetID,
-                ItemType = (int)ItemTyp.Asset,
+                ItemType = (int)EntityTypes.etAsset,
                 Amount = 1,
                 StartDate = NewOrder.StartDate.Value,
                 EndDate = NewOrder.EndDate.Value

@@ -109,7 +109,7 @@ namespace WPF_Smart
 							if (span.until == TimeLineTable.EndTimeCorrected((DateTime)item.EndDate).ToLocalTime())
 								if (span.LocationID == SelectedOrder.Location.LocationID)
 									if (span.OwnerID == SelectedOrder.Orderer.UserID)
-										if (span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.rental)
+										if (span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_Reserved)
 											if (spanlist.Contains(span)) {
 												spanlist.Remove(span);
 											}
@@ -382,13 +382,13 @@ namespace WPF_Smart
 
 			switch (orderItem.ItemType)
 			{
-				case OrderItem.TYPEASSET:
+				case (int)EntityTypes.etAsset:
 					{
 						// order is concrete asset
 						TimeLineTable.SetSortOrder(SortComboItems.SORTBYNAME);
 							foreach (Asset asset in Model.Instance.AssetList)
 							{
-								if (asset.Status != EntityBase.DELETED) {
+								if (asset.Status != (int)StatusValues.svDeleted) {
 									if (asset.AssetID == orderItem.ItemID) {
 										if (asset.NotPlanable == true) {
 											found = true;
@@ -404,13 +404,13 @@ namespace WPF_Smart
 						break;
 					}
 
-					case OrderItem.TYPECATEGORY:
+					case (int)EntityTypes.etCategory:
 					{
 						// order is category
 						List<Asset> showassets = new List<Asset>();
 						foreach (Asset asset in Model.Instance.AssetList)
 						{
-							if (asset.Status != EntityBase.DELETED) {
+							if (asset.Status != (int)StatusValues.svDeleted) {
 								if (asset.CategoryID == orderItem.ItemID) {
 									if (asset.NotPlanable == true) {
 										found = true;
@@ -429,13 +429,13 @@ namespace WPF_Smart
 						break;
 					}
 
-					case OrderItem.TYPETYPE:
+					case (int)EntityTypes.etAssetType:
 					{
 						// order is assettype
 						List<Asset> showassets = new List<Asset>();
 						TimeLineTable.SetSortOrder(SortComboItems.SORTBYTYPE);
 						foreach (Asset asset in Model.Instance.AssetList) {
-							if (asset.Status != EntityBase.DELETED && asset.AssetType != null) {
+							if (asset.Status != (int)StatusValues.svDeleted && asset.AssetType != null) {
 								// only show type of order
 								if (asset.AssetTypeID == orderItem.ItemID) {
 									if (asset.NotPlanable == true) {

@@ -7,7 +7,7 @@ namespace WPF_Smart
     {
         public ResourceTypeInfo()
         {
-            type = ResourceTypes.Person;
+            type = ResourceTypes.rtEmployee;
             name = "";
             readaccess = false;
             writeaccess = false;
@@ -27,11 +27,11 @@ namespace WPF_Smart
         public uint Access()
         {
             uint i = 
-                (readaccess ? (uint)AccessRightsFlags.Read : 0) +
-                (writeaccess ? (uint)AccessRightsFlags.Write : 0) +
-                (createaccess ? (uint)AccessRightsFlags.Create : 0) +
-                (deleteaccess ? (uint)AccessRightsFlags.Delete : 0) +
-                (manualassignment ? (uint)AccessRightsFlags.ManualAssignment : 0);
+                (readaccess ? (uint)UserRightTypes.urtRead : 0) +
+                (writeaccess ? (uint)UserRightTypes.urtWrite : 0) +
+                (createaccess ? (uint)UserRightTypes.urtCreate : 0) +
+                (deleteaccess ? (uint)UserRightTypes.urtDelete : 0) +
+                (manualassignment ? (uint)UserRightTypes.urtManualAssignment : 0);
             return i;
         }
     }

@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 
 using ElneRel.SmartDispo.BusinessObjects;
-using WPF_Smart.UIHelper;
-using ElneRel.SmartDispo.BusinessObjects.Resources;
 using System.Diagnostics.CodeAnalysis;
 using WPF_Smart.Controls;
 

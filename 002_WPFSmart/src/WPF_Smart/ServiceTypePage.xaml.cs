@@ -252,7 +252,7 @@ namespace WPF_Smart
                 // refreshed.
                 if (st.ServiceTypeID != this.CurrentType.ServiceTypeID)
                 {
-                    DataModel.Instance.DataCache.UpdateSingleEntity(EntityTypes.ServiceType, this.CurrentType.ServiceTypeID);
+                    DataModel.Instance.DataCache.UpdateSingleEntity(EntityTypes.etServiceType, this.CurrentType.ServiceTypeID);
                 }
             }
             this.CurrentType = st;
@@ -412,7 +412,7 @@ namespace WPF_Smart
             if (string.IsNullOrWhiteSpace(searchtext))
                 return true;
             string sourcevalue = string.Join(" ", this.ServiceTypeSelectionList.GetRowValues(type));
-            return Common.SearchCompare(searchtext, sourcevalue);
+            return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(searchtext, sourcevalue);
         }
 
         #endregion

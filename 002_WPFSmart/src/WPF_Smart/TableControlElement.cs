@@ -280,10 +280,10 @@ namespace WPF_Smart
                         // 42 with a Double type binds "AttributeContainers[42].ValueAsDouble".
                         switch(at.DataType)
                         {
-                            case AttributeDataTypes.String: return "AttributeContainers[" + AttributeID.ToString() + "].ValueAsString";
-                            case AttributeDataTypes.Double: return "AttributeContainers[" + AttributeID.ToString() + "].ValueAsDouble";
-                            case AttributeDataTypes.Integer: return "AttributeContainers[" + AttributeID.ToString() + "].ValueAsInt";
-                            case AttributeDataTypes.Datetime: return "AttributeContainers[" + AttributeID.ToString() + "].ValueAsDateTimeLocal";
+                            case AttributeDataTypes.adtText: return "AttributeContainers[" + AttributeID.ToString() + "].ValueAsString";
+                            case AttributeDataTypes.adtDouble: return "AttributeContainers[" + AttributeID.ToString() + "].ValueAsDouble";
+                            case AttributeDataTypes.adtInteger: return "AttributeContainers[" + AttributeID.ToString() + "].ValueAsInt";
+                            case AttributeDataTypes.adtDateTime: return "AttributeContainers[" + AttributeID.ToString() + "].ValueAsDateTimeLocal";
                         }
 
                         // Data types not listed above bind to the string form.
@@ -480,10 +480,10 @@ namespace WPF_Smart
                             {
                                 switch (at.DataType)
                                 {
-                                    case AttributeDataTypes.String: return attr.TextAttribute;
-                                    case AttributeDataTypes.Double: return attr.DoubleAttribute;
-                                    case AttributeDataTypes.Integer: return attr.IntAttribute;
-                                    case AttributeDataTypes.Datetime: return attr.DateTimeAttributeLocal;
+                                    case AttributeDataTypes.adtText: return attr.TextAttribute;
+                                    case AttributeDataTypes.adtDouble: return attr.DoubleAttribute;
+                                    case AttributeDataTypes.adtInteger: return attr.IntAttribute;
+                                    case AttributeDataTypes.adtDateTime: return attr.DateTimeAttributeLocal;
                                 }
 
                                 // The attribute was found but its data type is none of the four
@@ -643,10 +643,10 @@ namespace WPF_Smart
                         {
                             switch (aat.DataType)
                             {
-                                case AttributeDataTypes.String: return attr.TextAttribute;
-                                case AttributeDataTypes.Double: return attr.DoubleAttribute;
-                                case AttributeDataTypes.Integer: return attr.IntAttribute;
-                                case AttributeDataTypes.Datetime: return attr.DateTimeAttributeLocal;
+                                case AttributeDataTypes.adtText: return attr.TextAttribute;
+                                case AttributeDataTypes.adtDouble: return attr.DoubleAttribute;
+                                case AttributeDataTypes.adtInteger: return attr.IntAttribute;
+                                case AttributeDataTypes.adtDateTime: return attr.DateTimeAttributeLocal;
                             }
 
                             return null;
@@ -686,10 +686,10 @@ namespace WPF_Smart
                             {
                                 switch (at.DataType)
                                 {
-                                    case AttributeDataTypes.String: return TCE_ValueType.VT_Text;
-                                    case AttributeDataTypes.Double: return TCE_ValueType.VT_Double;
-                                    case AttributeDataTypes.Integer: return TCE_ValueType.VT_Integer;
-                                    case AttributeDataTypes.Datetime: return TCE_ValueType.VT_Datetime;
+                                    case AttributeDataTypes.adtText: return TCE_ValueType.VT_Text;
+                                    case AttributeDataTypes.adtDouble: return TCE_ValueType.VT_Double;
+                                    case AttributeDataTypes.adtInteger: return TCE_ValueType.VT_Integer;
+                                    case AttributeDataTypes.adtDateTime: return TCE_ValueType.VT_Datetime;
                                 }
 
                                 return TCE_ValueType.VT_None;
@@ -828,10 +828,10 @@ namespace WPF_Smart
                             {
                                 switch (at.DataType)
                                 {
-                                    case AttributeDataTypes.String: return TCE_ValueType.VT_Text;
-                                    case AttributeDataTypes.Double: return TCE_ValueType.VT_Double;
-                                    case AttributeDataTypes.Integer: return TCE_ValueType.VT_Integer;
-                                    case AttributeDataTypes.Datetime: return TCE_ValueType.VT_Datetime;
+                                    case AttributeDataTypes.adtText: return TCE_ValueType.VT_Text;
+                                    case AttributeDataTypes.adtDouble: return TCE_ValueType.VT_Double;
+                                    case AttributeDataTypes.adtInteger: return TCE_ValueType.VT_Integer;
+                                    case AttributeDataTypes.adtDateTime: return TCE_ValueType.VT_Datetime;
                                 }
 
                                 return TCE_ValueType.VT_None;

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using ElneRel.SmartDispo.BusinessObjects;
-using Wildcards = ElneRel.SmartDispo.BusinessObjects.Wildcards;
 using ElneRel.SmartDispo.DBLogic;
 using System.Collections.ObjectModel;
-using GeoData = ElneRel.SmartDispo.BusinessObjects.GeoData;
 using WWS.Common;
 using System.IO;
 using System.Xml.Serialization;
+using WPF_Smart.Controls;
 
 namespace WPF_Smart
 {
@@ -27,6 +26,16 @@ namespace WPF_Smart
     public TableEvalPageModel()
     {
     }
+
+    /// <summary>
+    /// The model of the table evaluation shown last; the QR label editor reads its table.
+    /// </summary>
+    public static TableEvalPageModel Current { get; set; }
+
+    /// <summary>
+    /// The page's grid, handed over by the page.
+    /// </summary>
+    public SmartDataGrid Table { get; set; }
 
     public ObservableCollection<FilterSet> FilterList
     {

@@ -36,9 +36,9 @@ namespace WPF_Smart
                     // no problem, already in there
                 }
             }
-            ActivityHoursAttributeTypeID = Model.Instance.GetFixAttributeType("ACTIVITYHOURS", EntityTypes.Tracker).AttributeTypeID;
-            OPHoursAttributeTypeID = Model.Instance.GetFixAttributeType("OPHOURS", EntityTypes.Tracker).AttributeTypeID;
-            ActivityHoursPerDayAttributeTypeID = Model.Instance.GetFixAttributeType("ACTIVITYHOURSDAILY", EntityTypes.Tracker).AttributeTypeID;
+            ActivityHoursAttributeTypeID = Model.Instance.GetFixAttributeType("ACTIVITYHOURS", EntityTypes.etTracker).AttributeTypeID;
+            OPHoursAttributeTypeID = Model.Instance.GetFixAttributeType("OPHOURS", EntityTypes.etTracker).AttributeTypeID;
+            ActivityHoursPerDayAttributeTypeID = Model.Instance.GetFixAttributeType("ACTIVITYHOURSDAILY", EntityTypes.etTracker).AttributeTypeID;
         }
 
         public static Tracker GetTracker(long trackerid) {

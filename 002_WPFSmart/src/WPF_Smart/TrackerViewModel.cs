@@ -1,5 +1,6 @@
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
+using Common = ElneRel.SmartDispo.DBLogic.Common;
 using ElneRel.SmartDispo.DBLogic.Controller;
 using System;
 using System.Collections.Generic;
@@ -596,7 +597,7 @@ namespace WPF_Smart
                     {
                         InitialActivityHoursWindow ahw = new InitialActivityHoursWindow();
                         ahw.Owner = Model.Instance.MainWindow;
-                        AttributeType activityHoursAT = Model.Instance.GetFixAttributeType("ACTIVITYHOURS", EntityTypes.Asset);
+                        AttributeType activityHoursAT = Model.Instance.GetFixAttributeType("ACTIVITYHOURS", EntityTypes.etAsset);
                         if (activityHoursAT != null)
                         {
                             long attributeTypeID = activityHoursAT.AttributeTypeID;

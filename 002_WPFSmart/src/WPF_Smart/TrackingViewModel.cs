@@ -1,20 +1,18 @@
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
+using Common = ElneRel.SmartDispo.DBLogic.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using WPF_Smart.Controls;
-using WPF_Smart.Views;
 using System.Threading.Tasks;
 using WWS.Common;
 using WWS.Maps;
 using System.ComponentModel;
 using ElneRel.SmartDispo.DBLogic.Synchronisation;
 using Infragistics.Windows;
-using WPF_Controls;
 using System.Windows;
-using ElneRel.SmartDispo.BusinessObjects.SD;
 
 namespace WPF_Smart
 {

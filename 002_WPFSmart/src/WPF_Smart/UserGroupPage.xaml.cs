@@ -184,9 +184,8 @@ namespace WPF_Smart
         }
 
         /// <summary>
-        /// Seeds each right from its resource type's default access. Every type except Unit, POI,
-        /// Personnel, Required_Specialties and Required_Units is then forced to readable, so a new
-        /// group can read those types from the start.
+        /// Seeds each right from its resource type's default access. Every type except employees
+        /// is then forced to readable, so a new group can read those types from the start.
         /// </summary>
         private void initRights(UserGroup group)
         {
@@ -197,11 +196,7 @@ namespace WPF_Smart
                 {
                     resrights.Access = typeinfo.Access();
                 }
-                if ((resrights.ResourceType != ResourceTypes.Unit)
-                 && (resrights.ResourceType != ResourceTypes.POI)
-                 && (resrights.ResourceType != ResourceTypes.Personnel)
-                 && (resrights.ResourceType != ResourceTypes.Required_Specialties)
-                 && (resrights.ResourceType != ResourceTypes.Required_Units))
+                if (resrights.ResourceType != ResourceTypes.rtEmployee)
                 {
                     resrights.ReadAccess = true;
                 }
@@ -214,10 +209,11 @@ namespace WPF_Smart
         /// </summary>
         private void btNewUserGroup_Click(object sender, RoutedEventArgs e)
         {
-            DataModel.Instance.EditUserGroup = new UserGroup();
-            DataModel.Instance.EditUserGroup.InitResourceRights();
-            DataModel.Instance.EditUserGroup.UserGroupID = -1;
-            initRights(DataModel.Instance.EditUserGroup);
+            var group = new UserGroup();
+            group.InitResourceRights();
+            group.UserGroupID = -1;
+            initRights(group);
+            Model.Instance.EditUserGroup = group;
             userGroupEditForm.IsCreateForm = true;
             setEdit(true);
         }
@@ -284,13 +280,14 @@ namespace WPF_Smart
 
         /// <summary>
         /// Switches the page between view and edit mode. The main UI is disabled while editing, so
-        /// the user must save or cancel first.
+        /// the user must save or cancel first. New and Edit follow the user's rights.
         /// </summary>
         private void setEdit(bool edit)
         {
             Model.Instance.MainWindow.DisableMainUI(edit);
 
-            btNewUserGroup.IsEnabled = !edit;
+            btNewUserGroup.IsEnabled = !edit && Model.Instance.CurrentUserRights.CanCreateUserGroup;
+            btEditUserGroup.IsEnabled = !edit && Model.Instance.CurrentUserRights.CanWriteUserGroup;
             btSaveUserGroup.IsEnabled = edit;
             btCancel.IsEnabled = edit;
             UserGroupListbox.IsEnabled = !edit;
@@ -317,10 +314,10 @@ namespace WPF_Smart
         /// </summary>
         private void Edit()
         {
-            if (DataModel.Instance.SelectedUserGroup != null && DataModel.Instance.SelectedUserGroup.Status != EntityStatus.DELETED)
+            if (DataModel.Instance.SelectedUserGroup != null && DataModel.Instance.SelectedUserGroup.StatusEnum != StatusValues.svDeleted)
             {
                 userGroupEditForm.IsCreateForm = false;
-                DataModel.Instance.EditUserGroup = Model.Instance.Client.GetUserGroup(DataModel.Instance.SelectedUserGroup.UserGroupID);
+                Model.Instance.EditUserGroup = Model.Instance.Client.GetUserGroup(DataModel.Instance.SelectedUserGroup.UserGroupID);
 
                 if (DataModel.Instance.EditUserGroup != null)
                 {
@@ -354,7 +351,7 @@ namespace WPF_Smart
 
         private void btCancel_Click(object sender, RoutedEventArgs e)
         {
-            DataModel.Instance.EditUserGroup = null;
+            Model.Instance.EditUserGroup = null;
             setEdit(false);
         }
 
@@ -424,7 +421,7 @@ namespace WPF_Smart
                 }
             }
             bool deleted = Model.Instance.Client.DeleteUserGroup(DataModel.Instance.SelectedUserGroup);
-            DataModel.Instance.SelectedUserGroup = null;
+            Model.Instance.SelectedUserGroup = null;
             if (!deleted)
             {
                 MessageBox.Show((string)(this.FindResource("NichtGeloescht")), (string)(this.FindResource("Warnung")), MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -455,8 +452,8 @@ namespace WPF_Smart
 
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
-            MI_DelUsergroup.IsEnabled = Model.Instance.SelectedUserGroup != null && Model.Instance.CurrentUserRights.CanDeleteUserGroup && Model.Instance.SelectedUserGroup.Status != EntityStatus.DELETED;
-            MI_CopyUsergroup.IsEnabled = Model.Instance.SelectedUserGroup != null && Model.Instance.CurrentUserRights.CanCreateUserGroup && Model.Instance.SelectedUserGroup.Status != EntityStatus.DELETED;
+            MI_DelUsergroup.IsEnabled = Model.Instance.SelectedUserGroup != null && Model.Instance.CurrentUserRights.CanDeleteUserGroup && Model.Instance.SelectedUserGroup.StatusEnum != StatusValues.svDeleted;
+            MI_CopyUsergroup.IsEnabled = Model.Instance.SelectedUserGroup != null && Model.Instance.CurrentUserRights.CanCreateUserGroup && Model.Instance.SelectedUserGroup.StatusEnum != StatusValues.svDeleted;
         }
 
         private void UserGroupViewForm_MouseDoubleClick(object sender, MouseButtonEventArgs e)

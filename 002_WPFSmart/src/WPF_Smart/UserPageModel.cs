@@ -290,7 +290,7 @@ namespace WPF_Smart
           if (SingleUser != null)
           {
             if (SingleUser.UserID == DataModel.Instance.CurrentUser.UserID ||
-                SingleUser.StatusEnum != StatusValues.Vorhanden)
+                SingleUser.StatusEnum != StatusValues.svNormal)
               return false;
           }
           else
@@ -301,7 +301,7 @@ namespace WPF_Smart
           && DataModel.Instance.CurrentUserRights != null
           && DataModel.Instance.CurrentUserRights.CanWriteUser
           && SelectedUser.UserID != DataModel.Instance.CurrentUser.UserID
-          && SelectedUser.StatusEnum == StatusValues.Vorhanden;
+          && SelectedUser.StatusEnum == StatusValues.svNormal;
     }
 
     private bool ArchiveUser(User selecteduser)
@@ -310,9 +310,9 @@ namespace WPF_Smart
 
       // Only Vorhanden users are archived; any other state counts as a failure. The status is
       // checked on a fresh copy from the client.
-      if (oldUser.StatusEnum == StatusValues.Vorhanden)
+      if (oldUser.StatusEnum == StatusValues.svNormal)
       {
-        oldUser.StatusEnum = StatusValues.Archiviert;
+        oldUser.StatusEnum = StatusValues.svArchive;
         oldUser = DataModel.Instance.Client.UpdateUser(oldUser);
         if (oldUser == null)
           return false;
@@ -341,11 +341,11 @@ namespace WPF_Smart
           {
             Employee Employee = SelectedUser.Employee;
 
-            if (Employee.StatusEnum == StatusValues.Vorhanden)
+            if (Employee.StatusEnum == StatusValues.svNormal)
             {
               if (MessageBox.Show(GetSR("UserPage_ConnectedText"), GetSR("UserPage_ConnectedTitle"), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
               {
-                Employee.StatusEnum = StatusValues.Archiviert;
+                Employee.StatusEnum = StatusValues.svArchive;
                 DataModel.Instance.Client.UpdateEmployee(Employee);
               }
             }
@@ -383,7 +383,7 @@ namespace WPF_Smart
           && ActiveTab == 1
           && DataModel.Instance.CurrentUserRights != null
           && DataModel.Instance.CurrentUserRights.CanWriteUser
-          && SelectedUserArchive.StatusEnum == StatusValues.Archiviert;
+          && SelectedUserArchive.StatusEnum == StatusValues.svArchive;
     }
 
     /// <summary>
@@ -399,7 +399,7 @@ namespace WPF_Smart
       if (SelectedUserArchive != null
           && DataModel.Instance.CurrentUserRights != null
           && DataModel.Instance.CurrentUserRights.CanWriteUser
-          && SelectedUserArchive.StatusEnum == StatusValues.Archiviert)
+          && SelectedUserArchive.StatusEnum == StatusValues.svArchive)
       {
         if (!MultiSelection)
         {
@@ -431,9 +431,9 @@ namespace WPF_Smart
       User oldUser = Model.Instance.Client.GetUser(UserID);
 
       // Only Archiviert users are restored; any other state is reported as a failure.
-      if (oldUser.StatusEnum == StatusValues.Archiviert)
+      if (oldUser.StatusEnum == StatusValues.svArchive)
       {
-        oldUser.StatusEnum = StatusValues.Vorhanden;
+        oldUser.StatusEnum = StatusValues.svNormal;
         oldUser = DataModel.Instance.Client.UpdateUser(oldUser);
         if (oldUser == null)
           return false;
@@ -727,7 +727,7 @@ namespace WPF_Smart
     private bool Filter(User user)
     {
       // Entfernt and Archiviert users never show in the active list.
-      if (user != null && user.StatusEnum != StatusValues.Entfernt && user.StatusEnum != StatusValues.Archiviert)
+      if (user != null && user.StatusEnum != StatusValues.svDeleted && user.StatusEnum != StatusValues.svArchive)
       {
         if (String.IsNullOrEmpty(this._searchText))
           return true;
@@ -746,7 +746,7 @@ namespace WPF_Smart
 
     private bool ArchivedFilter(User user)
     {
-      if (user != null && user.StatusEnum != StatusValues.Entfernt && user.StatusEnum == StatusValues.Archiviert)
+      if (user != null && user.StatusEnum != StatusValues.svDeleted && user.StatusEnum == StatusValues.svArchive)
       {
         if (String.IsNullOrEmpty(this._archiveSearchText))
           return true;

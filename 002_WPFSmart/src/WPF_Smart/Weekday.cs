@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using WPF_Smart.Controls;
-using Utils;
 
 namespace WPF_Smart
 {

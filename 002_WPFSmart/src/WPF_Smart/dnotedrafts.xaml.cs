@@ -256,8 +256,8 @@ namespace WPF_Smart
             }
 
             /// <summary>
-            /// Builds a new Delivery on every call; IsPicking selects DeliveryType.Pick, otherwise
-            /// Dispo.
+            /// Builds a new Delivery on every call; IsPicking selects DeliveryType.dtPicking, otherwise
+            /// dtDelivery.
             /// </summary>
             public Delivery GetDelivery()
             {
@@ -269,7 +269,7 @@ namespace WPF_Smart
                              Comment = comment,
                              DestinationAddress = address,
                              DeliveryItems = new System.Collections.ObjectModel.ObservableCollection<DeliveryItem>(), 
-                             DeliveryType = IsPicking? DeliveryType.Pick : DeliveryType.Dispo
+                             DeliveryType = IsPicking? DeliveryType.dtPicking : DeliveryType.dtDelivery
                          };
                 foreach (var draftdeliveryitem in items)
                 {
@@ -281,7 +281,7 @@ namespace WPF_Smart
             /// <summary>
             /// ORs each item's bitpattern into its span's ProcessingState. Spans without a list get
             /// the bits but no Change call. For non-picking drafts, once the state reaches 16 (for
-            /// example 8 | 16 = 24), Verkaufsoption and Angebot spans become InArbeit.
+            /// example 8 | 16 = 24), Reserved spans become FixReserved.
             /// </summary>
             public void UpdateSpans()
             {
@@ -296,9 +296,9 @@ namespace WPF_Smart
                     {
                         if ((!IsPicking) && (draftdeliveryitem.span.ProcessingState >= 16))
                         {
-                            if ((draftdeliveryitem.span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.Verkaufsoption) || (draftdeliveryitem.span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.Angebot))
+                            if ((draftdeliveryitem.span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_Reserved) || (draftdeliveryitem.span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_Reserved))
                             {
-                                draftdeliveryitem.span.spantype = Model.Instance.GetSpanType(TimeLineSpan.TimeLineSpanTypes.InArbeit);
+                                draftdeliveryitem.span.spantype = Model.Instance.GetSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_FixReserved);
                             }
 
                         }

@@ -130,7 +130,7 @@ namespace WPF_Smart
             CostsPerX.Header = string.Format((String)FindResource("CostsPerX"), perxname);
         }
         /// <summary>
-        /// Builds one timeline per asset ID. Assets without timestamps and assets in the Ausgebucht
+        /// Builds one timeline per asset ID. Assets without timestamps and assets in the archived
         /// state are left out, so they never show up in the evaluation.
         /// </summary>
         private void RefillList()
@@ -142,7 +142,7 @@ namespace WPF_Smart
             {
                 if (a.Timestamps != null)
                 {
-                    if (a.Status != (int)AssetStates.Ausgebucht)
+                    if (a.Status != (int)StatusValues.svArchive)
                     {
                         long id = a.AssetID;
                         TrackerTimeline t;
@@ -224,7 +224,7 @@ namespace WPF_Smart
             int x = 0;
             string output = "";
             double cph = 0;
-            CalculationMethods method = CalculationMethods.Worktime;
+            CalculationMethods method = CalculationMethods.cmWorkingHours;
             for (; x < byDate.Count; x++)
             {
                 if (byDate.Keys[x] > from)
@@ -266,7 +266,7 @@ namespace WPF_Smart
                 double thishours = timeline.HoursAtLocationDuring(location, curFrom, curUntil);
                 if (thishours > 0)
                 {
-                    if (method == CalculationMethods.Worktime)
+                    if (method == CalculationMethods.cmWorkingHours)
                     {
                         // For work-time pricing, availability hours in the segment are taken off
                         // the hours on site and the result is floored at zero. For example, 40 h
@@ -280,21 +280,21 @@ namespace WPF_Smart
                         if (output.Length > 0) output += " , ";
                         output += String.Format((String)FindResource("CostFormat1"), thishours, cph);
                     }
-                    else if (method == CalculationMethods.OperatingHourWithWorkingTime || method == CalculationMethods.OperatingHourWithActivties)
+                    else if (method == CalculationMethods.cmOperatingHours || method == CalculationMethods.cmActivityHours)
                     {
                         if (timeline != null)
                         {
                             // Operating-hour methods price counter hours instead of hours on site.
                             // The last argument chooses the activity counter over the operating
                             // counter.
-                            double? thisoperating = timeline.OperatingHoursAtLocationDuring(location, curFrom, curUntil, method == CalculationMethods.OperatingHourWithActivties);
+                            double? thisoperating = timeline.OperatingHoursAtLocationDuring(location, curFrom, curUntil, method == CalculationMethods.cmActivityHours);
                             // A null counter value adds no costs. The segment is listed with its
                             // hours on site in the error format instead.
                             if (thisoperating != null)
                             {
                                 double thisoperatingval = thisoperating.Value;
                                 costs += (thisoperatingval * cph);
-                                if (method == CalculationMethods.OperatingHourWithWorkingTime)
+                                if (method == CalculationMethods.cmOperatingHours)
                                 {
                                     hoursop += thisoperatingval;
                                 }
@@ -304,7 +304,7 @@ namespace WPF_Smart
                                 }
 
                                 if (output.Length > 0) output += " , ";
-                                if (method == CalculationMethods.OperatingHourWithWorkingTime)
+                                if (method == CalculationMethods.cmOperatingHours)
                                 {
                                     output += string.Format((String)FindResource("CostFormat2"), thisoperatingval, cph);
                                 }
@@ -317,7 +317,7 @@ namespace WPF_Smart
                             {
                                 if (output.Length > 0) output += " , ";
 
-                                if (method == CalculationMethods.OperatingHourWithWorkingTime)
+                                if (method == CalculationMethods.cmOperatingHours)
                                 {
                                     output += String.Format((String)FindResource("CostFormat2Error"), thishours);
                                 }
@@ -331,7 +331,7 @@ namespace WPF_Smart
                         {
                             if (output.Length > 0) output += " , ";
 
-                            if (method == CalculationMethods.OperatingHourWithWorkingTime)
+                            if (method == CalculationMethods.cmOperatingHours)
                             {
                                 output += String.Format((String)FindResource("CostFormat2Error"), thishours);
                             }

@@ -10,7 +10,6 @@ using Infragistics.Windows.Controls;
 using System.Diagnostics.CodeAnalysis;
 using OBMENO.SMART.Map;
 
-using ElneRel.SmartDispo.Controller;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
 using WPF_Smart.Controls;
@@ -18,49 +17,8 @@ using WPF_Smart.Controls;
 
 namespace WPF_Smart
 {
-    public class LocationPage : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector
+    public partial class LocationPage : UserControl
     {
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.Button NewLocationButton;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.Button DelLocationButton;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.Button ExportButton;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.Button ImportButton;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.DockPanel LocationGroup;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal LocationListControl LocationListBox;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.DockPanel LocationDataGroup;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal LocationControl locationViewForm;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal LocationControl locationEditForm;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal OBMENO.SMART.Map.MapDockControl locationMap;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.Button btEditUser;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.Button btSaveLocation;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.Button btCancel;
-
-        private bool _contentLoaded;
-
         public LocationPage()
         {
             this.DataContext = Model.Instance;
@@ -344,12 +302,12 @@ namespace WPF_Smart
 
                     switch (a.UserFunctionEnum)
                     {
-                        case LocationContactFunctions.Responsibility:
+                        case LocationContactFunctions.MainResponsible:
                             if (contactRespons.Length > 0)
                                 contactRespons += "; ";
                             contactRespons += a.UserObject.LegalNameWithUsername;
                             break;
-                        case LocationContactFunctions.OperatingStaff:
+                        case LocationContactFunctions.Deputy:
                             if (contactOperating.Length > 0)
                                 contactOperating += "; ";
                             contactOperating += a.UserObject.LegalNameWithUsername;
@@ -379,127 +337,6 @@ namespace WPF_Smart
             }
             else
                 System.Windows.MessageBox.Show((String)FindResource("NotExported"), (String)FindResource("ExportFehler"), MessageBoxButton.OK, MessageBoxImage.Warning);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/Smart;component/locationpage.xaml", System.UriKind.Relative);
-
-#line 1 "..\..\locationpage.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-
-#line default
-#line hidden
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler)
-        {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily")]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.NewLocationButton = ((System.Windows.Controls.Button)(target));
-
-#line 12 "..\..\locationpage.xaml"
-                    this.NewLocationButton.Click += new System.Windows.RoutedEventHandler(this.NewLocationButton_Click);
-
-#line default
-#line hidden
-                    return;
-                case 2:
-                    this.DelLocationButton = ((System.Windows.Controls.Button)(target));
-
-#line 13 "..\..\locationpage.xaml"
-                    this.DelLocationButton.Click += new System.Windows.RoutedEventHandler(this.DelLocationButton_Click);
-
-#line default
-#line hidden
-                    return;
-                case 3:
-                    this.ExportButton = ((System.Windows.Controls.Button)(target));
-
-#line 14 "..\..\locationpage.xaml"
-                    this.ExportButton.Click += new System.Windows.RoutedEventHandler(this.buttonSave_Click);
-
-#line default
-#line hidden
-                    return;
-                case 4:
-                    this.ImportButton = ((System.Windows.Controls.Button)(target));
-
-#line 15 "..\..\locationpage.xaml"
-                    this.ImportButton.Click += new System.Windows.RoutedEventHandler(this.ImportButton_Click);
-
-#line default
-#line hidden
-                    return;
-                case 5:
-                    this.LocationGroup = ((System.Windows.Controls.DockPanel)(target));
-                    return;
-                case 6:
-                    this.LocationListBox = ((WPF_Smart.Controls.LocationListControl)(target));
-                    return;
-                case 7:
-                    this.LocationDataGroup = ((System.Windows.Controls.DockPanel)(target));
-                    return;
-                case 8:
-                    this.locationViewForm = ((WPF_Smart.Controls.LocationControl)(target));
-                    return;
-                case 9:
-                    this.locationEditForm = ((WPF_Smart.Controls.LocationControl)(target));
-                    return;
-                case 10:
-                    this.locationMap = ((OBMENO.SMART.Map.MapDockControl)(target));
-                    return;
-                case 11:
-                    this.btEditUser = ((System.Windows.Controls.Button)(target));
-
-#line 34 "..\..\locationpage.xaml"
-                    this.btEditUser.Click += new System.Windows.RoutedEventHandler(this.btEditLocation_Click);
-
-#line default
-#line hidden
-                    return;
-                case 12:
-                    this.btSaveLocation = ((System.Windows.Controls.Button)(target));
-
-#line 35 "..\..\locationpage.xaml"
-                    this.btSaveLocation.Click += new System.Windows.RoutedEventHandler(this.btSaveLocation_Click);
-
-#line default
-#line hidden
-                    return;
-                case 13:
-                    this.btCancel = ((System.Windows.Controls.Button)(target));
-
-#line 38 "..\..\locationpage.xaml"
-                    this.btCancel.Click += new System.Windows.RoutedEventHandler(this.btCancel_Click);
-
-#line default
-#line hidden
-                    return;
-            }
-            this._contentLoaded = true;
         }
     }
 }

@@ -11,12 +11,10 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Reporting;
 using ElneRel.SmartDispo.DBLogic;
-using ElneRel.SmartDispo.Controls;
 using ElneRel.SmartDispo.BusinessObjects;
-using ElneRel.SmartDispo.WMGeoPCL;
 using WPF_Smart.Controls;
 
-namespace WPF_Smart
+namespace WPF_Smart.Evaluation
 {
     /// <summary>
     /// Interaction logic for tableevalpage.xaml
@@ -30,6 +28,7 @@ namespace WPF_Smart
         public TableEvalPage()
         {
             InitializeComponent();
+            viewmodel.Table = table;
             DataModel.Instance.OnDataLoaded += Instance_OnDataLoaded;
         }
         #endregion
@@ -40,6 +39,10 @@ namespace WPF_Smart
             {
                 return (TableEvalPageModel)Resources["viewmodel"];
             }
+        }
+        public TableEvalPageModel ViewModel
+        {
+            get { return viewmodel; }
         }
         string _SearchText = null;
         #endregion
@@ -183,7 +186,7 @@ namespace WPF_Smart
             Add("Start Mietzeitraum", "RentalPeriodStartLocal", typeof(DateTime), "dd.MM.yyyy");
             Add("Ende Mietzeitraum", "RentalPeriodEndLocal", typeof(DateTime), "dd.MM.yyyy");
 
-            foreach (AttributeType at in DataModel.Instance.GetAttributeTypes(EntityTypes.ET_ASSET))
+            foreach (AttributeType at in DataModel.Instance.GetAttributeTypes(EntityTypes.etAsset))
             {
                 if (at.IsAnonym)
                 {
@@ -191,7 +194,7 @@ namespace WPF_Smart
                 }
                 if (at.IsDateTime)
                 {
-                    if (at.ValueFormat == AttributeValueFormats.AVF_DATE)
+                    if (at.ValueFormat == AttributeValueFormats.avfDate)
                     {
                         // The name "Attribute:<id>" must match the container key, since GetColumns
                         // parses the id back from it.
@@ -215,7 +218,7 @@ namespace WPF_Smart
                 }
                 Add(at.Name, "AttributeContainers[" + at.AttributeTypeID.ToString() + "].Value", Name: "Attribute:" + at.AttributeTypeID.ToString());
             }
-            foreach (AttributeType at in DataModel.Instance.GetAttributeTypes(EntityTypes.ET_ASSETTYPE))
+            foreach (AttributeType at in DataModel.Instance.GetAttributeTypes(EntityTypes.etAssetType))
             {
                 if (at.IsAnonym)
                 {
@@ -223,7 +226,7 @@ namespace WPF_Smart
                 }
                 if (at.IsDateTime)
                 {
-                    if (at.ValueFormat == AttributeValueFormats.AVF_DATE)
+                    if (at.ValueFormat == AttributeValueFormats.avfDate)
                     {
                         // The suffix keeps type attributes apart from asset attributes that share
                         // a name; the "TypeAttribute:" prefix routes lookup through AssetType.
@@ -416,7 +419,7 @@ namespace WPF_Smart
                     return false;
                 }
                 Asset asset = item as Asset;
-                if (asset.Status == EntityStatus.ES_DELETED)
+                if (asset.StatusEnum == StatusValues.svDeleted)
                 {
                     return false;
                 }
@@ -570,7 +573,7 @@ namespace WPF_Smart
         /// </summary>
         private void NewFilterSetSaveButton_Click(object sender, RoutedEventArgs e)
         {
-            foreach (FilterSet fs in viewmodel.FilterList)
+            foreach (WPF_Smart.FilterSet fs in viewmodel.FilterList)
             {
                 if (fs.Name.ToUpper().Equals(viewmodel.FilterSetName.ToUpper()))
                 {
@@ -594,7 +597,7 @@ namespace WPF_Smart
                 }
             }
             NamePopup.IsOpen = false;
-            FilterSet filterSet = new FilterSet
+            WPF_Smart.FilterSet filterSet = new WPF_Smart.FilterSet
             {
                 Name = viewmodel.FilterSetName,
                 Data = table.GetConfigString()
@@ -623,11 +626,12 @@ namespace WPF_Smart
         }
 
         /// <summary>
-        /// On reload, re-fetches the selected asset by id so the view model holds the current
+        /// The page shown last is the current table evaluation. On reload, re-fetches the selected asset by id so the view model holds the current
         /// instance instead of a stale object.
         /// </summary>
         private void Tableevalpage_Loaded(object sender, RoutedEventArgs e)
         {
+            TableEvalPageModel.Current = viewmodel;
             if (viewmodel.SelectedAsset == null)
             {
                 return;

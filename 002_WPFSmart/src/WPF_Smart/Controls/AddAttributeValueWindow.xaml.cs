@@ -45,60 +45,60 @@ namespace WPF_Smart.Controls
                     // At most one of dpDate and dtDateTime shows, since ValueFormat cannot be both
                     // Date and DateTime. Every other type pair below follows the same rule, so a
                     // new data type that matches no branch leaves every input collapsed.
-                    aavw.dpDate.Visibility = ((at.DataType == AttributeDataTypes.DateTime || at.DataType == AttributeDataTypes.OptionSelection) && at.ValueFormat == AttributeValueFormats.Date) ? Visibility.Visible : Visibility.Collapsed;
-                    aavw.dtDateTime.Visibility = ((at.DataType == AttributeDataTypes.DateTime || at.DataType == AttributeDataTypes.OptionSelection) && at.ValueFormat == AttributeValueFormats.DateTime) ? Visibility.Visible : Visibility.Collapsed;
-                    aavw.tbDouble.Visibility = (at.DataType == AttributeDataTypes.Double || at.DataType == AttributeDataTypes.MultipleOptionSelection) ? Visibility.Visible : Visibility.Collapsed;
-                    aavw.tbText.Visibility = (at.DataType == AttributeDataTypes.String || at.DataType == AttributeDataTypes.MultipleStringSelection) ? Visibility.Visible : Visibility.Collapsed;
+                    aavw.dpDate.Visibility = ((at.DataType == AttributeDataTypes.adtDateTime || at.DataType == AttributeDataTypes.adtDateTimeList) && at.ValueFormat == AttributeValueFormats.avfDate) ? Visibility.Visible : Visibility.Collapsed;
+                    aavw.dtDateTime.Visibility = ((at.DataType == AttributeDataTypes.adtDateTime || at.DataType == AttributeDataTypes.adtDateTimeList) && at.ValueFormat == AttributeValueFormats.avfDateTime) ? Visibility.Visible : Visibility.Collapsed;
+                    aavw.tbDouble.Visibility = (at.DataType == AttributeDataTypes.adtDouble || at.DataType == AttributeDataTypes.adtDoubleList) ? Visibility.Visible : Visibility.Collapsed;
+                    aavw.tbText.Visibility = (at.DataType == AttributeDataTypes.adtText || at.DataType == AttributeDataTypes.adtTextList) ? Visibility.Visible : Visibility.Collapsed;
                     // The checkbox and the integer box share the Numeric data types and are told
                     // apart only by ValueFormat.
-                    aavw.cbBool.Visibility = ((at.DataType == AttributeDataTypes.Numeric || at.DataType == AttributeDataTypes.NumericSelection) && at.ValueFormat == AttributeValueFormats.Boolean) ? Visibility.Visible : Visibility.Collapsed;
-                    aavw.tbInt.Visibility = ((at.DataType == AttributeDataTypes.Numeric || at.DataType == AttributeDataTypes.NumericSelection) && at.ValueFormat == AttributeValueFormats.Integer) ? Visibility.Visible : Visibility.Collapsed;
-                    aavw.cbEntity.Visibility = (at.DataType == AttributeDataTypes.EntitySelection || at.DataType == AttributeDataTypes.MultipleEntitySelection) ? Visibility.Visible : Visibility.Collapsed;
+                    aavw.cbBool.Visibility = ((at.DataType == AttributeDataTypes.adtInteger || at.DataType == AttributeDataTypes.adtIntegerList) && at.ValueFormat == AttributeValueFormats.avfBoolean) ? Visibility.Visible : Visibility.Collapsed;
+                    aavw.tbInt.Visibility = ((at.DataType == AttributeDataTypes.adtInteger || at.DataType == AttributeDataTypes.adtIntegerList) && at.ValueFormat == AttributeValueFormats.avfInteger) ? Visibility.Visible : Visibility.Collapsed;
+                    aavw.cbEntity.Visibility = (at.DataType == AttributeDataTypes.adtEntity || at.DataType == AttributeDataTypes.adtEntityList) ? Visibility.Visible : Visibility.Collapsed;
 
                     // The list is rebuilt on every change of AttributeType, so reassigning the
                     // type replaces the items shown in cbEntity.
-                    if (at.DataType == AttributeDataTypes.EntitySelection || at.DataType == AttributeDataTypes.MultipleEntitySelection)
+                    if (at.DataType == AttributeDataTypes.adtEntity || at.DataType == AttributeDataTypes.adtEntityList)
                     {
                         List<EntityBase> rootList = null;
 
                         switch (at.DataEntityType)
                         {
-                            case EntityTypes.Asset:
+                            case EntityTypes.etAsset:
                                 rootList = Model.Instance.AssetList.Cast<EntityBase>().ToList();
                                 break;
-                            case EntityTypes.AssetType:
+                            case EntityTypes.etAssetType:
                                 rootList = Model.Instance.AssetTypes.Cast<EntityBase>().ToList();
                                 break;
-                            case EntityTypes.AttributeGroup:
+                            case EntityTypes.etAttributeGroup:
                                 rootList = Model.Instance.AttributeGroups.Cast<EntityBase>().ToList();
                                 break;
-                            case EntityTypes.AttributeType:
+                            case EntityTypes.etAttributeType:
                                 rootList = Model.Instance.AttributeTypes.Cast<EntityBase>().ToList();
                                 break;
-                            case EntityTypes.Configuration:
+                            case EntityTypes.etConfiguration:
                                 rootList = Model.Instance.Configurations.Cast<EntityBase>().ToList();
                                 break;
-                            case EntityTypes.Delivery:
+                            case EntityTypes.etDelivery:
                                 rootList = Model.Instance.DeliveryList.Cast<EntityBase>().ToList();
                                 break;
-                            case EntityTypes.Location:
+                            case EntityTypes.etLocation:
                                 rootList = Model.Instance.LocationList.Cast<EntityBase>().ToList();
                                 break;
-                            case EntityTypes.Order:
+                            case EntityTypes.etOrder:
                                 rootList = Model.Instance.OrderList.Cast<EntityBase>().ToList();
                                 break;
-                            case EntityTypes.Tracker:
+                            case EntityTypes.etTracker:
                                 rootList = Model.Instance.TrackerList.Cast<EntityBase>().ToList();
                                 break;
-                            case EntityTypes.TrackerType:
+                            case EntityTypes.etTrackerType:
                                 rootList = Model.Instance.TrackerTypes.Cast<EntityBase>().ToList();
                                 break;
-                            case EntityTypes.User:
+                            case EntityTypes.etUser:
                                 // Users are the only list filtered here: archived and read-only
                                 // users are never offered as choices.
                                 rootList = DataModel.Instance.UserList.Cast<EntityBase>().Where(a => !a.IsArchived && !a.IsReadonly).ToList();
                                 break;
-                            case EntityTypes.UserGroup:
+                            case EntityTypes.etUserGroup:
                                 rootList = DataModel.Instance.UserGroupList.Cast<EntityBase>().ToList();
                                 break;
                         }

@@ -262,7 +262,7 @@ namespace WPF_Smart.Controls
             if (!CanAddCostsToAsset())
                 return;
 
-            var method = CalculationMethods.None;
+            var method = CalculationMethods.cmWorkingHours;
 
             if (CurrentAsset.AssetCosts != null && CurrentAsset.AssetCosts.Count > 0)
             {
@@ -583,7 +583,7 @@ namespace WPF_Smart.Controls
                     {
                         var win2 = new InitialActivityHoursWindow();
                         win2.Owner = AppModel.MainWindow;
-                        var prop = AppModel.GetFixAttributeType("ACTIVITYHOURS", EntityTypes.Asset);
+                        var prop = AppModel.GetFixAttributeType("ACTIVITYHOURS", EntityTypes.etAsset);
                         if (prop != null)
                         {
                             long id = prop.AttributeTypeID;

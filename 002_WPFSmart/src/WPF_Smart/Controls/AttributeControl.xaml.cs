@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using ElneRel.SmartDispo.BusinessObjects;
 using System.Diagnostics.CodeAnalysis;
 using ElneRel.SmartDispo.DBLogic;
-using ElneRel.SmartDispo.Applic;
 
 namespace WPF_Smart.Controls
 {
@@ -48,7 +47,7 @@ namespace WPF_Smart.Controls
             // so group changes are ignored for other entity types. The same pending-operation
             // field is shared with the type handler, so a type change and a group change together
             // still cause only one rebuild.
-            if (EntityType == EntityTypes.Asset || EntityType == EntityTypes.AssetType)
+            if (EntityType == EntityTypes.etAsset || EntityType == EntityTypes.etAssetType)
             {
                 if (attrTypeChangedOperation == null || attrTypeChangedOperation.Status == System.Windows.Threading.DispatcherOperationStatus.Completed)
                 {
@@ -76,7 +75,7 @@ namespace WPF_Smart.Controls
         }
 
         public static readonly DependencyProperty EntityTypeProperty
-            = DependencyProperty.Register("EntityType", typeof(EntityTypes), typeof(AttributeControl), new PropertyMetadata(EntityTypes.None));
+            = DependencyProperty.Register("EntityType", typeof(EntityTypes), typeof(AttributeControl), new PropertyMetadata(EntityTypes.etInvalid));
 
 
 
@@ -189,7 +188,7 @@ namespace WPF_Smart.Controls
 
                 #region Determine relevant attribute types by examining entity type and the rule with the specified attributes
 
-                if (EntityType == EntityTypes.Asset)
+                if (EntityType == EntityTypes.etAsset)
                 {
                     // get rule with the required attributetypes from the attributegroup
 
@@ -207,7 +206,7 @@ namespace WPF_Smart.Controls
                         }
                     }
                 }
-                else if (EntityType == EntityTypes.AssetType)
+                else if (EntityType == EntityTypes.etAssetType)
                 {
                     if (Entity != null)
                     {
@@ -290,9 +289,9 @@ namespace WPF_Smart.Controls
 
                     switch (container.AttributeType.DataType)
                     {
-                        case AttributeDataTypes.DateTime:
+                        case AttributeDataTypes.adtDateTime:
 
-                            if (container.AttributeType.ValueFormat == AttributeValueFormats.Date)
+                            if (container.AttributeType.ValueFormat == AttributeValueFormats.avfDate)
                             {
                                 // #8787
                                 DatePicker datepicker = new DatePicker();
@@ -334,7 +333,7 @@ namespace WPF_Smart.Controls
                             }
 
                             break;
-                        case AttributeDataTypes.Double:
+                        case AttributeDataTypes.adtDouble:
 
                             TextBox doubleTextBox = new TextBox();
                             doubleTextBox.SetResourceReference(TextBox.StyleProperty, "DoubleAttributeStyle");
@@ -352,7 +351,7 @@ namespace WPF_Smart.Controls
                             // #8787
                             doubleTextBox.SetBinding(Control.BorderThicknessProperty, new Binding("IsReadOnly") { Source = this, Converter = new BoolToIntConverter() });
                             break;
-                        case AttributeDataTypes.String:
+                        case AttributeDataTypes.adtText:
                             // The textbox and the link label share one cell. For URL values, their
                             // visibilities are bound in opposite ways to IsReadOnly, so read-only
                             // mode shows a clickable link and edit mode shows the textbox.
@@ -364,7 +363,7 @@ namespace WPF_Smart.Controls
                             textbox.SetResourceReference(TextBox.StyleProperty, "TextAttributeStyle");
                             grid.Children.Add(textbox);
 
-                            if (container.AttributeType.ValueFormat == AttributeValueFormats.URL)
+                            if (container.AttributeType.ValueFormat == AttributeValueFormats.avfURL)
                             {
                                 Label l2 = new Label();
                                 Hyperlink hl = new Hyperlink();
@@ -410,8 +409,8 @@ namespace WPF_Smart.Controls
                                 ToolTipService.SetShowOnDisabled(textbox, true);
                             }
                             break;
-                        case AttributeDataTypes.Integer:
-                            if (container.AttributeType.ValueFormat == AttributeValueFormats.Checkbox) //Checkbox
+                        case AttributeDataTypes.adtInteger:
+                            if (container.AttributeType.ValueFormat == AttributeValueFormats.avfBoolean) //Checkbox
                             {
                                 CheckBox boolCB = new CheckBox();
                                 boolCB.SetResourceReference(CheckBox.StyleProperty, "BooleanAttributeStyle");
@@ -485,7 +484,7 @@ namespace WPF_Smart.Controls
                                 intTextBox.SetBinding(Control.BorderThicknessProperty, new Binding("IsReadOnly") { Source = this, Converter = new BoolToIntConverter() });
                             }
                             break;
-                        case AttributeDataTypes.Entity:
+                        case AttributeDataTypes.adtEntity:
                             EntityComboSelection entityCB = new EntityComboSelection();
                             Grid.SetRow(entityCB, i);
                             Grid.SetColumn(entityCB, 1);
@@ -494,41 +493,41 @@ namespace WPF_Smart.Controls
                             List<EntityBase> availableElements = null;
                             switch (container.AttributeType.DataEntityType)
                             {
-                                case EntityTypes.Asset:
+                                case EntityTypes.etAsset:
                                     availableElements = Model.Instance.AssetList.Cast<EntityBase>().ToList();
                                     break;
-                                case EntityTypes.AssetType:
+                                case EntityTypes.etAssetType:
                                     availableElements = Model.Instance.AssetTypes.Cast<EntityBase>().ToList();
                                     break;
-                                case EntityTypes.AttributeGroup:
+                                case EntityTypes.etAttributeGroup:
                                     availableElements = Model.Instance.AttributeGroups.Cast<EntityBase>().ToList();
                                     break;
-                                case EntityTypes.AttributeType:
+                                case EntityTypes.etAttributeType:
                                     availableElements = Model.Instance.AttributeTypes.Cast<EntityBase>().ToList();
                                     break;
-                                case EntityTypes.LocationParams:
+                                case EntityTypes.etConfiguration:
                                     availableElements = Model.Instance.Configurations.Cast<EntityBase>().ToList();
                                     break;
-                                case EntityTypes.Delivery:
+                                case EntityTypes.etDelivery:
                                     availableElements = Model.Instance.DeliveryList.Cast<EntityBase>().ToList();
                                     break;
-                                case EntityTypes.Location:
+                                case EntityTypes.etLocation:
                                     availableElements = Model.Instance.LocationList.Cast<EntityBase>().ToList();
                                     break;
-                                case EntityTypes.Order:
+                                case EntityTypes.etOrder:
                                     availableElements = Model.Instance.OrderList.Cast<EntityBase>().ToList();
                                     break;
-                                case EntityTypes.Tracker:
+                                case EntityTypes.etTracker:
                                     availableElements = Model.Instance.TrackerList.Cast<EntityBase>().ToList();
                                     break;
-                                case EntityTypes.TrackerType:
+                                case EntityTypes.etTrackerType:
                                     availableElements = Model.Instance.TrackerTypes.Cast<EntityBase>().ToList();
                                     break;
-                                case EntityTypes.User:
+                                case EntityTypes.etUser:
                                     // Archived and read-only users are not offered as choices.
                                     availableElements = ElneRel.SmartDispo.DBLogic.DataModel.Instance.UserList.Cast<EntityBase>().Where(a => !a.IsArchived && !a.IsReadonly).ToList();
                                     break;
-                                case EntityTypes.UserGroup:
+                                case EntityTypes.etUserGroup:
                                     availableElements = ElneRel.SmartDispo.DBLogic.DataModel.Instance.UserGroupList.Cast<EntityBase>().ToList();
                                     break;
                             }
@@ -558,11 +557,11 @@ namespace WPF_Smart.Controls
                             // #8787
                             entityCB.SetBinding(Control.BorderThicknessProperty, new Binding("IsReadOnly") { Source = this, Converter = new BoolToIntConverter() });
                             break;
-                        case AttributeDataTypes.ListBoolean:
-                        case AttributeDataTypes.ListDouble:
-                        case AttributeDataTypes.ListInt:
-                        case AttributeDataTypes.ListString:
-                        case AttributeDataTypes.ListEntity:
+                        case AttributeDataTypes.adtBooleanList:
+                        case AttributeDataTypes.adtDoubleList:
+                        case AttributeDataTypes.adtIntegerList:
+                        case AttributeDataTypes.adtTextList:
+                        case AttributeDataTypes.adtEntityList:
                             // All list types are handled by one list control that receives the
                             // whole container, not a single value.
                             AttributeListControl alc = new AttributeListControl();

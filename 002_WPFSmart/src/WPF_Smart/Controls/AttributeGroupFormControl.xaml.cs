@@ -131,10 +131,10 @@ namespace WPF_Smart.Controls
         {
             // be sure that all types are joined to the 
             // model-dependency-property
-            Model.Instance.AllTypesForEdit = Model.Instance.GetAttributeTypes(EntityTypes.Places);
+            Model.Instance.AllTypesForEdit = Model.Instance.GetAttributeTypes(EntityTypes.etAsset);
             // AddRange changes the list in place, so it raises no change notification; the source
             // view only picks it up on its next Refresh.
-            Model.Instance.AllTypesForEdit.AddRange(Model.Instance.GetAttributeTypes(EntityTypes.Incidents));
+            Model.Instance.AllTypesForEdit.AddRange(Model.Instance.GetAttributeTypes(EntityTypes.etAssetType));
         }
         #endregion
 
@@ -425,8 +425,8 @@ namespace WPF_Smart.Controls
                 AttributeGroup_AttributeType agat2 = AttributeGroup.AttributeTypes[i + 1];
 
                 // Every entry must have its AttributeType loaded, or reading EntityType throws.
-                if (agat1.AttributeType.EntityType == EntityTypes.Incidents
-                    && agat2.AttributeType.EntityType == EntityTypes.Places)
+                if (agat1.AttributeType.EntityType == EntityTypes.etAssetType
+                    && agat2.AttributeType.EntityType == EntityTypes.etAsset)
                 {
                     wrong = true;
                 }
@@ -446,7 +446,7 @@ namespace WPF_Smart.Controls
 
                 // Any entity type other than Places goes into the second block together with
                 // incidents.
-                if (agat.AttributeType.EntityType == EntityTypes.Places)
+                if (agat.AttributeType.EntityType == EntityTypes.etAsset)
                 {
                     fix.Add(agat);
                 }

@@ -223,7 +223,7 @@ namespace WPF_Smart.Controls
             DateTime end = avail.EndDate;
             if (start > from)
             {
-                avail.StatusEnum = StatusValues.NotAvailable; // blocked
+                avail.StatusEnum = StatusValues.svLocked; // blocked
                 _=Model.Instance.Client.UpdateAssetAvailabilityAsync2(avail);
                 if (end < until)
                 {
@@ -237,7 +237,7 @@ namespace WPF_Smart.Controls
             }
             else
             {
-                avail.StatusEnum = StatusValues.NotAvailable; // blocked
+                avail.StatusEnum = StatusValues.svLocked; // blocked
                 _ =Model.Instance.Client.UpdateAssetAvailabilityAsync2(avail);
                 if (end < until)
                 {

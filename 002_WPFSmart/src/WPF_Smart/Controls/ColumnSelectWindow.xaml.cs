@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using MMDataGrid;
+using static WPF_Smart.Controls.MMDataGrid;
 using System.Windows.Controls.Primitives;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;

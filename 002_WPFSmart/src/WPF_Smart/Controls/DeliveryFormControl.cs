@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics.CodeAnalysis;
-using ElneRel.Dispo;
 using ElneRel.SmartDispo.BusinessObjects;
 
 namespace WPF_Smart.Controls
@@ -39,11 +38,11 @@ namespace WPF_Smart.Controls
 			// here.
 			if (((DeliveryFormControl)d).CurrentDelivery != null)
 			{
-				((DeliveryFormControl)d).DNoteTypeLabel.Visibility = ((DeliveryFormControl)d).CurrentDelivery.DeliveryType == DeliveryType.DeliveryNote ? Visibility.Visible : Visibility.Collapsed;
-				((DeliveryFormControl)d).PickingTypeLabel.Visibility = ((DeliveryFormControl)d).CurrentDelivery.DeliveryType == DeliveryType.Picking ? Visibility.Visible : Visibility.Collapsed;
+				((DeliveryFormControl)d).DNoteTypeLabel.Visibility = ((DeliveryFormControl)d).CurrentDelivery.DeliveryType == DeliveryType.dtDelivery ? Visibility.Visible : Visibility.Collapsed;
+				((DeliveryFormControl)d).PickingTypeLabel.Visibility = ((DeliveryFormControl)d).CurrentDelivery.DeliveryType == DeliveryType.dtPicking ? Visibility.Visible : Visibility.Collapsed;
 
-				((DeliveryFormControl)d).DNoteTypeLabel2.Visibility = ((DeliveryFormControl)d).CurrentDelivery.DeliveryType == DeliveryType.DeliveryNote ? Visibility.Visible : Visibility.Collapsed;
-				((DeliveryFormControl)d).PickingTypeLabel2.Visibility = ((DeliveryFormControl)d).CurrentDelivery.DeliveryType == DeliveryType.Picking ? Visibility.Visible : Visibility.Collapsed;
+				((DeliveryFormControl)d).DNoteTypeLabel2.Visibility = ((DeliveryFormControl)d).CurrentDelivery.DeliveryType == DeliveryType.dtDelivery ? Visibility.Visible : Visibility.Collapsed;
+				((DeliveryFormControl)d).PickingTypeLabel2.Visibility = ((DeliveryFormControl)d).CurrentDelivery.DeliveryType == DeliveryType.dtPicking ? Visibility.Visible : Visibility.Collapsed;
 			}
 			else
 			{

@@ -3,6 +3,7 @@ using ElneRel.SmartDispo.DBLogic;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using ElneRel.SmartDispo.Client;
 using System.Collections.ObjectModel;
 using WWS.Common;

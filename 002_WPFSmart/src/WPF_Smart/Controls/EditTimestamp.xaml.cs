@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ElneRel.SmartDispo.BusinessObjects;
-using ElneRel.SmartDispo.ClientWPF.ViewModel;
 
 namespace WPF_Smart.Controls
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using ElneRel.WWS.Common;
 
 namespace WPF_Smart.Controls
 {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using ElneRel.WWS.Common;
 
 namespace WPF_Smart.Controls
 {
@@ -103,7 +102,7 @@ namespace WPF_Smart.Controls
 
             // Without the OPHOURS attribute type nothing can be written, so Save silently does
             // nothing.
-            AttributeType attyp = Model.Instance.GetFixAttributeType("OPHOURS", EntityTypes.TRACKER);
+            AttributeType attyp = Model.Instance.GetFixAttributeType("OPHOURS", EntityTypes.etTracker);
             if (attyp == null)
             {
                 return false;
@@ -143,7 +142,7 @@ namespace WPF_Smart.Controls
                 MessageBox.Show((string)this.FindResource("NoTracker"), (string)this.FindResource("Error"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 return false;
             }
-            AttributeType attyp = Model.Instance.GetFixAttributeType("OPHOURS", EntityTypes.TRACKER);
+            AttributeType attyp = Model.Instance.GetFixAttributeType("OPHOURS", EntityTypes.etTracker);
             if (attyp == null)
             {
                 return false;

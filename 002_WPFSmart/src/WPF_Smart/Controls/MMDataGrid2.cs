@@ -17,8 +17,6 @@ using ElneRel.SmartDispo.DBLogic;
 
 using WPF_Smart.Controls;
 
-using static WPF_Smart.Util.Extension;
-
 using LayoutState = WPF_Smart.Controls.MMDataGrid2.LayoutState;
 
 namespace WPF_Smart.Controls
@@ -74,9 +72,9 @@ namespace WPF_Smart.Controls
         {
             Loaded += MMDataGrid_Loaded;
             DataModel.Instance.OnShutdown += Instance_OnShutdown;
-            if( IncludeAttributes != EntityTypes.None)
+            if( IncludeAttributes != EntityTypes.etInvalid)
             {
-                foreach ( AttributeType at in Model.Instance.GetAttributeTypes(EntityTypes.JourneyAssetType))
+                foreach ( AttributeType at in Model.Instance.GetAttributeTypes(EntityTypes.etAssetType))
                 {
                 }
             }

@@ -194,7 +194,7 @@ namespace WPF_Smart.Controls
             // field initializers set by XAML or the caller are applied only after construction.
             if (IncludeAttributes != 0)
             {
-                foreach (var attr in Model.Instance.GetAttributeTypes(EntityTypes.Demandpoint))
+                foreach (var attr in Model.Instance.GetAttributeTypes(EntityTypes.etLocation))
                 {
                 }
             }

@@ -31,10 +31,10 @@ namespace WPF_Smart.Controls
         })));
 
         /// <summary>
-        /// Starts as Unknown, so until a type is set only a right of type Unknown can be picked
+        /// Starts as rtNone, so until a type is set only a right of type rtNone can be picked
         /// from ResourceRights.
         /// </summary>
-        public static readonly DependencyProperty ResourceTypeProperty = DependencyProperty.Register("ResourceType", typeof(ResourceTypes), typeof(RightControl), new PropertyMetadata(ResourceTypes.Unknown,
+        public static readonly DependencyProperty ResourceTypeProperty = DependencyProperty.Register("ResourceType", typeof(ResourceTypes), typeof(RightControl), new PropertyMetadata(ResourceTypes.rtNone,
     new PropertyChangedCallback((o, e) =>
     {
         (o as RightControl).updateView();
@@ -80,17 +80,18 @@ namespace WPF_Smart.Controls
                 this.DeleteRightDefault = info != null ? info.deleteaccess : false;
             }
 
-            // Each extra toggle belongs to one kind: Task, Job, Person (move and lock), Vehicle,
-            // ServiceOrder, Function. Delete shows for every kind but User. With no right, all of
+            // Each extra toggle belongs to one kind: attribute types, documents, assets (move and
+            // lock), categories, service tasks, tracker timestamps. Delete shows for every kind
+            // but users. With no right, all of
             // these are collapsed.
-            this.tbConfidentialAttributes.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.Task ? Visibility.Visible : Visibility.Collapsed;
-            this.tbConfidentialDocuments.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.Job ? Visibility.Visible : Visibility.Collapsed;
-            this.tbMoveAsset.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.Person ? Visibility.Visible : Visibility.Collapsed;
-            this.tbMoveCategory.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.Vehicle ? Visibility.Visible : Visibility.Collapsed;
-            this.tbCloseService.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.ServiceOrder ? Visibility.Visible : Visibility.Collapsed;
-            this.tbDelete.Visibility = this.ResourceRight != null && ResourceRight.ResourceType != ResourceTypes.User ? Visibility.Visible : Visibility.Collapsed;
-            this.tbLockAsset.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.Person ? Visibility.Visible : Visibility.Collapsed;
-            this.tbManualAssignTimestamp.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.Function ? Visibility.Visible : Visibility.Collapsed;
+            this.tbConfidentialAttributes.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.rtAttributeType ? Visibility.Visible : Visibility.Collapsed;
+            this.tbConfidentialDocuments.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.rtFileReference ? Visibility.Visible : Visibility.Collapsed;
+            this.tbMoveAsset.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.rtAsset ? Visibility.Visible : Visibility.Collapsed;
+            this.tbMoveCategory.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.rtCategory ? Visibility.Visible : Visibility.Collapsed;
+            this.tbCloseService.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.rtServiceTask ? Visibility.Visible : Visibility.Collapsed;
+            this.tbDelete.Visibility = this.ResourceRight != null && ResourceRight.ResourceType != ResourceTypes.rtUser ? Visibility.Visible : Visibility.Collapsed;
+            this.tbLockAsset.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.rtAsset ? Visibility.Visible : Visibility.Collapsed;
+            this.tbManualAssignTimestamp.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.rtTrackerTimestamp ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public RightControl()

@@ -15,7 +15,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using Smart;
 
 
 namespace WPF_Smart.Controls
@@ -642,7 +641,7 @@ namespace WPF_Smart.Controls
             if(tlc.hasAnyCollision(orderItem.StartDateLocal.Value, orderItem.EndDateLocal.Value))
                 return false;
 
-            if(!tlc.CreateSpan(orderItem.StartDateLocal.Value, orderItem.EndDateLocal.Value, location, orderItem.Amount, Model.Instance.GetSpanType(TimeLineSpan.TimeLineSpanTypes.RESERVATION), user, 0, orderItem.OrderItemID))
+            if(!tlc.CreateSpan(orderItem.StartDateLocal.Value, orderItem.EndDateLocal.Value, location, orderItem.Amount, Model.Instance.GetSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Reserved), user, 0, orderItem.OrderItemID))
                 return false;
 
             return true;

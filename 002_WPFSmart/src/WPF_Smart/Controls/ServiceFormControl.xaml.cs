@@ -97,6 +97,7 @@ namespace WPF_Smart.Controls {
                 StartDate = null;
                 EndDate = null;
             } else {
+                CurrentTask.SetConditionsServiceTask();
                 StartDate = CurrentTask.ServiceDate;
                 EndDate = CurrentTask.EstimatedEnd;
                 if (Model.Instance.CurrentUser != null && !Model.Instance.CurrentUser.IsAdmin) {
@@ -167,14 +168,14 @@ namespace WPF_Smart.Controls {
                             return x.Position - y.Position;
                         });
                         foreach (AttributeGroup_AttributeType a in ag.AttributeTypes) {
-                            if (a.AttributeType != null && a.AttributeType.EntityType == EntityTypes.ReportEntity)
+                            if (a.AttributeType != null && a.AttributeType.EntityType == EntityTypes.etAsset)
                                 atl.Add(a.AttributeType);
                         }
                     }
                 }
                 // Without an attribute group, all report-entity attribute types are searched.
                 if (!foundAttributeGroup) {
-                    atl = Model.Instance.GetAttributeTypes(EntityTypes.ReportEntity);
+                    atl = Model.Instance.GetAttributeTypes(EntityTypes.etAsset);
                 }
                 List<AttributeContainer> acl = new List<AttributeContainer>();
                 foreach (AttributeType at in atl) {
@@ -188,7 +189,7 @@ namespace WPF_Smart.Controls {
                     if (ac.AttributeType.ConfidentialityLevel > 0 && !Model.Instance.CurrentUserRights.CanAccessConfidentialAttributes)
                         continue;
                     // The keys are matched case-sensitively and only on string attributes.
-                    if (ac.AttributeType.DataType == AttributeDataTypes.DataTypeString && ac.AttributeType.Key != null) {
+                    if (ac.AttributeType.DataType == AttributeDataTypes.adtText && ac.AttributeType.Key != null) {
                         if (ac.AttributeType.Key.Equals("ACTIVITYHOURS"))
                             ActivityHoursValue = ac.SingleAttribute.ValueAsString;
                         if (ac.AttributeType.Key.Equals("OPHOURS"))

@@ -74,7 +74,7 @@ namespace WPF_Smart.Controls
             if (
                 (this.CurrentCondition != null)
                 &&
-                (this.CurrentCondition.ConditionType == ConditionTypes.Zeitpunkt)
+                (this.CurrentCondition.ConditionType == ConditionTypes.ctTime)
                 )
             {
                 this.ShowDateTime = true;
@@ -102,18 +102,18 @@ namespace WPF_Smart.Controls
 
                         switch(CurrentCondition.ServiceType_Condition.IntervallUnit)
                         {
-                            case IntervallUnits.Jahres:
+                            case IntervallUnits.iuYears:
                                 // The cast truncates the interval: 2.9 years adds 2 years. A unit
                                 // not listed in this switch leaves the target equal to the base
                                 // date.
                                 Target = Target.AddYears((int)addiv);
                                 break;
 
-                            case IntervallUnits.Monate:
+                            case IntervallUnits.iuMonths:
                                 Target = Target.AddMonths((int)addiv);
                                 break;
 
-                            case IntervallUnits.Wochen:
+                            case IntervallUnits.iuWeeks:
                                 // Weeks are turned into days before truncating, so part of a
                                 // fractional week is kept: 1.5 weeks gives 10 days (10.5 cut to
                                 // 10). The other units cut the interval itself, so 1.5 months
@@ -121,11 +121,11 @@ namespace WPF_Smart.Controls
                                 Target = Target.AddDays(((int)(addiv * 7.0)));
                                 break;
 
-                            case IntervallUnits.Tage:
+                            case IntervallUnits.iuDays:
                                 Target = Target.AddDays((int)addiv);
                                 break;
 
-                            case IntervallUnits.Stunden:
+                            case IntervallUnits.iuHours:
                                 Target = Target.AddHours((int)addiv);
                                 break;
 
@@ -253,7 +253,7 @@ namespace WPF_Smart.Controls
 
             foreach(AttributeType AT in Model.Instance.AttributeTypes)
             {
-                if(AT.EntityType == EntityTypes.Asset_ScheduledVehicle)
+                if(AT.EntityType == EntityTypes.etAsset)
                 {
                     AttributeTypesList.Add(AT);
                 }
@@ -298,7 +298,7 @@ namespace WPF_Smart.Controls
                 return;
             }     
             
-            if(myAttribute.AttributeType.DataType == AttributeDataTypes.DateTime)
+            if(myAttribute.AttributeType.DataType == AttributeDataTypes.adtDateTime)
             {
                 if(myAttribute.DateTimeAttribute != null)
                 {

@@ -7,7 +7,6 @@ using System.Windows.Data;
 
 using ElneRel.SmartDispo.BusinessObjects;
 
-using WPF_Smart.Controls.MapEditorControls;
 using WPF_Smart.Service;
 
 using Button = System.Windows.Controls.Button;
@@ -261,7 +260,7 @@ namespace WPF_Smart.Controls
             // is exported and no dialog appears.
             if (Model.Instance.SelectedServiceTask.Form != null)
             {
-                rend = Model.Instance.Client.GetRenderEntityContent(EntityTypes.ServiceTask, Model.Instance.SelectedServiceTask.FormObject.EntityID);
+                rend = Model.Instance.Client.GetRenderEntityContent(EntityTypes.etServiceTask, Model.Instance.SelectedServiceTask.FormObject.EntityID);
                 Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog
                 {
                     Title = Model.GetSR("fileExportTitle"),

@@ -2,10 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using ElneRel.Smart;
 
 using ElneRel.SmartDispo.BusinessObjects;
-using ElneRel.SmartDispo.DatabaseConnector;
 
 namespace WPF_Smart.Controls
 {

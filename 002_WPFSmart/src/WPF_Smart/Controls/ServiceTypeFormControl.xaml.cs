@@ -1,5 +1,4 @@
 using ElneRel.SmartDispo.BusinessObjects;
-using ElneRel.SmartDispo.BusinessObjects.Management;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -117,14 +116,14 @@ namespace WPF_Smart.Controls
         private void AddConditionButton_Click(object sender, RoutedEventArgs e)
         {
             // CurrentType and its Conditions are not null-checked here, unlike the delete handler;
-            // a new trigger defaults to a priority change when a unit takes longer than 30 minutes
-            // to accept.
+            // a new trigger defaults to a date with interval, counted from the creation date, with
+            // a threshold value of 30.
             this.CurrentType.Conditions.Add(new ServiceType_Condition()
             {
-                Mode = ServiceTypeConditionModes.Priority,
-                SourceType = ConditionSourceType.Unit,
-                ConditionType = ConditionTypes.Accepted,
-                ThresholdType = ThresholdTypes.Minutes,
+                Mode = ServiceTypeConditionModes.DateWithIntervall,
+                SourceType = ConditionSourceType.csCreatedAt,
+                ConditionType = ConditionTypes.ctTime,
+                ThresholdType = ThresholdTypes.ttValue,
                 ThresholdValue = 30,
             });
             // Items.Refresh redraws the list after the Conditions change, which covers the case
@@ -170,6 +169,14 @@ namespace WPF_Smart.Controls
         private void Servicetypeformcontrol_Loaded(object sender, RoutedEventArgs e)
         {
             this.CheckName();
+        }
+
+        /// <summary>
+        /// The selected trigger is shown in the condition form below the list.
+        /// </summary>
+        private void ConditionListview_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ConditionForm.CurrentCondition = ConditionListview.SelectedItem as ServiceType_Condition;
         }
 
         private void DelConditionButton_Click(object sender, RoutedEventArgs e)

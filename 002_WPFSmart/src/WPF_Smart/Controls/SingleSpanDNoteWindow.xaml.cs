@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.TextFormatting;
 
-using ElneRel.SmartDispo.TimelineControls;
 using ElneRel.SmartDispo.BusinessObjects;
 
 namespace WPF_Smart.Controls
@@ -14,37 +13,8 @@ namespace WPF_Smart.Controls
     /// <summary>
     /// Interaction logic for SingleSpanDNoteWindow.xaml
     /// </summary>
-    public class SingleSpanDNoteWindow : Window, System.Windows.Markup.IComponentConnector
+    public partial class SingleSpanDNoteWindow : Window
     {
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal SingleSpanDNoteWindow singlespandnotewindow;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.Label LabelAsset;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.CheckBox CheckCommiss1;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.CheckBox CheckDNote1;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.CheckBox CheckCommiss2;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.CheckBox CheckDNote2;
-
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.Button CancelButton;
-        
-        [SuppressMessage("Microsoft.Performance", "CA1823:AvoidUnusedPrivateFields")]
-        internal System.Windows.Controls.Button CreateDNotesButton;
-
-
-        private bool _contentLoaded;
-
-
         public SingleSpanDNoteWindow()
         {
             InitializeComponent();
@@ -272,25 +242,25 @@ namespace WPF_Smart.Controls
 
             if (CreateComiss1 == true)
             {
-                CreateDelivery(DeliveryType.Commissionierung, Span.from, sourceloc, Span.location, Span.location.AddressObject);
+                CreateDelivery(DeliveryType.dtPicking, Span.from, sourceloc, Span.location, Span.location.AddressObject);
                 Span.ProcessingState |= 2;
             }
 
             if (CreateDNote1 == true)
             {
-                CreateDelivery(DeliveryType.Transport, Span.from, sourceloc, Span.location, Span.location.AddressObject);
+                CreateDelivery(DeliveryType.dtDelivery, Span.from, sourceloc, Span.location, Span.location.AddressObject);
                 Span.ProcessingState |= 16;
             }
 
             if (CreateComiss2 == true)
             {
-                CreateDelivery(DeliveryType.Commissionierung, Span.until, Span.location, destloc, destloc.AddressObject);
+                CreateDelivery(DeliveryType.dtPicking, Span.until, Span.location, destloc, destloc.AddressObject);
                 Span.ProcessingState |= 128;
             }
 
             if (CreateDNote2 == true)
             {
-                CreateDelivery(DeliveryType.Transport, Span.until, Span.location, destloc, destloc.AddressObject);
+                CreateDelivery(DeliveryType.dtDelivery, Span.until, Span.location, destloc, destloc.AddressObject);
                 Span.ProcessingState |= 1024;
             }
 
@@ -299,9 +269,9 @@ namespace WPF_Smart.Controls
             {
                 if (Span.ProcessingState >= 16)
                 {
-                    if (Span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.Home || Span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.OnSite)
+                    if (Span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_Released || Span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_Delivered)
                     {
-                        Span.spantype = Model.Instance.GetSpanType(TimeLineSpan.TimeLineSpanTypes.Waiting);
+                        Span.spantype = Model.Instance.GetSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Transport);
                     }
                 }
 
@@ -317,64 +287,6 @@ namespace WPF_Smart.Controls
 
         }
 
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/Smart;component/controls/singlespandnotewindow.xaml", System.UriKind.Relative);
-
-#line 1 "..\..\..\Controls\SingleSpanDNoteWindow.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-
-#line default
-#line hidden
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode()]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        [SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes")]
-        [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-        [SuppressMessage("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily")]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.singlespandnotewindow = ((WPF_Smart.Controls.SingleSpanDNoteWindow)(target));
-                    this.singlespandnotewindow.Loaded += new System.Windows.RoutedEventHandler(this.Singlespandnotewindow_Loaded);
-                    return;
-                case 2:
-                    this.LabelAsset = ((System.Windows.Controls.Label)(target));
-                    return;
-                case 3:
-                    this.CheckCommiss1 = ((System.Windows.Controls.CheckBox)(target));
-                    return;
-                case 4:
-                    this.CheckDNote1 = ((System.Windows.Controls.CheckBox)(target));
-                    return;
-                case 5:
-                    this.CheckCommiss2 = ((System.Windows.Controls.CheckBox)(target));
-                    return;
-                case 6:
-                    this.CheckDNote2 = ((System.Windows.Controls.CheckBox)(target));
-                    return;
-                case 7:
-                    this.CancelButton = ((System.Windows.Controls.Button)(target));
-                    this.CancelButton.Click += new System.Windows.RoutedEventHandler(this.CancelButton_Click);
-                    return;
-                case 8:
-                    this.CreateDNotesButton = ((System.Windows.Controls.Button)(target));
-                    this.CreateDNotesButton.Click += new System.Windows.RoutedEventHandler(this.CreateDNotesButton_Click);
-                    return;
-            }
-            this._contentLoaded = true;
-        }
         #region Dependency Properties
 
 

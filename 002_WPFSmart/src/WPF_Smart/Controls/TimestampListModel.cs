@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
+using Common = ElneRel.SmartDispo.DBLogic.Common;
 using WWS.Common;
 
 namespace WPF_Smart.Controls
@@ -814,7 +815,7 @@ namespace WPF_Smart.Controls
 
                         if (states.Length > 1)
                         {
-                            AttributeType attExtendedType = DataModel.GetFixAttributeType("EXTENDEDTYPE", EntityTypes.TrackerTimestamp);
+                            AttributeType attExtendedType = DataModel.GetFixAttributeType("EXTENDEDTYPE", EntityTypes.etTrackerTimestamp);
                             if (attExtendedType != null)
                             {
                                 int? iValue = timestamp.GetAttributeIntValue(attExtendedType);
@@ -829,7 +830,7 @@ namespace WPF_Smart.Controls
                                     // EXTENDEDTYPE, a missing value does not reject the entry.
                                     if (states[1] == "1" && states.Length > 2)
                                     {
-                                        AttributeType attReportType = Model.Instance.GetFixAttributeType("REPORTTYPE", EntityTypes.TrackerTimestamp);
+                                        AttributeType attReportType = Model.Instance.GetFixAttributeType("REPORTTYPE", EntityTypes.etTrackerTimestamp);
                                         if (attReportType != null)
                                         {
                                             int? iValue2 = timestamp.GetAttributeIntValue(attReportType);
@@ -892,7 +893,7 @@ namespace WPF_Smart.Controls
 
             };
             // EXTENDEDTYPE auf TrackerTimestamp setzen
-            AttributeType attExtendedType = AppModel.GetFixAttributeType("EXTENDEDTYPE", EntityTypes.TrackerTimestamp);
+            AttributeType attExtendedType = AppModel.GetFixAttributeType("EXTENDEDTYPE", EntityTypes.etTrackerTimestamp);
             if (attExtendedType != null)
             {
                 int? tsent = OriginalTimestamp.GetAttributeIntValue(attExtendedType.AttributeTypeID);
@@ -900,7 +901,7 @@ namespace WPF_Smart.Controls
                 {
                     retVal.SetAttributeValue(attExtendedType.AttributeTypeID, tsent.Value);
 
-                    AttributeType attReportType = AppModel.GetFixAttributeType("REPORTTYPE", EntityTypes.TrackerTimestamp);
+                    AttributeType attReportType = AppModel.GetFixAttributeType("REPORTTYPE", EntityTypes.etTrackerTimestamp);
                     if (attReportType != null)
                     {
                         int? ivalue = OriginalTimestamp.GetAttributeIntValue(attReportType.AttributeTypeID);

@@ -236,6 +236,11 @@ namespace WPF_Smart.Controls
             return true;
         }
 
+        bool ITimestampWriteCache.DeleteAssetTimestamp(AssetTimestamp assetTimestamp)
+        {
+            return DeleteAssetTimestamp(assetTimestamp);
+        }
+
         public AssetTimestamp UpdateAssetTimestamp(AssetTimestamp assetTimestamp)
         {
             if (assetTimestamp == null)

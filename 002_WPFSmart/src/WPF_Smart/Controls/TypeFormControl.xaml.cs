@@ -24,7 +24,7 @@ namespace WPF_Smart.Controls
 
         public static readonly DependencyProperty IsReadOnlyProperty =
             DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(TypeFormControl),
-                                        new PropertyMetadata(null));
+                                        new PropertyMetadata(false));
 
         public TypeFormControl()
 		{

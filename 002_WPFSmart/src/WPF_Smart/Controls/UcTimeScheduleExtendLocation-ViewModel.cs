@@ -136,7 +136,7 @@ namespace WPF_Smart.Controls
                     {
                         if (!ca.asset.SpanList.hasAnyCollision(ca.until, ExtendTo))
                         {
-                            TimeLineSpan span = ca.asset.SpanList.getHit(reference);
+                            var span = ca.asset.SpanList.getHit(reference);
                             if (span != null)
                             {
                                 // Grows the span by the gap in days, e.g. until Monday 00:00 and
@@ -256,7 +256,7 @@ namespace WPF_Smart.Controls
             {
                 if (ca.use && ca.until < ExtendTo)
                 {
-                    if (ca.asset.SpanList.hasACollision(ca.until, ExtendTo))
+                    if (ca.asset.SpanList.hasAnyCollision(ca.until, ExtendTo))
                     {
                         Conflicts.Add(ca.asset);
                     }
@@ -314,7 +314,7 @@ namespace WPF_Smart.Controls
             {
                 if (ca.use && ca.until < ExtendTo)
                 {
-                    if (ca.asset.SpanList.hasACollision(ca.until, ExtendTo))
+                    if (ca.asset.SpanList.hasAnyCollision(ca.until, ExtendTo))
                     {
                         OrderItem oi = new OrderItem();
                         oi.EndDateLocal = ExtendTo;

@@ -1,5 +1,4 @@
 using ElneRel.SmartDispo.BusinessObjects;
-using ElneRel.SmartDispo.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

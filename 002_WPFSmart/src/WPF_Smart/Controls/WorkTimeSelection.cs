@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using WPF_Smart.Views.WorkTimesEditing;
 
 namespace WPF_Smart.Controls
 {

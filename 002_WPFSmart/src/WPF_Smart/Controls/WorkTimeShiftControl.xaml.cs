@@ -97,7 +97,7 @@ namespace WPF_Smart.Controls
             // against raw properties.
             List<string> valueStrings = this.ShiftListView.GetRowValues(shift);
             string sourceString = string.Join(" ", valueStrings);
-            return Common.SearchCompare(this._SearchText, sourceString);
+            return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(this._SearchText, sourceString);
             
         }
 
@@ -173,7 +173,7 @@ namespace WPF_Smart.Controls
 
             List<string> valueStrings = this.ShiftListView.GetRowValues(shift);
             string sourceString = string.Join(" ", valueStrings);
-            return Common.SearchCompare(this._SearchTextA, sourceString);
+            return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(this._SearchTextA, sourceString);
 
         }
 
@@ -494,7 +494,7 @@ namespace WPF_Smart.Controls
                 return;
 
             var editShift = Model.Instance.Client.GetWorkTimeShift(SelectedShift.WorkTimeShiftID);
-            editShift.StatusEnum = StatusValues.STATUS_ARCHIVED;
+            editShift.StatusEnum = StatusValues.svArchive;
             // The deletion time is stored in UTC, and the current user is stored as DeletedBy.
             editShift.DeletedAt = DateTime.UtcNow;
             editShift.DeletedBy = Model.Instance.CurrentUser.UserID;
@@ -517,7 +517,7 @@ namespace WPF_Smart.Controls
                 return;
 
             var editShift = Model.Instance.Client.GetWorkTimeShift(SelectedShiftA.WorkTimeShiftID);
-            editShift.StatusEnum = StatusValues.STATUS_ACTIVE;
+            editShift.StatusEnum = StatusValues.svNormal;
 
             var saved = Model.Instance.Client.UpdateWorkTimeShift(editShift);
 

@@ -1,5 +1,3 @@
-using BusinessObjects;
-using DBLogic;
 using ElneRel.SmartDispo.BusinessObjects.Report;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -9,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
-using WPF_Smart.Excel;
 
 namespace WPF_Smart.Evaluation {
 	/// <summary>

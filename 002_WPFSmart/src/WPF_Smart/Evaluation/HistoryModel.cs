@@ -116,51 +116,14 @@ namespace WPF_Smart.Evaluation
 
 
         /// <summary>
-        /// A new list is built on each get. RKIND appears twice, so it shows up twice in any list
-        /// bound to this property.
+        /// A new list is built on each get: every resource type of the library but rtNone, the
+        /// types the history rows are written for.
         /// </summary>
         public List<ResourceTypes> SelectableResourceTypes
         {
             get
             {
-                return new List<ResourceTypes>
-                {
-
-                    ResourceTypes.WACHE,
-                    ResourceTypes.DF,
-                    ResourceTypes.RKIND,
-                    ResourceTypes.DIENSTANWEISUNG,
-                    ResourceTypes.GEFAHRENMELDUNG,
-
-                    ResourceTypes.CAD_PERSON,
-                    ResourceTypes.RKIND,
-                    ResourceTypes.CAD_PERSONGROUP,
-                    ResourceTypes.CAD_EINSATZSTAFFEL,
-                    ResourceTypes.CAD_FAHRZEUG,
-                    ResourceTypes.CAD_KLEINEINHEIT,
-                    ResourceTypes.CAD_GERAET,
-                    ResourceTypes.CAD_FUEHRUNGSEINHEIT,
-
-                    ResourceTypes.ORGANISATION,
-                    ResourceTypes.ORGSCHICHT,
-                    ResourceTypes.PERSONGROUP,
-                    ResourceTypes.PERSON,
-                    ResourceTypes.GERAET,
-
-                    ResourceTypes.KASERNE,
-                    ResourceTypes.DIVISION,
-                    ResourceTypes.BRIGADE,
-                    ResourceTypes.REGIMENT,
-                    ResourceTypes.CONTAINER,
-                    ResourceTypes.FOLDER,
-                    ResourceTypes.BATTALION,
-                    ResourceTypes.COMPANY,
-                    ResourceTypes.PLATOON,
-                    ResourceTypes.SQUAD,
-                    ResourceTypes.TEAM,
-                    ResourceTypes.UNIT,
-                    
-                };
+                return Enum.GetValues(typeof(ResourceTypes)).Cast<ResourceTypes>().Where(t => t != ResourceTypes.rtNone).ToList();
             }
         }
 

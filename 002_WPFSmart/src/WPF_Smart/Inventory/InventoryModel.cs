@@ -141,7 +141,7 @@ namespace WPF_Smart.Inventory
                 // start date is still in the future and that is not closed has no counted items
                 // yet. In both cases the form shows the empty hint instead of the item grid.
                 if ((EditMode && _editInventory?.InventoryID <= 0) ||
-                    (FormInventory != null && FormInventory.StartDateLocal>DateTime.Now && FormInventory.StatusEnum != StatusValues.Closed))
+                    (FormInventory != null && FormInventory.StartDateLocal>DateTime.Now && FormInventory.StatusEnum != StatusValues.svReadOnly))
                     return true;
                 return false;
             }
@@ -752,7 +752,7 @@ namespace WPF_Smart.Inventory
                 {
                     // Closing means storing the edit copy with status Closed. If the store fails,
                     // _editInventory keeps its Closed status and the form stays in edit mode.
-                    _editInventory.StatusEnum = StatusValues.Closed;
+                    _editInventory.StatusEnum = StatusValues.svReadOnly;
                     BusinessObjects.Inventory newInv = StoreInventory();
                     if (newInv != null)
                     {

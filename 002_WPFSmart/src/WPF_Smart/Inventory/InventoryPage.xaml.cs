@@ -10,7 +10,7 @@ namespace WPF_Smart.Inventory
     public partial class InventoryPage : System.Windows.Controls.Page
     {
         /// <summary>
-        /// Hands both grids to the model only when the DataContext is the InventoryModel declared
+        /// Hands the grids to the model only when the DataContext is the InventoryModel declared
         /// in the page XAML; it is set by InitializeComponent, so this must run after it.
         /// </summary>
         public InventoryPage()
@@ -22,10 +22,20 @@ namespace WPF_Smart.Inventory
             {
                 model.InventoryDataGrid = InventoryDataGrid;
                 model.ClosedInventoryDataGrid = ClosedInventoryDataGrid;
+                model.InventoryItemsDataGrid = inventoryForm.InventoryItemsDataGrid;
             }
 
         }
 
+
+        /// <summary>
+        /// The inventories are fetched when the page is first shown.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is InventoryModel model)
+                model.LoadedCommand.Execute(null);
+        }
 
         /// <summary>
         /// Copies every row of the upper grid only; the closed-items grid has no copy menu.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using WWS.Common;
-using WPF_Smart.General;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
 using WPF_Smart.Controls;
@@ -122,7 +121,7 @@ namespace WPF_Smart.Misc
             {
                 if (MessageBox.Show("Wollen Sie den Eintrag wirklich archivieren?", "Archivieren", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
-                    item.StatusEnum = StatusValues.IsArchived;
+                    item.StatusEnum = StatusValues.svArchive;
                     item.DeletedAt = DateTime.UtcNow;
                     item.DeletedBy = DataModel.CurrentUser.UserID;
                     await Client.UpdateEnumerationAsync(item);
@@ -372,7 +371,7 @@ namespace WPF_Smart.Misc
                 if (EnumerationsDataGrid != null)
                 {
                     string v = String.Join(" ", EnumerationsDataGrid.GetRowValues(value));
-                    return Common.SearchCompare(_searchText, v);
+                    return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_searchText, v);
                 }
             }
             return true;

@@ -179,7 +179,7 @@ namespace WPF_Smart.Personnel
             Crew crew = await Client.GetCrewAsync(SelectedCrew.CrewID, true);
             if (crew != null)
             {
-                crew.StatusEnum = StatusValues.Archived;
+                crew.StatusEnum = StatusValues.svArchive;
                 crew.DeletedAt = DateTime.UtcNow;
                 crew.DeletedBy = DataModel.CurrentUser.UserID;
                 await Client.UpdateCrewAsync(crew);
@@ -204,7 +204,7 @@ namespace WPF_Smart.Personnel
             Crew crew = await Client.GetCrewAsync(SelectedArchivedCrew.CrewID, true);
             if (crew != null)
             {
-                crew.StatusEnum = StatusValues.Active;
+                crew.StatusEnum = StatusValues.svNormal;
                 crew.DeletedAt = null;
                 crew.DeletedBy = null;
                 await Client.UpdateCrewAsync(crew);
@@ -392,7 +392,7 @@ namespace WPF_Smart.Personnel
             if (ArchivedCrewDataGrid != null && !string.IsNullOrWhiteSpace(_archivedSearchText))
             {
                 var text = String.Join(" ", ArchivedCrewDataGrid.GetRowValues(e));
-                return Common.SearchCompare(_archivedSearchText, text);
+                return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_archivedSearchText, text);
             }
 
             return true;
@@ -407,7 +407,7 @@ namespace WPF_Smart.Personnel
             if (CrewDataGrid != null && !string.IsNullOrWhiteSpace(_searchText))
             {
                 var text = String.Join(" ", CrewDataGrid.GetRowValues(e));
-                return Common.SearchCompare(_searchText, text);
+                return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_searchText, text);
             }
 
             return true;

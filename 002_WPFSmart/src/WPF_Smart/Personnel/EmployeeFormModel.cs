@@ -292,7 +292,7 @@ namespace WPF_Smart.Personnel
             if (AbsenceDataGrid != null && !string.IsNullOrWhiteSpace(_AbsenceSearchText))
             {
                 string searchItem = string.Join(" ", AbsenceDataGrid.GetRowValues(e));
-                return Common.SearchCompare(_AbsenceSearchText, searchItem);
+                return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_AbsenceSearchText, searchItem);
             }
             return true;
         }
@@ -305,7 +305,7 @@ namespace WPF_Smart.Personnel
             if (TimestampDataGrid != null && !string.IsNullOrWhiteSpace(_TimestampSearchText))
             {
                 string searchItem = string.Join(" ", TimestampDataGrid.GetRowValues(e));
-                return Common.SearchCompare(_TimestampSearchText, searchItem);
+                return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_TimestampSearchText, searchItem);
             }
             return true;
         }

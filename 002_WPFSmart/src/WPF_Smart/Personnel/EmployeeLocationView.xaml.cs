@@ -1,6 +1,7 @@
 using ElneRel.SmartDispo.DBLogic;
 using OBMENO.Controls.TimelineControls;
 using OBMENO.SMART.Dispo;
+using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows.Controls;
@@ -60,6 +61,16 @@ namespace WPF_Smart.Personnel
                 LocationRow.PinnedLocations = ViewModel.UserConfig.DispoConfig.LocationViewConfig.Pinned.Split(',').Select(long.Parse).ToHashSet();
             else
                 LocationRow.PinnedLocations.Clear();
+        }
+
+        /// <summary>
+        /// A double click on a bar edits its planning.
+        /// </summary>
+        private void tlLocations_TimelineDoubleClick(object sender, TimelineClickEventArgs e)
+        {
+            ElneRel.SmartDispo.BusinessObjects.EmployeeLocationTimespan timespan = e.Item?.Data as ElneRel.SmartDispo.BusinessObjects.EmployeeLocationTimespan;
+            if (timespan != null)
+                EmployeeLocationTimespanWindow.EditTimespan(timespan, TimeSpan.Zero);
         }
     }
 }

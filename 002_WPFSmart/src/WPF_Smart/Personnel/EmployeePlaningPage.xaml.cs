@@ -1,5 +1,8 @@
+using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
+using OBMENO.Controls.TimelineControls;
 using OBMENO.SMART.Dispo;
+using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows.Controls;
@@ -58,6 +61,31 @@ namespace WPF_Smart.Personnel
                 EmployeeRow.PinnedEmployees = ViewModel.UserConfig.DispoConfig.EmployeePlanningConfig.Pinned.Split(',').Select(long.Parse).ToHashSet();
             else
                 EmployeeRow.PinnedEmployees.Clear();
+        }
+
+        /// <summary>
+        /// A double click on a bar edits its planning; on the free part of a row it plans the
+        /// employee or crew from the time clicked on (snapped as the settings say).
+        /// </summary>
+        private void tlEmployee_TimelineDoubleClick(object sender, TimelineClickEventArgs e)
+        {
+            EmployeeRow row = e.Row as EmployeeRow;
+            if (row == null)
+                return;
+
+            if (e.Item != null)
+            {
+                EmployeeLocationTimespan timespan = e.Item.Data as EmployeeLocationTimespan;
+                if (timespan != null)
+                    EmployeeLocationTimespanWindow.EditTimespan(timespan, TimeSpan.Zero);
+                return;
+            }
+
+            DateTime start = SnapTo.Instance.Snapped(e.Time, 0);
+            if (row.IsEmployee)
+                EmployeeLocationTimespanWindow.CreateTimespan(row.Employee, start, null, TimeSpan.Zero, null, null, null);
+            else
+                CrewLocationTimespanWindow.CreateTimespan(row.Crew, start, null, TimeSpan.Zero, null);
         }
     }
 }

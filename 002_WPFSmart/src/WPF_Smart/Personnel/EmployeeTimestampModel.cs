@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using WWS.Common;
-using WPF_Smart.Common;
 using System.Windows;
 
 namespace WPF_Smart.Personnel

@@ -371,7 +371,7 @@ namespace WPF_Smart.Personnel
 
             if (c != null)
             {
-                c.StatusEnum = StatusValues.Deleted;
+                c.StatusEnum = StatusValues.svArchive;
                 // The archive time is stored in UTC.
                 c.DeletedAt = DateTime.UtcNow;
                 c.DeletedBy = DataModel.CurrentUser.UserID;
@@ -408,7 +408,7 @@ namespace WPF_Smart.Personnel
             {
                 // Restoring reverses archiving: the status goes back to Current and both deletion
                 // markers are cleared.
-                c.StatusEnum = StatusValues.Current;
+                c.StatusEnum = StatusValues.svNormal;
                 c.DeletedAt = null;
                 c.DeletedBy = null;
                 await Client.UpdateEmployeeAsync(c);

@@ -55,7 +55,7 @@ namespace WPF_Smart.QRCreator
             var templates = new List<string>();
             // A template whose file reference or file name is null throws inside Path.Combine and
             // is skipped, so the result can be shorter than the template list.
-            foreach (LabelDocument template in Templates.LabelTemplates)
+            foreach (LabelDocument template in Templates.Instance.LabelTemplates)
             {
                 try
                 {
@@ -74,7 +74,7 @@ namespace WPF_Smart.QRCreator
             var templates = new List<CustomTemplateInfo>();
             // Templates without a file reference are left out. Times are sent as Unix milliseconds
             // so script can pass them straight to a Date.
-            foreach (LabelDocument template in Templates.LabelTemplates)
+            foreach (LabelDocument template in Templates.Instance.LabelTemplates)
             {
                 if (template.FileReference != null)
                 {
@@ -97,12 +97,12 @@ namespace WPF_Smart.QRCreator
 
         public void WriteTemplate(string name, string data)
         {
-            Templates.Write(name, data);
+            Templates.Instance.Write(name, data);
         }
 
         public bool DeleteTemplate(string name)
         {
-            return Templates.Delete(name, true);
+            return Templates.Instance.Delete(name, true);
         }
 
         /// <summary>
@@ -111,12 +111,12 @@ namespace WPF_Smart.QRCreator
         /// </summary>
         public bool RenameTemplate(string from, string to)
         {
-            var template = Templates.Get(from);
-            var data = Templates.Read(template.FileReference);
+            var template = Templates.Instance.Get(from);
+            var data = Templates.Instance.Read(template.FileReference);
             if (data != null)
             {
-                Templates.Delete(from, false);
-                Templates.Write(to, data, template.FileReference.CreatedAt, true);
+                Templates.Instance.Delete(from, false);
+                Templates.Instance.Write(to, data, template.FileReference.CreatedAt, true);
                 return true;
             }
 

@@ -1,10 +1,6 @@
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using ElneRel.SmartDispo.GUI;
-using ElneRel.SmartDispo.LocationService;
-using ElneRel.SmartDispo.TimelineService;
 using System.Windows;
-using WPF_Smart.Windows;
 using WWS.Common;
 
 namespace WPF_Smart.Service

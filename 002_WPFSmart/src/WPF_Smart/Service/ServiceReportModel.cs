@@ -2,21 +2,15 @@ using System.Windows;
 using System.Windows.Input;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using ElneRel.SmartDispo.GUI;
-using ElneRel.SmartDispo.LocationService;
 using WPF_Smart.Controls;
-using WPF_Smart.Windows;
 using WWS.Common;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System;
 using System.Linq;
 using System.IO;
-using ElneRel.SmartDispo.BusinessObjects.Helpers;
 using static ElneRel.SmartDispo.Client.ServiceClient;
-using ElneRel.SmartDispo.TimelineService;
 using static ElneRel.SmartDispo.DBLogic.DataCache;
-using WPF_Smart.WpfUtils;
 
 namespace WPF_Smart.Service
 {
@@ -283,7 +277,7 @@ namespace WPF_Smart.Service
                 {
                     var rowValues = ReportDataGrid.GetRowValues(report);
                     string value = string.Join(" ", rowValues);
-                    return Common.SearchCompare(_ReportSearchText, value);
+                    return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_ReportSearchText, value);
                 }
             }
             return true;
@@ -301,7 +295,7 @@ namespace WPF_Smart.Service
                 {
                     var rowValues = ClosedReportDataGrid.GetRowValues(report);
                     string value = string.Join(" ", rowValues);
-                    return Common.SearchCompare(_ClosedReportSearchText, value);
+                    return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_ClosedReportSearchText, value);
                 }
             }
             return true;

@@ -36,6 +36,11 @@ namespace WPF_Smart.Service
             e.Handled = true;
         }
 
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            ViewModel.LoadedCommand.Execute(null);
+        }
+
         private void Instance_OnDataLoaded()
         {
             ReportDataGrid.ClearCustomizations(Infragistics.Windows.DataPresenter.CustomizationType.RecordFilters);

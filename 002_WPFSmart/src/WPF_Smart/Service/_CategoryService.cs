@@ -5,7 +5,6 @@ using Infragistics.Controls.Schedules;
 using Infragistics.Controls.Schedules.Primitives;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using Infragistics.Windows.Editors;
 
 namespace WPF_Smart.Service
 {

@@ -465,7 +465,7 @@ namespace OBMENO.SMART.Dispo
 
                     // An entry counts as locked only when someone else holds the lock. Locks held
                     // by this client do not mark it.
-                    bool isLocked = locks.Where(a => a.EntityTypeEnum == EntityTypes.EmployeeLocationTimeSpan && a.EntityID == t.ID && a.HasOwnership == false).FirstOrDefault() != null;
+                    bool isLocked = locks.Where(a => a.EntityTypeEnum == EntityTypes.etEmployeeLocationTimespan && a.EntityID == t.ID && a.HasOwnership == false).FirstOrDefault() != null;
                     _locationTimespanCache[t.ID] = new LocationTimespan(t, null, isLocked);
                 }
             }
@@ -497,7 +497,7 @@ namespace OBMENO.SMART.Dispo
         /// </summary>
         private void Client_EntityUnlockedNotification(EntityTypes type, long id, long version)
         {
-            if (type == EntityTypes.EmployeeLocationTimeSpan)
+            if (type == EntityTypes.etEmployeeLocationTimespan)
             {
                 if (_locationTimespanCache.ContainsKey(id))
                 {
@@ -512,7 +512,7 @@ namespace OBMENO.SMART.Dispo
         /// </summary>
         private void Client_EntityLockedNotification(EntityTypes type, long id, long version)
         {
-            if (type == EntityTypes.EmployeeLocationTimeSpan)
+            if (type == EntityTypes.etEmployeeLocationTimespan)
             {
                 if (_locationTimespanCache.ContainsKey(id))
                 {
@@ -535,7 +535,7 @@ namespace OBMENO.SMART.Dispo
         {
             switch (type)
             {
-                case EntityTypes.EmployeeAbsenceTimespan:
+                case EntityTypes.etEmployeeAbsenceTimespan:
                     {
                         if (_absenceTimespanCache.ContainsKey(id))
                         {
@@ -551,7 +551,7 @@ namespace OBMENO.SMART.Dispo
                         break;
                     }
 
-                case EntityTypes.EmployeeLocationTimeSpan:
+                case EntityTypes.etEmployeeLocationTimespan:
                     {
                         if (_locationTimespanCache.ContainsKey(id))
                         {
@@ -585,7 +585,7 @@ namespace OBMENO.SMART.Dispo
         {
             switch (type)
             {
-                case EntityTypes.EmployeeAbsenceTimespan:
+                case EntityTypes.etEmployeeAbsenceTimespan:
                     {
                         EmployeeAbsenceTimespan ts = await DataModel.Instance.Client.GetEmployeeAbsenceTimespanAsync(id);
                         if (_absenceTimespanCache.ContainsKey(id))
@@ -611,7 +611,7 @@ namespace OBMENO.SMART.Dispo
                         break;
                     }
 
-                case EntityTypes.EmployeeLocationTimeSpan:
+                case EntityTypes.etEmployeeLocationTimespan:
                     {
                         EmployeeLocationTimespan ts = await DataModel.Instance.Client.GetEmployeeLocationTimespanAsync(id, false);
                         if (_locationTimespanCache.ContainsKey(id))
@@ -730,7 +730,7 @@ namespace OBMENO.SMART.Dispo
         {
             switch (type)
             {
-                case EntityTypes.EmployeeAbsenceTimespan:
+                case EntityTypes.etEmployeeAbsenceTimespan:
                     {
                         EmployeeAbsenceTimespan ts = await DataModel.Instance.Client.GetEmployeeAbsenceTimespanAsync(id);
 
@@ -760,7 +760,7 @@ namespace OBMENO.SMART.Dispo
                         break;
                     }
 
-                case EntityTypes.EmployeeLocationTimeSpan:
+                case EntityTypes.etEmployeeLocationTimespan:
                     {
                         EmployeeLocationTimespan ts = await DataModel.Instance.Client.GetEmployeeLocationTimespanAsync(id, false);
                         if (_locationTimespanIndexByEmployee.ContainsKey(ts.EmployeeID) == false)

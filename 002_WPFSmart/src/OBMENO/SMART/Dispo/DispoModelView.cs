@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using ElneRel.SmartDispo.DataAccessLayer;
 using WWS.Common;
 using WWS.Maps;
-using Service.GIS;
 using OBMENO.Controls.TimelineControls;
 using WPF_Smart;
 
@@ -176,6 +174,7 @@ namespace OBMENO.SMART.Dispo
       }
     }
 
+    private Asset _asset;
     private ObservableCollectionEx<AssetTimespan> _Timespans = new ObservableCollectionEx<AssetTimespan>();
   }
 	#endregion

@@ -24,13 +24,13 @@ namespace OBMENO.SMART.Forms
                 if (m_FormField != null)
                 {
                     // it's a simple attribute
-                    AttributeTypeAdminReferenceItem attributeType = m_FormField.AttributeType;
+                    AttributeType attributeType = m_FormField.AttributeType;
 
 
                     // Defaults only matter if neither branch below runs; both branches overwrite
                     // them.
-                    AttributeDataTypes dataType = AttributeDataTypes.String;
-                    AttributeValueFormats valueFormat = AttributeValueFormats.Normal;
+                    AttributeDataTypes dataType = AttributeDataTypes.adtText;
+                    AttributeValueFormats valueFormat = AttributeValueFormats.avfNotSet;
 
                     
 
@@ -42,7 +42,7 @@ namespace OBMENO.SMART.Forms
 
                         // A null override falls back to Normal; any other value is cast straight
                         // to the enum.
-                        valueFormat = m_FormField.ConfigObject.ValueFormatOverride == null ? AttributeValueFormats.Normal : (AttributeValueFormats)m_FormField.ConfigObject.ValueFormatOverride;
+                        valueFormat = m_FormField.ConfigObject.ValueFormatOverride == null ? AttributeValueFormats.avfNotSet : (AttributeValueFormats)m_FormField.ConfigObject.ValueFormatOverride;
                     }
                     else
                     {
@@ -55,8 +55,8 @@ namespace OBMENO.SMART.Forms
                     // it.
                     switch (dataType)
                     {
-                        case AttributeDataTypes.DateTime:
-                            if (valueFormat == AttributeValueFormats.DateOnly)
+                        case AttributeDataTypes.adtDateTimeList:
+                            if (valueFormat == AttributeValueFormats.avfDate)
                             {
                                 // TryFindResource searches up from the container, so these keys
                                 // must be defined in a reachable resource dictionary or the result
@@ -67,15 +67,15 @@ namespace OBMENO.SMART.Forms
                             {
                                 return element.TryFindResource("DateTimeListAttributeTemplate") as DataTemplate;
                             }
-                        case AttributeDataTypes.Double:
+                        case AttributeDataTypes.adtDoubleList:
                             return element.TryFindResource("DoubleListAttributeTemplate") as DataTemplate;
-                        case AttributeDataTypes.Entity:
+                        case AttributeDataTypes.adtEntityList:
                             return element.TryFindResource("EntityListAttributeTemplate") as DataTemplate;
-                        case AttributeDataTypes.Integer:
+                        case AttributeDataTypes.adtIntegerList:
 
                             // Integers formatted as BooleanYesNo get a yes/no template instead of
                             // a number field.
-                            if (valueFormat == AttributeValueFormats.BooleanYesNo)
+                            if (valueFormat == AttributeValueFormats.avfBoolean)
                             {
                                 return element.TryFindResource("IntegerListAttributeTemplate_Bool") as DataTemplate;
                             }
@@ -83,7 +83,7 @@ namespace OBMENO.SMART.Forms
                             {
                                 return element.TryFindResource("IntegerListAttributeTemplate") as DataTemplate;
                             }
-                        case AttributeDataTypes.String:
+                        case AttributeDataTypes.adtTextList:
                             return element.TryFindResource("StringListAttributeTemplate") as DataTemplate;
                     }
                 }

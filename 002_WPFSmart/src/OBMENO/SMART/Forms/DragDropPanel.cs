@@ -1,6 +1,5 @@
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
-using OBMENO.SMART.Forms.Text;
 using System;
 using System.Collections.Generic;
 using System.Data;

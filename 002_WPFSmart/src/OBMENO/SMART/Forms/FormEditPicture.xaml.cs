@@ -595,7 +595,7 @@ namespace OBMENO.SMART.Forms
                         var fr = DataModel.Instance.Client.PreCreateFileReference("overlay.svg", DateTime.Now, DateTime.Now);
                         firstAttr.FileReference = fr;
                         firstAttr.EntityIDAttribute = fr.FileReferenceID;
-                        firstAttr.EntityTypeAttribute = EntityTypes.Attribute;
+                        firstAttr.EntityTypeAttribute = EntityTypes.etFileReference;
                     }
 
                     DataModel.Instance.Client.UploadStream(ms, firstAttr.FileReference.FileReferenceID);
@@ -627,7 +627,7 @@ namespace OBMENO.SMART.Forms
                         var fr = DataModel.Instance.Client.PreCreateFileReference("overlay.png", DateTime.Now, DateTime.Now);
                         firstAttr.FileReference = fr;
                         firstAttr.EntityIDAttribute = fr.FileReferenceID;
-                        firstAttr.EntityTypeAttribute = EntityTypes.Attribute;
+                        firstAttr.EntityTypeAttribute = EntityTypes.etFileReference;
                     }
                     DataModel.Instance.Client.UploadStream(ms, firstAttr.FileReference.FileReferenceID);
                     // Reloads from the server so the view shows the stored overlays.

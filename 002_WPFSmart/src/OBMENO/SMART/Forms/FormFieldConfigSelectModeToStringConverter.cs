@@ -22,24 +22,24 @@ namespace OBMENO.SMART.Forms
             {
                 switch ((FormFieldConfigSelectMode)value)
                 {
-                    case FormFieldConfigSelectMode.File:
+                    case FormFieldConfigSelectMode.emFile:
                         // TryFindResource yields null when the key is missing, so the field then
                         // shows no text; a resource under this key that is not a string makes the
                         // cast throw.
                         return (string)Application.Current.TryFindResource("FormSelectMode_File");
-                    case FormFieldConfigSelectMode.Photo:
+                    case FormFieldConfigSelectMode.emPhoto:
                         return (string)Application.Current.TryFindResource("FormSelectMode_Photo");
-                    case FormFieldConfigSelectMode.Signature:
+                    case FormFieldConfigSelectMode.emSignature:
                         return (string)Application.Current.TryFindResource("FormSelectMode_Signature");
-                    case FormFieldConfigSelectMode.Edit:
+                    case FormFieldConfigSelectMode.smEdit:
                         return (string)Application.Current.TryFindResource("FormSelectMode_Edit");
-                    case FormFieldConfigSelectMode.MultiSelect:
+                    case FormFieldConfigSelectMode.smMultiSelect:
                         return (string)Application.Current.TryFindResource("FormSelectMode_MultiSelect");
-                    case FormFieldConfigSelectMode.Radio:
+                    case FormFieldConfigSelectMode.smRadio:
                         return (string)Application.Current.TryFindResource("FormSelectMode_Radio");
-                    case FormFieldConfigSelectMode.Select:
+                    case FormFieldConfigSelectMode.smSelect:
                         return (string)Application.Current.TryFindResource("FormSelectMode_Select");
-                    case FormFieldConfigSelectMode.Tristate:
+                    case FormFieldConfigSelectMode.smTristate:
                         return (string)Application.Current.TryFindResource("FormSelectMode_Tristate");
                     default:
                         break;

@@ -29,7 +29,7 @@ namespace OBMENO.SMART.Forms
                     {
                         return element.TryFindResource(@"FormViewerFieldSet") as System.Windows.DataTemplate;
                     }
-                    else if (field.ConfigObject.ContainerType == FormFieldConfigContainerType.StaticText)
+                    else if (field.ConfigObject.ContainerType == FormFieldConfigContainerType.ctStaticText)
                     {
                         return element.TryFindResource(@"FormViewerField_StaticText") as System.Windows.DataTemplate;
                     }
@@ -38,22 +38,22 @@ namespace OBMENO.SMART.Forms
                         AttributeType attType = field.AttributeType;
                         // Anonymous attribute types take their format from the field's config,
                         // with no override meaning None; otherwise the type's own format applies.
-                        AttributeValueFormats valueFormat = attType.IsAnonym ? (field.ConfigObject.ValueFormatOverride ?? AttributeValueFormats.None) : attType.ValueFormat;
+                        AttributeValueFormats valueFormat = attType.IsAnonym ? (field.ConfigObject.ValueFormatOverride ?? AttributeValueFormats.avfNotSet) : attType.ValueFormat;
                         // Same rule for the linked entity type: for anonymous types the config
                         // override is used and may stay null.
                         EntityTypes? subEntityType = attType.IsAnonym ? field.ConfigObject.DataEntityTypeOverride : attType.DataEntityType;
 
-                        if (attType.DataType == AttributeDataTypes.DateTime)
+                        if (attType.DataType == AttributeDataTypes.adtDateTime)
                         {
                             // Any format other than Date, including None, gets the combined date
                             // and time template.
-                            return element.TryFindResource(valueFormat == AttributeValueFormats.Date ? @"FormViewerField_DateTime_Date" : @"FormViewerField_DateTime_DateTime") as System.Windows.DataTemplate;
+                            return element.TryFindResource(valueFormat == AttributeValueFormats.avfDate ? @"FormViewerField_DateTime_Date" : @"FormViewerField_DateTime_DateTime") as System.Windows.DataTemplate;
                         }
-                        else if (attType.DataType == AttributeDataTypes.Double)
+                        else if (attType.DataType == AttributeDataTypes.adtDouble)
                         {
                             // Only SelectField switches a number to the choice template; every
                             // other select mode keeps the plain number editor.
-                            if (field.ConfigObject.SelectMode == FormFieldConfigSelectMode.SelectField)
+                            if (field.ConfigObject.SelectMode == FormFieldConfigSelectMode.smSelect)
                             {
                                 return element.TryFindResource(@"FormViewerField_SelectRadioMulti") as System.Windows.DataTemplate;
                             }
@@ -62,14 +62,14 @@ namespace OBMENO.SMART.Forms
                                 return element.TryFindResource(@"FormViewerField_Double") as System.Windows.DataTemplate;
                             }
                         }
-                        else if (attType.DataType == AttributeDataTypes.Entity)
+                        else if (attType.DataType == AttributeDataTypes.adtEntity)
                         {
                             // Only an entity link whose target type is File is shown as a file or
                             // signature; a missing target type falls to the generic entity
                             // template.
-                            if (subEntityType.HasValue && subEntityType.Value == EntityTypes.File)
+                            if (subEntityType.HasValue && subEntityType.Value == EntityTypes.etFileReference)
                             {
-                                if (field.ConfigObject.SelectMode == FormFieldConfigSelectMode.Signature)
+                                if (field.ConfigObject.SelectMode == FormFieldConfigSelectMode.emSignature)
                                 {
                                     return element.TryFindResource(@"FormViewerField_Signature") as System.Windows.DataTemplate;
                                 }
@@ -83,15 +83,15 @@ namespace OBMENO.SMART.Forms
                                 return element.TryFindResource(@"FormViewerField_Entity") as System.Windows.DataTemplate;
                             }
                         }
-                        else if (attType.DataType == AttributeDataTypes.Integer)
+                        else if (attType.DataType == AttributeDataTypes.adtInteger)
                         {
                             // The Boolean format is checked before the select mode, so an integer
                             // shown as a yes/no box ignores any select mode.
-                            if (valueFormat == AttributeValueFormats.Boolean)
+                            if (valueFormat == AttributeValueFormats.avfBoolean)
                             {
                                 return element.TryFindResource(@"FormViewerField_Boolean") as System.Windows.DataTemplate;
                             }
-                            else if (field.ConfigObject.SelectMode != FormFieldConfigSelectMode.None)
+                            else if (field.ConfigObject.SelectMode != FormFieldConfigSelectMode.smEdit)
                             {
                                 return element.TryFindResource(@"FormViewerField_SelectRadioMulti") as System.Windows.DataTemplate;
                             }
@@ -100,9 +100,9 @@ namespace OBMENO.SMART.Forms
                                 return element.TryFindResource(@"FormViewerField_Integer") as System.Windows.DataTemplate;
                             }
                         }
-                        else if (attType.DataType == AttributeDataTypes.Varchar)
+                        else if (attType.DataType == AttributeDataTypes.adtText)
                         {
-                            if (field.ConfigObject.SelectMode == FormFieldConfigSelectMode.SelectField)
+                            if (field.ConfigObject.SelectMode == FormFieldConfigSelectMode.smSelect)
                             {
                                 return element.TryFindResource(@"FormViewerField_SelectRadioMulti") as System.Windows.DataTemplate;
                             }
@@ -111,11 +111,11 @@ namespace OBMENO.SMART.Forms
                                 return element.TryFindResource(@"FormViewerField_Text") as System.Windows.DataTemplate;
                             }
                         }
-                        else if (attType.DataType == AttributeDataTypes.DropDown)
+                        else if (attType.DataType == AttributeDataTypes.adtIntegerList)
                         {
                             // Dropdowns use the choice template only for MultiSelect; single
                             // choice stays with the list template.
-                            if (field.ConfigObject.SelectMode == FormFieldConfigSelectMode.MultiSelect)
+                            if (field.ConfigObject.SelectMode == FormFieldConfigSelectMode.smMultiSelect)
                             {
                                 return element.TryFindResource(@"FormViewerField_SelectRadioMulti") as System.Windows.DataTemplate;
                             }
@@ -124,19 +124,19 @@ namespace OBMENO.SMART.Forms
                                 return element.TryFindResource(@"FormViewerField_List") as System.Windows.DataTemplate;
                             }
                         }
-                        else if (attType.DataType == AttributeDataTypes.ListBoolean ||
-                            attType.DataType == AttributeDataTypes.ListDateTime ||
-                            attType.DataType == AttributeDataTypes.ListDouble)
+                        else if (attType.DataType == AttributeDataTypes.adtBooleanList ||
+                            attType.DataType == AttributeDataTypes.adtDateTimeList ||
+                            attType.DataType == AttributeDataTypes.adtDoubleList)
                         {
                             return element.TryFindResource(@"FormViewerField_List") as System.Windows.DataTemplate;
                         }
-                        else if (attType.DataType == AttributeDataTypes.ListEntity)
+                        else if (attType.DataType == AttributeDataTypes.adtEntityList)
                         {
-                            if (subEntityType.HasValue && subEntityType.Value == EntityTypes.File)
+                            if (subEntityType.HasValue && subEntityType.Value == EntityTypes.etFileReference)
                             {
                                 // EditableImage is the only select mode that gives file lists the
                                 // picture editor.
-                                if (field.ConfigObject.SelectMode == FormFieldConfigSelectMode.EditableImage)
+                                if (field.ConfigObject.SelectMode == FormFieldConfigSelectMode.emEditPicture)
                                 {
                                     return element.TryFindResource(@"FormViewerField_EditPicture") as System.Windows.DataTemplate;
                                 }

@@ -21,16 +21,16 @@ namespace OBMENO.SMART.Forms
                     // through to null, so the default content is used.
                     switch (field.ConfigObject.SelectMode)
                     {
-                        case FormFieldConfigSelectMode.SelectField:
+                        case FormFieldConfigSelectMode.smSelect:
                             return (System.Windows.DataTemplate)element.TryFindResource("FormField_SelectField");
 
-                        case FormFieldConfigSelectMode.RadioFields:
+                        case FormFieldConfigSelectMode.smRadio:
                             return (System.Windows.DataTemplate)element.TryFindResource("FormField_RadioFields");
 
-                        case FormFieldConfigSelectMode.MultiSelect:
+                        case FormFieldConfigSelectMode.smMultiSelect:
                             return (System.Windows.DataTemplate)element.TryFindResource("FormField_MultiSelect");
 
-                        case FormFieldConfigSelectMode.TristateFields:
+                        case FormFieldConfigSelectMode.smTristate:
                             return (System.Windows.DataTemplate)element.TryFindResource("FormField_TristateFields");
                     }
 

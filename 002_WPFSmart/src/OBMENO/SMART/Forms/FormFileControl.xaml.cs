@@ -174,7 +174,7 @@ namespace OBMENO.SMART.Forms
 
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
 
-            if (Field.ConfigObject.SelectMode == FormFieldConfigSelectMode.IMAGE)
+            if (Field.ConfigObject.SelectMode == FormFieldConfigSelectMode.emPhoto)
             {
                 string filter;
 
@@ -212,7 +212,7 @@ namespace OBMENO.SMART.Forms
                 // The ID and type are set before FileReference, so any listener reacting to the
                 // FileReference change already sees matching link data.
                 Field.Attribute.SingleAttribute.EntityIDAttribute = fileRef.FileReferenceID;
-                Field.Attribute.SingleAttribute.EntityTypeAttribute = EntityTypes.FileReference;
+                Field.Attribute.SingleAttribute.EntityTypeAttribute = EntityTypes.etFileReference;
 
                 Field.Attribute.SingleAttribute.FileReference = fileRef;
             }
@@ -257,7 +257,7 @@ namespace OBMENO.SMART.Forms
                 FileReference file = files[0];
 
                 Field.Attribute.SingleAttribute.EntityIDAttribute = file.FileReferenceID;
-                Field.Attribute.SingleAttribute.EntityTypeAttribute = EntityTypes.FileReference;
+                Field.Attribute.SingleAttribute.EntityTypeAttribute = EntityTypes.etFileReference;
 
                 Field.Attribute.SingleAttribute.FileReference = file;
             }
@@ -324,7 +324,7 @@ namespace OBMENO.SMART.Forms
                 FileReferenceWithPath path = paths[0];
 
                 Field.Attribute.SingleAttribute.EntityIDAttribute = path.FileReference.FileReferenceID;
-                Field.Attribute.SingleAttribute.EntityTypeAttribute = EntityTypes.FileReference;
+                Field.Attribute.SingleAttribute.EntityTypeAttribute = EntityTypes.etFileReference;
 
                 Field.Attribute.SingleAttribute.FileReference = path.FileReference;
             }

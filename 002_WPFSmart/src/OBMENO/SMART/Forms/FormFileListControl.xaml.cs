@@ -100,7 +100,7 @@ namespace OBMENO.SMART.Forms
 
                 Attribute attribute = new Attribute();
                 attribute.EntityIDAttribute = fileRef.FileReferenceID;
-                attribute.EntityTypeAttribute = EntityTypes.FileReference;
+                attribute.EntityTypeAttribute = EntityTypes.etFileReference;
                 attribute.FileReference = fileRef;
 
                 Field.Attribute.AddAttribute(attribute);
@@ -190,7 +190,7 @@ namespace OBMENO.SMART.Forms
             {
                 Attribute attribute = new Attribute();
                 attribute.EntityIDAttribute = file.FileReferenceID;
-                attribute.EntityTypeAttribute = EntityTypes.FileReference;
+                attribute.EntityTypeAttribute = EntityTypes.etFileReference;
                 attribute.FileReference = file;
 
                 Field.Attribute.AddAttribute(attribute);
@@ -295,7 +295,7 @@ namespace OBMENO.SMART.Forms
             {
                 Attribute attribute = new Attribute();
                 attribute.EntityIDAttribute = path.FileReference.FileReferenceID;
-                attribute.EntityTypeAttribute = EntityTypes.FileReference;
+                attribute.EntityTypeAttribute = EntityTypes.etFileReference;
                 attribute.FileReference = path.FileReference;
 
                 Field.Attribute.AddAttribute(attribute);

@@ -87,7 +87,7 @@ namespace OBMENO.SMART.Forms
             // The browser core must exist before CoreWebView2 is used below. Until this await
             // completes, CoreWebView2 is null, so the resource loader and the DOMContentLoaded
             // handler cannot be attached earlier.
-            await webView.EnsureCoreWebView2Async(await QRCreator.WebViewLoader.GetEnvironment());
+            await webView.EnsureCoreWebView2Async(await WPF_Smart.QRCreator.WebViewLoader.GetEnvironment());
             // The loader is handed the CoreWebView2 and this window. Nothing here keeps a
             // reference to it.
             new FormPreviewResourceLoader(webView.CoreWebView2, this);

@@ -117,7 +117,7 @@ namespace OBMENO.SMART.Forms
                             {
                                 if (path[i - 1] == "CurrentUser")
                                 {
-                                    cType = EntityTypes.User;
+                                    cType = EntityTypes.etUser;
                                 }
                                 else
                                 {
@@ -179,7 +179,7 @@ namespace OBMENO.SMART.Forms
                     {
                         if(item.Field == "CurrentUser")
                         {
-                            cType = EntityTypes.User;
+                            cType = EntityTypes.etUser;
                         }
                         else
                         {
@@ -236,31 +236,31 @@ namespace OBMENO.SMART.Forms
             Type result = null;
             switch (type)
             {
-                case EntityTypes.Asset:
+                case EntityTypes.etAsset:
                     result = typeof(Asset);
                     break;
-                case EntityTypes.AssetType:
+                case EntityTypes.etAssetType:
                     result = typeof(AssetType);
                     break;
-                case EntityTypes.TrackerType:
+                case EntityTypes.etTrackerType:
                     result = typeof(TrackerType);
                     break;
-                case EntityTypes.Tracker:
+                case EntityTypes.etTracker:
                     result = typeof(Tracker);
                     break;
-                case EntityTypes.Category:
+                case EntityTypes.etCategory:
                     result = typeof(Category);
                     break;
-                case EntityTypes.Location:
+                case EntityTypes.etLocation:
                     result = typeof(Location);
                     break;
-                case EntityTypes.Task:
+                case EntityTypes.etServiceTask:
                     result = typeof(ServiceTask);
                     break;
-                case EntityTypes.User:
+                case EntityTypes.etUser:
                     result = typeof(User);
                     break;
-                case EntityTypes.ServiceType:
+                case EntityTypes.etServiceType:
                     result = typeof(ServiceType);
                     break;
             }
@@ -281,39 +281,39 @@ namespace OBMENO.SMART.Forms
                 {
                     if(prop.PropertyType == typeof(Asset))
                     {
-                        return EntityTypes.Asset;
+                        return EntityTypes.etAsset;
                     }
                     if (prop.PropertyType == typeof(AssetType))
                     {
-                        return EntityTypes.AssetType;
+                        return EntityTypes.etAssetType;
                     }
                     if (prop.PropertyType == typeof(Tracker))
                     {
-                        return EntityTypes.Tracker;
+                        return EntityTypes.etTracker;
                     }
                     if (prop.PropertyType == typeof(Category))
                     {
-                        return EntityTypes.Category;
+                        return EntityTypes.etCategory;
                     }
                     if (prop.PropertyType == typeof(Location))
                     {
-                        return EntityTypes.Location;
+                        return EntityTypes.etLocation;
                     }
                     if (prop.PropertyType == typeof(ServiceTask))
                     {
-                        return EntityTypes.Task;
+                        return EntityTypes.etServiceTask;
                     }
                     if (prop.PropertyType == typeof(User))
                     {
-                        return EntityTypes.User;
+                        return EntityTypes.etUser;
                     }
                     if (prop.PropertyType == typeof(TrackerType))
                     {
-                        return EntityTypes.TrackerType;
+                        return EntityTypes.etTrackerType;
                     }
                     if(prop.PropertyType == typeof(ServiceType))
                     {
-                        return EntityTypes.ServiceType;
+                        return EntityTypes.etServiceType;
                     }
                 }
             }
@@ -357,20 +357,20 @@ namespace OBMENO.SMART.Forms
                     // strings and most numbers, and only numeric and text targets take enums.
                     switch (at.DataType)
                     {
-                        case AttributeDataTypes.DateTimeT:
+                        case AttributeDataTypes.adtDateTime:
                             supportedTypes.Add(typeof(DateTime));
                             break;
-                        case AttributeDataTypes.NumberT:
+                        case AttributeDataTypes.adtInteger:
                             supportedTypes.Add(typeof(int));
                             supportedTypes.Add(typeof(long));
                             supportedTypes.Add(typeof(bool));
                             allowValue = true;
                             break;
-                        case AttributeDataTypes.FloatingNumberT:
+                        case AttributeDataTypes.adtDouble:
                             supportedTypes.Add(typeof(double));
                             supportedTypes.Add(typeof(float));
                             break;
-                        case AttributeDataTypes.TextT:
+                        case AttributeDataTypes.adtText:
                             allowString = true;
                             supportedTypes.Add(typeof(int));
                             supportedTypes.Add(typeof(long));
@@ -436,7 +436,7 @@ namespace OBMENO.SMART.Forms
                             // An attribute is offered when its data type matches, or when the
                             // target is text and the attribute is not a date; anonymous and list
                             // attributes never are.
-                            if((at2.DataType == at.DataType) || ((at.DataType == AttributeDataTypes.TextT) && (at2.DataType != AttributeDataTypes.DateTimeT)))
+                            if((at2.DataType == at.DataType) || ((at.DataType == AttributeDataTypes.adtText) && (at2.DataType != AttributeDataTypes.adtDateTime)))
                             {
                                 result.Add(new FieldItem()
                                 {

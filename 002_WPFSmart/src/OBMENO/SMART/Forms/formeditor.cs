@@ -35,7 +35,7 @@ namespace OBMENO.SMART.Forms
 
         public FormEditor()
         {
-            _EntityTypeList.Add(EntityTypes.SERVICE_TASK);
+            _EntityTypeList.Add(EntityTypes.etServiceTask);
             this.InitializeComponent();
         }
 
@@ -84,7 +84,7 @@ namespace OBMENO.SMART.Forms
         /// </summary>
         private void setPreviewEntity()
         {
-            if (CurrentForm.FormEntityType != EntityTypes.DEFAULT)
+            if (CurrentForm.FormEntityType != EntityTypes.etInvalid)
             {
                 EntityBase entity = EntityBase.CreateEntity(CurrentForm.FormEntityType);
                 foreach (PropertyInfo pi in entity.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
@@ -143,33 +143,33 @@ namespace OBMENO.SMART.Forms
                     AttributeContainer attrc = attr.Value;
                     switch (attrc.AttributeType.DataType)
                     {
-                        case AttributeDataTypes.DATETIME_LIST:
+                        case AttributeDataTypes.adtDateTimeList:
                             attrc.Attributes.Add(new ElneRel.SmartDispo.BusinessObjects.Attribute() { AttributeTypeID = attrc.AttributeType.AttributeTypeID, DateTimeAttribute = DateTime.Now });
                             break;
-                        case AttributeDataTypes.DATETIME_SINGLE:
+                        case AttributeDataTypes.adtDateTime:
                             attrc.SingleAttribute.DateTimeAttribute = DateTime.Now;
                             break;
-                        case AttributeDataTypes.DOUBLE_LIST:
+                        case AttributeDataTypes.adtDoubleList:
                             attrc.Attributes.Add(new ElneRel.SmartDispo.BusinessObjects.Attribute() { AttributeTypeID = attrc.AttributeType.AttributeTypeID, DoubleAttribute = Math.PI });
                             break;
-                        case AttributeDataTypes.DOUBLE_SINGLE:
+                        case AttributeDataTypes.adtDouble:
                             attrc.SingleAttribute.DoubleAttribute = Math.PI;
                             break;
-                        case AttributeDataTypes.INT_LIST:
+                        case AttributeDataTypes.adtIntegerList:
                             attrc.Attributes.Add(new ElneRel.SmartDispo.BusinessObjects.Attribute() { AttributeTypeID = attrc.AttributeType.AttributeTypeID, IntAttribute = 1234 });
                             break;
-                        case AttributeDataTypes.INT_SINGLE:
+                        case AttributeDataTypes.adtInteger:
                             // Boolean INT_SINGLE attributes get 1 rather than 1234 so they show as
                             // checked.
-                            if (attrc.AttributeType.ValueFormat == AttributeValueFormats.BOOLEAN)
+                            if (attrc.AttributeType.ValueFormat == AttributeValueFormats.avfBoolean)
                                 attrc.SingleAttribute.IntAttribute = 1;
                             else
                                 attrc.SingleAttribute.IntAttribute = 1234;
                             break;
-                        case AttributeDataTypes.STRING_LIST:
+                        case AttributeDataTypes.adtTextList:
                             attrc.Attributes.Add(new ElneRel.SmartDispo.BusinessObjects.Attribute() { AttributeTypeID = attrc.AttributeType.AttributeTypeID, TextAttribute = "Beispieltext" });
                             break;
-                        case AttributeDataTypes.STRING_SINGLE:
+                        case AttributeDataTypes.adtText:
                             attrc.SingleAttribute.TextAttribute = "Beispieltext";
                             break;
                     }
@@ -207,14 +207,14 @@ namespace OBMENO.SMART.Forms
         {
             if (f.IsContainer)
             {
-                if (f.ConfigObject.ContainerType == FormFieldConfigContainerType.GROUP_BOX)
+                if (f.ConfigObject.ContainerType == FormFieldConfigContainerType.ctFieldSet)
                 {
                     return FieldTemplateTypes.GroupBox;
                 }
             }
             else
             {
-                if (f.ConfigObject.ContainerType == FormFieldConfigContainerType.STATIC_TEXT)
+                if (f.ConfigObject.ContainerType == FormFieldConfigContainerType.ctStaticText)
                 {
                     return FieldTemplateTypes.StaticText;
                 }
@@ -224,12 +224,12 @@ namespace OBMENO.SMART.Forms
                     EntityTypes? entityType = f.ConfigObject.DataEntityTypeOverride != null ? f.ConfigObject.DataEntityTypeOverride : f.AttributeType.DataEntityType;
                     switch (f.AttributeType.DataType)
                     {
-                        case AttributeDataTypes.DATETIME_SINGLE:
+                        case AttributeDataTypes.adtDateTime:
                             switch (valueFormat)
                             {
-                                case AttributeValueFormats.DATE_TIME:
+                                case AttributeValueFormats.avfDateTime:
                                     return FieldTemplateTypes.DateTime;
-                                case AttributeValueFormats.DATE:
+                                case AttributeValueFormats.avfDate:
                                     return FieldTemplateTypes.Date;
                                 default:
                                     break;
@@ -237,60 +237,60 @@ namespace OBMENO.SMART.Forms
                             // Any other format on a DATETIME_SINGLE attribute is shown as
                             // DateTime.
                             return FieldTemplateTypes.DateTime;
-                        case AttributeDataTypes.INT_SINGLE:
-                            if (valueFormat == AttributeValueFormats.BOOLEAN)
+                        case AttributeDataTypes.adtInteger:
+                            if (valueFormat == AttributeValueFormats.avfBoolean)
                                 return FieldTemplateTypes.Boolean;
                             switch (f.ConfigObject.SelectMode)
                             {
-                                case FormFieldConfigSelectMode.RADIO_BUTTONS:
+                                case FormFieldConfigSelectMode.smRadio:
                                     return FieldTemplateTypes.RadioSelection;
-                                case FormFieldConfigSelectMode.TRISTATE:
+                                case FormFieldConfigSelectMode.smTristate:
                                     return FieldTemplateTypes.Tristate;
                                 default:
                                     break;
                             }
                             break;
-                        case AttributeDataTypes.STRING_SINGLE:
+                        case AttributeDataTypes.adtText:
                             switch (f.ConfigObject.SelectMode)
                             {
-                                case FormFieldConfigSelectMode.STANDARD:
+                                case FormFieldConfigSelectMode.smEdit:
                                     return FieldTemplateTypes.Text;
-                                case FormFieldConfigSelectMode.COMBO_EDIT:
+                                case FormFieldConfigSelectMode.smSelect:
                                     return FieldTemplateTypes.TextSelection;
                                 default:
                                     break;
                             }
                             break;
-                        case AttributeDataTypes.OBJECT_LIST:
-                            if (entityType == EntityTypes.FILE_DATA)
+                        case AttributeDataTypes.adtEntityList:
+                            if (entityType == EntityTypes.etFileReference)
                             {
                                 switch (f.ConfigObject.SelectMode)
                                 {
-                                    case FormFieldConfigSelectMode.FILE_DOCUMENT:
+                                    case FormFieldConfigSelectMode.emFile:
                                         return FieldTemplateTypes.Document;
-                                    case FormFieldConfigSelectMode.FILE_PICTURE:
+                                    case FormFieldConfigSelectMode.emPhoto:
                                         return FieldTemplateTypes.Image;
-                                    case FormFieldConfigSelectMode.FILE_SIGNATURE:
+                                    case FormFieldConfigSelectMode.emSignature:
                                         return FieldTemplateTypes.Signature;
                                     default:
                                         break;
                                 }
                             }
                             break;
-                        case AttributeDataTypes.OBJECT_SINGLE:
+                        case AttributeDataTypes.adtEntity:
                             // Any select mode other than EDIT_PICTURE on a single file object is
                             // treated as MultiFiles.
-                            if (entityType == EntityTypes.FILE_DATA)
-                                if (f.ConfigObject.SelectMode == FormFieldConfigSelectMode.EDIT_PICTURE)
+                            if (entityType == EntityTypes.etFileReference)
+                                if (f.ConfigObject.SelectMode == FormFieldConfigSelectMode.emEditPicture)
                                     return FieldTemplateTypes.EditPicture;
                                 else
                                     return FieldTemplateTypes.MultiFiles;
                             break;
-                        case AttributeDataTypes.INT_LIST:
-                            if (f.ConfigObject.SelectMode == FormFieldConfigSelectMode.MULTISELECT)
+                        case AttributeDataTypes.adtIntegerList:
+                            if (f.ConfigObject.SelectMode == FormFieldConfigSelectMode.smMultiSelect)
                                 return FieldTemplateTypes.Multiselect;
                             break;
-                        case AttributeDataTypes.STRING_LIST:
+                        case AttributeDataTypes.adtTextList:
                             return FieldTemplateTypes.TextList;
                         default:
                             break;
@@ -314,7 +314,7 @@ namespace OBMENO.SMART.Forms
                     container.IsContainer = true;
                     container.Name = type.ToString();
                     container.ConfigObject.Caption.Default = name;
-                    container.ConfigObject.ContainerType = FormFieldConfigContainerType.GROUP_BOX;
+                    container.ConfigObject.ContainerType = FormFieldConfigContainerType.ctFieldSet;
                     return new FormFieldControl() { Field = container };
                 }
                 else if (type == FieldTemplateTypes.StaticText)
@@ -322,7 +322,7 @@ namespace OBMENO.SMART.Forms
                     FormField text = new FormField();
                     text.Name = type.ToString();
                     text.ConfigObject.Caption.Default = name;
-                    text.ConfigObject.ContainerType = FormFieldConfigContainerType.STATIC_TEXT;
+                    text.ConfigObject.ContainerType = FormFieldConfigContainerType.ctStaticText;
                     return new FormFieldControl() { Field = text };
                 }
                 else if (type == FieldTemplateTypes.Attribute)
@@ -330,15 +330,15 @@ namespace OBMENO.SMART.Forms
                     FormField field = new FormField();
                     field.IsContainer = false;
                     field.Name = "";
-                    field.ConfigObject.ContainerType = FormFieldConfigContainerType.NOT_SET;
+                    field.ConfigObject.ContainerType = FormFieldConfigContainerType.ctField;
                     field.ConfigObject.Caption.Default = "";
                     return new FormFieldControl() { Field = field };
                 }
-                else if (CurrentForm.FormEntityType == EntityTypes.SERVICE_TASK)
+                else if (CurrentForm.FormEntityType == EntityTypes.etServiceTask)
                 {
                     // find/create attributetype for this type
                     List<AttributeType> alreadyUsed = CurrentForm.GetUsedAttributeTypes();
-                    List<AttributeType> types = WPF_Smart.Model.Instance.GetAnonymAttributeTypes(EntityTypes.SERVICE_TASK);
+                    List<AttributeType> types = WPF_Smart.Model.Instance.GetAnonymAttributeTypes(EntityTypes.etServiceTask);
                     // The count is taken before used types are removed below, so a newly created
                     // type is named after the full number of anonymous types. For example, with 3
                     // anonymous types the new one is named "INT_SINGLE 3".
@@ -358,71 +358,71 @@ namespace OBMENO.SMART.Forms
 
                     // These defaults apply to any template not listed in the switch, which gives a
                     // plain STRING_SINGLE text field.
-                    AttributeDataTypes dataType = AttributeDataTypes.STRING_SINGLE;
-                    AttributeValueFormats? valueFormat = AttributeValueFormats.OTHER;
-                    EntityTypes? entityType = EntityTypes.DEFAULT;
-                    FormFieldConfigSelectMode mode = FormFieldConfigSelectMode.STANDARD;
+                    AttributeDataTypes dataType = AttributeDataTypes.adtText;
+                    AttributeValueFormats? valueFormat = AttributeValueFormats.avfNotSet;
+                    EntityTypes? entityType = EntityTypes.etInvalid;
+                    FormFieldConfigSelectMode mode = FormFieldConfigSelectMode.smEdit;
                     switch (type)
                     {
                         case FieldTemplateTypes.Boolean:
-                            dataType = AttributeDataTypes.INT_SINGLE;
-                            valueFormat = AttributeValueFormats.BOOLEAN;
+                            dataType = AttributeDataTypes.adtInteger;
+                            valueFormat = AttributeValueFormats.avfBoolean;
                             break;
                         case FieldTemplateTypes.RadioSelection:
-                            valueFormat = AttributeValueFormats.STRING;
-                            dataType = AttributeDataTypes.INT_SINGLE;
-                            mode = FormFieldConfigSelectMode.RADIO_BUTTONS;
+                            valueFormat = AttributeValueFormats.avfNotSet;
+                            dataType = AttributeDataTypes.adtInteger;
+                            mode = FormFieldConfigSelectMode.smRadio;
                             break;
                         case FieldTemplateTypes.Tristate:
-                            valueFormat = AttributeValueFormats.STRING;
-                            dataType = AttributeDataTypes.INT_SINGLE;
-                            mode = FormFieldConfigSelectMode.TRISTATE;
+                            valueFormat = AttributeValueFormats.avfNotSet;
+                            dataType = AttributeDataTypes.adtInteger;
+                            mode = FormFieldConfigSelectMode.smTristate;
                             break;
                         case FieldTemplateTypes.DateTime:
-                            valueFormat = AttributeValueFormats.DATE_TIME;
-                            dataType = AttributeDataTypes.DATETIME_SINGLE;
+                            valueFormat = AttributeValueFormats.avfDateTime;
+                            dataType = AttributeDataTypes.adtDateTime;
                             break;
                         case FieldTemplateTypes.Date:
-                            valueFormat = AttributeValueFormats.DATE;
-                            dataType = AttributeDataTypes.DATETIME_SINGLE;
+                            valueFormat = AttributeValueFormats.avfDate;
+                            dataType = AttributeDataTypes.adtDateTime;
                             break;
                         case FieldTemplateTypes.Text:
-                            dataType = AttributeDataTypes.STRING_SINGLE;
+                            dataType = AttributeDataTypes.adtText;
                             break;
                         case FieldTemplateTypes.TextSelection:
-                            dataType = AttributeDataTypes.STRING_SINGLE;
-                            mode = FormFieldConfigSelectMode.COMBO_EDIT;
+                            dataType = AttributeDataTypes.adtText;
+                            mode = FormFieldConfigSelectMode.smSelect;
                             break;
                         case FieldTemplateTypes.Document:
-                            mode = FormFieldConfigSelectMode.FILE_DOCUMENT;
-                            dataType = AttributeDataTypes.OBJECT_LIST;
-                            entityType = EntityTypes.FILE_DATA;
+                            mode = FormFieldConfigSelectMode.emFile;
+                            dataType = AttributeDataTypes.adtEntityList;
+                            entityType = EntityTypes.etFileReference;
                             break;
                         case FieldTemplateTypes.Image:
-                            mode = FormFieldConfigSelectMode.FILE_PICTURE;
-                            dataType = AttributeDataTypes.OBJECT_LIST;
-                            entityType = EntityTypes.FILE_DATA;
+                            mode = FormFieldConfigSelectMode.emPhoto;
+                            dataType = AttributeDataTypes.adtEntityList;
+                            entityType = EntityTypes.etFileReference;
                             break;
                         case FieldTemplateTypes.Signature:
-                            mode = FormFieldConfigSelectMode.FILE_SIGNATURE;
-                            dataType = AttributeDataTypes.OBJECT_LIST;
-                            entityType = EntityTypes.FILE_DATA;
+                            mode = FormFieldConfigSelectMode.emSignature;
+                            dataType = AttributeDataTypes.adtEntityList;
+                            entityType = EntityTypes.etFileReference;
                             break;
                         case FieldTemplateTypes.MultiFiles:
-                            dataType = AttributeDataTypes.OBJECT_SINGLE;
-                            entityType = EntityTypes.FILE_DATA;
+                            dataType = AttributeDataTypes.adtEntity;
+                            entityType = EntityTypes.etFileReference;
                             break;
                         case FieldTemplateTypes.Multiselect:
-                            dataType = AttributeDataTypes.INT_LIST;
-                            mode = FormFieldConfigSelectMode.MULTISELECT;
+                            dataType = AttributeDataTypes.adtIntegerList;
+                            mode = FormFieldConfigSelectMode.smMultiSelect;
                             break;
                         case FieldTemplateTypes.TextList:
-                            dataType = AttributeDataTypes.STRING_LIST;
+                            dataType = AttributeDataTypes.adtTextList;
                             break;
                         case FieldTemplateTypes.EditPicture:
-                            mode = FormFieldConfigSelectMode.EDIT_PICTURE;
-                            dataType = AttributeDataTypes.OBJECT_SINGLE;
-                            entityType = EntityTypes.FILE_DATA;
+                            mode = FormFieldConfigSelectMode.emEditPicture;
+                            dataType = AttributeDataTypes.adtEntity;
+                            entityType = EntityTypes.etFileReference;
                             break;
                     }
 
@@ -448,7 +448,7 @@ namespace OBMENO.SMART.Forms
                         tmpType.EntityType = CurrentForm.FormEntityType;
                         tmpType.DataType = dataType;
                         tmpType.DataEntityType = null;
-                        tmpType.ValueFormat = AttributeValueFormats.OTHER;
+                        tmpType.ValueFormat = AttributeValueFormats.avfNotSet;
                         tmpType.Name = dataType.ToString() + " " + typesCount.ToString();
                         tmpType.IsAnonym = true;
                         attr = WPF_Smart.Model.Instance.Client.CreateAttributeType(tmpType);

@@ -1,5 +1,4 @@
 using Infragistics.Windows.DataPresenter;
-using ElneRel.Logging.Trace;
 using ElneRel.SmartDispo.BusinessObjects;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
