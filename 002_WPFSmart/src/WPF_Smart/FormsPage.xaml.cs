@@ -91,7 +91,7 @@ namespace WPF_Smart
             if (!String.IsNullOrWhiteSpace(_SearchText))
             {
                 String rowValuesString = String.Join(" ", dgForms.GetRowValues(f));
-                return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_SearchText, rowValuesString);
+                return Common.SearchCompare(_SearchText, rowValuesString);
             }
             return true;
         }

@@ -10,17 +10,7 @@ namespace WPF_Smart
     public partial class NewUserWindow : Window
     {
         public static readonly DependencyProperty UserProperty =
-            DependencyProperty.Register("User", typeof(User), typeof(NewUserWindow), new PropertyMetadata(null, UserChanged));
-
-        /// <summary>
-        /// A new user has no group objects yet; the form adds the picked groups to this list.
-        /// </summary>
-        private static void UserChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var user = e.NewValue as User;
-            if (user != null && user.UserGroupObjects == null)
-                user.UserGroupObjects = new System.Collections.Generic.List<UserGroup>();
-        }
+            DependencyProperty.Register("User", typeof(User), typeof(NewUserWindow), new PropertyMetadata(null));
 
         public NewUserWindow()
         {

@@ -190,9 +190,8 @@ namespace WPF_Smart
         private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             List<Order> allSelected = new List<Order>();
-            foreach (ISelectableItem ii in OrderListGrid.SelectedItems)
+            foreach (Order ord in OrderListGrid.SelectedItems)
             {
-                Order ord = (Order)ii;
                 allSelected.Add(ord);
             }
 

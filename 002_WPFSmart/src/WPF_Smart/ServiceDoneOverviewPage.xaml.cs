@@ -198,7 +198,7 @@ namespace WPF_Smart
             // covers exactly the columns the grid shows for this task.
             string lookedAt = string.Join(" ", ServiceListView.GetRowValues(task));
 
-            return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(filter, lookedAt);
+            return Common.SearchCompare(filter, lookedAt);
         }
 
         async void Instance_OnDataLoaded()

@@ -412,7 +412,7 @@ namespace WPF_Smart
             if (string.IsNullOrWhiteSpace(searchtext))
                 return true;
             string sourcevalue = string.Join(" ", this.ServiceTypeSelectionList.GetRowValues(type));
-            return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(searchtext, sourcevalue);
+            return Common.SearchCompare(searchtext, sourcevalue);
         }
 
         #endregion

@@ -1,6 +1,5 @@
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using Common = ElneRel.SmartDispo.DBLogic.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -113,7 +113,7 @@ namespace WPF_Smart
             // any column of the row.
             string allValues = string.Join(" ", ServiceTypeSelectionList.GetRowValues(type));
 
-            return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_searchText, allValues);
+            return Common.SearchCompare(_searchText, allValues);
         }
 
         #endregion

@@ -223,6 +223,7 @@ namespace WPF_Smart
         private string _globalDispoFilter;
         private int _globalDispoSort;
         private Location _globalDispoLocationFilter;
+        private bool _followsAssetTimestamps;
 
         /// <summary>
         /// Times of the timeline are kept to the second, so a time and its copy find the same key.
@@ -273,6 +274,11 @@ namespace WPF_Smart
         {
             if (asset == null)
                 return null;
+            if (!_followsAssetTimestamps)
+            {
+                DataCache.OnAssetTimestampsChanged += DataCache_OnAssetTimestampsChanged;
+                _followsAssetTimestamps = true;
+            }
             if (asset.SpanList == null && Client != null)
             {
                 var spanlist = new TimeLineSpanList(asset);
@@ -281,6 +287,26 @@ namespace WPF_Smart
                 asset.SpanList = spanlist;
             }
             return asset.SpanList;
+        }
+
+        /// <summary>
+        /// Timestamps written by others (or by this client) go into the span lists already loaded.
+        /// </summary>
+        private void DataCache_OnAssetTimestampsChanged(List<EntityBase> changedEntities)
+        {
+            var changed = new HashSet<TimeLineSpanList>();
+            foreach (AssetTimestamp stamp in changedEntities.OfType<AssetTimestamp>())
+            {
+                Asset asset = GetAsset(stamp.AssetID);
+                if (asset == null || asset.SpanList == null)
+                    continue;
+                asset.SpanList.UpdateTimestamp(stamp);
+                changed.Add(asset.SpanList);
+            }
+            foreach (TimeLineSpanList list in changed.Where(l => l.NeedsUpdate))
+                list.UpdateSpans();
+            if (changed.Count > 0)
+                RaiseAssetListChangedEvent();
         }
 
         /// <summary>
@@ -320,6 +346,16 @@ namespace WPF_Smart
                 _globalViewPeriod = value ?? new ViewPeriod();
                 OnPropertyChanged(nameof(GlobalViewPeriod));
             }
+        }
+
+        /// <summary>
+        /// Raised by RaiseViewPeriodChangedEvent: the views that show GlobalViewPeriod move with it.
+        /// </summary>
+        public event RoutedEventHandler ViewPeriodChanged;
+
+        public void RaiseViewPeriodChangedEvent()
+        {
+            ViewPeriodChanged?.Invoke(this, new RoutedEventArgs());
         }
 
         /// <summary>

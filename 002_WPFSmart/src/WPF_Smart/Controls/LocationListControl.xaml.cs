@@ -58,7 +58,7 @@ namespace WPF_Smart.Controls
                 return false;
             if (!_showEnded && location.EndDate.HasValue && location.EndDate.Value < DateTime.UtcNow.Date)
                 return false;
-            return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_search, location.Name + " " + location.Description + " " + location.CostCenter + " " + location.AddressObject?.City);
+            return Common.SearchCompare(_search, location.Name + " " + location.Description + " " + location.CostCenter + " " + location.AddressObject?.City);
         }
 
         /// <summary>

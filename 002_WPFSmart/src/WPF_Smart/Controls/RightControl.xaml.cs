@@ -82,8 +82,7 @@ namespace WPF_Smart.Controls
 
             // Each extra toggle belongs to one kind: attribute types, documents, assets (move and
             // lock), categories, service tasks, tracker timestamps. Delete shows for every kind
-            // but users. With no right, all of
-            // these are collapsed.
+            // but users. With no right, all of these are collapsed.
             this.tbConfidentialAttributes.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.rtAttributeType ? Visibility.Visible : Visibility.Collapsed;
             this.tbConfidentialDocuments.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.rtFileReference ? Visibility.Visible : Visibility.Collapsed;
             this.tbMoveAsset.Visibility = this.ResourceRight != null && ResourceRight.ResourceType == ResourceTypes.rtAsset ? Visibility.Visible : Visibility.Collapsed;

@@ -700,7 +700,7 @@ namespace WPF_Smart.Controls
             if (assetids.Count < 1)
                 return;
 
-            await TimestampCache.BlockLoadTimestampsAsync(assetids);
+            await TimestampCache.BlockLoadTimestampsAsync(assetids, null, null);
                
             foreach (var id in assetids)
             {
@@ -1598,7 +1598,7 @@ namespace WPF_Smart.Controls
         private async Task UpdateTimeStampList(long assetid)
         {
             List<TrackerTimestamp> loc_list = null;
-            loc_list = await TimestampCache.GetTimestampsAsync(assetid);
+            loc_list = await TimestampCache.GetTimestampsAsync(assetid, null, null);
 
             foreach (RowElement rel in clist)
             {
@@ -1635,7 +1635,7 @@ namespace WPF_Smart.Controls
                 }
             }
 
-            await TimestampCache.BlockLoadTimestampsAsync(assetids);
+            await TimestampCache.BlockLoadTimestampsAsync(assetids, null, null);
             Recalc(false);
         }
 

@@ -1,7 +1,6 @@
 using Infragistics.Windows.DataPresenter;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using Common = ElneRel.SmartDispo.DBLogic.Common;
 using System;
 using System.Linq;
 using System.Windows;

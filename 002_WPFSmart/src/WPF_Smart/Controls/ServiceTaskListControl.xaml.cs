@@ -141,7 +141,7 @@ namespace WPF_Smart.Controls
 
             var values = ServiceListView.GetRowValues(task);
             var str = string.Join(" ", values);
-            return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(st, str);
+            return Common.SearchCompare(st, str);
         }
 
         public void UpdateList()

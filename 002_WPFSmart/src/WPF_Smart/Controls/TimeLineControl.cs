@@ -372,6 +372,7 @@ namespace WPF_Smart.Controls
             double days = (now.X - dragStart.Value.X) / Period.PixelPerDay;
             dragStart = now;
             Model.Instance.GlobalViewPeriod = new ViewPeriod(Period.CenterTime.AddDays(-days), Period.PixelPerDay);
+            Model.Instance.RaiseViewPeriodChangedEvent();
         }
 
         /// <summary>
@@ -384,6 +385,7 @@ namespace WPF_Smart.Controls
             double factor = e.Delta > 0 ? 1.25 : 0.8;
             double ppday = Math.Max(2, Math.Min(5000, Period.PixelPerDay * factor));
             Model.Instance.GlobalViewPeriod = new ViewPeriod(Period.CenterTime, ppday);
+            Model.Instance.RaiseViewPeriodChangedEvent();
             e.Handled = true;
         }
 

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
-using Common = ElneRel.SmartDispo.DBLogic.Common;
 using WWS.Common;
 
 namespace WPF_Smart.Controls

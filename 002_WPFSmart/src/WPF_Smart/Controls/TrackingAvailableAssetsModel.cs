@@ -3,7 +3,6 @@ using WWS.Common;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.Client;
 using ElneRel.SmartDispo.DBLogic;
-using Common = ElneRel.SmartDispo.DBLogic.Common;
 
 
 namespace WPF_Smart.Controls

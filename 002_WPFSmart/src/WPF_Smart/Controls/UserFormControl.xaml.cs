@@ -117,11 +117,12 @@ public partial class UserFormControl : UserControl
     }
 
     /// <summary>
-    /// Runs whenever User is replaced, so the group objects and the job list always match the bound
-    /// user.
+    /// Runs whenever User is replaced, so the username check, the group objects and the job list
+    /// always match the bound user.
     /// </summary>
     private static void UserChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
+        ((UserFormControl)d).CheckKuerzel();
         ((UserFormControl)d).CorrectUserGroupObjects();
         ((UserFormControl)d).UpdateUserJobs();
     }

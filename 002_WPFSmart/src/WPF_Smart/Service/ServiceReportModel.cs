@@ -277,7 +277,7 @@ namespace WPF_Smart.Service
                 {
                     var rowValues = ReportDataGrid.GetRowValues(report);
                     string value = string.Join(" ", rowValues);
-                    return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_ReportSearchText, value);
+                    return Common.SearchCompare(_ReportSearchText, value);
                 }
             }
             return true;
@@ -295,7 +295,7 @@ namespace WPF_Smart.Service
                 {
                     var rowValues = ClosedReportDataGrid.GetRowValues(report);
                     string value = string.Join(" ", rowValues);
-                    return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(_ClosedReportSearchText, value);
+                    return Common.SearchCompare(_ClosedReportSearchText, value);
                 }
             }
             return true;
