@@ -64,6 +64,10 @@ namespace WPF_Smart
 			
 			InitializeComponent();
 			InitializeAsync();
+			// Pages can only stand in a frame; each frame of tcMain shows its one page.
+			serviceReportPage.Navigate(new Service.ServiceReportPage());
+			evalUsePage.Navigate(new EvalUsePage());
+			inventoryPage.Navigate(new Inventory.InventoryPage());
 
 			FrameworkElement.LanguageProperty.OverrideMetadata(
 							typeof(FrameworkElement),
@@ -485,12 +489,12 @@ namespace WPF_Smart
 				}
 				if (iteration < 10)
 				{
-					// The continuation runs on a pool thread, where SelectedMainIndex and OpenTab
-					// are reached outside the dispatcher.
+					// The continuation runs on the dispatcher, where SelectedMainIndex and OpenTab
+					// may be reached.
 					Task.Delay(100).ContinueWith(x =>
 					{
 						EnsureNotIndex0(toopen, iteration+1);
-					});
+					}, TaskScheduler.FromCurrentSynchronizationContext());
 				}
 			}
 		}
@@ -638,7 +642,7 @@ namespace WPF_Smart
 			{
 				if (LastTab.CompareTo(name) == 0)
 				{
-					name = "AssetTabItem";
+					name = "AssetTabitem";
 					this.Dispatcher.BeginInvoke(
 					new Action(() =>
 					{

@@ -265,6 +265,7 @@ namespace WPF_Smart.Controls
 
             Model.Instance.DataCache.OnAssetTimestampsChanged += DataCache_OnAssetTimestampsChanged;
             Model.Instance.DataCache.OnAssetsChanged += DataCache_OnAssetsChanged;
+            Model.Instance.AssetList.CollectionChanged += AssetList_CollectionChanged;
         }
 
         private void DataCache_OnAssetsChanged(List<EntityBase> changedEntities)

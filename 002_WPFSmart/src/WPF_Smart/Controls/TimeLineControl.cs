@@ -223,8 +223,9 @@ namespace WPF_Smart.Controls
                 DrawScale();
                 return;
             }
-            if (SpanList == null)
-                SpanList = Model.Instance.GetSpanList(asset);
+            // A span list loaded here is drawn by the change of SpanList.
+            if (SpanList == null && OwnSpanList() != null)
+                return;
             DateTime start = PeriodStart, end = TimeOf(ActualWidth);
             var availabilities = AvailabilityCache.Instance.GetList(asset.AssetID, start, end);
             if (availabilities != null)
@@ -449,7 +450,7 @@ namespace WPF_Smart.Controls
         {
             list.WriteCache();
             Model.Instance.SelectedTimeLineSpan = span;
-            Model.Instance.RaiseAssetListChangedEvent();
+            PeriodChanged();
         }
 
         private TimeLineSpanList OwnSpanList()

@@ -95,7 +95,7 @@ namespace WPF_Smart.Controls
 
             // The search matches against the grid's displayed cell values joined by spaces, not
             // against raw properties.
-            List<string> valueStrings = this.ShiftListView.GetRowValues(shift);
+            IEnumerable<string> valueStrings = this.ShiftListView.GetRowValues(shift);
             string sourceString = string.Join(" ", valueStrings);
             return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(this._SearchText, sourceString);
             
@@ -171,7 +171,7 @@ namespace WPF_Smart.Controls
             if (string.IsNullOrWhiteSpace(SearchTextA) || _SearchTextA.Trim().Length <= 1)
                 return true;
 
-            List<string> valueStrings = this.ShiftListView.GetRowValues(shift);
+            IEnumerable<string> valueStrings = this.ShiftListView.GetRowValues(shift);
             string sourceString = string.Join(" ", valueStrings);
             return ElneRel.SmartDispo.DBLogic.Common.SearchCompare(this._SearchTextA, sourceString);
 
