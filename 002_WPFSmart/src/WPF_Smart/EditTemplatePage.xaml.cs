@@ -47,6 +47,17 @@ namespace WPF_Smart
             TemplateForm.CurrentOrder = new Order() { IsTemplate = true, Name = "" };
         }
 
+        /// <summary>
+        /// Starts a new template as a copy of the order; it is stored on Save.
+        /// </summary>
+        public void CreateFromOrder(Order order)
+        {
+            if (order == null)
+                return;
+            TemplateList.SelectedItem = null;
+            TemplateForm.CurrentOrder = new Order(order) { OrderID = 0, IsTemplate = true, Name = "" };
+        }
+
         private void AddItem_Click(object sender, RoutedEventArgs e)
         {
             if (TemplateForm.CurrentOrder == null)

@@ -257,6 +257,15 @@ namespace WPF_Smart
             }
         }
 
+        /// <summary>
+        /// Gives the span types their default colours again; the timelines read them anew.
+        /// </summary>
+        public void ResetColors()
+        {
+            _spanTypes = null;
+            OnPropertyChanged(nameof(SpanTypes));
+        }
+
         private static SpanType NewSpanType(TimeLineSpan.TimeLineSpanTypes id, string name, Color color)
         {
             return new SpanType { typeid = id, typename = name, typedescription = name, color = color, hide = false };

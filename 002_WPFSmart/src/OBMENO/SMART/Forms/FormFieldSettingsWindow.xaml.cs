@@ -50,6 +50,19 @@ namespace OBMENO.SMART.Forms
             cbAttributeType.IsEnabled = choosable;
         }
 
+        /// <summary>
+        /// Uploads the picture an edit-picture field is drawn on.
+        /// </summary>
+        private async void EditPicture_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog() { Filter = "Bild Datei (*.jpg;*.png;*.bmp)|*.jpg;*.jpeg;*.png;*.bmp" };
+            if (dlg.ShowDialog() != true)
+                return;
+            FileReference picture = await DataModel.Instance.Client.UploadFileAsync2(dlg.FileName);
+            if (picture != null)
+                Field.EditPictureDocument = new Document() { FileReferenceID = picture.FileReferenceID };
+        }
+
         private void OK_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
