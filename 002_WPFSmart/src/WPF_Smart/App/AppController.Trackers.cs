@@ -77,8 +77,9 @@ namespace WPF_Smart
                 return;
             }
 
-            if (!asset.Tracker.Any(ta => ta.TrackerID == tracker.TrackerID))
-                asset.Tracker = asset.Tracker.Concat(new[] { new TrackerAsset(link) }).ToList();
+            List<TrackerAsset> links = asset.Tracker ?? new List<TrackerAsset>();
+            if (!links.Any(ta => ta.TrackerID == tracker.TrackerID))
+                asset.Tracker = links.Concat(new[] { new TrackerAsset(link) }).ToList();
             if (activityHours != null)
             {
                 AttributeType hours = Model.Instance.GetFixAttributeType("ACTIVITYHOURS", EntityTypes.etAsset);

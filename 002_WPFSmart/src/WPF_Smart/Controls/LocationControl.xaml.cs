@@ -67,7 +67,7 @@ namespace WPF_Smart.Controls
             Location location = CurrentLocation;
             if (location == null)
                 return;
-            foreach (User user in DataModel.Instance.UserList)
+            foreach (User user in DataModel.Instance.UserList.Where(u => u.LocationRights != null))
                 foreach (LocationRights right in user.LocationRights.Where(r => r.LocationID == location.LocationID))
                     RightsList.Items.Add(user.LegalNameWithUsername + ": " + AccessText(right));
         }
@@ -99,6 +99,7 @@ namespace WPF_Smart.Controls
                 return;
 
             var user = new User((User)window.NewTypeCombo.SelectedItem);
+            user.LocationRights = user.LocationRights ?? new List<LocationRights>();
             user.LocationRights.RemoveAll(r => r.LocationID == location.LocationID);
             user.LocationRights.Add(new LocationRights { LocationID = location.LocationID, UserID = user.UserID, Access = AccessOfLevel[window.accessLevel] });
             if (Model.Instance.Client.UpdateUser(user) == null)
