@@ -1,4 +1,3 @@
-#if WPF_SMART_CLIENT
 using System;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -113,4 +112,3 @@ namespace SmartDispo.Tests
         }
     }
 }
-#endif
