@@ -13,9 +13,10 @@ namespace ElneRel.SmartDispo.DBLogic
     /// <summary>
     /// The items of a source collection that pass a filter, sorted when a comparison is given. It
     /// is filled when made and filtered again on every change of the source and on Refresh. The
-    /// filter runs on a worker thread; the result replaces the items on the synchronization
-    /// context the collection was made on (inline without one), between BeforeRefresh and
-    /// AfterRefresh. When refreshes overlap, only the last one's result is taken.
+    /// filter runs later on the synchronization context the collection was made on, since the
+    /// screens' filters read their grids there (on a worker thread without one); the result
+    /// replaces the items between BeforeRefresh and AfterRefresh. When refreshes overlap, only the
+    /// last one is carried out.
     /// </summary>
     public class AsyncFilterCollection<T> : ObservableCollectionEx<T>
     {
@@ -50,38 +51,32 @@ namespace ElneRel.SmartDispo.DBLogic
         /// </summary>
         public Task Refresh()
         {
-            List<T> items = _source.ToList();
             int run = Interlocked.Increment(ref _run);
             var done = new TaskCompletionSource<bool>();
-            Task.Run(() =>
+            SendOrPostCallback apply = _ =>
             {
-                List<T> result;
                 try
-                {
-                    result = Select(items);
-                }
-                catch (Exception ex)
-                {
-                    done.SetException(ex);
-                    return;
-                }
-                SendOrPostCallback apply = _ =>
                 {
                     lock (_applyLock)
                         if (run == _run)
                         {
+                            List<T> result = Select(_source.ToList());
                             OnBeforeRefresh();
                             Items.Clear();
                             AddRangeFast(result);
                             OnAfterRefresh();
                         }
                     done.SetResult(true);
-                };
-                if (_context != null)
-                    _context.Post(apply, null);
-                else
-                    apply(null);
-            });
+                }
+                catch (Exception ex)
+                {
+                    done.SetException(ex);
+                }
+            };
+            if (_context != null)
+                _context.Post(apply, null);
+            else
+                Task.Run(() => apply(null));
             return done.Task;
         }
 

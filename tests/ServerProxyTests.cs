@@ -171,5 +171,16 @@ namespace SmartDispo.Tests
             Assert.Equal(content.Length, file.FileLength);
             Assert.Equal(content, _admin.GetFileContent(file.FileReferenceID));
         }
+
+        [Fact]
+        public void AnOrdersItemsBecomeRowsOfTheirOwn()
+        {
+            var order = new Order { OrderItems = new System.Collections.ObjectModel.ObservableCollection<OrderItem> { new OrderItem { Position = "1" } } };
+            Order created = _admin.CreateOrder(order);
+            OrderItem item = created.OrderItems.Single();
+            Assert.True(item.OrderItemID > 0);
+            var stored = (OrderItem)_admin.GetEntity(EntityTypes.etOrderItem, item.OrderItemID);
+            Assert.Equal(created.OrderID, stored.OrderID);
+        }
     }
 }

@@ -362,12 +362,37 @@ namespace ElneRel.SmartDispo.StandInServer
             if (user != null)
                 user.Password = null;
             EntityBase stored = update ? _store.Update(e, c.UserID, c.Op) : _store.Create(e, c.UserID, c.Op);
+            StoreItems(c, stored);
             if (!string.IsNullOrEmpty(password))
             {
                 _passwords[stored.EntityID] = Hash(password);
                 _store.Save("passwords", _passwords);
             }
             return stored;
+        }
+
+        /// <summary>
+        /// An order's and a delivery note's items are rows of their own too, with their own IDs:
+        /// the timeline's spans and the cache look them up one by one.
+        /// </summary>
+        void StoreItems(Call c, EntityBase parent)
+        {
+            IEnumerable<EntityBase> items = (IEnumerable<EntityBase>)(parent as Order)?.OrderItems ?? (parent as Delivery)?.DeliveryItems;
+            if (items == null)
+                return;
+            foreach (EntityBase item in items.ToList())
+            {
+                item.SetFieldValue(parent.PrimaryKey, parent.EntityID);
+                EntityBase known = item.EntityID > 0 ? _store.Find(item.InheritEntityType, item.EntityID) : null;
+                if (known != null)
+                {
+                    item.Version = known.Version;
+                    _store.Update(item, c.UserID, c.Op);
+                }
+                else
+                    _store.Create(item, c.UserID, c.Op);
+            }
+            _store.Save(parent.TableName, _store.Rows(parent.InheritEntityType).ToList());
         }
 
         #endregion
