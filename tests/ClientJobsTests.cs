@@ -1,0 +1,50 @@
+using System.Linq;
+using ElneRel.SmartDispo.BusinessObjects;
+using ElneRel.SmartDispo.DBLogic;
+using Xunit;
+
+namespace SmartDispo.Tests
+{
+    /// <summary>
+    /// The calls the screens make for their jobs, through the proxy against the server stand-in.
+    /// </summary>
+    public class ClientJobsTests : System.IDisposable
+    {
+        readonly LoopbackServer _loopback = new LoopbackServer();
+        readonly SmartDispoClientProxy _admin;
+
+        public ClientJobsTests()
+        {
+            _admin = _loopback.SignIn();
+        }
+
+        public void Dispose()
+        {
+            _loopback.Dispose();
+        }
+
+        [Fact]
+        public void ANewUserSignsInWithThePasswordGivenOnCreation()
+        {
+            // The new user window hands the password on with the user (UserPageModel, NewUserWindow).
+            User created = _admin.CreateUser(new User { Username = "max", Password = "Geheim1" });
+            Assert.Null(created.Password);
+
+            var proxy = new SmartDispoClientProxy(_loopback.Url);
+            Assert.False(proxy.Login("max", "geheim1"));
+            Assert.True(proxy.Login("max", "Geheim1"));
+            Assert.False(proxy.CurrentUser.IsAdmin);
+        }
+
+        [Fact]
+        public void ANewServiceTaskIsListedForItsAsset()
+        {
+            Asset asset = _admin.CreateAsset(new Asset { Name = "Bagger" });
+            Asset other = _admin.CreateAsset(new Asset { Name = "Walze" });
+            ServiceTask task = _admin.CreateServiceTask(new ServiceTask { AssetID = asset.AssetID, Name = "Prüfung" });
+
+            Assert.Equal(task.ServiceTaskID, _admin.GetServiceTasks(asset.AssetID).Single().ServiceTaskID);
+            Assert.Empty(_admin.GetServiceTasks(other.AssetID));
+        }
+    }
+}
