@@ -794,22 +794,22 @@ namespace WPF_Smart.Controls
                     if (states[0] == "1")
                     {
                         // Key "1" accepts both Position and Hochgenommen.
-                        if (timestamp.TrackerStatus != TrackerTimestampStatus.Position && timestamp.TrackerStatus != TrackerTimestampStatus.Hochgenommen)
+                        if (timestamp.TrackerStatus != (int)TrackerStatus.tsPosition && timestamp.TrackerStatus != (int)TrackerStatus.tsDefault)
                             return false;
                     }
                     else if (states[0] == "2")
                     {
-                        if (timestamp.TrackerStatus != TrackerTimestampStatus.Abgesetzt)
+                        if (timestamp.TrackerStatus != (int)TrackerStatus.tsLockAsset)
                             return false;
                     }
                     else if (states[0] == "3")
                     {
-                        if (timestamp.TrackerStatus != TrackerTimestampStatus.Transport)
+                        if (timestamp.TrackerStatus != (int)TrackerStatus.tsUnlockAsset)
                             return false;
                     }
                     else if (states[0] == "64")
                     {
-                        if (timestamp.TrackerStatus != TrackerTimestampStatus.VorgangLang)
+                        if (timestamp.TrackerStatus != (int)TrackerStatus.tsExtendedData)
                             return false;
 
                         if (states.Length > 1)
