@@ -15,81 +15,16 @@ namespace WPF_Smart
     /// first the column named like the field), and every row with a user name becomes a new user
     /// without a password; the password is set later in the user form.
     /// </summary>
-    public partial class ImportUserDialog : Window
+    public partial class ImportUserDialog : ImportMappingWindow
     {
         public ImportUserDialog()
         {
-            // Shares the file model with the import control, like the other imports.
-            DataContext = ImportControlModel.StaticInstance;
             InitializeComponent();
-
-            if (ImportControlModel.StaticInstance.ImportColumnNames == null)
-                ImportControlModel.StaticInstance.ImportColumnNames = new ObservableCollection<String>();
-            else
-                ImportControlModel.StaticInstance.ImportColumnNames.Clear();
         }
 
-        /// <summary>
-        /// Reads the file named in ImportControlModel.StaticInstance.ImportFileName; false when it
-        /// is missing or cannot be read.
-        /// </summary>
-        public bool FileNameChanged()
-        {
-            string fileName = ImportControlModel.StaticInstance.ImportFileName;
-            if (fileName == null || !File.Exists(fileName))
-                return false;
+        protected override ImportControl Importer { get { return importcontrol; } }
 
-            bool read = Path.GetExtension(fileName).ToLower() == ".csv"
-                ? importcontrol.importCSV(fileName, "auto")
-                : importcontrol.ReadXLS(fileName);
-            if (!read)
-                return false;
-
-            foreach (UIElement element in MappingGrid.Children)
-            {
-                ComboBox combo = element as ComboBox;
-                if (combo != null)
-                    combo.SelectedIndex = BestMatch(LabelOf(combo));
-            }
-            return true;
-        }
-
-        private string LabelOf(ComboBox combo)
-        {
-            foreach (UIElement element in MappingGrid.Children)
-            {
-                if (element is Label label && Grid.GetRow(label) == Grid.GetRow(combo))
-                    return (string)label.Content;
-            }
-            return "";
-        }
-
-        /// <summary>
-        /// Position of the column whose name is the title (compared as CleanString.Radical); 0,
-        /// "not mapped", without one.
-        /// </summary>
-        private int BestMatch(string title)
-        {
-            title = CleanString.Radical(title, "", false);
-            for (int i = 0; i < ImportControlModel.StaticInstance.ImportColumnNames.Count; i++)
-            {
-                if (CleanString.Radical(ImportControlModel.StaticInstance.ImportColumnNames[i], "", false).CompareTo(title) == 0)
-                    return i;
-            }
-            return 0;
-        }
-
-        /// <summary>
-        /// The cell of the column picked in the combo; null when none is picked. Combo position 0
-        /// is "not mapped", so position n is file column n - 1.
-        /// </summary>
-        private static string Cell(DataRow row, ComboBox combo)
-        {
-            int column = combo.SelectedIndex - 1;
-            if (column < 0 || column >= row.Table.Columns.Count)
-                return null;
-            return row[column].ToString().Trim();
-        }
+        protected override Grid Mapping { get { return MappingGrid; } }
 
         private void ImportButton_Click(object sender, RoutedEventArgs e)
         {
