@@ -110,5 +110,22 @@ namespace SmartDispo.Tests
             Assert.Equal("neu!", read.GetPWD("server:8734"));
             Assert.Null(read.GetPWD("other"));
         }
+
+        [Fact]
+        public void OrderNumberSchemesTakeOnlyKnownPlaceholders()
+        {
+            var generator = OrderNumberGenerator.Instance;
+            Assert.True(generator.IsOK("A-%YY%%MM%-%Z4%"));
+            Assert.False(generator.IsOK("A-%L05%"));
+            Assert.False(generator.IsOK("A-%X%"));
+        }
+
+        [Fact]
+        public void WorkTimesReachIntoTheNextDayUpTo36Hours()
+        {
+            Assert.Equal("1:30:00(+1)", new WorkTime(25, 30).ToString());
+            Assert.Equal(36, new WorkTime(36).Time);
+            Assert.Equal(0, new WorkTime(36, 0, 1).Time);
+        }
     }
 }
