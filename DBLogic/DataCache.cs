@@ -16,8 +16,8 @@ namespace ElneRel.SmartDispo.DBLogic
     /// then every SyncInterval it asks the server for the changes since its version, fetches what
     /// changed and puts it into its store, its EntityCollections and the registered entities.
     /// Writes through the CachedClient go in at once. The lists, the entities' notifications and
-    /// the events are changed and raised on the SynchronizationContext the cache was made on (the
-    /// dispatcher of the user interface), inline where there is none.
+    /// the events are changed and raised on the SynchronizationContext the session was started on
+    /// (the dispatcher of the user interface, as the sign-in runs there), inline where there is none.
     /// </summary>
     public class DataCache : IDatabaseHelper
     {
@@ -49,7 +49,7 @@ namespace ElneRel.SmartDispo.DBLogic
         /// </summary>
         public const string CategoryExpandedKey = "CATEGORY_EXPANDED";
 
-        readonly SynchronizationContext _context = SynchronizationContext.Current;
+        SynchronizationContext _context;
         readonly Dictionary<EntityTypes, Dictionary<long, EntityBase>> _store = CachedTypes.ToDictionary(t => t, t => new Dictionary<long, EntityBase>());
         readonly List<WeakReference<IEntityList>> _lists = new List<WeakReference<IEntityList>>();
         readonly List<EntityChangedNotifier> _notifiers = new List<EntityChangedNotifier>();
@@ -110,6 +110,7 @@ namespace ElneRel.SmartDispo.DBLogic
         internal void Start(SmartDispoClientProxy client, CachedClient notifier, Action initialRunDone)
         {
             Stop();
+            _context = SynchronizationContext.Current;
             InternalClient = client;
             _client = notifier;
             _initialRunDone = initialRunDone;

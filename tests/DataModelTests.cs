@@ -19,7 +19,7 @@ namespace SmartDispo.Tests
 
     /// <summary>
     /// DataModel.Instance signed in to the server stand-in, with a second client ("other") that
-    /// writes beside it. The model is made without a synchronization context, so the cache changes
+    /// writes beside it. The model signs in without a synchronization context, so the cache changes
     /// its lists and raises its events on its own thread.
     /// </summary>
     [Collection(nameof(DataModelTests))]
@@ -31,10 +31,7 @@ namespace SmartDispo.Tests
 
         public DataModelTests()
         {
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(null);
             _model = DataModel.Instance;
-            SynchronizationContext.SetSynchronizationContext(context);
             _other = _server.SignIn();
         }
 
@@ -51,7 +48,11 @@ namespace SmartDispo.Tests
             {
                 DataModel.DataLoadedHandler handler = loaded.Set;
                 _model.OnDataLoaded += handler;
-                Assert.True(_model.Login(_server.Url, "admin", "admin"), _model.Client.LastError_Message);
+                SynchronizationContext context = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
+                bool signedIn = _model.Login(_server.Url, "admin", "admin");
+                SynchronizationContext.SetSynchronizationContext(context);
+                Assert.True(signedIn, _model.Client.LastError_Message);
                 Assert.True(loaded.Wait(15000));
                 _model.OnDataLoaded -= handler;
             }

@@ -35,11 +35,23 @@ namespace WPF_Smart.Personnel
             DataModel.CrewList.CollectionChanged += (s, e) => BuildEmployeeRows();
             DataModel.LocationList.CollectionChanged += (s, e) => BuildLocationRows();
             DataModel.EnumerationsList.CollectionChanged += (s, e) => BuildFunctionFilter();
-            DispoCache.Instance.LocationTimespanChanged += DispoCache_LocationTimespanChanged;
-            DispoCache.Instance.AbsenceTimespanChanged += DispoCache_AbsenceTimespanChanged;
+            // The DispoCache follows the session's client, so it is made only once a sign-in has
+            // loaded the data (this model is made with the main window, before the sign-in).
+            DataModel.OnDataLoaded += DataModel_OnDataLoaded;
 
             BuildEmployeeRows();
             BuildFunctionFilter();
+        }
+
+        private bool _followsDispoCache;
+
+        private void DataModel_OnDataLoaded()
+        {
+            if (_followsDispoCache)
+                return;
+            _followsDispoCache = true;
+            DispoCache.Instance.LocationTimespanChanged += DispoCache_LocationTimespanChanged;
+            DispoCache.Instance.AbsenceTimespanChanged += DispoCache_AbsenceTimespanChanged;
         }
 
         #region rows
