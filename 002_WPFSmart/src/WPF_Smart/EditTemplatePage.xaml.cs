@@ -12,13 +12,10 @@ namespace WPF_Smart
     /// </summary>
     public partial class EditTemplatePage : UserControl
     {
-        public static readonly DependencyProperty TemplatesProperty = DependencyProperty.Register("Templates", typeof(EntityCollection<Order>), typeof(EditTemplatePage));
-
         public EditTemplatePage()
         {
             InitializeComponent();
             TemplateForm.SelectedItems = new List<OrderItem>();
-            DataModel.Instance.OnDataLoaded += Instance_OnDataLoaded;
         }
 
         /// <summary>
@@ -26,13 +23,7 @@ namespace WPF_Smart
         /// </summary>
         public EntityCollection<Order> Templates
         {
-            get { return (EntityCollection<Order>)GetValue(TemplatesProperty); }
-            set { SetValue(TemplatesProperty, value); }
-        }
-
-        private void Instance_OnDataLoaded()
-        {
-            Templates = new EntityCollection<Order>(DataModel.Instance.DataCache, o => o.IsTemplate);
+            get { return Model.Instance.OrderTemplates; }
         }
 
         private void TemplateList_SelectionChanged(object sender, SelectionChangedEventArgs e)
