@@ -80,7 +80,7 @@ namespace Infragistics.Documents.Excel
 
         internal string Name { get; }
 
-        public WorksheetRowCollection Rows { get; } = new WorksheetRowCollection();
+        public WorksheetItemCollection<WorksheetRow> Rows { get; } = new WorksheetItemCollection<WorksheetRow>(i => new WorksheetRow(i));
         public WorksheetDisplayOptions DisplayOptions { get; } = new WorksheetDisplayOptions();
 
         /// <summary>
@@ -101,25 +101,31 @@ namespace Infragistics.Documents.Excel
     }
 
     /// <summary>
-    /// Rows by zero-based index; a row is made when first asked for.
+    /// Rows or cells by zero-based index; an item is made when first asked for.
     /// </summary>
-    public class WorksheetRowCollection
+    public class WorksheetItemCollection<T>
     {
-        private readonly SortedDictionary<int, WorksheetRow> _rows = new SortedDictionary<int, WorksheetRow>();
+        private readonly SortedDictionary<int, T> _items = new SortedDictionary<int, T>();
+        private readonly Func<int, T> _make;
 
-        public WorksheetRow this[int index]
+        internal WorksheetItemCollection(Func<int, T> make)
+        {
+            _make = make;
+        }
+
+        public T this[int index]
         {
             get
             {
-                if (!_rows.TryGetValue(index, out var row))
+                if (!_items.TryGetValue(index, out var item))
                 {
-                    _rows[index] = row = new WorksheetRow(index);
+                    _items[index] = item = _make(index);
                 }
-                return row;
+                return item;
             }
         }
 
-        internal IEnumerable<WorksheetRow> Items => _rows.Values;
+        internal IEnumerable<T> Items => _items.Values;
     }
 
     public class WorksheetRow
@@ -131,29 +137,7 @@ namespace Infragistics.Documents.Excel
 
         internal int Index { get; }
 
-        public WorksheetCellCollection Cells { get; } = new WorksheetCellCollection();
-    }
-
-    /// <summary>
-    /// Cells by zero-based column index; a cell is made when first asked for.
-    /// </summary>
-    public class WorksheetCellCollection
-    {
-        private readonly SortedDictionary<int, WorksheetCell> _cells = new SortedDictionary<int, WorksheetCell>();
-
-        public WorksheetCell this[int index]
-        {
-            get
-            {
-                if (!_cells.TryGetValue(index, out var cell))
-                {
-                    _cells[index] = cell = new WorksheetCell(index);
-                }
-                return cell;
-            }
-        }
-
-        internal IEnumerable<WorksheetCell> Items => _cells.Values;
+        public WorksheetItemCollection<WorksheetCell> Cells { get; } = new WorksheetItemCollection<WorksheetCell>(i => new WorksheetCell(i));
     }
 
     public class WorksheetCell
