@@ -148,6 +148,8 @@ namespace WPF_Smart
 
 		private void ForceUpdate()
 		{
+			// A tick in the "Prüfen" column leaves its row in edit, and WPF refuses Refresh then.
+			parent.CheckingListview.CommitEdit(System.Windows.Controls.DataGridEditingUnit.Row, true);
 			parent.CheckingListview.Items.Refresh();
 		}
 
@@ -192,7 +194,7 @@ namespace WPF_Smart
 			current.numwarning = numwarning;
 			current.finished = true;
 			current.duration = duration.TotalSeconds.ToString()+"s";
-			parent.CheckingListview.Items.Refresh();
+			ForceUpdate();
 
 		}
 
