@@ -234,7 +234,7 @@ namespace Infragistics.Windows.DataPresenter
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// When on, a layout without fields gets one field per property of the items.
+        /// When on, the layout gets one field per property of the items that no field is named after.
         /// </summary>
         public bool AutoGenerateFields
         {

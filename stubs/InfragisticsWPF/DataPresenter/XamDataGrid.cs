@@ -321,8 +321,8 @@ namespace Infragistics.Windows.DataPresenter
         }
 
         /// <summary>
-        /// Rebuilds the columns from the first field layout, generating its fields first when it has
-        /// none and AutoGenerateFields is on.
+        /// Rebuilds the columns from the first field layout, first generating the fields it lacks when
+        /// AutoGenerateFields is on.
         /// </summary>
         private void Refit()
         {
@@ -383,11 +383,12 @@ namespace Infragistics.Windows.DataPresenter
 
         private void GenerateFields()
         {
-            if (FieldLayoutSettings?.AutoGenerateFields != true || ItemsSource == null || Fields.Count > 0)
+            if (FieldLayoutSettings?.AutoGenerateFields != true || ItemsSource == null)
             {
                 return;
             }
-            var properties = ((IItemProperties)Items).ItemProperties;
+            // The declared fields stay; the properties no field is named after are added beside them.
+            var properties = ((IItemProperties)Items).ItemProperties?.Where(p => !Fields.Any(f => f.Name == p.Name)).ToList();
             if (properties == null || properties.Count == 0)
             {
                 return;
