@@ -261,7 +261,7 @@ namespace OBMENO.SMART.Forms
                                     break;
                             }
                             break;
-                        case AttributeDataTypes.adtEntityList:
+                        case AttributeDataTypes.adtEntity:
                             if (entityType == EntityTypes.etFileReference)
                             {
                                 switch (f.ConfigObject.SelectMode)
@@ -277,9 +277,9 @@ namespace OBMENO.SMART.Forms
                                 }
                             }
                             break;
-                        case AttributeDataTypes.adtEntity:
-                            // Any select mode other than EDIT_PICTURE on a single file object is
-                            // treated as MultiFiles.
+                        case AttributeDataTypes.adtEntityList:
+                            // Any select mode other than EDIT_PICTURE on a file list is treated
+                            // as MultiFiles.
                             if (entityType == EntityTypes.etFileReference)
                                 if (f.ConfigObject.SelectMode == FormFieldConfigSelectMode.emEditPicture)
                                     return FieldTemplateTypes.EditPicture;
@@ -395,21 +395,21 @@ namespace OBMENO.SMART.Forms
                             break;
                         case FieldTemplateTypes.Document:
                             mode = FormFieldConfigSelectMode.emFile;
-                            dataType = AttributeDataTypes.adtEntityList;
+                            dataType = AttributeDataTypes.adtEntity;
                             entityType = EntityTypes.etFileReference;
                             break;
                         case FieldTemplateTypes.Image:
                             mode = FormFieldConfigSelectMode.emPhoto;
-                            dataType = AttributeDataTypes.adtEntityList;
+                            dataType = AttributeDataTypes.adtEntity;
                             entityType = EntityTypes.etFileReference;
                             break;
                         case FieldTemplateTypes.Signature:
                             mode = FormFieldConfigSelectMode.emSignature;
-                            dataType = AttributeDataTypes.adtEntityList;
+                            dataType = AttributeDataTypes.adtEntity;
                             entityType = EntityTypes.etFileReference;
                             break;
                         case FieldTemplateTypes.MultiFiles:
-                            dataType = AttributeDataTypes.adtEntity;
+                            dataType = AttributeDataTypes.adtEntityList;
                             entityType = EntityTypes.etFileReference;
                             break;
                         case FieldTemplateTypes.Multiselect:
@@ -421,7 +421,7 @@ namespace OBMENO.SMART.Forms
                             break;
                         case FieldTemplateTypes.EditPicture:
                             mode = FormFieldConfigSelectMode.emEditPicture;
-                            dataType = AttributeDataTypes.adtEntity;
+                            dataType = AttributeDataTypes.adtEntityList;
                             entityType = EntityTypes.etFileReference;
                             break;
                     }
