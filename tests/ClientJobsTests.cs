@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
 using Xunit;
@@ -45,6 +48,39 @@ namespace SmartDispo.Tests
 
             Assert.Equal(task.ServiceTaskID, _admin.GetServiceTasks(asset.AssetID).Single().ServiceTaskID);
             Assert.Empty(_admin.GetServiceTasks(other.AssetID));
+        }
+
+        [Fact]
+        public async Task APhotoIsStoredWithItsAssetInNoFolder()
+        {
+            // As "Foto festlegen" adds it (AssetFormModel.SetProfilePhoto); the documents tree shows it in its root.
+            string path = Path.Combine(_loopback.Folder, "foto.png");
+            File.WriteAllBytes(path, new byte[] { 1, 2 });
+            FileReference file = await _admin.UploadFileAsync2(path);
+            Asset asset = _admin.CreateAsset(new Asset { Name = "Bagger" });
+            asset.Documents.Add(new Document { DocumentType = "profile_foto,default", FileReferenceID = file.FileReferenceID, FileReference = file });
+            Assert.NotNull(_admin.UpdateAsset(asset));
+
+            Document photo = ((Asset)_admin.GetEntity(EntityTypes.etAsset, asset.AssetID)).Documents.Single();
+            Assert.Equal(file.FileReferenceID, photo.FileReference.FileReferenceID);
+            Assert.Null(photo.VirtualFolder);
+        }
+
+        [Fact]
+        public void ATrackerAssignedDuringAnEditLeavesTheEditSavable()
+        {
+            // What ConnectTracker (AppController.Trackers.cs) does with the form's edit copy, then the form's Save.
+            var edit = new Asset(_admin.CreateAsset(new Asset { Name = "Bagger" }));
+            Tracker tracker = _admin.CreateTracker(new Tracker { Name = "GPS 1" });
+            var link = new TrackerAsset { TrackerID = tracker.TrackerID, AssetID = edit.AssetID };
+            Assert.NotNull(_admin.UpdateTracker(new Tracker(tracker) { Assets = new List<TrackerAsset> { link } }));
+            edit.Tracker = new List<TrackerAsset> { link };
+            edit.Version = _admin.UpdateAsset(edit).Version;
+
+            edit.Name = "Walze";
+            Asset saved = _admin.UpdateAsset(edit);
+            Assert.True(saved != null, _admin.LastError_Message);
+            Assert.Equal(tracker.TrackerID, saved.Tracker.Single().TrackerID);
         }
     }
 }

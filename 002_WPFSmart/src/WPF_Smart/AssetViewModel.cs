@@ -421,11 +421,6 @@ namespace WPF_Smart
         #endregion
 
         #region jumps
-        public ICommand GoToTypeCommand
-        {
-            get { return new RelayCommand(param => AppController.GoToAssetType(FormModel.CurrentAsset.AssetType, false), param => FormModel.CurrentAsset?.AssetType != null && !FormModel.EditMode); }
-        }
-
         /// <summary>
         /// Shows the asset's QR tracker on the tracker page.
         /// </summary>

@@ -12,9 +12,9 @@ using Infragistics.DragDrop;
 namespace Infragistics.Controls.Menus
 {
     /// <summary>
-    /// A tree over ItemsSource (children as its ItemTemplate gives them). A node dragged onto another
-    /// moves its item into the target's child list, unless a NodeDragDrop handler marks the drop
-    /// handled.
+    /// A tree over ItemsSource (children as its ItemTemplate gives them). In a tree that allows
+    /// dragging (one whose page handles NodeDraggingStart) a node dragged onto another moves its item
+    /// into the target's child list, unless a NodeDragDrop handler marks the drop handled.
     /// </summary>
     public class XamDataTree : TreeView
     {
@@ -168,12 +168,12 @@ namespace Infragistics.Controls.Menus
 
         /// <summary>
         /// Starts dragging the pressed node once the mouse has moved far enough, unless a
-        /// NodeDraggingStart handler cancels.
+        /// NodeDraggingStart handler cancels; without such a handler the tree allows no drag.
         /// </summary>
         protected override void OnPreviewMouseMove(MouseEventArgs e)
         {
             base.OnPreviewMouseMove(e);
-            if (_pressedNode == null || e.LeftButton != MouseButtonState.Pressed)
+            if (_pressedNode == null || NodeDraggingStart == null || e.LeftButton != MouseButtonState.Pressed)
             {
                 return;
             }
@@ -199,7 +199,7 @@ namespace Infragistics.Controls.Menus
         {
             base.OnDrop(e);
             var dragged = e.Data.GetData(typeof(XamDataTreeNode)) as XamDataTreeNode;
-            if (dragged == null)
+            if (dragged == null || NodeDraggingStart == null)
             {
                 return;
             }

@@ -80,23 +80,6 @@ namespace WPF_Smart
             }
             return true;
         }
-
-        /// <summary>
-        /// Shows the asset type on the type page; with edit it is opened for editing.
-        /// </summary>
-        public void GoToAssetType(AssetType type, bool edit)
-        {
-            if (type == null || Model.Instance.MainWindow == null)
-                return;
-            if (!Model.Instance.MainWindow.OpenTab("AssetTypeTab"))
-                return;
-            TypePage page = Model.Instance.MainWindow.TypeTab;
-            page.StammTypeSelect.ClearFilter();
-            page.StammTypeSelect.SelectedType = Model.Instance.AssetTypes.Get(type.AssetTypeID) ?? type;
-            page.StammTypeSelect.ShowSelected();
-            if (edit)
-                page.StartEdit();
-        }
         #endregion
     }
 }

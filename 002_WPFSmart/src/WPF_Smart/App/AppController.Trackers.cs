@@ -53,7 +53,8 @@ namespace WPF_Smart
         /// <summary>
         /// Links the tracker to the asset, taking it from the assets it was linked to before. For an
         /// active tracker activityHours is the asset's operating hours at this moment (its
-        /// ACTIVITYHOURS attribute), which later counts go on from.
+        /// ACTIVITYHOURS attribute), which later counts go on from. The asset (a form's edit copy too)
+        /// goes on with the stored version, so its own Save is not refused.
         /// </summary>
         public void ConnectTracker(Tracker tracker, Asset asset, double? activityHours)
         {
@@ -86,8 +87,11 @@ namespace WPF_Smart
                 if (hours != null)
                     asset.SetAttributeValue(hours.AttributeTypeID, activityHours.Value);
             }
-            if (asset.AssetID > 0 && client.UpdateAsset(asset) == null)
+            Asset stored = asset.AssetID > 0 ? client.UpdateAsset(asset) : asset;
+            if (stored == null)
                 MessageBox.Show(client.LastError_Message, Model.GetSR("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
+            else
+                asset.Version = stored.Version;
         }
 
         private static IEnumerable<Asset> TrackerConnectionsOf(Tracker tracker)

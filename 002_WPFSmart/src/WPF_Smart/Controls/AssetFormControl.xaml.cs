@@ -73,5 +73,19 @@ namespace WPF_Smart.Controls
             e.Handled = true;
             await documents.DropFiles(e, target);
         }
+
+        /// <summary>
+        /// The name box of a folder in name-edit mode takes the focus; leaving it ends the mode.
+        /// </summary>
+        private void FolderName_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if ((bool)e.NewValue)
+                ((TextBox)sender).Focus();
+        }
+
+        private void FolderName_LostFocus(object sender, RoutedEventArgs e)
+        {
+            documents.IsInNameEditMode = false;
+        }
     }
 }

@@ -164,7 +164,7 @@ namespace WPF_Smart.Controls
                     // Wenn der Benutzer die notwendigen Rechte hat da oder der Ordner nicht den Vertraulichkeits Flag hat, anzeigen
                     if (!doc.FileReference.IsConfidential || (Model.Instance.CurrentUserRights != null && Model.Instance.CurrentUserRights.CanAccessConfidentialDocuments))
                     {
-                        FolderTreeNode parent = GetParentFolder(doc.VirtualFolder);
+                        FolderTreeNode parent = GetParentFolder(doc.VirtualFolder ?? "");
                         if (doc.VirtualFolder == selectedPath)
                         {
                             nselected = parent;
