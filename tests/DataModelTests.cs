@@ -126,6 +126,30 @@ namespace SmartDispo.Tests
             Assert.Null(_model.TrackerList.Get(tracker.TrackerID));
         }
 
+        class Owner : System.ComponentModel.INotifyPropertyChanged
+        {
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged = delegate { };
+        }
+
+        [Fact]
+        public void AFollowedEntityThatIsReplacedIsAnnounced()
+        {
+            // As the tracker screen follows its tracker (TrackerViewModel) and "Gerät zuordnen" stores it.
+            Tracker tracker = _other.CreateTracker(new Tracker { TrackerIdentifier = "T1" });
+            SignIn();
+            var owner = new Owner();
+            var raised = new List<string>();
+            owner.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+            ObservedEntity<Tracker> followed = _model.TrackerList.GetObservedEntity(owner, "FormTracker");
+            followed.Entity = _model.TrackerList.Get(tracker.TrackerID);
+
+            var linked = new Tracker(followed.Entity) { Assets = new List<TrackerAsset> { new TrackerAsset { TrackerID = tracker.TrackerID, AssetID = 5 } } };
+            Assert.NotNull(_model.Client.UpdateTracker(linked));
+
+            Assert.Contains("FormTracker", raised);
+            Assert.Equal(5, Assert.Single(followed.Entity.Assets).AssetID);
+        }
+
         [Fact]
         public async Task UserConfigurationRoundTrips()
         {

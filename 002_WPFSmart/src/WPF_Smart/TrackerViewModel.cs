@@ -312,7 +312,7 @@ namespace WPF_Smart
             _trackerList = new AsyncFilterCollection<Tracker>(DataModel.TrackerList, TrackerFilter);
             _trackerList.AfterRefresh += _trackerList_AfterRefresh;
 
-            _selectedTracker = DataModel.TrackerList.GetObservedEntity(true);
+            _selectedTracker = DataModel.TrackerList.GetObservedEntity(this, "FormTracker", true);
             _editTracker = DataModel.TrackerList.GetObservedEntity(false);
 
             _timestampList = new AsyncFilterCollection2<TrackerTimestamp>(_timestamps, TrackerTimestampFilter);
