@@ -23,10 +23,11 @@ namespace OBMENO.SMART.Map
     /// <summary>
     /// What a map shows and edits: the locations (as points, and their geofences), the assets at
     /// their last position (all of them, and the marked ones), the tracker timestamps of the
-    /// selected asset in userStart..userEnd and the lonely ones, and the selected location, which
-    /// in EditMode can be moved and given a circle (CircleMode, Radius) or kept a point
-    /// (AddressMode). The Can... flags tell what the screen showing the map allows. A click on an
-    /// asset, timestamp or location selects it.
+    /// selected asset in userStart..userEnd (loaded by the map where CanLoadTimestamps, else by the
+    /// screen, which raises Model.TimestampsChanged) and the lonely ones, and the selected
+    /// location, which in EditMode can be moved and given a circle (CircleMode, Radius) or kept a
+    /// point (AddressMode). The Can... flags tell what the screen showing the map allows. A click
+    /// on an asset, timestamp or location selects it.
     /// </summary>
     public class MapModel : PropertyNotifyBase
     {
@@ -150,6 +151,7 @@ namespace OBMENO.SMART.Map
             DataModel.Instance.OnDataLoaded += Redraw;
             DataModel.Instance.LocationList.CollectionChanged += (s, e) => Redraw();
             DataModel.Instance.AssetList.CollectionChanged += (s, e) => Redraw();
+            WPF_Smart.Model.Instance.TimestampsChanged += (s, e) => Redraw();
         }
 
         #region events
@@ -301,6 +303,8 @@ namespace OBMENO.SMART.Map
                 _selectedAsset = value;
                 OnPropertyChanged(nameof(SelectedAsset));
                 Redraw();
+                if (CanLoadTimestamps && value != null)
+                    LoadTimestamps(value);
                 SelectedAssetChanged?.Invoke(this, old, value);
             }
         }
@@ -540,6 +544,18 @@ namespace OBMENO.SMART.Map
             }
             if (!EditMode)
                 SelectObjectOf((object)SelectedTrackerTimestamp ?? SelectedAsset);
+        }
+
+        /// <summary>
+        /// Loads the asset's timestamps in userStart..userEnd and shows them if it is still selected.
+        /// </summary>
+        private async void LoadTimestamps(Asset asset)
+        {
+            List<TrackerTimestamp> timestamps = await DataModel.Instance.Client.GetTrackerTimestampsAsync2(null, asset.AssetID, userStart, userEnd, OrderByItem.GetDefault("Timestamp"));
+            if (timestamps == null || asset != SelectedAsset)
+                return;
+            asset.Timestamps = timestamps.ToObservableCollection();
+            Redraw();
         }
 
         private void Add(GeoObject geoObject, string name, object dataObject)
