@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
+using WPF_Smart.Controls;
 using Xunit;
 
 namespace SmartDispo.Tests
@@ -46,5 +49,31 @@ namespace SmartDispo.Tests
             Assert.Equal(task.ServiceTaskID, _admin.GetServiceTasks(asset.AssetID).Single().ServiceTaskID);
             Assert.Empty(_admin.GetServiceTasks(other.AssetID));
         }
+
+        [Fact]
+        public void TheTimelinesTimestampCacheCompletesTheEntriesItLoadsInABlock()
+        {
+            // As the timeline loads its assets in a block and then asks for one (ScrollListControl).
+            Assert.NotNull(_admin.AddTrackerTimestamp(new TrackerTimestamp { TrackerID = 1, AssetID = 7, Timestamp = System.DateTime.UtcNow }));
+            WPF_Smart.Model.Instance.Client = _admin;
+            var cache = new TimestampCache();
+            Task block = cache.BlockLoadTimestampsAsync(new List<long> { 7, 8 }, null, null);
+            Task<List<TrackerTimestamp>> stamps = cache.GetTimestampsAsync(7, null, null), none = cache.GetTimestampsAsync(8, null, null);
+
+            Assert.True(Task.WaitAll(new Task[] { block, stamps, none }, 5000));
+            Assert.Equal(7, Assert.Single(stamps.Result).AssetID);
+        }
+    }
+}
+
+namespace WPF_Smart
+{
+    /// <summary>
+    /// What TimestampCache, compiled in here, reads of the client's Model (which needs WPF): its proxy.
+    /// </summary>
+    class Model
+    {
+        public static readonly Model Instance = new Model();
+        public SmartDispoClientProxy Client;
     }
 }

@@ -208,14 +208,16 @@ namespace WPF_Smart.Controls
 
             var val = await Model.Instance.Client.GetTrackerTimestampsReducedAsync(tofetch, startdate, enddate);
 
-            if (val != null)
+            foreach (var assetid in tofetch)
             {
-                foreach (var assetdata in val)
-                {
-                    // Each returned asset gets a fresh entry with the padded range.
-                    var cache = new CachedTimestampList() { assetid = assetdata.AssetID, startdate = startdate, enddate = enddate, loaded = true, data = assetdata.Timestamps };
-                    data[assetdata.AssetID] = cache;
-                }
+                // Each fetched entry is completed in place with the padded range, so the calls
+                // waiting on it go on; an asset the server returned nothing for keeps no data.
+                var cache = data[assetid];
+                cache.startdate = startdate;
+                cache.enddate = enddate;
+                cache.data = val?.FirstOrDefault(a => a.AssetID == assetid)?.Timestamps;
+                cache.loaded = true;
+                cache.loading = false;
             }
         }
     }
