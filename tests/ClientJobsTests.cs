@@ -46,5 +46,28 @@ namespace SmartDispo.Tests
             Assert.Equal(task.ServiceTaskID, _admin.GetServiceTasks(asset.AssetID).Single().ServiceTaskID);
             Assert.Empty(_admin.GetServiceTasks(other.AssetID));
         }
+
+        [Fact]
+        public void ATemplateMadeFromAnOrderLeavesTheOrdersItemsWithTheOrder()
+        {
+            Order order = _admin.CreateOrder(new Order { Name = "A", CompletedAt = System.DateTime.UtcNow, OrderItems = { new OrderItem { Position = "1", AssetID = 7 } } });
+            long itemID = order.OrderItems.Single().OrderItemID;
+
+            // What EditTemplatePage.CreateFromOrder makes of the order, stored by Save.
+            var template = new Order(order) { OrderID = 0, IsTemplate = true, Name = "V", CompletedAt = null, Immutable = false };
+            foreach (OrderItem oi in template.OrderItems)
+            {
+                oi.OrderItemID = 0;
+                oi.OrderID = 0;
+                oi.AssetID = null;
+            }
+            Order stored = _admin.CreateOrder(template);
+
+            var kept = (OrderItem)_admin.GetEntity(EntityTypes.etOrderItem, itemID);
+            Assert.Equal(order.OrderID, kept.OrderID);
+            Assert.Equal(7, kept.AssetID);
+            Assert.NotEqual(itemID, stored.OrderItems.Single().OrderItemID);
+            Assert.Null(stored.CompletedAt);
+        }
     }
 }

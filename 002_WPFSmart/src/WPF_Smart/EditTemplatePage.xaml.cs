@@ -39,14 +39,25 @@ namespace WPF_Smart
         }
 
         /// <summary>
-        /// Starts a new template as a copy of the order; it is stored on Save.
+        /// Starts a new template as a fresh copy of the order: new items, not completed, not
+        /// immutable, no asset assigned, so the order keeps its items. It is stored on Save.
         /// </summary>
         public void CreateFromOrder(Order order)
         {
             if (order == null)
                 return;
             TemplateList.SelectedItem = null;
-            TemplateForm.CurrentOrder = new Order(order) { OrderID = 0, IsTemplate = true, Name = "" };
+            Order template = new Order(order) { OrderID = 0, IsTemplate = true, Name = "", CompletedAt = null, Immutable = false };
+            foreach (OrderItem oi in template.OrderItems)
+            {
+                oi.OrderItemID = 0;
+                oi.OrderID = 0;
+                oi.AssetID = null;
+                oi.CompletedAt = null;
+                oi.CompletedBy = null;
+                oi.Immutable = false;
+            }
+            TemplateForm.CurrentOrder = template;
         }
 
         private void AddItem_Click(object sender, RoutedEventArgs e)

@@ -405,6 +405,7 @@ namespace WPF_Smart
         {
             if (SelectedOrder == null)
                 return;
+            Model.Instance.MainWindow.EditTemplateSubTab.Focus();
             Model.Instance.MainWindow.EditTemplateTab.CreateFromOrder(SelectedOrder);
         }
         #endregion
