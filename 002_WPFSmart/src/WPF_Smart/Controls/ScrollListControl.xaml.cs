@@ -126,6 +126,9 @@ namespace WPF_Smart.Controls
                 TLC = new TimeLineControl();
                 Grid.SetColumn(TLC, 2);
                 TLC.Height = 26.0;
+                // The scale spans the rows' timelines only, right of the name columns, so rows and
+                // scale centre the period on the same width and their dates line up.
+                TLC.SizeChanged += (s, e) => control.Scale.Margin = new Thickness(control.ItemGrid.ColumnDefinitions[0].ActualWidth + control.ItemGrid.ColumnDefinitions[1].ActualWidth, 0, 0, 0);
                 TLC.RAsset = asset;
                 // Every row binds two-way to the global selected span, so selecting a span in any
                 // row updates all rows.
