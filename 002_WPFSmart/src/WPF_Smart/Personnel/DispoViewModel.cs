@@ -94,7 +94,7 @@ namespace WPF_Smart.Personnel
 
         private void DispoCache_LocationTimespanChanged(LocationTimespan ts)
         {
-            foreach (EmployeeRow row in _employeeRows.Where(a => a.IsEmployee && a.EntityID == ts.TimespanIndex.EmpID))
+            foreach (EmployeeRow row in _employeeRows.Where(a => a.IsEmployee ? a.EntityID == ts.TimespanIndex.EmpID : ts.Data is CrewLocationTimespan && a.EntityID == ts.TimespanIndex.CrewID))
                 ((EmployeeRowItems)row.Items).RaiseItemChanged(ts);
             foreach (LocationRow row in _locationRows.Where(a => a.LocationID == ts.TimespanIndex.LocID))
                 ((LocationRowItems)row.Items).RaiseItemChanged(ts);

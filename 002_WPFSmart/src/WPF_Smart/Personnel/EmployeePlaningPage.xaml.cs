@@ -78,6 +78,10 @@ namespace WPF_Smart.Personnel
                 EmployeeLocationTimespan timespan = e.Item.Data as EmployeeLocationTimespan;
                 if (timespan != null)
                     EmployeeLocationTimespanWindow.EditTimespan(timespan, TimeSpan.Zero);
+                // A copy, since the window edits the crew's plan in place.
+                CrewLocationTimespan crewTimespan = e.Item.Data as CrewLocationTimespan;
+                if (crewTimespan != null)
+                    CrewLocationTimespanWindow.EditTimespan(new CrewLocationTimespan(crewTimespan), TimeSpan.Zero);
                 return;
             }
 

@@ -15,7 +15,8 @@ namespace OBMENO.SMART.Dispo
 {
     /// <summary>
     /// Single shared cache of location and absence timespans. Light index entries are kept per
-    /// employee (and per location for locations), and full details are loaded on demand.
+    /// employee (and per location for locations), and full details are loaded on demand. The
+    /// crews' plans are few and kept whole, by their own IDs.
     /// </summary>
     public class DispoCache : PropertyNotifyBase
     {
@@ -100,6 +101,8 @@ namespace OBMENO.SMART.Dispo
         private Dictionary<long, List<EmployeeAbsenceTimespanIndex>> _absenceTimespanIndex = new Dictionary<long, List<EmployeeAbsenceTimespanIndex>>();
         private ConcurrentDictionary<long, AbsenceTimespan> _absenceTimespanCache = new ConcurrentDictionary<long, AbsenceTimespan>();
         private ConcurrentStack<long> loadAbsenceTimespans = new ConcurrentStack<long>();
+
+        private ConcurrentDictionary<long, LocationTimespan> _crewLocationTimespanCache = new ConcurrentDictionary<long, LocationTimespan>();
 
         private bool LoaderTerminated = true;
 
@@ -223,6 +226,24 @@ namespace OBMENO.SMART.Dispo
 
 
             return tss;
+        }
+
+        /// <summary>
+        /// The plans of the crew that overlap the range; an open-ended plan runs past end.
+        /// </summary>
+        public List<OBMENO.Controls.TimelineControls.IDataItem> GetCrewLocationTimespans(long crewID, DateTime start, DateTime end)
+        {
+            return _crewLocationTimespanCache.Values.Where(t => t.TimespanIndex.CrewID == crewID && t.Start < end && (!t.End.HasValue || t.End > start))
+                .ToList<OBMENO.Controls.TimelineControls.IDataItem>();
+        }
+
+        /// <summary>
+        /// Keeps the crew's plan as a bar of the crew's row, in place of an older copy.
+        /// </summary>
+        private LocationTimespan CacheCrewLocationTimespan(CrewLocationTimespan t)
+        {
+            EmployeeLocationTimespanIndex i = new EmployeeLocationTimespanIndex() { ID = t.CrewLocationTimespanID, Version = t.Version, Start = t.Start, End = t.End, LocID = t.LocationID, CrewID = t.CrewID };
+            return _crewLocationTimespanCache[t.CrewLocationTimespanID] = new LocationTimespan(i, t);
         }
 
         /// <summary>
@@ -405,6 +426,7 @@ namespace OBMENO.SMART.Dispo
 
             _locationTimespanCache.Clear();
             _absenceTimespanCache.Clear();
+            _crewLocationTimespanCache.Clear();
         }
 
         /// <summary>
@@ -421,6 +443,7 @@ namespace OBMENO.SMART.Dispo
             _locationTimespanIndexByLocation.Clear();
             _locationTimespanCache.Clear();
             _absenceTimespanCache.Clear();
+            _crewLocationTimespanCache.Clear();
 
             // Change notices are subscribed before the index is fetched, so notices that arrive
             // during the awaits below are handled.
@@ -483,6 +506,13 @@ namespace OBMENO.SMART.Dispo
                     _absenceTimespanIndex[t.EmpID].Add(t);
                     _absenceTimespanCache[t.ID] = new AbsenceTimespan(t, null);
                 }
+            }
+
+            List<EntityBase> cts = await Task.Run(() => DataModel.Instance.Client.GetAll(EntityTypes.etCrewLocationTimespan));
+            if (cts != null)
+            {
+                foreach (CrewLocationTimespan t in cts)
+                    CacheCrewLocationTimespan(t);
             }
 
             // The flag is reset before the loader starts, otherwise a loader started after a
@@ -572,6 +602,13 @@ namespace OBMENO.SMART.Dispo
                             _locationTimespanCache.TryRemove(id, out _);
                             RaiseLocationTimespanChanged(ts);
                         }
+                        break;
+                    }
+
+                case EntityTypes.etCrewLocationTimespan:
+                    {
+                        if (_crewLocationTimespanCache.TryRemove(id, out LocationTimespan ts))
+                            RaiseLocationTimespanChanged(ts);
                         break;
                     }
             }
@@ -719,6 +756,10 @@ namespace OBMENO.SMART.Dispo
                         _locationTimespanCache[id].IndexUpdated();
                         break;
                     }
+
+                case EntityTypes.etCrewLocationTimespan:
+                    Client_EntityCreatedNotification(type, id, version);
+                    break;
             }
         }
 
@@ -796,6 +837,14 @@ namespace OBMENO.SMART.Dispo
                         // New entries always start unlocked. A later lock notice sets the flag.
                         _locationTimespanCache[id] = new LocationTimespan(i, ts, false);
                         RaiseLocationTimespanChanged(_locationTimespanCache[id]);
+                        break;
+                    }
+
+                // A crew's plan is taken whole, also when it was updated.
+                case EntityTypes.etCrewLocationTimespan:
+                    {
+                        if (await Task.Run(() => DataModel.Instance.Client.GetEntity(type, id)) is CrewLocationTimespan ts)
+                            RaiseLocationTimespanChanged(CacheCrewLocationTimespan(ts));
                         break;
                     }
             }

@@ -6,8 +6,8 @@ namespace OBMENO.SMART.Dispo
     using System.Collections.Generic;
 
     /// <summary>
-    /// Supplies the assignment bars for one employee row. It reads them from the shared DispoCache,
-    /// keyed by the parent row's EntityID.
+    /// Supplies the assignment bars for one employee row, or the plans of a crew for a crew row. It
+    /// reads them from the shared DispoCache, keyed by the parent row's EntityID.
     /// </summary>
     public class EmployeeRowItems : IRowItems
     {
@@ -40,7 +40,9 @@ namespace OBMENO.SMART.Dispo
         /// </summary>
         public List<IDataItem> GetItems(DateTime start, DateTime end)
         {
-            return DispoCache.Instance.GetLocationTimespans(_parent.EntityID, start, end);
+            if (_parent.IsEmployee)
+                return DispoCache.Instance.GetLocationTimespans(_parent.EntityID, start, end);
+            return DispoCache.Instance.GetCrewLocationTimespans(_parent.EntityID, start, end);
         }
 
         /// <summary>

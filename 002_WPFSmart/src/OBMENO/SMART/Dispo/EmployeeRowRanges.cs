@@ -30,9 +30,12 @@ namespace OBMENO.SMART.Dispo {
         }
 
         /// <summary>
-        /// The window bounds go unchanged to the cache, which picks the overlapping absences.
+        /// The window bounds go unchanged to the cache, which picks the overlapping absences. Crews
+        /// have no absences.
         /// </summary>
         public List<IDataRange> GetRanges(DateTime start, DateTime end) {
+            if (!_parent.IsEmployee)
+                return new List<IDataRange>();
             return DispoCache.Instance.GetAbsenceTimespans(_parent.EntityID, start, end);
         }
 

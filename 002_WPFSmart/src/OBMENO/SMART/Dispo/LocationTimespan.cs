@@ -15,6 +15,7 @@ namespace OBMENO.SMART.Dispo
         #region Fields
         EmployeeLocationTimespanIndex _timespanIndex;
         EmployeeLocationTimespan _timespan;
+        CrewLocationTimespan _crewTimespan;
         #endregion
 
         #region Constructors
@@ -27,6 +28,15 @@ namespace OBMENO.SMART.Dispo
             _timespanIndex = timespanIndex;
             _timespan = timespan;
             _IsLocked = isLocked;
+        }
+
+        /// <summary>
+        /// A crew's plan, shown on the crew's row; its Data is the crew's timespan.
+        /// </summary>
+        public LocationTimespan(EmployeeLocationTimespanIndex timespanIndex, CrewLocationTimespan crewTimespan)
+        {
+            _timespanIndex = timespanIndex;
+            _crewTimespan = crewTimespan;
         }
         #endregion
         #region TimespanIndex
@@ -88,7 +98,7 @@ namespace OBMENO.SMART.Dispo
         #region Data
         public object Data
         {
-            get { return _timespan; }
+            get { return (object)_timespan ?? _crewTimespan; }
         }
 
         bool _IsLocked;
