@@ -182,5 +182,51 @@ namespace SmartDispo.Tests
             var stored = (OrderItem)_admin.GetEntity(EntityTypes.etOrderItem, item.OrderItemID);
             Assert.Equal(created.OrderID, stored.OrderID);
         }
+
+        [Fact]
+        public void AUserSignsInWithTheRightsOfItsGroups()
+        {
+            var readers = _admin.CreateUserGroup(new UserGroup { Name = "Lesen", ResourceRights = new List<ResourceRights> { new ResourceRights((int)ResourceTypes.rtAsset, (uint)UserRightTypes.urtRead) } });
+            var writers = _admin.CreateUserGroup(new UserGroup { Name = "Schreiben", ResourceRights = new List<ResourceRights> { new ResourceRights((int)ResourceTypes.rtAsset, (uint)UserRightTypes.urtWrite) } });
+            Assert.NotNull(_admin.CreateUser(new User { Username = "anna", Password = "pw", UserGroups = new List<long> { readers.UserGroupID, writers.UserGroupID } }));
+
+            var anna = new SmartDispoClientProxy(_url);
+            Assert.True(anna.Login("anna", "pw"));
+            var rights = new UserRights(anna.CurrentUser);
+            Assert.True(rights.Can(ResourceTypes.rtAsset, UserRightTypes.urtRead) && rights.Can(ResourceTypes.rtAsset, UserRightTypes.urtWrite));
+            Assert.False(rights.IsAdmin || rights.Can(ResourceTypes.rtAsset, UserRightTypes.urtDelete));
+        }
+
+        [Fact]
+        public void AServiceTypesConditionsGetIDsOfTheirOwn()
+        {
+            var type = _admin.CreateServiceType(new ServiceType { Name = "Prüfung", Conditions = new List<ServiceType_Condition> { new ServiceType_Condition(), new ServiceType_Condition() } });
+            var ids = type.Conditions.Select(c => c.ServiceTypeConditionID).ToList();
+            Assert.True(ids.All(id => id > 0) && ids.Distinct().Count() == 2);
+            Assert.All(type.Conditions, c => Assert.Equal(type.ServiceTypeID, c.ServiceTypeID));
+
+            type.Conditions.Add(new ServiceType_Condition());
+            var updated = _admin.UpdateServiceType(type);
+            Assert.Equal(ids, updated.Conditions.Take(2).Select(c => c.ServiceTypeConditionID));
+            Assert.DoesNotContain(updated.Conditions[2].ServiceTypeConditionID, ids.Concat(new[] { 0L }));
+        }
+
+        [Fact]
+        public void NewOrdersAreNumberedAfterTheScheme()
+        {
+            Assert.NotNull(_admin.CreateConfiguration(new Configuration { Name = ConfigurationNames.OrderNumberScheme, Value = "A%%%YY%-%L3%" }));
+            Assert.Equal("A%" + DateTime.Now.ToString("yy") + "-001", _admin.CreateOrder(new Order { Name = "" }).Name);
+            Assert.Equal("A%" + DateTime.Now.ToString("yy") + "-002", _admin.CreateOrder(new Order { Name = "" }).Name);
+            Assert.Equal("Eigene", _admin.CreateOrder(new Order { Name = "Eigene" }).Name);
+        }
+
+        [Fact]
+        public async Task ACrewWithMultipleLocationsMayHaveParallelPlans()
+        {
+            var day = new DateTime(2026, 3, 2, 0, 0, 0, DateTimeKind.Utc);
+            Crew crew = await _admin.CreateCrewAsync(new Crew { Name = "Parallel", MultipleLocations = true });
+            Assert.NotNull(await _admin.CreateCrewLocationTimespanAsync(new CrewLocationTimespan { CrewID = crew.CrewID, Start = day, End = day.AddDays(5) }));
+            Assert.NotNull(await _admin.CreateCrewLocationTimespanAsync(new CrewLocationTimespan { CrewID = crew.CrewID, Start = day.AddDays(1) }));
+        }
     }
 }

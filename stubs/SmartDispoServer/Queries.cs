@@ -186,6 +186,8 @@ namespace ElneRel.SmartDispo.StandInServer
                 object start = Prop(e, rule.Item3), end = Prop(e, rule.Item4);
                 if (start == null || end != null && Compare(end, start) < 0)
                     throw new CallException(rule.Item5, "The time span is invalid");
+                if (MayOverlap(e, rule.Item2))
+                    continue;
                 foreach (EntityBase other in _store.Rows(e.InheritEntityType))
                 {
                     if (other.EntityID == e.EntityID || rule.Item2 != null && !Equals(Prop(other, rule.Item2), Prop(e, rule.Item2)))

@@ -65,6 +65,7 @@ namespace ElneRel.SmartDispo.StandInServer
                 var admin = new User { Username = StartUser, Firstname = "Admin", IsAdmin = true, Password = StartPassword };
                 Write(new Call { Op = "CreateUser", Session = new Session() }, admin, false);
             }
+            CreateBuiltInRows();
             _ops = Operations();
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
@@ -202,7 +203,7 @@ namespace ElneRel.SmartDispo.StandInServer
             {
                 SessionID = session.SessionID,
                 Expires = session.LastAccess + SessionLifetime,
-                User = (User)_store.Get(EntityTypes.etUser, session.UserID),
+                User = SignedInUser(session.UserID),
                 License = RefusedLicense(),
                 AvailableClientVersion = GlobalConfiguration(ConfigurationNames.AvailableClientVersion),
                 ClientInstaller = GlobalConfiguration(ConfigurationNames.ClientInstaller)
@@ -357,12 +358,14 @@ namespace ElneRel.SmartDispo.StandInServer
             if (!Visible(e, c))
                 throw new CallException(ErrorCodes.Refused, "The configuration of another user can't be written");
             CheckRules(e);
+            GiveNumber(e);
             var user = e as User;
             string password = user?.Password;
             if (user != null)
                 user.Password = null;
             EntityBase stored = update ? _store.Update(e, c.UserID, c.Op) : _store.Create(e, c.UserID, c.Op);
             StoreItems(c, stored);
+            StoreChildRows(stored, update);
             if (!string.IsNullOrEmpty(password))
             {
                 _passwords[stored.EntityID] = Hash(password);

@@ -239,7 +239,8 @@ namespace WPF_Smart
                     MessageBoxImage.Question) != MessageBoxResult.Yes)
                 return;
 
-            viewmodel.SelectedDelivery = Model.Instance.Client.UpdateDelivery(viewmodel.SelectedDelivery);
+            // Sent without its number, the server gives it the next one of the scheme.
+            viewmodel.SelectedDelivery = Model.Instance.Client.UpdateDelivery(new Delivery(d) { Name = "" });
         }
 
         private void CopyICS_Click(object sender, RoutedEventArgs e)
