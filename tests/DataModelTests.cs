@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
+using WPF_Smart.QRCreator;
 using Xunit;
 
 namespace SmartDispo.Tests
@@ -162,6 +163,17 @@ namespace SmartDispo.Tests
             Assert.Equal(new[] { "before", "saved" }, order);
             Assert.False(_model.DataLoaded);
             Assert.NotNull(_model.Client.GetUser(_model.CurrentUser.UserID));
+        }
+
+        [Fact]
+        public void AQrTemplateOpensUnderTheNameThePrintPageLists()
+        {
+            SignIn();
+            Assert.True(Templates.Instance.Write(Templates.FolderPath + "/Palette.qrjs", "{}"));
+
+            // The print page lists FileReference.Name and opens FolderPath/Name.qrjs (Print.xaml.cs).
+            string name = Assert.Single(Templates.Instance.LabelTemplates).FileReference.Name;
+            Assert.Equal("{}", Templates.Instance.Read(Templates.FolderPath + "/" + name + Templates.FileEnd));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ElneRel.SmartDispo.BusinessObjects;
+using ElneRel.SmartDispo.DBLogic;
 
 namespace WPF_Smart.Controls
 {
@@ -27,6 +28,7 @@ namespace WPF_Smart.Controls
             Content = combo;
             combo.DropDownOpened += (s, e) => FillList();
             combo.SelectionChanged += Combo_SelectionChanged;
+            DataModel.Instance.OnDataLoaded += FillList;
             FillList();
         }
 

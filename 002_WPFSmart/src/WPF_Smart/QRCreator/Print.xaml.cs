@@ -112,7 +112,7 @@ namespace WPF_Smart.QRCreator
 
         private void configChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "FONTSIZE")
+            if (e.PropertyName == "FontSize")
                 updateZoom();
         }
 

@@ -118,6 +118,7 @@ namespace WPF_Smart.QRCreator
             FileReference file = client.PreCreateFileReference(NormalizeName(name) + FileEnd, createdAt, DateTime.UtcNow);
             if (file == null || !client.UploadStream(new MemoryStream(Encoding.UTF8.GetBytes(data ?? "")), file.FileReferenceID))
                 return false;
+            file.Name = NormalizeName(name);
 
             var document = new Document { EntityType = EntityTypes.etConfiguration, FileReferenceID = file.FileReferenceID, FileReference = file };
             if (!Store(old, document))
