@@ -50,6 +50,7 @@ namespace ElneRel.SmartDispo.DBLogic
         public const string CategoryExpandedKey = "CATEGORY_EXPANDED";
 
         SynchronizationContext _context;
+        Thread _contextThread;
         readonly Dictionary<EntityTypes, Dictionary<long, EntityBase>> _store = CachedTypes.ToDictionary(t => t, t => new Dictionary<long, EntityBase>());
         readonly List<WeakReference<IEntityList>> _lists = new List<WeakReference<IEntityList>>();
         readonly List<EntityChangedNotifier> _notifiers = new List<EntityChangedNotifier>();
@@ -111,6 +112,7 @@ namespace ElneRel.SmartDispo.DBLogic
         {
             Stop();
             _context = SynchronizationContext.Current;
+            _contextThread = Thread.CurrentThread;
             InternalClient = client;
             _client = notifier;
             _initialRunDone = initialRunDone;
@@ -314,9 +316,12 @@ namespace ElneRel.SmartDispo.DBLogic
                 n.Changed(id);
         }
 
+        /// <summary>
+        /// Inline without a context and on its thread (the dispatcher's, whose context objects change).
+        /// </summary>
         void OnContext(Action action)
         {
-            if (_context != null)
+            if (_context != null && Thread.CurrentThread != _contextThread)
                 _context.Post(_ => action(), null);
             else
                 action();
@@ -391,14 +396,16 @@ namespace ElneRel.SmartDispo.DBLogic
         }
 
         /// <summary>
-        /// Creates or updates the configuration through the CachedClient; false when the server
-        /// refuses it.
+        /// Creates or updates the configuration through the CachedClient; false when the value is
+        /// unchanged or the server refuses it.
         /// </summary>
         internal bool SetConfiguration(string name, string value, long? userID)
         {
             if (_client == null)
                 return false;
             Configuration stored = Rows<Configuration>(EntityTypes.etConfiguration).FirstOrDefault(c => c.UserID == userID && c.Name == name);
+            if (stored?.Value == value)
+                return false;
             if (stored == null)
                 return _client.CreateConfiguration(new Configuration { Name = name, Value = value, UserID = userID }) != null;
             var changed = (Configuration)stored.Clone();

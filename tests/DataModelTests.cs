@@ -19,8 +19,8 @@ namespace SmartDispo.Tests
 
     /// <summary>
     /// DataModel.Instance signed in to the server stand-in, with a second client ("other") that
-    /// writes beside it. The model signs in without a synchronization context, so the cache changes
-    /// its lists and raises its events on its own thread.
+    /// writes beside it. The model signs in without a synchronization context unless a test gives
+    /// one, so the cache changes its lists and raises its events on its own thread.
     /// </summary>
     [Collection(nameof(DataModelTests))]
     public class DataModelTests : IDisposable
@@ -42,14 +42,14 @@ namespace SmartDispo.Tests
             _server.Dispose();
         }
 
-        void SignIn()
+        void SignIn(SynchronizationContext own = null)
         {
             using (var loaded = new ManualResetEventSlim())
             {
                 DataModel.DataLoadedHandler handler = loaded.Set;
                 _model.OnDataLoaded += handler;
                 SynchronizationContext context = SynchronizationContext.Current;
-                SynchronizationContext.SetSynchronizationContext(null);
+                SynchronizationContext.SetSynchronizationContext(own);
                 bool signedIn = _model.Login(_server.Url, "admin", "admin");
                 SynchronizationContext.SetSynchronizationContext(context);
                 Assert.True(signedIn, _model.Client.LastError_Message);
@@ -91,6 +91,28 @@ namespace SmartDispo.Tests
             // The plain proxy leaves the lists to the sync.
             UserGroup plain = _model.DataCache.InternalClient.CreateUserGroup(new UserGroup { Name = "Import" });
             Assert.Null(_model.UserGroupList.Get(plain.UserGroupID));
+        }
+
+        /// <summary>
+        /// Runs what is posted to it on the thread pool, once Gate is free.
+        /// </summary>
+        class HeldContext : SynchronizationContext
+        {
+            public readonly object Gate = new object();
+
+            public override void Post(SendOrPostCallback d, object state) => Task.Run(() => { lock (Gate) d(state); });
+        }
+
+        [Fact]
+        public void AWriteOnTheModelsOwnContextIsInItsListWhenTheCallReturns()
+        {
+            var context = new HeldContext();
+            SignIn(context);
+            lock (context.Gate)
+            {
+                UserGroup group = _model.Client.CreateUserGroup(new UserGroup { Name = "Drivers" });
+                Assert.Same(group, _model.UserGroupList.Get(group.UserGroupID));
+            }
         }
 
         [Fact]
@@ -144,6 +166,16 @@ namespace SmartDispo.Tests
             Assert.False(_model.GetUserConfigurationAsBool(Configuration.SHOWSERVER, true));
             Assert.Equal(8, _model.GetConfigurationAsInteger("PWDLength", 6));
             Assert.Null(_model.GetUserConfiguration("PWDLength"));
+        }
+
+        [Fact]
+        public void AnUnchangedConfigurationIsNoWrite()
+        {
+            SignIn();
+            Assert.True(_model.SetUserConfiguration(Configuration.FONTSIZE, 16.5));
+            long version = Assert.Single(_model.UserConfigurations).Version;
+            Assert.False(_model.SetUserConfiguration(Configuration.FONTSIZE, 16.5));
+            Assert.Equal(version, Assert.Single(_model.UserConfigurations).Version);
         }
 
         [Fact]
