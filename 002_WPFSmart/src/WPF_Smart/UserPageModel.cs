@@ -461,6 +461,7 @@ namespace WPF_Smart
         // CanResetConfiguration depend on EditUser, so they are refreshed together with this flag.
         Model.Instance.MainWindow.DisableMainUI(_inEditMode);
         OnPropertyChanged("InEditMode");
+        OnPropertyChanged("FormUser");
         OnPropertyChanged("CanResetPassword");
         OnPropertyChanged("CanResetConfiguration");
       }
