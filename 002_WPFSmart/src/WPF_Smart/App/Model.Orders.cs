@@ -21,6 +21,7 @@ namespace WPF_Smart
     {
         private const string KnownOrdersKey = "KNOWNORDERS";
         private const string KnownDeliveriesKey = "KNOWNDELIVERIES";
+        private const string SpanColorKey = "SPANCOLOR_";
 
         #region orders
         private EntityCollection<Order> _fullOrderList;
@@ -235,35 +236,64 @@ namespace WPF_Smart
 
         /// <summary>
         /// The types of the spans, in the order of their IDs (a timestamp's State is the ID, the
-        /// index is State - 1).
+        /// index is State - 1), in their default colours until the user's are read.
         /// </summary>
         public List<SpanType> SpanTypes
         {
             get
             {
                 if (_spanTypes == null)
-                {
-                    _spanTypes = new List<SpanType>
-                    {
-                        NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Released, "Freigegeben", Colors.LightGray),
-                        NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Reserved, "Reserviert", Colors.Gold),
-                        NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_FixReserved, "Fest reserviert", Colors.Orange),
-                        NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Delivered, "Ausgeliefert", Colors.LimeGreen),
-                        NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Maintenance, "Wartung", Colors.IndianRed),
-                        NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Transport, "Transport", Colors.SteelBlue)
-                    };
-                }
+                    _spanTypes = DefaultSpanTypes();
                 return _spanTypes;
             }
         }
 
+        private static List<SpanType> DefaultSpanTypes()
+        {
+            return new List<SpanType>
+            {
+                NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Released, "Freigegeben", Colors.LightGray),
+                NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Reserved, "Reserviert", Colors.Gold),
+                NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_FixReserved, "Fest reserviert", Colors.Orange),
+                NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Delivered, "Ausgeliefert", Colors.LimeGreen),
+                NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Maintenance, "Wartung", Colors.IndianRed),
+                NewSpanType(TimeLineSpan.TimeLineSpanTypes.TLST_Transport, "Transport", Colors.SteelBlue)
+            };
+        }
+
         /// <summary>
-        /// Gives the span types their default colours again; the timelines read them anew.
+        /// Gives the span types the colours of the user configuration (SPANCOLOR_ and the type),
+        /// the default where there is none; the span types stay the same objects, which the spans
+        /// hold.
+        /// </summary>
+        public void ReadColors()
+        {
+            List<SpanType> defaults = DefaultSpanTypes();
+            for (int i = 0; i < defaults.Count; i++)
+            {
+                string stored = GetUserConfiguration(SpanColorKey + defaults[i].typeid);
+                SpanTypes[i].color = string.IsNullOrEmpty(stored) ? defaults[i].color : (Color)ColorConverter.ConvertFromString(stored);
+            }
+            OnPropertyChanged(nameof(SpanTypes));
+        }
+
+        /// <summary>
+        /// Stores the colour the user chose for the span type.
+        /// </summary>
+        public void SetSpanColor(SpanType type, Color color)
+        {
+            if (type.color != color && SetUserConfiguration(SpanColorKey + type.typeid, color.ToString()))
+                type.color = color;
+        }
+
+        /// <summary>
+        /// Gives the span types their default colours again, also in the user configuration.
         /// </summary>
         public void ResetColors()
         {
-            _spanTypes = null;
-            OnPropertyChanged(nameof(SpanTypes));
+            foreach (SpanType type in SpanTypes)
+                SetUserConfiguration(SpanColorKey + type.typeid, "");
+            ReadColors();
         }
 
         private static SpanType NewSpanType(TimeLineSpan.TimeLineSpanTypes id, string name, Color color)

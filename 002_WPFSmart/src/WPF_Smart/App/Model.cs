@@ -35,6 +35,7 @@ namespace WPF_Smart
             Settings = AppSettings.Default;
             Config = new Config();
             UserConfig = new UserConfig();
+            DataModel.Instance.OnDataLoaded += ReadColors;
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using ElneRel.SmartDispo.BusinessObjects;
@@ -425,6 +426,10 @@ namespace WPF_Smart.Controls
 
         private void Cp_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color?> e)
         {
+            // The picker shows the colour of the span type its binding ends at.
+            SpanType type = BindingOperations.GetBindingExpression((DependencyObject)sender, Xceed.Wpf.Toolkit.ColorPicker.SelectedColorProperty)?.ResolvedSource as SpanType;
+            if (type != null && e.NewValue.HasValue)
+                Model.Instance.SetSpanColor(type, e.NewValue.Value);
         }
 
         private void DebugInfo_Click(object sender, RoutedEventArgs e)
