@@ -139,6 +139,9 @@ namespace ElneRel.SmartDispo.DBLogic
                 return false;
             CurrentUser = client.CurrentUser;
             CurrentUserRights = new UserRights(CurrentUser);
+            CountryInfos = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(c => new RegionInfo(c.Name))
+                .Where(r => r.TwoLetterISORegionName.All(char.IsLetter)).GroupBy(r => r.ThreeLetterISORegionName)
+                .Select(g => new CountryInfo { ISO = g.Key, ShortDE = g.First().DisplayName }).OrderBy(c => c.ShortDE).ToList();
             BusinessObjects.Common.SetClientDBHelper(DataCache);
             DataCache.Start(new SmartDispoClientProxy(server, cookies), client, () =>
             {
@@ -189,8 +192,8 @@ namespace ElneRel.SmartDispo.DBLogic
         public EntityCollection<Configuration> Configurations { get; }
 
         /// <summary>
-        /// The server sends no country data, so this stays null (the settings then show no
-        /// country tree).
+        /// The countries .NET knows (the regions of the specific cultures), set at sign-in; the
+        /// server sends no country data, so they have no territory.
         /// </summary>
         public List<CountryInfo> CountryInfos { get; set; }
 
