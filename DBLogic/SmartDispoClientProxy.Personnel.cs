@@ -114,10 +114,10 @@ namespace ElneRel.SmartDispo.DBLogic
 
         /// <summary>
         /// withItems brings the items; withTimestamps fills each item's Timestamps with the scans
-        /// of its asset within the inventory's period.
+        /// of its asset within the inventory's period, which the inventory page's item filters read.
         /// </summary>
-        public Inventory GetInventory(long id, bool withItems, bool withTimestamps = false) => Invoke<Inventory>("GetInventory", id, withItems, withTimestamps);
-        public Task<Inventory> GetInventoryAsync(long id, bool withItems, bool withTimestamps = false) => InvokeAsync<Inventory>("GetInventory", id, withItems, withTimestamps);
+        public Inventory GetInventory(long id, bool withItems, bool withTimestamps = true) => Invoke<Inventory>("GetInventory", id, withItems, withTimestamps);
+        public Task<Inventory> GetInventoryAsync(long id, bool withItems, bool withTimestamps = true) => InvokeAsync<Inventory>("GetInventory", id, withItems, withTimestamps);
         public Task<List<Inventory>> GetInventoriesAsync(bool withItems = false, bool withTimestamps = false) => InvokeAsync<List<Inventory>>("GetInventories", withItems, withTimestamps);
 
         /// <summary>

@@ -46,5 +46,14 @@ namespace SmartDispo.Tests
             Assert.Equal(task.ServiceTaskID, _admin.GetServiceTasks(asset.AssetID).Single().ServiceTaskID);
             Assert.Empty(_admin.GetServiceTasks(other.AssetID));
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AnAssetWithoutTimestampsGetsItsEmptyEntry()
+        {
+            // TimestampCache waits on each asked asset's entry until an answer brings it.
+            var entry = Assert.Single(await _admin.GetTrackerTimestampsReducedAsync(new System.Collections.Generic.List<long> { 7 }, null, null));
+            Assert.Equal(7, entry.AssetID);
+            Assert.Empty(entry.Timestamps);
+        }
     }
 }

@@ -182,5 +182,29 @@ namespace SmartDispo.Tests
             var condition = new ServiceTask_Condition { ServiceTypeConditionID = 1, BaseDate = start, ServiceTask = new ServiceTask { ServiceTypeID = type.ServiceTypeID } };
             Assert.Equal(start.AddDays(25), condition.ThresholdDate);
         }
+
+        [Fact]
+        public void ATrackerTimestampMovesItsAsset()
+        {
+            // The change location window, the maps and the location tracking read these fields.
+            Asset asset = _other.CreateAsset(new Asset { Name = "Bagger" });
+            Location yard = _other.CreateLocation(new Location { Name = "Hof" }), site = _other.CreateLocation(new Location { Name = "Baustelle" });
+            SignIn();
+            var day = new DateTime(2026, 5, 4, 8, 0, 0, DateTimeKind.Utc);
+            TrackerTimestamp first = _other.AddTrackerTimestamp(new TrackerTimestamp { AssetID = asset.AssetID, TrackerID = 1, Timestamp = day, LocationID = yard.LocationID, Longitude = 9.5, Latitude = 48.1 });
+            TrackerTimestamp later = _other.AddTrackerTimestamp(new TrackerTimestamp { AssetID = asset.AssetID, TrackerID = 1, Timestamp = day.AddHours(2), LocationID = site.LocationID });
+            WaitForSync();
+            Asset moved = _model.DataCache.GetAsset(asset.AssetID);
+            Assert.Equal(later.TrackerTimestampID, moved.LastTimestampID);
+            Assert.Equal(first.TrackerTimestampID, moved.LastPositionID);
+            Assert.True(moved.LastPosition.Valid);
+            Assert.Equal(site, moved.Location);
+
+            Assert.True(_other.DeleteTrackerTimestamp(later));
+            WaitForSync();
+            Assert.Equal(yard, _model.DataCache.GetAsset(asset.AssetID).Location);
+            // The import stores the asset again after its location stamp, from the copy it had before.
+            Assert.Equal(first.TrackerTimestampID, _other.UpdateAsset(asset).LastTimestampID);
+        }
     }
 }

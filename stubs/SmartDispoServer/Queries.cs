@@ -110,9 +110,12 @@ namespace ElneRel.SmartDispo.StandInServer
             ops["GetAssetTimestamps"] = c => Select(c, EntityTypes.etAssetTimestamp, Eq("AssetID"), Eq("OrderItemID"), Archived)
                 .Cast<AssetTimestamp>().GroupBy(t => t.AssetID)
                 .Select(g => new AssetTimestamps { AssetID = g.Key, Timestamps = g.ToList() }).ToList();
-            ops["GetTrackerTimestampsReduced"] = c => Select(c, EntityTypes.etTrackerTimestamp, In("AssetID"), From("Timestamp"), To("Timestamp"))
-                .Cast<TrackerTimestamp>().GroupBy(t => t.AssetID.Value)
-                .Select(g => new TrackerTimestamps { AssetID = g.Key, Timestamps = g.OrderBy(t => t.Timestamp).ToList() }).ToList();
+            ops["GetTrackerTimestampsReduced"] = c =>
+            {
+                var stamps = Select(c, EntityTypes.etTrackerTimestamp, In("AssetID"), From("Timestamp"), To("Timestamp")).Cast<TrackerTimestamp>().ToLookup(t => t.AssetID);
+                return c.Arg<List<long>>(0).Distinct()
+                    .Select(id => new TrackerTimestamps { AssetID = id, Timestamps = stamps[id].OrderBy(t => t.Timestamp).ToList() }).ToList();
+            };
             ops["SearchAssetsWithNullLocations"] = c =>
             {
                 long? trackerTypeID = c.Arg<long?>(0);
@@ -148,7 +151,7 @@ namespace ElneRel.SmartDispo.StandInServer
         /// <summary>
         /// An inventory without its items, or with each item's Timestamps filled with the scans of
         /// its asset within the inventory's period (by trackers of the inventory's tracker types,
-        /// when it names any).
+        /// when it names any) and its ReportedAmount counted from them.
         /// </summary>
         Inventory Shape(Inventory stored, bool withItems, bool withTimestamps)
         {
@@ -157,10 +160,14 @@ namespace ElneRel.SmartDispo.StandInServer
                 inventory.Items.Clear();
             var trackerTypes = inventory.TrackerTypes.Select(t => t.TrackerTypeID).ToList();
             foreach (InventoryItem item in inventory.Items)
+            {
                 item.Timestamps = !withTimestamps ? new List<TrackerTimestamp>() : _store.Rows(EntityTypes.etTrackerTimestamp).Cast<TrackerTimestamp>()
                     .Where(t => t.AssetID == item.AssetID && Compare(t.Timestamp, inventory.StartDate) >= 0 && Compare(t.Timestamp, inventory.EndDate) <= 0
                         && (trackerTypes.Count == 0 || trackerTypes.Contains((_store.Find(EntityTypes.etTracker, t.TrackerID) as Tracker)?.TrackerTypeID ?? 0)))
                     .OrderBy(t => t.Timestamp).ToList();
+                if (withTimestamps)
+                    item.ReportedAmount = Reported(item.Timestamps);
+            }
             return inventory;
         }
 

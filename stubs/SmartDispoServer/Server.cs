@@ -426,8 +426,8 @@ namespace ElneRel.SmartDispo.StandInServer
 
         /// <summary>
         /// There is no mail server behind the stand-in: the message is written as an .eml file to
-        /// the outbox folder of the data folder. The attachment is named in a header only, since
-        /// the stand-in cannot render entities.
+        /// the outbox folder of the data folder, with the attached entity rendered as the
+        /// stand-in's PDF.
         /// </summary>
         object SendMail(Call c)
         {
@@ -438,10 +438,18 @@ namespace ElneRel.SmartDispo.StandInServer
             mail.Append("Date: ").Append(DateTime.UtcNow.ToString("r")).Append("\r\n");
             mail.Append("To: ").Append(c.Arg<string>(1)).Append(" <").Append(c.Arg<string>(0)).Append(">\r\n");
             mail.Append("Subject: ").Append(c.Arg<string>(2)).Append("\r\n");
+            string text = "Content-Type: text/plain; charset=utf-8\r\n\r\n" + c.Arg<string>(3);
             if (attached != null)
-                mail.Append("X-SmartDispo-Attachment: ").Append(c.Arg<string>(7)).Append("; ").Append(attached.EntityType).Append(' ')
-                    .Append(attached.EntityID).Append("; ").Append(c.Arg<string>(6)).Append("\r\n");
-            mail.Append("Content-Type: text/plain; charset=utf-8\r\n\r\n").Append(c.Arg<string>(3));
+            {
+                string boundary = Guid.NewGuid().ToString("N");
+                mail.Append("MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=").Append(boundary).Append("\r\n\r\n--").Append(boundary).Append("\r\n")
+                    .Append(text).Append("\r\n--").Append(boundary).Append("\r\nContent-Type: application/pdf\r\nContent-Disposition: attachment; filename=\"")
+                    .Append(c.Arg<string>(7)).Append("\"\r\nContent-Transfer-Encoding: base64\r\n\r\n")
+                    .Append(Convert.ToBase64String(Render(Get(c, attached.EntityType, attached.EntityID)), Base64FormattingOptions.InsertLineBreaks))
+                    .Append("\r\n--").Append(boundary).Append("--\r\n");
+            }
+            else
+                mail.Append(text);
             File.WriteAllText(Path.Combine(dir, DateTime.UtcNow.ToString("yyyyMMdd-HHmmss-fff") + "-" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".eml"), mail.ToString());
             return true;
         }
@@ -493,7 +501,7 @@ namespace ElneRel.SmartDispo.StandInServer
                     HasOwnership = l.Value == c.Session.SessionID
                 }).ToList(),
                 ["SendMail"] = SendMail,
-                ["GetRenderEntityContent"] = c => throw new CallException(ErrorCodes.Failed, "The stand-in server has no renderer"),
+                ["GetRenderEntityContent"] = RenderEntityContent,
                 ["UpdateServiceTask"] = c => new ServiceClient.UpdateServiceTaskResult { ServiceTask = (ServiceTask)Write(c, c.Arg<ServiceTask>(0), true) },
                 ["PreCreateFileReference"] = c =>
                 {
@@ -512,6 +520,8 @@ namespace ElneRel.SmartDispo.StandInServer
                 ["GetFileContent"] = GetFileContent,
             };
             AddQueries(ops);
+            AddTracking(ops);
+            AddInventories(ops);
             return ops;
         }
 

@@ -203,6 +203,20 @@ namespace ElneRel.SmartDispo.StandInServer
             return e;
         }
 
+        /// <summary>
+        /// Puts in a new instance of a stored entity whose columns only the server keeps have
+        /// changed: no edit, so it keeps its Version and no History row is written; the change
+        /// feed still tells the caches to fetch it again.
+        /// </summary>
+        public void Refresh(EntityBase e)
+        {
+            Table table = TableOf(e.InheritEntityType);
+            Get(table.Type, e.EntityID);
+            table.Rows[e.EntityID] = e;
+            Save(table.Name, table.Rows.Values.ToList());
+            AddChange(table.Type, e.EntityID, ChangeKinds.Updated);
+        }
+
         public bool Delete(EntityTypes type, long id, long userID, string operation)
         {
             Table table = TableOf(type);

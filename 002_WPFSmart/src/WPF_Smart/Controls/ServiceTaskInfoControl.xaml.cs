@@ -256,11 +256,11 @@ namespace WPF_Smart.Controls
         private async void BtPdfService_Click(object sender, RoutedEventArgs e)
         {
             byte[] rend = null;
-            // The PDF comes from the rendered content of the form entity. Without a form, nothing
-            // is exported and no dialog appears.
+            // The PDF is the server's rendering of the service task (the entity its form fills).
+            // Without a form, nothing is exported and no dialog appears.
             if (Model.Instance.SelectedServiceTask.Form != null)
             {
-                rend = Model.Instance.Client.GetRenderEntityContent(EntityTypes.etServiceTask, Model.Instance.SelectedServiceTask.FormObject.EntityID);
+                rend = Model.Instance.Client.GetRenderEntityContent(EntityTypes.etServiceTask, Model.Instance.SelectedServiceTask.ServiceTaskID);
                 Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog
                 {
                     Title = Model.GetSR("fileExportTitle"),
