@@ -52,6 +52,15 @@ namespace SmartDispo.Tests
         }
 
         [Fact]
+        public async Task AnAssetWithoutTimestampsGetsItsEmptyEntry()
+        {
+            // TimestampCache waits on each asked asset's entry until an answer brings it.
+            var entry = Assert.Single(await _admin.GetTrackerTimestampsReducedAsync(new List<long> { 7 }, null, null));
+            Assert.Equal(7, entry.AssetID);
+            Assert.Empty(entry.Timestamps);
+        }
+
+        [Fact]
         public void ATemplateMadeFromAnOrderLeavesTheOrdersItemsWithTheOrder()
         {
             Order order = _admin.CreateOrder(new Order { Name = "A", CompletedAt = System.DateTime.UtcNow, OrderItems = { new OrderItem { Position = "1", AssetID = 7 } } });
