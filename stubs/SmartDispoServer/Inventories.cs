@@ -22,11 +22,7 @@ namespace ElneRel.SmartDispo.StandInServer
             {
                 c.Arg<Inventory>(0).Items = new ObservableCollection<InventoryItem>(_store.Rows(EntityTypes.etAsset).Where(a => !a.IsArchived)
                     .Select(a => new InventoryItem { AssetID = a.EntityID }));
-                var created = (Inventory)Crud(c);
-                foreach (InventoryItem item in created.Items)
-                    item.InventoryID = created.InventoryID;
-                _store.Save(Inventory.TableName, _store.Rows(EntityTypes.etInventory).ToList());
-                return created;
+                return Crud(c);
             };
             ops["UpdateInventory"] = c =>
             {
@@ -71,7 +67,7 @@ namespace ElneRel.SmartDispo.StandInServer
             {
                 new Document { EntityID = closed.InventoryID, EntityType = EntityTypes.etInventory, DocumentType = "InventoryReport", FileReferenceID = report.FileReferenceID, FileReference = report }
             };
-            return (Inventory)_store.Update(closed, c.UserID, c.Op);
+            return (Inventory)Write(c, closed, true);
         }
     }
 }

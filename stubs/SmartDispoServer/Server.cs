@@ -375,12 +375,12 @@ namespace ElneRel.SmartDispo.StandInServer
         }
 
         /// <summary>
-        /// An order's and a delivery note's items are rows of their own too, with their own IDs:
-        /// the timeline's spans and the cache look them up one by one.
+        /// An order's, a delivery note's and an inventory's items are rows of their own too, with
+        /// their own IDs: the timeline's spans and the cache look them up one by one.
         /// </summary>
         void StoreItems(Call c, EntityBase parent)
         {
-            IEnumerable<EntityBase> items = (IEnumerable<EntityBase>)(parent as Order)?.OrderItems ?? (parent as Delivery)?.DeliveryItems;
+            IEnumerable<EntityBase> items = (IEnumerable<EntityBase>)(parent as Order)?.OrderItems ?? (IEnumerable<EntityBase>)(parent as Delivery)?.DeliveryItems ?? (parent as Inventory)?.Items;
             if (items == null)
                 return;
             foreach (EntityBase item in items.ToList())
