@@ -50,7 +50,6 @@ namespace ElneRel.SmartDispo.DBLogic
         public const string CategoryExpandedKey = "CATEGORY_EXPANDED";
 
         SynchronizationContext _context;
-        Thread _contextThread;
         readonly Dictionary<EntityTypes, Dictionary<long, EntityBase>> _store = CachedTypes.ToDictionary(t => t, t => new Dictionary<long, EntityBase>());
         readonly List<WeakReference<IEntityList>> _lists = new List<WeakReference<IEntityList>>();
         readonly List<EntityChangedNotifier> _notifiers = new List<EntityChangedNotifier>();
@@ -112,7 +111,6 @@ namespace ElneRel.SmartDispo.DBLogic
         {
             Stop();
             _context = SynchronizationContext.Current;
-            _contextThread = Thread.CurrentThread;
             InternalClient = client;
             _client = notifier;
             _initialRunDone = initialRunDone;
@@ -316,12 +314,9 @@ namespace ElneRel.SmartDispo.DBLogic
                 n.Changed(id);
         }
 
-        /// <summary>
-        /// Inline without a context and on its thread (the dispatcher's, whose context objects change).
-        /// </summary>
         void OnContext(Action action)
         {
-            if (_context != null && Thread.CurrentThread != _contextThread)
+            if (_context != null)
                 _context.Post(_ => action(), null);
             else
                 action();

@@ -278,8 +278,8 @@ namespace ElneRel.SmartDispo.DBLogic
         public bool SetUserConfiguration(string name, double value) => SetUserConfiguration(name, value.ToString("R", CultureInfo.InvariantCulture));
 
         /// <summary>
-        /// Stores the value as the signed-in user's own; false without a user or when the server
-        /// refuses it.
+        /// Stores the value as the signed-in user's own; false without a user, when the value is
+        /// unchanged or when the server refuses it.
         /// </summary>
         public bool SetUserConfiguration(string name, string value)
         {

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Threading;
 using System.Threading.Tasks;
 using ElneRel.SmartDispo.BusinessObjects;
@@ -20,8 +22,8 @@ namespace SmartDispo.Tests
 
     /// <summary>
     /// DataModel.Instance signed in to the server stand-in, with a second client ("other") that
-    /// writes beside it. The model signs in without a synchronization context unless a test gives
-    /// one, so the cache changes its lists and raises its events on its own thread.
+    /// writes beside it. The model signs in without a synchronization context unless a test signs
+    /// in on one, so the cache changes its lists and raises its events on its own thread.
     /// </summary>
     [Collection(nameof(DataModelTests))]
     public class DataModelTests : IDisposable
@@ -43,14 +45,14 @@ namespace SmartDispo.Tests
             _server.Dispose();
         }
 
-        void SignIn(SynchronizationContext own = null)
+        void SignIn()
         {
             using (var loaded = new ManualResetEventSlim())
             {
                 DataModel.DataLoadedHandler handler = loaded.Set;
                 _model.OnDataLoaded += handler;
                 SynchronizationContext context = SynchronizationContext.Current;
-                SynchronizationContext.SetSynchronizationContext(own);
+                SynchronizationContext.SetSynchronizationContext(null);
                 bool signedIn = _model.Login(_server.Url, "admin", "admin");
                 SynchronizationContext.SetSynchronizationContext(context);
                 Assert.True(signedIn, _model.Client.LastError_Message);
@@ -95,24 +97,57 @@ namespace SmartDispo.Tests
         }
 
         /// <summary>
-        /// Runs what is posted to it on the thread pool, once Gate is free.
+        /// Runs what is posted to it in order on one thread of its own, as the dispatcher does, and
+        /// keeps what that throws.
         /// </summary>
-        class HeldContext : SynchronizationContext
+        class OneThreadContext : SynchronizationContext
         {
-            public readonly object Gate = new object();
+            readonly BlockingCollection<Action> _posted = new BlockingCollection<Action>();
+            public readonly List<Exception> Thrown = new List<Exception>();
 
-            public override void Post(SendOrPostCallback d, object state) => Task.Run(() => { lock (Gate) d(state); });
+            public OneThreadContext()
+            {
+                new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (Action action in _posted.GetConsumingEnumerable())
+                        try { action(); }
+                        catch (Exception e) { lock (Thrown) Thrown.Add(e); }
+                }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => _posted.Add(() => d(state));
         }
 
         [Fact]
-        public void AWriteOnTheModelsOwnContextIsInItsListWhenTheCallReturns()
+        public void AFirstSignInLoadsTheDataWhenTheResetWritesAConfiguration()
         {
-            var context = new HeldContext();
-            SignIn(context);
-            lock (context.Gate)
+            var context = new OneThreadContext();
+            NotifyCollectionChangedEventHandler write = (s, e) =>
             {
-                UserGroup group = _model.Client.CreateUserGroup(new UserGroup { Name = "Drivers" });
-                Assert.Same(group, _model.UserGroupList.Get(group.UserGroupID));
+                if (e.Action == NotifyCollectionChangedAction.Reset)
+                    _model.SetUserConfiguration(Configuration.HIDECOMPLETEDDNOTES, false);
+            };
+            NotifyCollectionChangedEventHandler listen = (s, e) => { };
+            _model.UserConfigurations.CollectionChanged += write;
+            _model.UserConfigurations.CollectionChanged += listen;
+            using (var loaded = new ManualResetEventSlim())
+            {
+                DataModel.DataLoadedHandler handler = loaded.Set;
+                _model.OnDataLoaded += handler;
+                try
+                {
+                    context.Post(_ => _model.Login(_server.Url, "admin", "admin"), null);
+                    Assert.True(loaded.Wait(15000), string.Join("\n", context.Thrown));
+                    Assert.Empty(context.Thrown);
+                    Assert.Equal("False", _model.GetUserConfiguration(Configuration.HIDECOMPLETEDDNOTES));
+                }
+                finally
+                {
+                    _model.OnDataLoaded -= handler;
+                    _model.UserConfigurations.CollectionChanged -= write;
+                    _model.UserConfigurations.CollectionChanged -= listen;
+                }
             }
         }
 

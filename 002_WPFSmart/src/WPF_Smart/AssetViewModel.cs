@@ -267,7 +267,9 @@ namespace WPF_Smart
             }
             if (window.CheckService.IsChecked == true)
                 AppController.FillServicePlan(stored, false);
-            AppController.GoToAsset(AppModel.GetAsset(stored.AssetID) ?? stored);
+            // The new asset is in the lists and the tree once the posted changes are in.
+            Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
+                new Action(() => AppController.GoToAsset(AppModel.GetAsset(stored.AssetID) ?? stored)));
         }
 
         public ICommand EditCommand

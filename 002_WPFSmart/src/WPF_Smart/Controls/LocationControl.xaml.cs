@@ -104,7 +104,8 @@ namespace WPF_Smart.Controls
             user.LocationRights.Add(new LocationRights { LocationID = location.LocationID, UserID = user.UserID, Access = AccessOfLevel[window.accessLevel] });
             if (Model.Instance.Client.UpdateUser(user) == null)
                 MessageBox.Show(Model.Instance.Client.LastError_Message, Model.GetSR("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
-            UpdateRights();
+            // The user list has the change once the posted change is in.
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(UpdateRights));
         }
 
         /// <summary>
