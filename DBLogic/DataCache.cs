@@ -431,9 +431,13 @@ namespace ElneRel.SmartDispo.DBLogic
 
         public AttributeType GetAttributeType(long attrTypeID) => Find(EntityTypes.etAttributeType, attrTypeID) as AttributeType;
 
+        /// <summary>
+        /// The attribute types of the entity kind; a tracker timestamp carries its tracker's readings too.
+        /// </summary>
         public List<AttributeType> GetEntityAttributeTypes(EntityTypes t)
         {
-            return Rows<AttributeType>(EntityTypes.etAttributeType).Where(a => a.EntityType == t).ToList();
+            return Rows<AttributeType>(EntityTypes.etAttributeType).Where(a => a.EntityType == t
+                || (t == EntityTypes.etTrackerTimestamp && a.EntityType == EntityTypes.etTracker)).ToList();
         }
 
         public AttributeGroup GetAttributeGroup(long attrGroupID) => Find(EntityTypes.etAttributeGroup, attrGroupID) as AttributeGroup;

@@ -309,5 +309,20 @@ namespace SmartDispo.Tests
             // The import stores the asset again after its location stamp, from the copy it had before.
             Assert.Equal(first.TrackerTimestampID, _other.UpdateAsset(asset).LastTimestampID);
         }
+
+        [Fact]
+        public void AnHourReadingOnATimestampIsReadBackByItsTrackerType()
+        {
+            // InsertOPHDialog stores the reading; its check and TrackerTimeline read it back.
+            Asset asset = _other.CreateAsset(new Asset { Name = "Bagger" });
+            SignIn();
+            AttributeType hours = _model.GetFixAttributeType("OPHOURS", EntityTypes.etTracker);
+            var ts = new TrackerTimestamp { AssetID = asset.AssetID, TrackerID = 1, Timestamp = DateTime.UtcNow, IsCorrection = true };
+            ts.Attributes.Add(new ElneRel.SmartDispo.BusinessObjects.Attribute { AttributeType = hours, DoubleAttribute = 123.5 });
+            Assert.NotNull(_model.Client.AddTrackerTimestamp(ts));
+
+            TrackerTimestamp read = Assert.Single(_model.Client.GetTrackerTimestamps(null, asset.AssetID, null, null, null));
+            Assert.Equal(123.5, read.GetAttribute(hours.AttributeTypeID).DoubleAttribute);
+        }
     }
 }

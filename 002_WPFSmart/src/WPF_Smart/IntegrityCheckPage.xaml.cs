@@ -87,6 +87,7 @@ namespace WPF_Smart
             }
             // Items.Refresh redraws the grid, since changes to UseSolution or to ErrorList are not
             // otherwise shown by this code.
+            ErrorGrid.CommitEdit(DataGridEditingUnit.Row, true);
             ErrorGrid.Items.Refresh();
             Model.Instance.Finished();
         }
@@ -99,6 +100,7 @@ namespace WPF_Smart
                 // never sees UseSolution set on one it cannot solve.
                 res.UseSolution = res.HasAutoSolution;
             }
+            ErrorGrid.CommitEdit(DataGridEditingUnit.Row, true);
             ErrorGrid.Items.Refresh();
         }
 
@@ -108,6 +110,7 @@ namespace WPF_Smart
             {
                 res.UseSolution = false;
             }
+            ErrorGrid.CommitEdit(DataGridEditingUnit.Row, true);
             ErrorGrid.Items.Refresh();
         }
     }

@@ -13,7 +13,8 @@ namespace WPF_Smart
         /// <summary>
         /// Stores the asset: creates it when it is new (ID 0), else updates it; intern goes past
         /// the data cache (bulk work while the cache is blocked). Answers the stored asset, or
-        /// null after a message when the server refused it.
+        /// null after a message when the server refused it; the asset goes on with the stored
+        /// version, so a form's edit copy saved here can still be saved by the form.
         /// </summary>
         public Asset DoSaveAsset(Asset asset, bool intern)
         {
@@ -23,6 +24,8 @@ namespace WPF_Smart
             Asset stored = asset.AssetID == 0 ? client.CreateAsset(asset) : client.UpdateAsset(asset);
             if (stored == null)
                 MessageBox.Show(client.LastError_Message, Model.GetSR("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
+            else
+                asset.Version = stored.Version;
             return stored;
         }
 

@@ -45,7 +45,8 @@ namespace WPF_Smart.Controls
         }
 
         /// <summary>
-        /// Lists the current locations; the selected one stays selected.
+        /// Lists the current locations; the selected one stays selected, a location made after the
+        /// last fill too.
         /// </summary>
         private void FillList()
         {
@@ -63,11 +64,7 @@ namespace WPF_Smart.Controls
         private void SelectedLocationChanged()
         {
             if (!updating)
-            {
-                updating = true;
-                ShowSelected();
-                updating = false;
-            }
+                FillList();
             RaiseEvent(new RoutedEventArgs(LocationChangedEvent));
         }
 
