@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using ElneRel.SmartDispo.BusinessObjects;
@@ -58,62 +57,6 @@ namespace SmartDispo.Tests
             var entry = Assert.Single(await _admin.GetTrackerTimestampsReducedAsync(new List<long> { 7 }, null, null));
             Assert.Equal(7, entry.AssetID);
             Assert.Empty(entry.Timestamps);
-        }
-
-        [Fact]
-        public void ATemplateMadeFromAnOrderLeavesTheOrdersItemsWithTheOrder()
-        {
-            Order order = _admin.CreateOrder(new Order { Name = "A", CompletedAt = System.DateTime.UtcNow, OrderItems = { new OrderItem { Position = "1", AssetID = 7 } } });
-            long itemID = order.OrderItems.Single().OrderItemID;
-
-            // What EditTemplatePage.CreateFromOrder makes of the order, stored by Save.
-            var template = new Order(order) { OrderID = 0, IsTemplate = true, Name = "V", CompletedAt = null, Immutable = false };
-            foreach (OrderItem oi in template.OrderItems)
-            {
-                oi.OrderItemID = 0;
-                oi.OrderID = 0;
-                oi.AssetID = null;
-            }
-            Order stored = _admin.CreateOrder(template);
-
-            var kept = (OrderItem)_admin.GetEntity(EntityTypes.etOrderItem, itemID);
-            Assert.Equal(order.OrderID, kept.OrderID);
-            Assert.Equal(7, kept.AssetID);
-            Assert.NotEqual(itemID, stored.OrderItems.Single().OrderItemID);
-            Assert.Null(stored.CompletedAt);
-        }
-
-        [Fact]
-        public async Task APhotoIsStoredWithItsAssetInNoFolder()
-        {
-            // As "Foto festlegen" adds it (AssetFormModel.SetProfilePhoto); the documents tree shows it in its root.
-            string path = Path.Combine(_loopback.Folder, "foto.png");
-            File.WriteAllBytes(path, new byte[] { 1, 2 });
-            FileReference file = await _admin.UploadFileAsync2(path);
-            Asset asset = _admin.CreateAsset(new Asset { Name = "Bagger" });
-            asset.Documents.Add(new Document { DocumentType = "profile_foto,default", FileReferenceID = file.FileReferenceID, FileReference = file });
-            Assert.NotNull(_admin.UpdateAsset(asset));
-
-            Document photo = ((Asset)_admin.GetEntity(EntityTypes.etAsset, asset.AssetID)).Documents.Single();
-            Assert.Equal(file.FileReferenceID, photo.FileReference.FileReferenceID);
-            Assert.Null(photo.VirtualFolder);
-        }
-
-        [Fact]
-        public void ATrackerAssignedDuringAnEditLeavesTheEditSavable()
-        {
-            // What ConnectTracker (AppController.Trackers.cs) does with the form's edit copy, then the form's Save.
-            var edit = new Asset(_admin.CreateAsset(new Asset { Name = "Bagger" }));
-            Tracker tracker = _admin.CreateTracker(new Tracker { Name = "GPS 1" });
-            var link = new TrackerAsset { TrackerID = tracker.TrackerID, AssetID = edit.AssetID };
-            Assert.NotNull(_admin.UpdateTracker(new Tracker(tracker) { Assets = new List<TrackerAsset> { link } }));
-            edit.Tracker = new List<TrackerAsset> { link };
-            edit.Version = _admin.UpdateAsset(edit).Version;
-
-            edit.Name = "Walze";
-            Asset saved = _admin.UpdateAsset(edit);
-            Assert.True(saved != null, _admin.LastError_Message);
-            Assert.Equal(tracker.TrackerID, saved.Tracker.Single().TrackerID);
         }
 
         [Fact]

@@ -66,6 +66,7 @@ namespace ElneRel.SmartDispo.StandInServer
                 Write(new Call { Op = "CreateUser", Session = new Session() }, admin, false);
             }
             CreateBuiltInRows();
+            _store.Flush();
             _ops = Operations();
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
@@ -137,16 +138,21 @@ namespace ElneRel.SmartDispo.StandInServer
             try
             {
                 lock (_store)
-                {
-                    var call = new Call { Op = op, Args = args };
-                    if (op == "Login")
-                        return new CallReply { Result = Login(call.Arg<string>(0), call.Arg<string>(1)) };
-                    call.Session = SessionOf(sessionID);
-                    Func<Call, object> handler;
-                    if (_ops.TryGetValue(op, out handler))
-                        return new CallReply { Result = handler(call) };
-                    return new CallReply { Result = Crud(call) };
-                }
+                    try
+                    {
+                        var call = new Call { Op = op, Args = args };
+                        if (op == "Login")
+                            return new CallReply { Result = Login(call.Arg<string>(0), call.Arg<string>(1)) };
+                        call.Session = SessionOf(sessionID);
+                        Func<Call, object> handler;
+                        if (_ops.TryGetValue(op, out handler))
+                            return new CallReply { Result = handler(call) };
+                        return new CallReply { Result = Crud(call) };
+                    }
+                    finally
+                    {
+                        _store.Flush();
+                    }
             }
             catch (CallException ex)
             {

@@ -52,6 +52,7 @@ namespace ElneRel.SmartDispo.StandInServer
         readonly Dictionary<string, EntityTypes> _typeNames = new Dictionary<string, EntityTypes>();
         readonly List<ChangeRecord> _changes;
         readonly List<History> _history;
+        readonly Dictionary<string, Action> _unsaved = new Dictionary<string, Action>();
 
         #endregion
 
@@ -102,13 +103,30 @@ namespace ElneRel.SmartDispo.StandInServer
                 return Wire.Read<T>(fs);
         }
 
+        /// <summary>
+        /// Keeps the file's new content until Flush, so a call that writes many rows stores each
+        /// file once.
+        /// </summary>
         internal void Save<T>(string name, T value)
         {
             string path = Path.Combine(_folder, name + ".xml");
-            using (FileStream fs = File.Create(path + ".new"))
-                Wire.Write(fs, value);
-            File.Copy(path + ".new", path, true);
-            File.Delete(path + ".new");
+            _unsaved[name] = () =>
+            {
+                using (FileStream fs = File.Create(path + ".new"))
+                    Wire.Write(fs, value);
+                File.Copy(path + ".new", path, true);
+                File.Delete(path + ".new");
+            };
+        }
+
+        /// <summary>
+        /// Writes the files saved since the last flush, at the end of each call.
+        /// </summary>
+        public void Flush()
+        {
+            foreach (Action save in _unsaved.Values)
+                save();
+            _unsaved.Clear();
         }
 
         #endregion
