@@ -69,6 +69,7 @@ namespace WPF_Smart
         private void SolveButton_Clicked(object sender, RoutedEventArgs e)
         {
             Model.Instance.setWaiting("Wende Lösungen an...");
+            ErrorGrid.CommitEdit(DataGridEditingUnit.Row, true);
             List<IntegrityCheckResult> solvedRulesList = new List<IntegrityCheckResult>();
             foreach (IntegrityCheckResult res in Viewmodel.ErrorList)
             {
@@ -87,30 +88,29 @@ namespace WPF_Smart
             }
             // Items.Refresh redraws the grid, since changes to UseSolution or to ErrorList are not
             // otherwise shown by this code.
-            ErrorGrid.CommitEdit(DataGridEditingUnit.Row, true);
             ErrorGrid.Items.Refresh();
             Model.Instance.Finished();
         }
 
         private void SelectAllButton_Click(object sender, RoutedEventArgs e)
         {
+            ErrorGrid.CommitEdit(DataGridEditingUnit.Row, true);
             foreach (IntegrityCheckResult res in Viewmodel.ErrorList)
             {
                 // Only results with an automatic solution get selected, so SolveButton_Clicked
                 // never sees UseSolution set on one it cannot solve.
                 res.UseSolution = res.HasAutoSolution;
             }
-            ErrorGrid.CommitEdit(DataGridEditingUnit.Row, true);
             ErrorGrid.Items.Refresh();
         }
 
         private void SelectNoButton_Click(object sender, RoutedEventArgs e)
         {
+            ErrorGrid.CommitEdit(DataGridEditingUnit.Row, true);
             foreach (IntegrityCheckResult res in Viewmodel.ErrorList)
             {
                 res.UseSolution = false;
             }
-            ErrorGrid.CommitEdit(DataGridEditingUnit.Row, true);
             ErrorGrid.Items.Refresh();
         }
     }
