@@ -20,6 +20,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
         private AttributeType _attributeType;
         private ObservableCollection<Attribute> _attributes;
+        private readonly List<Attribute> _subscribed = new List<Attribute>();
 
         private EntityBase _entity;
 
@@ -38,13 +39,16 @@ namespace ElneRel.SmartDispo.BusinessObjects
         /// </summary>
         private void _attributes_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.OldItems != null)
+            System.Collections.IList oldItems = e.Action == NotifyCollectionChangedAction.Reset
+                ? (System.Collections.IList)_subscribed.ToList() : e.OldItems;
+            if (oldItems != null)
             {
-                foreach (Attribute o in e.OldItems)
+                foreach (Attribute o in oldItems)
                 {
                     if (this.Entity.Attributes.Contains(o))
                         this.Entity.Attributes.Remove(o);
                     o.PropertyChanged -= new PropertyChangedEventHandler(Attr_PropertyChanged);
+                    _subscribed.Remove(o);
                 }
             }
             if (e.NewItems != null)
@@ -61,6 +65,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                     }
 
                     o.PropertyChanged += new PropertyChangedEventHandler(Attr_PropertyChanged);
+                    _subscribed.Add(o);
                 }
             }
         }
