@@ -279,7 +279,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 // Rebuilds only when the counts differ. A swap that keeps the total unchanged,
                 // such as a child replaced in place, is not picked up here; ChildrenChanged or
                 // ReorderAssets rebuild explicitly.
-                if (((Assets != null ? Assets.Count : 0) + (Children != null ? Children.Count : 0)) != _treeChildren.Count)
+                if (_treeChildren == null || ((Assets != null ? Assets.Count : 0) + (Children != null ? Children.Count : 0)) != _treeChildren.Count)
                 {
                     GenerateTreeChildren();
                 }
