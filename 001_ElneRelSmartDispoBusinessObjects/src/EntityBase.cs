@@ -144,11 +144,9 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 if (value is DateTime)
                 {
                     DateTime dt = (DateTime)value;
-                    // A matching DateTime keeps its ticks and is only relabelled as UTC; nothing
-                    // is shifted. A Local 10:00 is stored as 10:00 UTC. The converting branch
-                    // below behaves differently: there a Local 10:00 is shifted by the zone
-                    // offset.
-                    DateTime ur = new DateTime(dt.Ticks, DateTimeKind.Utc);
+                    // A matching Local DateTime is shifted to UTC, as in the converting branch
+                    // below. Other kinds keep their ticks and are only relabelled as UTC.
+                    DateTime ur = dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime() : new DateTime(dt.Ticks, DateTimeKind.Utc);
                     piField.SetValue(this, ur);
                 }
                 else
@@ -1048,18 +1046,22 @@ namespace ElneRel.SmartDispo.BusinessObjects
         }
 
         /// <summary>
-        /// Rebuilds every container from scratch for the attribute types the database helper
-        /// reports for this entity kind. It reads Attributes, which triggers the lazy load. Without
-        /// a database helper the dictionary stays empty, so every lookup returns null.
+        /// Builds a container for each attribute type the database helper reports for this entity
+        /// kind that has none yet; containers already built, and possibly handed out, are kept. It
+        /// reads Attributes, which triggers the lazy load. Without a database helper the dictionary
+        /// stays empty, so every lookup returns null.
         /// </summary>
         private void GenerateAttributeContainer()
         {
-            _attributeContainers = new Dictionary<long, AttributeContainer>();
+            if (_attributeContainers == null)
+                _attributeContainers = new Dictionary<long, AttributeContainer>();
             if (Common.DatabaseHelper != null)
             {
                 List<AttributeType> atl = Common.DatabaseHelper.GetEntityAttributeTypes(InheritEntityType);
                 foreach (AttributeType at in atl)
                 {
+                    if (_attributeContainers.ContainsKey(at.AttributeTypeID))
+                        continue;
                     AttributeContainer ac = new AttributeContainer(this, at);
                     // Collection updates are switched off while the container is filled from the
                     // already loaded list and switched on again before it is stored. Only the
@@ -1084,8 +1086,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                         }
                     }
                     ac.CollectionUpdates = true;
-                    // The indexer overwrites, so a duplicate type id from the helper keeps only
-                    // the last container.
+                    // A duplicate type id from the helper keeps the first container.
                     _attributeContainers[at.AttributeTypeID] = ac;
                 }
             }
@@ -1100,9 +1101,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
         public AttributeContainer GetAttributeContainer(long attributeTypeID)
         {
-            // An unknown type id forces a full rebuild on every call. The rebuild replaces all
-            // containers, including ones already handed out. An id that is still unknown
-            // afterwards yields null.
+            // An unknown id adds containers for the types added since the last build; an id
+            // that is still unknown yields null.
             if ((_attributeContainers == null) || (!_attributeContainers.ContainsKey(attributeTypeID)))
                 GenerateAttributeContainer();
             if (_attributeContainers.ContainsKey(attributeTypeID))
