@@ -67,7 +67,10 @@ namespace ElneRel.SmartDispo.BusinessObjects
 		private bool _isSelected = false;
 		private string _groupKey = null;
 
-		public FormInputListItem() { }
+		public FormInputListItem()
+		{
+			_caption.PropertyChanged += _caption_PropertyChanged;
+		}
 
 		/// <summary>
 		/// Handler that re-raises caption changes as Caption and Default; it takes effect only once
@@ -104,7 +107,15 @@ namespace ElneRel.SmartDispo.BusinessObjects
 			// throw.
 			set
 			{
+				if (_caption != null)
+				{
+					_caption.PropertyChanged -= _caption_PropertyChanged;
+				}
 				_caption = value;
+				if (_caption != null)
+				{
+					_caption.PropertyChanged += _caption_PropertyChanged;
+				}
 				OnPropertyChanged(nameof(Caption));
 				OnPropertyChanged("Default");
 			}
