@@ -27,8 +27,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
         }
 
         /// <summary>
-        /// Deep-copies the fields but shares the same config object as the source page, so edits to
-        /// one page's ConfigObject show in the other. The form link is not copied.
+        /// Deep-copies the fields and gives the copy its own config object, built from the source
+        /// page's current config. The form link is not copied.
         /// </summary>
         public FormPage(FormPage fp)
         {
@@ -42,7 +42,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             {
                 _fields.Add(new FormField(field));
             }
-            _configObject = fp._configObject;
+            _configObject = fp._configObject != null ? new FormPage_Config(fp._configObject.SaveConfig()) : null;
         }
         #endregion
 
