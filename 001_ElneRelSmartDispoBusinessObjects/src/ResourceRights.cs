@@ -195,7 +195,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
             Access = (uint)Constants.ResourceAccessRight.ReadAccess | (WriteAccess ? (uint)Constants.ResourceAccessRight.WriteAccess : 0u);
           }
           else
-            Access = (uint)Constants.ResourceAccessRight.ReadAccess | (uint)Constants.ResourceAccessRight.WriteAccess; // remove create, and delete flags if present !!!
+            // Starting or stopping a service task implies create, so it goes with create.
+            Access = (Access & ~((uint)Constants.ResourceAccessRight.CreateAccess | (uint)Constants.ResourceAccessRight.DeleteAccess | (ResourceType == ResourceTypes.rtServiceTask ? (uint)Constants.ResourceAccessRight.CanStartStopServiceTaskAccess : 0u))) | (uint)Constants.ResourceAccessRight.ReadAccess | (uint)Constants.ResourceAccessRight.WriteAccess; // remove create, and delete flags if present !!!
         }
       }
     }
