@@ -215,7 +215,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                     if (LastRun.HasValue)
                     {
                         DateTime current = StartTime;
-                        while ((LastRun.Value - current).TotalSeconds > Interval)
+                        while (Interval > 0 && (LastRun.Value - current).TotalSeconds >= Interval)
                         {
                             current += TimeSpan.FromSeconds(Interval);
                         }
