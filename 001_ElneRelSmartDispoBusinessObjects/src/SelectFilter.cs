@@ -204,7 +204,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             }
             return "";
         }
-        public string ToString()
+        public override string ToString()
         {
             int nvalCounter = 0;
             return ToString(ref nvalCounter);
