@@ -49,8 +49,9 @@ namespace ElneRel.SmartDispo.BusinessObjects
             _Cost = st._Cost;
 
             _conditions = new List<ServiceTask_Condition>();
-            foreach (var cond in st._conditions)
-                _conditions.Add(new ServiceTask_Condition(cond));
+            if (st._conditions != null)
+                foreach (var cond in st._conditions)
+                    _conditions.Add(new ServiceTask_Condition(cond));
 
             _serviceType = null;
         }
