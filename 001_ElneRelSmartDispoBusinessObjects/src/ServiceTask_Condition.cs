@@ -26,7 +26,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
         /// <summary>
         /// The ServiceTask back-reference is not copied, so ServiceType_Condition and the computed
-        /// dates return null or fail on the copy until ServiceTask is set again.
+        /// dates return null on the copy until ServiceTask is set again.
         /// </summary>
         public ServiceTask_Condition(ServiceTask_Condition c)
         {
@@ -217,10 +217,12 @@ namespace ElneRel.SmartDispo.BusinessObjects
                     return result;
 
                 ServiceType_Condition stc = ServiceType_Condition;
+                // Without a matching ServiceType_Condition found through ServiceTask and its
+                // ServiceType, the result is null.
+                if (stc == null)
+                    return result;
 
                 bool valid = false;
-                // stc is dereferenced without a null check, so this throws when no matching
-                // ServiceType_Condition is found through ServiceTask and its ServiceType.
                 switch (stc.ConditionType)
                 {
                     case ConditionTypes.ctTime:
@@ -332,6 +334,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 DateTime? result = null;
 
                 ServiceType_Condition stc = ServiceType_Condition;
+                if (stc == null)
+                    return result;
                 bool valid = false;
                 switch (stc.ConditionType)
                 {
@@ -464,6 +468,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
                     return result;
 
                 ServiceType_Condition stc = ServiceType_Condition;
+                if (stc == null)
+                    return result;
 
                 // Only attribute conditions with an integer or double attribute that currently has
                 // a value on the asset go on to produce a target value.
@@ -565,6 +571,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 }
 
                 ServiceType_Condition stc = ServiceType_Condition;
+                if (stc == null)
+                    return result;
 
                 switch (stc.ConditionType)
                 {
