@@ -394,7 +394,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 				// With a DispoHelper the new start is snapped (direction -1), so the applied
 				// offset can differ from the requested one; newutil follows from the same delta to
 				// preserve the length.
-				DateTime newfrom = (Common.DispoHelper==null)?from: Common.DispoHelper.Snapped(from.AddDays(dayoffset), -1);
+				DateTime newfrom = (Common.DispoHelper==null)?from.AddDays(dayoffset): Common.DispoHelper.Snapped(from.AddDays(dayoffset), -1);
 				DateTime newutil = until + (newfrom - from);
 				if (!list.hasCollision (newfrom, newutil, this)) {
 					
@@ -451,7 +451,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 			if (list == null)
 				return 0;
 			if (dayoffset != 0) {
-				DateTime newfrom = (Common.DispoHelper==null)?from:Common.DispoHelper.Snapped(from.AddDays(dayoffset), -1);
+				DateTime newfrom = (Common.DispoHelper==null)?from.AddDays(dayoffset):Common.DispoHelper.Snapped(from.AddDays(dayoffset), -1);
 
 				if (!list.hasCollision (newfrom, until,this)) {
 					double actualdayoffset = (newfrom - from).TotalDays;
@@ -492,7 +492,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 				return 0;
 			if (dayoffset != 0) {
 				DateTime newfrom = from;
-				DateTime newuntil =(Common.DispoHelper==null)?until:Common.DispoHelper.Snapped(until.AddDays(dayoffset), 1);
+				DateTime newuntil =(Common.DispoHelper==null)?until.AddDays(dayoffset):Common.DispoHelper.Snapped(until.AddDays(dayoffset), 1);
 
 				if (!list.hasCollision (newfrom, newuntil,this)) {
 
