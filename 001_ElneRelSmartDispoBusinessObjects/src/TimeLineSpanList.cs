@@ -922,7 +922,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                             };
                             // State holds the type id, so GetSpanType is called with State minus
                             // 1.
-                            if ((Common.DispoHelper != null) && (prev.State > 0) && (stamp.State <= Common.DispoHelper.SpanTypeCount))
+                            if ((Common.DispoHelper != null) && (prev.State > 0) && (prev.State <= Common.DispoHelper.SpanTypeCount))
                             {
                                 span.spantype = Common.DispoHelper.GetSpanType((prev.State - 1));
                             }
