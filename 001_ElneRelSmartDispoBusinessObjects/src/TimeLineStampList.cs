@@ -98,7 +98,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         {
             // Rounded with CleanTime to match the key used when the stamp was added. The cache
             // delete is not blocked by the server lock here.
-            DateTime date = Common.DispoHelper?.CleanTime(stamp.TimestampLocal) ?? stamp.TimestampLocal;
+            DateTime date = Common.DispoHelper?.CleanTime(stamp.Timestamp) ?? stamp.Timestamp;
             Cache.DeleteAssetTimestamp(stamp);
             stamplist.Remove(date);
 
@@ -267,9 +267,10 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 stamp.Timestamp = Common.DispoHelper?.CleanTime(stamp.Timestamp) ?? stamp.Timestamp;
             }
 
-            // Runs from the last entry to the first, and a stamp whose key already exists is
-            // deleted through the cache before loading. When the input holds two stamps with the
-            // same key, the one nearer the front wins.
+            // Runs from the last entry to the first, and the stamp already stored under a key is
+            // deleted through the cache before loading, unless dispatching is off or the server
+            // is locked; then the stored stamp stays and the incoming one is skipped. When the
+            // input holds two stamps with the same key, the one nearer the front wins.
             for (int i = list.Count - 1; i >= 0; --i)
             {
                 AssetTimestamp stamp = list[i];
@@ -277,7 +278,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 {
                     if (stamplist.ContainsKey(stamp.Timestamp))
                     {
-                        RemoveCleanLowLevel(stamp);
+                        RemoveStampIntern(stamp.Timestamp);
                     }
 
                     Load(stamp);
