@@ -39,11 +39,14 @@ namespace ElneRel.SmartDispo.BusinessObjects
             _name = node._name;
             _lastTimestamp = node._lastTimestamp;
             _batteryLevel = node._batteryLevel;
-            // node._assets must not be null here, or the loop throws.
+            // A null node._assets leaves the copy with an empty list.
             _assets = new List<TrackerAsset>();
-            foreach (TrackerAsset l in node._assets)
+            if (node._assets != null)
             {
-                _assets.Add(new TrackerAsset(l));
+                foreach (TrackerAsset l in node._assets)
+                {
+                    _assets.Add(new TrackerAsset(l));
+                }
             }
         }
 
