@@ -42,11 +42,11 @@ namespace SmartDispo.Tests
         }
 
         [Fact]
-        public void LocationWriteNeedsNoEntryButReadDoes()
+        public void LocationRightsNeedNoEntryButAnEntryDecides()
         {
             var rights = RightsWith(new ResourceRights((int)ResourceTypes.rtLocation, 0x3));
             Assert.True(rights.CanWriteLocation(5));
-            Assert.False(rights.CanReadLocation(5));
+            Assert.True(rights.CanReadLocation(5));
             rights.CurrentUser.LocationRights.Add(new LocationRights { LocationID = 5, Access = 0x1 });
             Assert.True(rights.CanReadLocation(5));
             Assert.False(rights.CanWriteLocation(5));

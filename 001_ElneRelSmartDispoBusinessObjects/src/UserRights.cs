@@ -154,6 +154,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 return true;
             //sonst prüfen, ob auch für den Ressourcentyp Zugriff auf Orte eine Berechtigung vorliegt
             if (CanRead(ResourceTypes.rtLocation))
+            {
                 //wenn ja, für den Ort eine konkrete Location-Berechtigung suchen
                 foreach (var a in CurrentUser.LocationRights)
                     if (a.LocationID == locationID)
@@ -161,10 +162,13 @@ namespace ElneRel.SmartDispo.BusinessObjects
                         if ((a.Access & 0x0001) != 0)
                             return true;
                         else
-                            break;
+                            return false;
+
+                return true;
+            }
             // Bit 0x0001 of the location access mask means read. Only the first entry for the
-            // location is checked. If there is no entry for the location, the result is false,
-            // even when general read on locations is granted. LocationRights is read without a
+            // location is checked. If there is no entry for the location, reading is allowed
+            // once general read on locations holds. LocationRights is read without a
             // null check.
             return false; //wenn wir hier sind, war in den Ressourcerechten nichts zu finden
         }
@@ -192,7 +196,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                             return false;
 
                 // If no entry exists for this location, writing is allowed once general write on
-                // locations holds. This differs from the read check, which denies without an
+                // locations holds. This matches the read check, which also allows without an
                 // entry. Bit 0x0002 means write. The first matching entry decides.
                 return true;
             }
