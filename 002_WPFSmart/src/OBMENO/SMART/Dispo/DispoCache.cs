@@ -144,6 +144,8 @@ namespace OBMENO.SMART.Dispo
             while (!terminateLoader)
             {
                 isLoaded = false;
+                try
+                {
                 if (loadLocationTimespans.Count > 0)
                 {
                     isLoaded = true;
@@ -184,6 +186,12 @@ namespace OBMENO.SMART.Dispo
                             }
                         }
                     }
+                }
+
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine(ex.ToString());
                 }
 
                 // After a batch it waits 100 ms (LoadCount is reused as milliseconds). When both
@@ -629,6 +637,18 @@ namespace OBMENO.SMART.Dispo
                         {
                             AbsenceTimespan t = _absenceTimespanCache[id];
                             t.Timespan = ts;
+                            if (ts.EmployeeID != t.TimespanIndex.EmpID)
+                            {
+                                if (_absenceTimespanIndex.ContainsKey(t.TimespanIndex.EmpID))
+                                {
+                                    _absenceTimespanIndex[t.TimespanIndex.EmpID].Remove(t.TimespanIndex);
+                                }
+                                if (_absenceTimespanIndex.ContainsKey(ts.EmployeeID) == false)
+                                {
+                                    _absenceTimespanIndex[ts.EmployeeID] = new List<EmployeeAbsenceTimespanIndex>();
+                                }
+                                _absenceTimespanIndex[ts.EmployeeID].Add(t.TimespanIndex);
+                            }
                             t.TimespanIndex.Start = ts.Start;
                             t.TimespanIndex.End = ts.End;
                             t.TimespanIndex.Version = ((EntityBase)ts).Version;
@@ -641,7 +661,8 @@ namespace OBMENO.SMART.Dispo
                         }
                         else
                         {
-                            throw new Exception("Update AbsenceTimespan error. No local data!");
+                            Trace.WriteLine("Update AbsenceTimespan error. No local data!");
+                            break;
                         }
 
                         _absenceTimespanCache[id].IndexUpdated();
