@@ -59,10 +59,11 @@ namespace OBMENO.SMART.Dispo
                     _absenceTimespan.PropertyChanged += _absenceTimespan_PropertyChanged;
                     _absenceTimespan.PropertyChanging += _absenceTimespan_PropertyChanging;
 
-                    // Assigning the value back to itself applies the current day or time mode to
-                    // the new timespan. That mode assumes an exclusive end: 2024-03-01 to
-                    // 2024-03-02 becomes end day 2024-03-01.
-                    this.UseOnlyDays = this.UseOnlyDays;
+                    // Assigning the value back to itself applies day mode to the new timespan;
+                    // time mode keeps the end as it is. Day mode expects an exclusive end:
+                    // 2024-03-01 to 2024-03-02 becomes end day 2024-03-01.
+                    if (this.UseOnlyDays)
+                        this.UseOnlyDays = this.UseOnlyDays;
                 }
 
                 OnPropertyChanged("AbsenceTimespan");
@@ -216,9 +217,11 @@ namespace OBMENO.SMART.Dispo
                 var t = await Client.UpdateEmployeeAbsenceTimespanAsync(_absenceTimespan);
                 if (t == null)
                 {
+                    // The dialog stays open after the message. In day mode the end is moved back
+                    // to the inclusive end day here.
+                    if (UseOnlyDays)
+                        _absenceTimespan.EndLocal = _absenceTimespan.EndLocal.AddDays(-1);
                     MessageBox.Show("Serverfehler: " + Client.LastError_Message);
-                    // The dialog stays open after the message. In day mode the end has already
-                    // been moved forward one day at this point.
                     return;
                 }
                 else
@@ -233,6 +236,8 @@ namespace OBMENO.SMART.Dispo
                 var t = await Client.CreateEmployeeAbsenceTimespanAsync(_absenceTimespan);
                 if (t == null)
                 {
+                    if (UseOnlyDays)
+                        _absenceTimespan.EndLocal = _absenceTimespan.EndLocal.AddDays(-1);
                     MessageBox.Show("Serverfehler: " + Client.LastError_Message);
                     return;
                 }
