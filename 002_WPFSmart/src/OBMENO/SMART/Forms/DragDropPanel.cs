@@ -69,9 +69,15 @@ namespace OBMENO.SMART.Forms
             IsHitTestVisible = true;
             Background = Brushes.Transparent;
             Loaded += DragDropPanel_Loaded;
-            // This subscribes to a static event and never unsubscribes, so the editor keeps every
-            // created panel reachable.
+            Unloaded += DragDropPanel_Unloaded;
+            // This subscribes to a static event; the subscription is dropped on Unloaded and
+            // restored on Loaded.
             FormEditor.ClipboardChanged += FormEditor_ClipboardChanged;
+        }
+
+        private void DragDropPanel_Unloaded(object sender, RoutedEventArgs e)
+        {
+            FormEditor.ClipboardChanged -= FormEditor_ClipboardChanged;
         }
 
         private void FormEditor_ClipboardChanged()
@@ -161,6 +167,8 @@ namespace OBMENO.SMART.Forms
 
         private void DragDropPanel_Loaded(object sender, RoutedEventArgs e)
         {
+            FormEditor.ClipboardChanged -= FormEditor_ClipboardChanged;
+            FormEditor.ClipboardChanged += FormEditor_ClipboardChanged;
             if (EditMode)
             {
                 var c = Children as DragDropPanelCollection;
