@@ -43,9 +43,9 @@ namespace OBMENO.SMART.Forms
                 if (ffc != null)
                 {
                     // Only a double-click in the left 30% of the field opens caption editing.
-                    // startPos is relative to the panel, not the field, so the test uses panel
-                    // coordinates.
-                    if (startPos.X <= AdornedElement.RenderSize.Width *0.3)
+                    // startPos is relative to the panel, so the position relative to the field
+                    // is taken here.
+                    if (e.GetPosition(AdornedElement).X <= AdornedElement.RenderSize.Width *0.3)
                     {
                         ffc.ActivateEditCaption();
                         // Redraw is queued rather than done at once, so the frame is drawn after
