@@ -206,14 +206,15 @@ namespace OBMENO.SMART.Forms
                         catch (Exception ex)
                         {
                             Tracer.WriteLine(ex.Message);
+                            ms.Dispose();
+                            return;
                         }
                         ms.Dispose();
 
-                        // Strokes are cleared only when the attribute has child entries. Otherwise
-                        // the strokes on the canvas stay as they are.
+                        // Strokes are always cleared, then reloaded from the child entries.
+                        inkCanvas.Strokes.Clear();
                         if (Field.Attribute != null && Field.Attribute.Attributes.Count > 0)
                         {
-                            inkCanvas.Strokes.Clear();
                             foreach (var attr in Field.Attribute.Attributes)
                             {
                                 if (attr.FileReference != null)
@@ -610,6 +611,7 @@ namespace OBMENO.SMART.Forms
                     encoder.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
                     ms = new MemoryStream();
                     encoder.Save(ms);
+                    ms.Position = 0;
 
                     firstAttr = null;
                     foreach (var attr in Field.Attribute.Attributes)
@@ -630,6 +632,7 @@ namespace OBMENO.SMART.Forms
                         firstAttr.EntityTypeAttribute = EntityTypes.etFileReference;
                     }
                     DataModel.Instance.Client.UploadStream(ms, firstAttr.FileReference.FileReferenceID);
+                    ms.Dispose();
                     // Reloads from the server so the view shows the stored overlays.
                     UpdateView();
                 }
