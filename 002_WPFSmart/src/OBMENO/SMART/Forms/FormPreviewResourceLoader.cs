@@ -201,6 +201,7 @@ namespace OBMENO.SMART.Forms
 
                                                         // PNG keeps any transparency the overlay brings.
                                                         img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                                                        ms.Position = 0;
 
                                                         string contentType = "image/png" ;
                                                         e.Response = _webViewCore.Environment.CreateWebResourceResponse(ms, 200, "OK",
