@@ -67,8 +67,9 @@ namespace OBMENO.SMART.Map
                 }
             }
             // A missing icon falls back to "default", and that becomes "default_plain". If the
-            // background or that fallback resource is missing too, the method calls itself again
-            // with no end.
+            // background or that fallback resource is missing too, null is returned.
+            if (bg == null || iconName == "default_plain")
+                return null;
             return GetIcon(backgroundName, "default", background, foreground);
         }
         #endregion
