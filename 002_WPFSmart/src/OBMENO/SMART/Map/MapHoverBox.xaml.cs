@@ -20,6 +20,11 @@ namespace OBMENO.SMART.Map
         /// </summary>
         private void MapHoverBox_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            GeoObject oldGo = e.OldValue as GeoObject;
+            if (oldGo != null)
+            {
+                oldGo.OnDataObjectChanged -= new RoutedPropertyChangedEventHandler<object>(Go_OnDataObjectChanged);
+            }
             GeoObject go = DataContext as GeoObject;
             if (go != null)
             {
