@@ -95,6 +95,7 @@ namespace WPF_Smart
         /// </summary>
         public ActivityDiagramControl()
         {
+            PointList = new ActivityPointList();
             InitializeComponent();
             center = DateTime.Now;
             Redraw();
@@ -656,15 +657,15 @@ namespace WPF_Smart
                         last_OP = x;
                     }
                 }
-                wPathGeometry.Freeze();
-
-                var path = new System.Windows.Shapes.Path
-                {
-                    Stroke = OPBrush,
-                    Data = wPathGeometry
-                };
-                canvas.Children.Add( path );
             }
+            wPathGeometry.Freeze();
+
+            var path = new System.Windows.Shapes.Path
+            {
+                Stroke = OPBrush,
+                Data = wPathGeometry
+            };
+            canvas.Children.Add( path );
 
             // grey areas outside date selection
             if( haslimits )
@@ -926,9 +927,10 @@ namespace WPF_Smart
         private void UpdateData()
         {
             // The list is cleared before any early return, so a missing asset or missing attribute
-            // types leaves an empty activity chart rather than stale data. OP_Points is only
-            // cleared further down, so on those early returns the old readings stay drawn.
+            // types leaves an empty activity chart rather than stale data. OP_Points is cleared
+            // here as well, so on those early returns no old readings stay drawn.
             PointList.Clear();
+            OP_Points.Clear();
             if( CurrentAsset == null )
             {
                 Redraw();
