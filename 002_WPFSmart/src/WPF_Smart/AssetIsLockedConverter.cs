@@ -14,7 +14,7 @@ namespace WPF_Smart
     public class AssetIsLockedConverter
         : IValueConverter
     {
-        public static readonly IValueConverter Instance = new Order2BrushConverter();
+        public static readonly IValueConverter Instance = new AssetIsLockedConverter();
 
         public object Convert(object value, Type targetType, object parameter,
                                 System.Globalization.CultureInfo culture)
