@@ -46,6 +46,8 @@ namespace WPF_Smart
         private TrackerType lastTrackerType;
 
         private BackgroundWorker worker;
+        [ThreadStatic]
+        private static BackgroundWorker currentWorker;
 
         private object _selectedNode;
 
@@ -71,7 +73,7 @@ namespace WPF_Smart
         {
             // Queued onto the dispatcher and run with always=true, so a reloaded category tree
             // re-runs the current search and can restore expanded categories.
-            Dispatcher.CurrentDispatcher.BeginInvoke(new Action<string, bool> (SearchChanged), lastSearch, true);
+            Dispatcher.CurrentDispatcher.BeginInvoke(new Action<string, bool> (SearchChanged), globalsearchstring, true);
         }
 
         public bool ShowSearchTree
@@ -210,6 +212,10 @@ namespace WPF_Smart
             }
             lock (tmplist)
             {
+                if ((currentWorker ?? worker).CancellationPending)
+                {
+                    return;
+                }
                 tmplist.Enqueue(node);
             }
         }
@@ -239,7 +245,7 @@ namespace WPF_Smart
             foreach (Category cat in branch.Children)
             {
                 addAssetHits(search, cat);
-                if (worker.CancellationPending)
+                if ((currentWorker ?? worker).CancellationPending)
                 {
                     return;
                 }
@@ -251,7 +257,7 @@ namespace WPF_Smart
                 {
                     AddNode(a);
                 }
-                if (worker.CancellationPending)
+                if ((currentWorker ?? worker).CancellationPending)
                 {
                     return;
                 }
@@ -341,7 +347,7 @@ namespace WPF_Smart
                 // background thread.
                 ShowSearchTree = false;
                 addAssetHits(searchstring);
-                if (worker.CancellationPending)
+                if ((currentWorker ?? worker).CancellationPending)
                 {
                     return;
                 }
@@ -353,7 +359,10 @@ namespace WPF_Smart
             }
             lock (threadstate)
             {
-                threadstate.Remove(1);
+                if (!(currentWorker ?? worker).CancellationPending)
+                {
+                    threadstate.Remove(1);
+                }
             }
             return;
         }
@@ -458,7 +467,9 @@ namespace WPF_Smart
 
         private void Worker_DoWork(object sender, DoWorkEventArgs e)
         {
+            currentWorker = (BackgroundWorker)sender;
             RefreshSearch(globalsearchstring, globalsearchlocation, globaltrackertype);
+            currentWorker = null;
         }
         /// <summary>
         /// Not subscribed to the worker, so worker is never reset to null by it.
@@ -555,14 +566,14 @@ namespace WPF_Smart
                 {
                     return;
                 }
-                // isSelectedAnAsset is raised only when the selection switches between category
-                // and non-category.
-                bool wasCat = _selectedNode is Category;
+                // isSelectedAnAsset is raised only when the selection switches between asset
+                // and non-asset.
+                bool wasAsset = _selectedNode is Asset;
                 _selectedNode = value;
                 NotifyPropertyChanged("selectedNode");
                 NotifyPropertyChanged("selectedAsset");
-                bool isCat= _selectedNode is Category;
-                if (wasCat != isCat)
+                bool isAsset= _selectedNode is Asset;
+                if (wasAsset != isAsset)
                 {
                     NotifyPropertyChanged("isSelectedAnAsset");
                 }
