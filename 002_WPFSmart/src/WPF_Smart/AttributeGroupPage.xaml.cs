@@ -188,9 +188,10 @@ namespace WPF_Smart
                 }
                 else
                 {
-                    Model.Instance.EditAttributeGroup = Model.Instance.Client.CreateAttributeGroup(Model.Instance.EditAttributeGroup);
-                    if (Model.Instance.EditAttributeGroup != null)
+                    AttributeGroup created = Model.Instance.Client.CreateAttributeGroup(Model.Instance.EditAttributeGroup);
+                    if (created != null)
                     {
+                        Model.Instance.EditAttributeGroup = created;
                         Saved = true;
                     }
                 }
