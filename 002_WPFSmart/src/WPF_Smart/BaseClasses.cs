@@ -459,11 +459,12 @@ namespace WPF_Smart
 		/// </summary>
 		private void UpdateAAList()
 		{
+			UserRight.UserRightAccessTypes wanted = selectedAccess;
 			availableAccess.Clear();
 			// find closest match to selected...
 
 			int minimalError = 100;
-			UserRight.UserRightAccessTypes astype = selectedAccess;
+			UserRight.UserRightAccessTypes astype = wanted;
 
 			foreach (UserRight.UserRightAccessTypes t in userRight.validAccessLevels)
 
@@ -474,11 +475,9 @@ namespace WPF_Smart
 				};
 				availableAccess.Add(item);
 
-				// The distance is measured from the level just picked, not from the original
-				// selectedAccess. For example, with selected EditAll (6) and levels SeeAll (3)
-				// then EditOwn (4): 3 gives an error of 3, then 4 gives |4-3| = 1, so EditOwn is
-				// chosen.
-				int error = Math.Abs(t - astype);
+				// The distance is measured from the original selectedAccess, so the closest
+				// valid level is chosen.
+				int error = Math.Abs(t - wanted);
 				if (error < minimalError)
 				{
 					minimalError = error;
