@@ -249,6 +249,12 @@ namespace WPF_Smart
     {
       Model.Instance.DataCache.Unblock();
       progresscontrol.Hide();
+      if (e.Error != null)
+      {
+        ErrorList.Clear();
+        ErrorList.Add(e.Error.Message);
+        ShowMessageBox(true);
+      }
     }
     // Executes the update, then shows the Error Lines and the Message Box in the GUI(dispatcher) thread.
     private void Worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
