@@ -40,6 +40,7 @@ namespace WPF_Smart
             // The model is a shared static instance, so the column list is replaced here. Without
             // this, a new window would start with the columns of a file loaded earlier.
             ImportControlModel.StaticInstance.ImportColumnNames = new ObservableCollection<string>();
+            this.Properties = new ObservableCollection<LocalProperties>();
             this.InitProperties();
 			umb = new ColumnUpdateMessageBox();
 			umb.UpdateFinished += Umb_UpdateFinished;
