@@ -1188,8 +1188,9 @@ namespace WPF_Smart.Controls
             if (this.CurrentAsset == null)
                 return;
 
-            var list = await this.AppModel.Client.GetAssetAvailabilitiesAsync2(this.CurrentAsset.AssetID, null, null, null, null, null, null, false, new List<OrderByItem>(), null);
-            if (list != null)
+            var asset = this.CurrentAsset;
+            var list = await this.AppModel.Client.GetAssetAvailabilitiesAsync2(asset.AssetID, null, null, null, null, null, null, false, new List<OrderByItem>(), null);
+            if (list != null && this.CurrentAsset == asset)
                 this.assetAvailabilities.AddRangeFast(list);
         }
     }
