@@ -343,7 +343,7 @@ namespace WPF_Smart.Controls
 
 			// Opens the service window only when it is not already open, so an open window only
 			// gets the new SelectedServiceTask.
-			if (assetMap.CurrentTask != null)
+			if (assetMap != null && assetMap.CurrentTask != null)
 			{
 				Model.Instance.SelectedServiceTask = assetMap.CurrentTask;
 
@@ -529,6 +529,9 @@ namespace WPF_Smart.Controls
 				}
 
 				DataModel.DataCache.CurrentServiceReportVersion = maxVersion;
+
+				assetMapLoaded = false;
+				LoadAssetMap();
 			}
 		}
 	}
