@@ -21,9 +21,28 @@ namespace WPF_Smart.Controls
         {
             InitializeComponent();
 
-            Model.Instance.AttributeGroups.CollectionChanged += AttributeGroups_CollectionChanged;
-            Model.Instance.AttributeTypes.CollectionChanged += AttributeTypes_CollectionChanged;
+            Loaded += (s, e) =>
+            {
+                Model.Instance.AttributeGroups.CollectionChanged -= AttributeGroups_CollectionChanged;
+                Model.Instance.AttributeTypes.CollectionChanged -= AttributeTypes_CollectionChanged;
+                Model.Instance.AttributeGroups.CollectionChanged += AttributeGroups_CollectionChanged;
+                Model.Instance.AttributeTypes.CollectionChanged += AttributeTypes_CollectionChanged;
+                // Changes made while the control was unloaded were missed, so it is built again.
+                if (wasUnloaded)
+                {
+                    wasUnloaded = false;
+                    buildControls();
+                }
+            };
+            Unloaded += (s, e) =>
+            {
+                Model.Instance.AttributeGroups.CollectionChanged -= AttributeGroups_CollectionChanged;
+                Model.Instance.AttributeTypes.CollectionChanged -= AttributeTypes_CollectionChanged;
+                wasUnloaded = true;
+            };
         }
+
+        private bool wasUnloaded = false;
 
         private DispatcherOperation attrTypeChangedOperation = null;
         private void AttributeTypes_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
