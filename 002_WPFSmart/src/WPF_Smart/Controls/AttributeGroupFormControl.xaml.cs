@@ -317,7 +317,7 @@ namespace WPF_Smart.Controls
 
             // A type already in the edited group is hidden, so the same type cannot be offered
             // twice.
-            foreach (AttributeGroup_AttributeType a in Model.Instance.EditAttributeGroup.AttributeTypes)
+            foreach (AttributeGroup_AttributeType a in Model.Instance.EditAttributeGroup.AttributeTypes ?? Enumerable.Empty<AttributeGroup_AttributeType>())
             {
                 if (a.AttributeTypeID == at.AttributeTypeID)
                 {
