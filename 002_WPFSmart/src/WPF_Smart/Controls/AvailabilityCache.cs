@@ -42,20 +42,29 @@ namespace WPF_Smart.Controls
         /// does not start a second reload.
         /// </summary>
         private bool StillUpdating = false;
+        private ObservableCollection<AssetAvailability> observedAvailabilities;
 
         private AvailabilityCache()
         {
             // Starts the first load without awaiting it. Until it completes, data is empty, so the
             // GetList overloads return null and the availability checks return false.
             Init();
-            ((ObservableCollection<AssetAvailability>)Model.Instance.AssetAvailabilities).CollectionChanged+=new NotifyCollectionChangedEventHandler(AssetAvailabilities_CollectionChanged);
+            observedAvailabilities = (ObservableCollection<AssetAvailability>)Model.Instance.AssetAvailabilities;
+            observedAvailabilities.CollectionChanged+=new NotifyCollectionChangedEventHandler(AssetAvailabilities_CollectionChanged);
             Model.Instance.PropertyChanged += new PropertyChangedEventHandler(Instance_PropertyChanged);
         }
 
         private void Instance_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName.Equals("AssetAvailabilities"))
-            { AssetAvailabilities_PropertyChanged(); }
+            {
+                if (observedAvailabilities != null)
+                { observedAvailabilities.CollectionChanged -= AssetAvailabilities_CollectionChanged; }
+                observedAvailabilities = (ObservableCollection<AssetAvailability>)Model.Instance.AssetAvailabilities;
+                if (observedAvailabilities != null)
+                { observedAvailabilities.CollectionChanged += new NotifyCollectionChangedEventHandler(AssetAvailabilities_CollectionChanged); }
+                AssetAvailabilities_PropertyChanged();
+            }
         }
         private void AssetAvailabilities_PropertyChanged()
         { 
@@ -193,7 +202,7 @@ namespace WPF_Smart.Controls
                 }
                 else
                 {
-                    return AvailableBetween(AssetID, LocationID, end, until);
+                    return AvailableBetween(AssetID, LocationID, from, start);
                 }
             }
             else
@@ -232,7 +241,7 @@ namespace WPF_Smart.Controls
                 }
                 else
                 {
-                    BlockAvailableBetween(AssetID, LocationID, end, until);
+                    BlockAvailableBetween(AssetID, LocationID, from, start);
                 }
             }
             else
@@ -277,7 +286,18 @@ namespace WPF_Smart.Controls
             // Only assets present in the new data are signalled. An asset whose entries have all
             // gone gets no callback.
             updated.Clear();
-            List<AssetAvailability> availslist = await Model.Instance.Client.GetAssetAvailabilitiesAsync2(null, null, null, null, null, null, null, false, new List<OrderByItem>(), null);
+            List<AssetAvailability> availslist;
+            try
+            {
+                availslist = await Model.Instance.Client.GetAssetAvailabilitiesAsync2(null, null, null, null, null, null, null, false, new List<OrderByItem>(), null);
+            }
+            catch (Exception ex)
+            {
+                // A failed fetch is traced; the next change loads again.
+                StillUpdating = false;
+                System.Diagnostics.Trace.WriteLine(ex.ToString());
+                return;
+            }
 
             data.Clear();
             if (availslist != null)
