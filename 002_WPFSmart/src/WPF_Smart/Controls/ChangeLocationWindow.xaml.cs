@@ -19,6 +19,7 @@ namespace WPF_Smart.Controls
         /// each time the dialog is shown.
         /// </summary>
         private List<TrackerTimestamp> changedTimestamps = new List<TrackerTimestamp>();
+        private bool saving;
         public ChangeLocationWindow()
         {
             InitializeComponent();
@@ -108,6 +109,9 @@ namespace WPF_Smart.Controls
         /// </summary>
         private async void SaveButton_Click(object sender, RoutedEventArgs e)
         {
+            if (saving)
+            { return; }
+            saving = true;
             foreach (TrackerTimestamp stamp in TimestampList)
             {
                 stamp.Location = loclist.SelectedLocation;
