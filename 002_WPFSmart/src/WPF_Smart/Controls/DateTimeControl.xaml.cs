@@ -25,7 +25,8 @@ namespace WPF_Smart.Controls
         /// <summary>
         /// While externChange is set, the update came from this control's own callbacks and is not
         /// pushed back. That breaks the loop SelectedDateTime → DisplayDateTime → SelectedDateTime.
-        /// ValueChanged is raised only for changes that pass this guard.
+        /// ValueChanged is raised for changes that pass this guard, and by the DisplayDateTime
+        /// callback when a picked date changes the value.
         /// </summary>
         public static readonly DependencyProperty SelectedDateTimeProperty = DependencyProperty.Register("SelectedDateTime", typeof(DateTime?),
                                                                                         typeof(DateTimeControl),
@@ -40,9 +41,9 @@ namespace WPF_Smart.Controls
                             {
                                 dt.DisplayDateTime = value.Value;
                                 if (dt.ShowSeconds)
-                                    dt.DisplayTime = value.Value.ToLongTimeString();
+                                    dt.DisplayTime = value.Value.ToString(@"HH\:mm\:ss");
                                 else
-                                    dt.DisplayTime = value.Value.ToShortTimeString();
+                                    dt.DisplayTime = value.Value.ToString(@"HH\:mm");
                             }
                             else
                             {
@@ -122,6 +123,7 @@ namespace WPF_Smart.Controls
                 {
                     dt.externChange = true;
                     DateTime? dtVal = (DateTime?)e.NewValue;
+                    DateTime? before = dt.SelectedDateTime;
                     if (dtVal != null)
                     {
                         TimeSpan ts;
@@ -131,6 +133,8 @@ namespace WPF_Smart.Controls
                                                                     ts.Hours, ts.Minutes, ts.Seconds);
                     }
                     dt.externChange = false;
+                    if (dt.SelectedDateTime != before)
+                        dt.RaiseValueChangedEvent();
                 }
             }));
         public DateTime? DisplayDateTime
