@@ -111,25 +111,35 @@ namespace WPF_Smart.Controls
                 string filename = dlgOpenFile.FileName;
                 ShowUploadProgress = true;
                 // The whole main window stays disabled until the await returns, so no other edit
-                // can happen while the upload runs. It is re-enabled only on the normal path after
-                // the upload finishes.
+                // can happen while the upload runs. It is re-enabled after the upload finishes,
+                // whether or not it succeeded.
                 Model.Instance.MainWindow.IsEnabled = false;
-                // When the upload returns null, no document is added, but the progress display and
-                // window are still reset below.
-                var file = await Model.Instance.Client.UploadFile2Async(filename, null, null, progressEvent);
-                if (file != null)
+                try
                 {
-                    var neuDocument = new Document();
-                    // New documents start with an empty type. Only defProfilePic assigns
-                    // "profile_foto,default".
-                    neuDocument.DocumentType = "";
-                    neuDocument.FileReferenceID = file.FileReferenceID;
-                    neuDocument.FileReference = file;
+                    // When the upload returns null, no document is added, but the progress display and
+                    // window are still reset below.
+                    var file = await Model.Instance.Client.UploadFile2Async(filename, null, null, progressEvent);
+                    if (file != null)
+                    {
+                        var neuDocument = new Document();
+                        // New documents start with an empty type. Only defProfilePic assigns
+                        // "profile_foto,default".
+                        neuDocument.DocumentType = "";
+                        neuDocument.FileReferenceID = file.FileReferenceID;
+                        neuDocument.FileReference = file;
 
-                    Documents.Add(neuDocument);
+                        Documents.Add(neuDocument);
+                    }
                 }
-                ShowUploadProgress = false;
-                Model.Instance.MainWindow.IsEnabled = true;
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+                finally
+                {
+                    ShowUploadProgress = false;
+                    Model.Instance.MainWindow.IsEnabled = true;
+                }
             }
         }
 
@@ -285,18 +295,28 @@ namespace WPF_Smart.Controls
             Model.Instance.MainWindow.IsEnabled = false;
             // The clipboard may hold several files. Each returned file becomes its own document,
             // in the order returned.
-            var files = await FileManager.Instance.ClipboardPaste(null, progressEvent);
-            foreach (var file in files)
+            try
             {
-                var neuDocument = new Document();
-                neuDocument.DocumentType = "";
-                neuDocument.FileReferenceID = file.FileReferenceID;
-                neuDocument.FileReference = file;
+                var files = await FileManager.Instance.ClipboardPaste(null, progressEvent);
+                foreach (var file in files)
+                {
+                    var neuDocument = new Document();
+                    neuDocument.DocumentType = "";
+                    neuDocument.FileReferenceID = file.FileReferenceID;
+                    neuDocument.FileReference = file;
 
-                Documents.Add(neuDocument);
+                    Documents.Add(neuDocument);
+                }
             }
-            ShowUploadProgress = false;
-            Model.Instance.MainWindow.IsEnabled = true;
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                ShowUploadProgress = false;
+                Model.Instance.MainWindow.IsEnabled = true;
+            }
         }
 
         private void copyFile()
@@ -459,19 +479,29 @@ namespace WPF_Smart.Controls
                 Model.Instance.MainWindow.IsEnabled = false;
                 // The progress callback is shared with the other upload paths, so all of them
                 // update the same progress properties.
-                var files = await FileManager.Instance.DropFiles(e, false, null, null, progressEvent);
-                foreach (var fileInfo in files)
+                try
                 {
-                    var doc = new Document();
-                    doc.DocumentType = "";
-                    // Drop results wrap the file reference one level deeper than the paste and
-                    // file dialog results do.
-                    doc.FileReferenceID = fileInfo.FileReference.FileReferenceID;
-                    doc.FileReference = fileInfo.FileReference;
-                    Documents.Add(doc);
+                    var files = await FileManager.Instance.DropFiles(e, false, null, null, progressEvent);
+                    foreach (var fileInfo in files)
+                    {
+                        var doc = new Document();
+                        doc.DocumentType = "";
+                        // Drop results wrap the file reference one level deeper than the paste and
+                        // file dialog results do.
+                        doc.FileReferenceID = fileInfo.FileReference.FileReferenceID;
+                        doc.FileReference = fileInfo.FileReference;
+                        Documents.Add(doc);
+                    }
                 }
-                ShowUploadProgress = false;
-                Model.Instance.MainWindow.IsEnabled = true;
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+                finally
+                {
+                    ShowUploadProgress = false;
+                    Model.Instance.MainWindow.IsEnabled = true;
+                }
                 e.Handled = true;
             }
         }
