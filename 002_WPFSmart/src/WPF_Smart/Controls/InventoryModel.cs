@@ -159,7 +159,10 @@ namespace WPF_Smart.Controls
             GetItems(inv);
 
           if (inv == null)
+          {
+            loadItemsOfInventory = null;
             InventoryItemList?.Clear();
+          }
 
           return inv;
         }
@@ -210,7 +213,7 @@ namespace WPF_Smart.Controls
         loadItemsOfInventory = inv;
         LoadingItems = true;
         var result = await Client.GetInventoryAsync(inv.InventoryID, true, false);
-        if (result != null)
+        if (result != null && loadItemsOfInventory == inv)
         {
           inv.Items.Clear();
 
@@ -807,11 +810,12 @@ namespace WPF_Smart.Controls
     }
 
     /// <summary>
-    /// Drops the edit copy without saving; the lists keep their last loaded state.
+    /// Drops the edit copy without saving; the items of the shown inventory are loaded again.
     /// </summary>
     public void AbortEdit()
     {
       _editInventory = null;
+      loadItemsOfInventory = null;
       EditMode = false;
     }
 
