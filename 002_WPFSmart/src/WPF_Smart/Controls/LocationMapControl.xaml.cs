@@ -193,13 +193,13 @@ namespace WPF_Smart.Controls
             // While a lookup was running, further moves only set needNewAddress, so at most one
             // follow-up request is sent, and it uses the position at this moment. Example: three
             // drags during one lookup lead to one extra lookup for the last position.
-            if (needNewAddress)
+            if (needNewAddress && Location != null && EditMode)
             {
                 WWS.Maps.RestServices.ReverseGeocodeAsync(RestServices.CurrentBackendKey, Map.MapCulture,
                                                           new WMGeo.Point2D(Location.Longitude, Location.Latitude), Location, reverseGeoCode_Callback);
                 reverseGeoCodeRunning = true;
-                needNewAddress = false;
             }
+            needNewAddress = false;
         }
         #region dependency properties
 
@@ -344,6 +344,7 @@ namespace WPF_Smart.Controls
                             c.tbPoint.IsChecked = !c.tbCircle.IsChecked.Value && !c.tbPolygon.IsChecked.Value;
                             c.tbAddBetween.IsChecked = false;
                             c.tbAddPoint.IsChecked = false;
+                            c.map.CurrentMouseAction = Map.MouseAction.Select;
 
                             c.internChange = false;
                         }
