@@ -40,6 +40,8 @@ namespace WPF_Smart.Controls
 
         private void MMDataGrid_Unloaded(object sender, RoutedEventArgs e)
         {
+            Model.Instance.UserConfigurations.CollectionChanged -= UserConfigurations_CollectionChanged;
+
             // Application.Current can be null during shutdown, when nothing is left to dispatch
             // to.
             if (Application.Current != null)
@@ -106,6 +108,7 @@ namespace WPF_Smart.Controls
                 DataGridName = Name;
             }
 
+            Model.Instance.UserConfigurations.CollectionChanged -= UserConfigurations_CollectionChanged;
             Model.Instance.UserConfigurations.CollectionChanged += UserConfigurations_CollectionChanged;
 
             UpdateFromConfig();
