@@ -56,14 +56,14 @@ namespace WPF_Smart.Controls
         }
 
         /// <summary>
-        /// Static, so all grid instances share one pending timer and one pair of old/current
-        /// states. A change in one grid cancels another grid's pending write.
+        /// Per instance, so each grid has its own pending timer and its own pair of old/current
+        /// states. A change in one grid leaves another grid's pending write alone.
         /// </summary>
-        static System.Timers.Timer aTimer = null;
+        System.Timers.Timer aTimer = null;
 
 
-        static LayoutState old = null;
-        static LayoutState current = new LayoutState();
+        LayoutState old = null;
+        LayoutState current = new LayoutState();
         public string DataGridName;
 
         public EntityTypes IncludeAttributes;
