@@ -227,15 +227,17 @@ namespace WPF_Smart.Controls
                 aTimer = new System.Timers.Timer(1000);
                 aTimer.AutoReset = false;
                 aTimer.Elapsed += ConfigWriteTimer_Elapsed;
+                aTimer.Enabled = true;
             }
         }
 
         /// <summary>
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread.
+        /// System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread, so the
+        /// columns are read and saved on the UI thread.
         /// </summary>
         private void ConfigWriteTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            Model.Instance.SetUserConfigurationAsync(ListViewName, GetSaveString());
+            Dispatcher.BeginInvoke((Action)(() => Model.Instance.SetUserConfigurationAsync(ListViewName, GetSaveString())));
         }
 
         private void MMListView_LostFocus(object sender, RoutedEventArgs e)
