@@ -50,6 +50,7 @@ namespace WPF_Smart.Controls
         public MultiSelectControl()
         {
             this.InitializeComponent();
+            SetCurrentValue(SelectedListProperty, new List<object>());
 
             // The same collection instance is kept for the control's lifetime, so Clear and Add in
             // updatePossibles show up without rebinding.
