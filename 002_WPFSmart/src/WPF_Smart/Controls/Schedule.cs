@@ -372,9 +372,9 @@ namespace WPF_Smart.Controls
             }
             else
             {
-                // The neighbour is searched by end time up to this span's own end, and the new
+                // The neighbour is searched by end time up to this span's own start, and the new
                 // start is set to that neighbour's end.
-                TimeLineSpan before = this.list.getBefore(until);
+                TimeLineSpan before = this.list.getBefore(this.from);
                 if (before != null)
                 {
                     dayoffset = (before.until - this.from).TotalDays;
@@ -412,9 +412,9 @@ namespace WPF_Smart.Controls
             }
             else
             {
-                // The neighbour is the first span whose start is at or after this span's start,
+                // The neighbour is the first span whose start is at or after this span's end,
                 // and the new end is set to that neighbour's start.
-                TimeLineSpan after = this.list.getNext(this.from);
+                TimeLineSpan after = this.list.getNext(this.until);
                 if (after != null)
                 {
                     dayoffset = (after.from - this.until).TotalDays;
@@ -696,6 +696,7 @@ namespace WPF_Smart.Controls
 			{
 				DateTime insert_endDT = join.until;
 				Remove(join.from);
+				Remove(org.from);
                 org.until = insert_endDT;
 				// update key!
 				Change(org.from, org);
@@ -973,13 +974,13 @@ namespace WPF_Smart.Controls
 		}
 
 		/// <summary>
-		/// Only the nearest span starting at or before until is checked, which relies on spans
+		/// Only the nearest span starting before until is checked, which relies on spans
 		/// never overlapping.
 		/// </summary>
 		public bool isFree(System.DateTime from,System.DateTime until)
 		{
 
-			TimeLineSpan span = getFromBefore(until);
+			TimeLineSpan span = getFromBefore(until.AddTicks(-1));
 			if(span == null)
 			{
 				return true;
@@ -1230,6 +1231,12 @@ namespace WPF_Smart.Controls
 			{
 				// A new span that would run into the next span is cut to end where that one
 				// starts.
+				// A new span that starts inside an earlier span is refused.
+				TimeLineSpan prev = getFromBefore(newspan.from);
+				if (prev != null && prev.from < newspan.from && prev.until > newspan.from)
+				{
+					return false;
+				}
 				TimeLineSpan next = getNext(newspan.from);
 				if (next != null)
 				{
