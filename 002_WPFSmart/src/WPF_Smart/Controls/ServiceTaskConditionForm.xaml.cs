@@ -170,6 +170,7 @@ namespace WPF_Smart.Controls
                 if(att.AttributeTypeID == CurrentCondition.CurrentAttributeTypeID.Value)
                 {
                     this.SelectedSourceAttribute = att;
+                    this.UpdateValue();
                     return;
                 }
             }
@@ -203,10 +204,6 @@ namespace WPF_Smart.Controls
                 return;
             }
 
-            // Runs before the ID below is written, so it reads the ID the condition held before
-            // this change.
-            UpdateValue();
-
             if (this.SelectedSourceAttribute != null)
             {
                 this.CurrentCondition.CurrentAttributeTypeID = this.SelectedSourceAttribute.AttributeTypeID;
@@ -215,6 +212,9 @@ namespace WPF_Smart.Controls
             {
                 this.CurrentCondition.CurrentAttributeTypeID = null;
             }
+
+            // Runs after the ID above is written, so it reads the newly selected attribute.
+            UpdateValue();
            
         }
 
