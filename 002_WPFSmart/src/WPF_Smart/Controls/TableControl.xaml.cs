@@ -639,9 +639,9 @@ namespace WPF_Smart.Controls
                     {
                         // A landscape ticket gets a new media size with width and height swapped,
                         // so the document below is laid out on the wide side of the page. The
-                        // size-name value is shifted by one only to build a distinct
-                        // PageMediaSize; the swap is what matters here.
-                        pt.PageMediaSize = new PageMediaSize(pt.PageMediaSize.PageMediaSizeName.Value + 1, pt.PageMediaSize.Height.Value, pt.PageMediaSize.Width.Value);
+                        // size name is kept, so the printer still receives the selected paper
+                        // size; the swap is what matters here.
+                        pt.PageMediaSize = new PageMediaSize(pt.PageMediaSize.PageMediaSizeName.Value, pt.PageMediaSize.Height.Value, pt.PageMediaSize.Width.Value);
                     }
 
                     // Page width and height come from the ticket in device-independent units. The
