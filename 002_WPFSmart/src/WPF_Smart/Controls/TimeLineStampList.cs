@@ -437,10 +437,10 @@ namespace WPF_Smart.Controls
                     }
                     else
                     {
-                        // The stamp matched by ID is stored under the entry's old time key, not
-                        // under its own Timestamp, so after this the key and stamp.Timestamp can
-                        // differ.
-                        stamplist[item.Timestamp] = stamp;
+                        // The entry under the old time key is removed and the stamp is stored
+                        // under its own Timestamp.
+                        stamplist.Remove(item.Timestamp);
+                        stamplist.Add(stamp.Timestamp, stamp);
                     }
 
                     return;
