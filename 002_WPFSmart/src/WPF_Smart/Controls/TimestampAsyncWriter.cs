@@ -86,6 +86,8 @@ namespace WPF_Smart.Controls
                 }
                 else
                 {
+                    try
+                    {
                     if (job.timestamp != null)
                     {
                         switch (job.type)
@@ -115,6 +117,11 @@ namespace WPF_Smart.Controls
                                 Model.Instance.Client.DeleteAssetTimestamp(job.timestamp);
                                 break;
                         }
+                    }
+                    }
+                    catch (Exception)
+                    {
+                        // A failed server call drops this job; the loop continues with the next one.
                     }
                 }
             }
