@@ -360,6 +360,7 @@ namespace WPF_Smart.Controls
             {
                 // The edited copy is made the selection before saving; this setter also moves the
                 // global view period to the new time.
+                TrackerTimestamp tsold = CurrentAsset.Timestamps[index];
                 SelectedTimestamp = tsnew;
 
                 TrackerTimestamp tssaved = AppModel.Client.UpdateTrackerTimestamp(SelectedTimestamp);
@@ -370,8 +371,8 @@ namespace WPF_Smart.Controls
                     // Removed and then Added, so they see a replacement rather than a duplicate.
                     CurrentAsset.Timestamps[index] = tssaved;
 
-                    RaiseTimestampChanged(SelectedTimestamp, TimestampChangedActions.Removed);
-                    Timestamps.Remove(SelectedTimestamp);
+                    RaiseTimestampChanged(tsold, TimestampChangedActions.Removed);
+                    Timestamps.Remove(tsold);
                     RaiseTimestampChanged(tssaved, TimestampChangedActions.Added);
                     Timestamps.Add(tssaved);
                     SelectedTimestamp = null;
