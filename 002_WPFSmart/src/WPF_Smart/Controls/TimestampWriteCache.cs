@@ -14,8 +14,7 @@ namespace WPF_Smart.Controls
     class TimestampWriteCache : ITimestampWriteCache
     {
         /// <summary>
-        /// Static, so temporary ids are unique across all caches. CleanUp resets it to -1 for every
-        /// instance.
+        /// Static and never reset, so temporary ids stay unique across all caches.
         /// </summary>
         private static int unknownid = -1;
         private static Mutex mutex = new Mutex();
@@ -72,13 +71,18 @@ namespace WPF_Smart.Controls
         public void CleanUp()
         {
             mutex.WaitOne();
-            WriteCache();
-            unknownid = -1;
-            addList.Clear();
-            delList.Clear();
-            translateList.Clear();
-            RemoveDirty();
-            mutex.ReleaseMutex();
+            try
+            {
+                WriteCache();
+                addList.Clear();
+                delList.Clear();
+                translateList.Clear();
+                RemoveDirty();
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
 
 
@@ -99,15 +103,18 @@ namespace WPF_Smart.Controls
             }
 
             mutex.WaitOne();
+            try
+            {
 
-            foreach (var item in delList)
+            foreach (var item in delList.ToList())
             {
                 Model.Instance.Client.DeleteAssetTimestamp(item);
+                delList.Remove(item);
             }
 
             delList.Clear();
 
-            foreach (var item in addList.Values)
+            foreach (var item in addList.Values.ToList())
             {
                 AssetTimestamp timestamp = null;
                 long oldid = item.AssetTimestampID;
@@ -119,6 +126,7 @@ namespace WPF_Smart.Controls
                 {
                     timestamp = Model.Instance.Client.UpdateAssetTimestamp(item);
                 }
+                addList.Remove(oldid);
 
                 if (timestamp != null)
                 {
@@ -152,7 +160,11 @@ namespace WPF_Smart.Controls
 
             addList.Clear();
             RemoveDirty();
-            mutex.ReleaseMutex();
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
 
         /// <summary>
