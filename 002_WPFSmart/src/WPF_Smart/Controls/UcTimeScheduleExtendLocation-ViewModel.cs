@@ -63,8 +63,8 @@ namespace WPF_Smart.Controls
                             long? nlid = overhit.LocationID;
                             if (nlid != null && nlid == lid)
                             {
-                                // Setting use here calls UseUpdated, so NumSelected is recounted
-                                // once per added asset.
+                                // Setting use here calls UseUpdated before the row is in Assets;
+                                // the UseUpdated after the loop sets the final count.
                                 Assets.Add(new CheckAsset()
                                 {
                                     model = this,
@@ -77,6 +77,7 @@ namespace WPF_Smart.Controls
                     }
                 }
             }
+            UseUpdated();
             NotifyPropertyChanged("Assets");
         }
 
