@@ -214,26 +214,49 @@ namespace WPF_Smart.Controls
                         break;
                     }
 
-                    // Passing the span itself lets Collision leave the span out of the check
-                    // against its own current position.
-                    if (GetCtrlOfDay(sspan.day).Collision(span.StartHour + v, span.EndHour + v, span))
-                    {
-                        ret = false;
-                        break;
-                    }
                 }
             }
 
             //move all
             if (ret)
             {
+                List<SelectableWorkSpan> before = new List<SelectableWorkSpan>();
                 foreach (var sspan in sSpans)
                 {
                     SelectableWorkSpan span = GetSpan(sspan);
                     if (span != null)
                     {
+                        before.Add(new SelectableWorkSpan(span));
                         span.StartHour += v;
                         span.EndHour += v;
+                    }
+                }
+
+                // Passing the span itself lets Collision leave the span out of the check
+                // against its own position. The other selected spans are already at their new
+                // positions. A collision puts every span back.
+                foreach (var sspan in sSpans)
+                {
+                    SelectableWorkSpan span = GetSpan(sspan);
+                    if (span != null && GetCtrlOfDay(sspan.day).Collision(span.StartHour, span.EndHour, span))
+                    {
+                        ret = false;
+                        break;
+                    }
+                }
+
+                if (ret == false)
+                {
+                    int i = 0;
+                    foreach (var sspan in sSpans)
+                    {
+                        SelectableWorkSpan span = GetSpan(sspan);
+                        if (span != null)
+                        {
+                            span.StartHour = before[i].StartHour;
+                            span.EndHour = before[i].EndHour;
+                            i++;
+                        }
                     }
                 }
             }
