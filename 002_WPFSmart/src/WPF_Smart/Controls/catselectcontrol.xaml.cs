@@ -24,6 +24,13 @@ namespace WPF_Smart.Controls
             this.UpdateTree();
 
             Model.Instance.PropertyChanged += Instance_PropertyChanged;
+            this.Loaded += (s, e) =>
+            {
+                Model.Instance.PropertyChanged -= Instance_PropertyChanged;
+                Model.Instance.PropertyChanged += Instance_PropertyChanged;
+                this.UpdateTree();
+            };
+            this.Unloaded += (s, e) => Model.Instance.PropertyChanged -= Instance_PropertyChanged;
         }
 
         void Instance_PropertyChanged(object sender, PropertyChangedEventArgs e)
