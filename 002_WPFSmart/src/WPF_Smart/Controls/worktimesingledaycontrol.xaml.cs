@@ -23,7 +23,7 @@ namespace WPF_Smart.Controls
         public WorkTimeSingleDayControl()
         {
             InitializeComponent();
-            
+            SetCurrentValue(CurrentSpansProperty, new ObservableCollection<SelectableWorkSpan>());
         }
         /// <summary>
         /// The full control width represents this many hours.
@@ -230,6 +230,7 @@ namespace WPF_Smart.Controls
         private void CheckWorkingHours()
         {
             double h = 0;
+            if (CurrentSpans != null)
             foreach(SelectableWorkSpan span in CurrentSpans)
             {
                 h += span.Length;
@@ -527,9 +528,9 @@ namespace WPF_Smart.Controls
             // New is only offered on free time and when at most one span is selected, or when
             // there is no Selection.
             MI_NEW.IsEnabled = !existing && (Selection == null || Selection.NumSelected < 2);
-            MI_Copy.IsEnabled = Selection.AllSelectedOneDay();
-            MI_Move.IsEnabled = Selection.AllSelectedOneDay();
-            MI_Insert.IsEnabled = !Selection.ClipboardEmpty();
+            MI_Copy.IsEnabled = Selection != null && Selection.AllSelectedOneDay();
+            MI_Move.IsEnabled = Selection != null && Selection.AllSelectedOneDay();
+            MI_Insert.IsEnabled = Selection != null && !Selection.ClipboardEmpty();
         }
 
         private void MI_NEW_Click(object sender, RoutedEventArgs e)
@@ -684,6 +685,7 @@ namespace WPF_Smart.Controls
             if (e.Key == System.Windows.Input.Key.Delete)
             {
                 Selection.RemoveAll();
+                model.Save();
                 return;
             }
             if (e.Key == System.Windows.Input.Key.C && Keyboard.Modifiers.HasFlag(ModifierKeys.Control))
