@@ -814,6 +814,11 @@ namespace WPF_Smart
             return false;
         }
 
+        private static String EscapeLineBreaks(String s)
+        {
+            return s?.Replace("\r", "").Replace("\n", "\\n");
+        }
+
         private String GetDateTime(DateTime dt, bool universal = true)
         {
             if (universal)
@@ -853,7 +858,7 @@ namespace WPF_Smart
             retval += t3 + "END:STANDARD" + t6;
             retval += t2 + "BEGIN:DAYLIGHT" + t6;
             retval += t3 + "DTSTART:16010325T020000" + t6;
-            retval += t3 + "RRULE:FREQ=YEARLY; BYDAY = -1SU; BYMONTH = 3" + t6;
+            retval += t3 + "RRULE:FREQ=YEARLY;BYDAY=-1SU;BYMONTH=3" + t6;
             retval += t3 + "TZOFFSETFROM:+0100" + t6;
             retval += t3 + "TZOFFSETTO:+0200" + t6;
             retval += t2 + "END:DAYLIGHT" + t6;
@@ -868,9 +873,9 @@ namespace WPF_Smart
                 {
                     retval += t2 + "GEO:" + note.SourceLocation.Latitude.ToString("G",CultureInfo.InvariantCulture) + ";" + note.SourceLocation.Longitude.ToString("G", CultureInfo.InvariantCulture) + t6;
                 }
-                // The description is written as one logical line. Real line breaks in location
-                // descriptions are turned into the escaped sequence \n, and the whole line ends
-                // with a single CRLF.
+                // The description is written as one logical line. Real line breaks in comments
+                // are turned into the escaped sequence \n, and the whole line ends with a single
+                // CRLF.
                 retval += t2 + "DESCRIPTION:" + String.Format(Beschreibung, note.DeliveryItems.Count);
                 foreach (var item in note.DeliveryItems)
                 {
@@ -879,17 +884,17 @@ namespace WPF_Smart
                         retval += "\\n- " + String.Format(Posten, item.Amount, item.Item.ErpID, item.Item.Name);
                         if (!String.IsNullOrEmpty(item.Comment))
                         {
-                            retval += ", " + item.Comment;
+                            retval += ", " + EscapeLineBreaks(item.Comment);
                         }
                     }
                     else
                     {
-                        retval += "\\n- " + item.Comment;
+                        retval += "\\n- " + EscapeLineBreaks(item.Comment);
                     }
                 }
                 if (!String.IsNullOrEmpty(note.Comment))
                 {
-                    retval += "\\n" + note.Comment;
+                    retval += "\\n" + EscapeLineBreaks(note.Comment);
                 }
                 retval += "\\n";
                 retval += "\\n" + String.Format(Absender, note.SourceLocation.Name);
@@ -939,7 +944,7 @@ namespace WPF_Smart
                     }
                     if (!String.IsNullOrEmpty(adr.Comment))
                     {
-                        retval += "\\n" + adr.Comment;
+                        retval += "\\n" + EscapeLineBreaks(adr.Comment);
                     }
                     retval += "\\n";
                 }
@@ -993,7 +998,7 @@ namespace WPF_Smart
                         }
                         if (!String.IsNullOrEmpty(adr.Comment))
                         {
-                            retval += "\\n" + adr.Comment;
+                            retval += "\\n" + EscapeLineBreaks(adr.Comment);
                         }
                     }
                 }
@@ -1020,12 +1025,12 @@ namespace WPF_Smart
                 temp1 = temp1.Date;
             }
 
-            retval += t2 + "DTSTART;TZID=Europe/Berlin:" + GetDateTime(temp1) + t6;
-            retval += t2 + "DTEND;TZID=Europe/Berlin:" + GetDateTime(temp1 + new TimeSpan(1, 0, 0)) + t6;
-            retval += t2 + "DTSTAMP;TZID=Europe/Berlin:" + GetDateTime(DateTime.Now.ToLocalTime()) + t6;
+            retval += t2 + "DTSTART;TZID=Europe/Berlin:" + GetDateTime(temp1, false) + t6;
+            retval += t2 + "DTEND;TZID=Europe/Berlin:" + GetDateTime(temp1 + new TimeSpan(1, 0, 0), false) + t6;
+            retval += t2 + "DTSTAMP:" + GetDateTime(DateTime.Now) + t6;
             if (note.CreatedByUser != null)
             {
-                retval += t2 + "ORGANIZER;" + note.CreatedByUser.LegalName + ":MAILTO:"
+                retval += t2 + "ORGANIZER;CN=" + note.CreatedByUser.LegalName + ":MAILTO:"
                 + note.CreatedByUser.EMail + t6;
             }
 
