@@ -265,7 +265,7 @@ namespace WPF_Smart.Evaluation
 
         /// <summary>
         /// CanRefresh is cleared until the load finishes. The command's CanExecute reads it, which
-        /// prevents overlapping reloads. An exception leaves it false.
+        /// prevents overlapping reloads. A failed load leaves the list empty and sets it back to true.
         /// </summary>
         public async void Refresh()
         {
@@ -297,13 +297,20 @@ namespace WPF_Smart.Evaluation
 
             // Results come newest first by CreatedAt. A null user, type, message type or operation
             // is passed as null, so the server does not filter on it.
-            var list = await DataModel.Instance.Client.GetHistoryAsync2(ResourceType, null, MessageType, Operation, mintime, null, userid, OrderByItem.GetDefaultDescending(nameof(History.CreatedAt)), null);
-            if (list != null)
+            try
             {
-                foreach (var a in list)
+                var list = await DataModel.Instance.Client.GetHistoryAsync2(ResourceType, null, MessageType, Operation, mintime, null, userid, OrderByItem.GetDefaultDescending(nameof(History.CreatedAt)), null);
+                if (list != null)
                 {
-                    _historyList.Add(a);
+                    foreach (var a in list)
+                    {
+                        _historyList.Add(a);
+                    }
                 }
+            }
+            catch (Exception)
+            {
+                // A failed call leaves the list empty.
             }
             _historyList.LargeUpdate = false;
             RefreshRunning = false;
