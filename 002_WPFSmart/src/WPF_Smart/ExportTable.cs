@@ -126,6 +126,7 @@ namespace WPF_Smart
                 return false;
             }
             currentrow[column] = data;
+            currentchanged = true;
             if (type != null)
             { 
                 types[column] = type;    
