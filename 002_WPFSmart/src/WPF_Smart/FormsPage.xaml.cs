@@ -77,7 +77,7 @@ namespace WPF_Smart
             // The filter reads this cached copy rather than the dependency property, and the
             // refresh runs right after it is set so the new text is applied.
             _SearchText = SearchText;
-            FormList.Refresh();
+            FormList?.Refresh();
         }
 
         /// <summary>
@@ -254,6 +254,8 @@ namespace WPF_Smart
             if (DataModel.Instance.SelectedForm != null)
             {
                 Form dupForm = DataModel.Instance.Client.GetForm(DataModel.Instance.SelectedForm.FormID, false);
+                if (dupForm == null)
+                    return;
                 dupForm.Name += " (Kopie)";
                 Form newForm = DataModel.Instance.Client.CreateForm(dupForm);
                 DataModel.Instance.SelectedForm = newForm;
