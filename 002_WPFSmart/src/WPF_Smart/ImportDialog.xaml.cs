@@ -198,11 +198,11 @@ namespace WPF_Smart {
             List<AttributeType> sortedTypeList = new List<AttributeType>();
             foreach (AttributeType at in attribTypeList)
                 if (!at.DeletedAt.HasValue) {
-                    ImportControlModel.StaticInstance.ImportAttribList.Add(at);
                     sortedTypeList.Add(at);
                     num1Asbf++;
                 }
             sortedTypeList.Sort((item1, item2) => { return item1.Name.CompareTo(item2.Name); });
+            ImportControlModel.StaticInstance.ImportAttribList.AddRange(sortedTypeList);
             ImportControlModel.StaticInstance.ImportNumAttribs = ImportControlModel.StaticInstance.ImportAttribList.Count();
             TypeAttributGrid.Children.Clear();
             
@@ -273,6 +273,7 @@ namespace WPF_Smart {
             pc.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             pc.Owner = this;
             pc.Show();
+            progresscontrol = pc;
             if(ImportControlModel.StaticInstance.ImportIndices != null)
                 ImportControlModel.StaticInstance.ImportIndices.Clear();
             else
@@ -339,7 +340,12 @@ namespace WPF_Smart {
         /// </summary>
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             ImportControlModel.StaticInstance.AlreadyImporting = false;
-            if (!ImportControlModel.StaticInstance.ImportCanceled) {
+            if (e.Error != null) {
+                if (progresscontrol != null)
+                    progresscontrol.Close();
+                MessageBox.Show(e.Error.Message, (string)this.FindResource("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            else if (!ImportControlModel.StaticInstance.ImportCanceled) {
                 if (progresscontrol != null)
                     progresscontrol.Close();
                 this.Close();
@@ -497,7 +503,7 @@ namespace WPF_Smart {
                 else if (num == 0 || num2 == 0) {
                     MessageBox.Show((string)this.FindResource("ErrorEmpty"), (string)this.FindResource("Warning"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
-                else if (num4 > 0) {
+                if (this.Erpok && num4 > 0) {
                     MessageBox.Show((string)this.FindResource("ErrorDuplicates"), (string)this.FindResource("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
                     this.Erpok = false;
                 }
