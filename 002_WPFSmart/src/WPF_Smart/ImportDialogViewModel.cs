@@ -703,10 +703,10 @@ namespace WPF_Smart
                     // import the tracker number
                     int indx2a = ImportControlModel.StaticInstance.ImportIndices[16];
                     Tracker trk;
-                    // Column index 0 is handled like an unmapped tracker column, and a tracker
-                    // derived from the ERP ID is generated. With createalso set, this tracker is
+                    // When the tracker column is unmapped, a tracker derived from the ERP ID is
+                    // generated. With createalso set, this tracker is
                     // created in addition to one from the tracker column.
-                    if (indx2a <= 0 || createalso)
+                    if (indx2a < 0 || createalso)
                     {
                         // Generate Tracker Number from ID in Excel
                         trk = new Tracker
@@ -737,7 +737,7 @@ namespace WPF_Smart
                             }
                         }
                     }
-                    if (indx2a > 0)
+                    if (indx2a >= 0)
                     {
                         string trackerTag = r[indx2a].ToString().Trim();
                         // An empty tracker cell falls back to the ERP ID, unless createalso
