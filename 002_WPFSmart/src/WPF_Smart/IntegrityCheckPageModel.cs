@@ -55,6 +55,8 @@ namespace WPF_Smart
 		private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			alreadyRunning = false;
+			if (e.Error != null)
+				AddError(e.Error.Message, e.Error.ToString(), false, null, null);
 			Model.Instance.Finished();
 
 		}
@@ -640,7 +642,7 @@ namespace WPF_Smart
 						else
                         {
 							worker_AddWarning(String.Format(GetResource("PickNumOverdue"),delivery.Name, delivery.DeliveryTime.ToShortDateString(), delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name), 
-								String.Format(GetResource("PickNumOverdue2"), delivery.Name, delivery.CreatedAt, delivery.CreatedByUser.LegalName, delivery.DeliveryTime,delivery.DeliveryItems?.Count, delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name));
+								String.Format(GetResource("PickNumOverdue2"), delivery.Name, delivery.CreatedAt, delivery.CreatedByUser?.LegalName, delivery.DeliveryTime,delivery.DeliveryItems?.Count, delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name));
 
                         }
                     }
@@ -655,7 +657,7 @@ namespace WPF_Smart
 								if (delivery.DeliveryType == DeliveryType.dtDelivery)
 								{
 									worker_AddWarning(String.Format(GetResource("ConfirmationMissing"),delivery.Name, delivery.DeliveryTime.ToShortDateString(), delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name), 
-										String.Format(GetResource("ConfirmationMissing2"), delivery.Name, delivery.CreatedAt, delivery.CreatedByUser.LegalName, delivery.CompletedOn, delivery.DeliveryTime,delivery.DeliveryItems?.Count, delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name));
+										String.Format(GetResource("ConfirmationMissing2"), delivery.Name, delivery.CreatedAt, delivery.CreatedByUser?.LegalName, delivery.CompletedOn, delivery.DeliveryTime,delivery.DeliveryItems?.Count, delivery.SourceLocation?.Name, delivery.DestinationLocation?.Name));
 
                                 }
 
@@ -688,13 +690,13 @@ namespace WPF_Smart
 			foreach (var order in Model.Instance.OrderList)
 			{
 				if (order.Name == null)
-					worker_AddError(String.Format(GetResource("OrderNumMissing"), order.CreatedAt.ToShortDateString(), order.Orderer.LegalName, order.Location.Name, order.StartDate), null, false, null, null);
+					worker_AddError(String.Format(GetResource("OrderNumMissing"), order.CreatedAt.ToShortDateString(), order.Orderer?.LegalName, order.Location?.Name, order.StartDate), null, false, null, null);
 
 				if (order.StartDate.HasValue && order.StartDate < DateTime.Now)
 				{
 					if (order.Location is null)
 					{
-						worker_AddError(String.Format(GetResource("DestinationMissing"), order.Name, order.CreatedAt.ToShortDateString(), order.Orderer.LegalName, order.StartDate), null, false, null, null);
+						worker_AddError(String.Format(GetResource("DestinationMissing"), order.Name, order.CreatedAt.ToShortDateString(), order.Orderer?.LegalName, order.StartDate), null, false, null, null);
 					}
 					else if (order.Orderer is null)
 					{
@@ -806,7 +808,7 @@ namespace WPF_Smart
                     }
 					foreach (var tracker in asset.Tracker)
 					{
-						// A tracker ID is mapped to the tracker's own AssetID on first sight; a
+						// A tracker ID is mapped to the first asset carrying it on first sight; a
 						// later asset carrying the same tracker is warned about.
 						if (invnums.ContainsKey(tracker.TrackerID))
 						{
@@ -823,7 +825,7 @@ namespace WPF_Smart
 
 						}
 						else
-							invnums.Add(tracker.TrackerID, tracker.AssetID);
+							invnums.Add(tracker.TrackerID, asset.AssetID);
 					}
 
 
