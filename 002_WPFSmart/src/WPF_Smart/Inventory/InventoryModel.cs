@@ -172,6 +172,12 @@ namespace WPF_Smart.Inventory
                 // The second argument asks for the inventory including its items, which is what
                 // fills the item grid.
                 var invresult = await Client.GetInventoryAsync(inv.InventoryID, true);
+                if (loadItemsOfInventory != inv)
+                {
+                    if (loadItemsOfInventory == null)
+                        LoadingItems = false;
+                    return;
+                }
                 if (invresult != null)
                 {
                     inv.Items.Clear();
@@ -936,6 +942,7 @@ namespace WPF_Smart.Inventory
         public void AbortEdit()
         {
             _editInventory = null;
+            loadItemsOfInventory = null;
             EditMode = false;
         }
 
