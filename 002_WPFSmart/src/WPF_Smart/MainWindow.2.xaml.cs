@@ -34,9 +34,9 @@ namespace WPF_Smart
                 if(value  is string)
                 {
                     double new_double;
-                    // Parsed in the current culture with decimal point and thousands separators
+                    // Parsed in the binding culture with decimal point and thousands separators
                     // only; an unparsable string yields null.
-                    if (! double.TryParse(value as string, System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out new_double))
+                    if (! double.TryParse(value as string, System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, culture ?? System.Globalization.CultureInfo.CurrentCulture, out new_double))
                         return null;
                     // The second binding always gets the configured hour count back, whatever was
                     // typed.
