@@ -355,7 +355,8 @@ namespace WPF_Smart
 				{
 					// A disabled sub-tab cannot be selected, so selection falls back to the asset
 					// page and the call still reports failure.
-					OpenTab("AssetTabitem");
+					if (!name.Equals("AssetTabitem"))
+						OpenTab("AssetTabitem");
 					return false;
 				}
 			}
