@@ -109,6 +109,12 @@ namespace WPF_Smart.Misc
         public EnumerationComboBox()
         {
             Loaded += EnumerationComboBox_Loaded;
+            Unloaded += EnumerationComboBox_Unloaded;
+        }
+
+        private void EnumerationComboBox_Unloaded(object sender, RoutedEventArgs e)
+        {
+            DataModel.Instance.EnumerationsList.CollectionChanged -= EnumerationsList_CollectionChanged;
         }
 
         public override void OnApplyTemplate()
@@ -170,6 +176,7 @@ namespace WPF_Smart.Misc
         {
             // The shared list is only watched once the control is loaded, so entries added or
             // changed elsewhere reload this list.
+            DataModel.Instance.EnumerationsList.CollectionChanged -= EnumerationsList_CollectionChanged;
             DataModel.Instance.EnumerationsList.CollectionChanged += EnumerationsList_CollectionChanged;
             LoadEnumerations();
         }
@@ -182,7 +189,8 @@ namespace WPF_Smart.Misc
         private void LoadEnumerations()
         {
             // Clearing also raises SelectionChanged with no item; in edit mode that briefly writes
-            // 0, and the SetSelection call below restores the bound value.
+            // 0, and the SetSelection call below reapplies the value saved beforehand.
+            var currentValue = SelectedValue;
             _enumerations.Clear();
             // Without EnumTypeKey the list stays empty and the current selection is not reapplied.
             if (EnumTypeKey != null)
@@ -192,7 +200,7 @@ namespace WPF_Smart.Misc
                 // shared list.
                 _enumerations.Sort((a, b) => a.Caption.CompareTo(b.Caption));
 
-                SetSelection(SelectedValue);
+                SetSelection(currentValue);
             }
             UpdateVisibility();
         }
