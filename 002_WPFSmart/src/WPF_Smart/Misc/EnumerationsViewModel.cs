@@ -222,6 +222,7 @@ namespace WPF_Smart.Misc
                 OnPropertyChanged("EditMode");
                 OnPropertyChanged("FormEnumeration");
                 OnPropertyChanged("FormIsReadOnly");
+                OnPropertyChanged("SelectedEnumerationKey");
                 OnPropertyChanged("CanChangeEnumTypeKey");
                 OnPropertyChanged("CanChangeKeyValue");
                 CommandManager.InvalidateRequerySuggested();
