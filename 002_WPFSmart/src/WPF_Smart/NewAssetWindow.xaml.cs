@@ -83,7 +83,7 @@ namespace WPF_Smart {
             // A root without children is listed itself. Otherwise the root is skipped and each
             // subtree is added depth-first, parent before children.
             if( rootCat.Children == null || rootCat.Children.Count == 0 ) {
-                AddCat( rootCat );
+                CatIDList.Add( rootCat.CategoryID );
                 return;
             }
             foreach( Category cat in rootCat.Children )
