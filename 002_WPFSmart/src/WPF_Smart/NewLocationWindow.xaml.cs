@@ -95,10 +95,10 @@ namespace WPF_Smart
         {
             // The map's final state is saved into Location before it goes to the controller.
             locationMap.MapModel.SaveFinal();
-            Location = Model.Instance.Controller.DoCreateLocation(Location);
+            Location created = Model.Instance.Controller.DoCreateLocation(Location);
             // A null result means creation failed; the window stays open and shows the client's
             // last error.
-            if (Location != null) { DialogResult = true; }
+            if (created != null) { Location = created; DialogResult = true; }
             else { MessageBox.Show(Model.Instance.Client.LastError_Message); }
         }
 
