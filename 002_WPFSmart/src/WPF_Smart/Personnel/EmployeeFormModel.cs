@@ -76,10 +76,11 @@ namespace WPF_Smart.Personnel
                 // The flag is set before the await, so a second call while the request is pending
                 // does not start another load.
                 _AbsenceTimespansLoaded = true;
-                List<EmployeeAbsenceTimespan> loadedTimepsans = await Client.GetEmployeeAbsenceTimespansAsync(CurrentEmployee.EmployeeID, null, null, null);
+                Employee requestedEmployee = CurrentEmployee;
+                List<EmployeeAbsenceTimespan> loadedTimepsans = await Client.GetEmployeeAbsenceTimespansAsync(requestedEmployee.EmployeeID, null, null, null);
                 // On a null result the list keeps its current contents and the flag stays set, so
                 // no retry happens until the employee changes or the cache raises a change.
-                if (loadedTimepsans != null)
+                if (loadedTimepsans != null && requestedEmployee == CurrentEmployee)
                 {
                     _AbsenceTimespans.Clear();
                     _AbsenceTimespans.AddRangeFast(loadedTimepsans);
@@ -115,8 +116,9 @@ namespace WPF_Smart.Personnel
             if (CurrentEmployee != null && ActiveTab == 2 && !_TimestampsLoaded)
             {
                 _TimestampsLoaded = true;
-                List<EmployeeTimestamp> loadedItems = await Client.GetEmployeeTimestampsAsync(CurrentEmployee.EmployeeID, null, null, null);
-                if (loadedItems != null)
+                Employee requestedEmployee = CurrentEmployee;
+                List<EmployeeTimestamp> loadedItems = await Client.GetEmployeeTimestampsAsync(requestedEmployee.EmployeeID, null, null, null);
+                if (loadedItems != null && requestedEmployee == CurrentEmployee)
                 {
                     _Timestamps.Clear();
                     _Timestamps.AddRangeFast(loadedItems);
