@@ -276,7 +276,9 @@ namespace WPF_Smart.Personnel
                 // Turning off parallel locations is only allowed if the loaded dispatch cache
                 // shows no colliding plans. If the cache is not loaded, the change is refused
                 // outright, because a collision cannot be ruled out.
-                if (!EditEmployee.MultipleLocations)
+                var original = ActiveMainTab == 1 ? SelectedArchivedEmployee : SelectedEmployee;
+                bool wasOff = original != null && original.EmployeeID == EditEmployee.EmployeeID && !original.MultipleLocations;
+                if (!EditEmployee.MultipleLocations && !wasOff)
                 {
                     if (OBMENO.SMART.Dispo.DispoCache.Instance.CacheIsLoaded)
                     {
