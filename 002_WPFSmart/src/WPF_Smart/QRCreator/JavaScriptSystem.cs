@@ -142,7 +142,7 @@ namespace WPF_Smart.QRCreator
 
             foreach (var c in dataGrid.FieldLayouts?[0].Fields.OrderBy(a => a.ActualPosition.Column))
             {
-                if (c.Visibility == Visibility.Visible)
+                if (c.Visibility == Visibility.Visible && c.Name != null)
                 {
                     var b = (c.AlternateBinding as Binding);
                     var path = b.Path.Path;
