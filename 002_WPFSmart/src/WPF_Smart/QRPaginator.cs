@@ -12,7 +12,7 @@ namespace WPF_Smart
     {
         const double in2px = 96.0;
         const double mm2in = 3.937007874;
-        const double mm2px = 3.77952755904 * 100.0;
+        const double mm2px = 3.77952755904;
 
         ImageSource _image;
 
