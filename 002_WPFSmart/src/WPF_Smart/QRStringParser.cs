@@ -60,13 +60,13 @@ namespace WPF_Smart
 					tmpl = tmpl.Substring(1);
 					continue;
 				}
-				if (tmpl.Substring(0, 2) == "$$")
+				if (tmpl.StartsWith("$$", StringComparison.Ordinal))
 				{
 					s += "$";
 					tmpl = tmpl.Substring(2);
 					continue;
 				}
-				if (tmpl.Substring(0, 3) == "$L$")
+				if (tmpl.StartsWith("$L$", StringComparison.Ordinal))
 				{
 					if (insertLF)
 						s += Environment.NewLine;
@@ -75,9 +75,9 @@ namespace WPF_Smart
 					tmpl = tmpl.Substring(3);
 					continue;
 				}
-				// A lone $ at the very end of the template makes this Substring throw.
-				string sTyp = tmpl.Substring(1, 1);
-				if ("NMTS".IndexOf(sTyp) >= 0)
+				// A lone $ at the very end of the template yields an empty field code.
+				string sTyp = tmpl.Length > 1 ? tmpl.Substring(1, 1) : "";
+				if (tmpl.Length > 2 && "NMTS".IndexOf(sTyp) >= 0)
 				{
 					if (tmpl.Substring(2, 1) == "$")
 					{
