@@ -183,9 +183,8 @@ namespace WPF_Smart
             {
                 return false;
             }
-            // A task whose Asset is null is read here whenever a location is chosen; the location
-            // check relies on every listed task having an asset.
-            if (_currentLoc != null && _currentLoc != task.Asset.Location)
+            // With a location chosen, a task whose Asset is null has no location and is hidden.
+            if (_currentLoc != null && (task.Asset == null || _currentLoc != task.Asset.Location))
             {
                 return false;
             }
