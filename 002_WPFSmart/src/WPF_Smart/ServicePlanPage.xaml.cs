@@ -216,6 +216,12 @@ namespace WPF_Smart
             CurrentAssetType = TypeSelection.SelectedType;
             CheckAssetType();
             EditMode = true;
+            SaveStartPlan();
+            if (CurrentAssetType != null && CurrentAssetType.ServicePlan == null)
+            {
+                CurrentAssetType.ServicePlan = new List<AssetType_Serviceplan>();
+                serviceplancontrol.Refresh();
+            }
         }
 
     }
