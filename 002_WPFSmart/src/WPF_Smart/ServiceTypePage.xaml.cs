@@ -33,7 +33,7 @@ namespace WPF_Smart
             DataModel.Instance.OnDataLoaded += this.Instance_OnDataLoaded;
 
             // The view source follows Model.Instance.ServiceTypeList through a binding, so a
-            // replaced list is picked up without rewiring the grid.
+            // replaced list is picked up and the grid is given the new view.
             BindingOperations.SetBinding(this.cvs, CollectionViewSource.SourceProperty, new Binding("ServiceTypeList") { Source = Model.Instance });
 
             // Set the View property, which can be bound to the DataContext of a FrameworkElement.
@@ -45,6 +45,17 @@ namespace WPF_Smart
             // Refresh reapplies both.
             this.view.SortDescriptions.Add(new SortDescription("Name", ListSortDirection.Ascending));
             this.view.Filter = this.ServiceTypeFilter;
+
+            DependencyPropertyDescriptor.FromProperty(CollectionViewSource.ViewProperty, typeof(CollectionViewSource)).AddValueChanged(this.cvs, (s, e) =>
+            {
+                this.view = (CollectionView)this.cvs.View;
+                this.ServiceTypeSelectionList.DataSource = this.view;
+                if (this.view != null)
+                {
+                    this.view.SortDescriptions.Add(new SortDescription("Name", ListSortDirection.Ascending));
+                    this.view.Filter = this.ServiceTypeFilter;
+                }
+            });
         }
 
         private void Instance_OnDataLoaded()
