@@ -355,10 +355,9 @@ namespace WPF_Smart
 
                     case TableControlElementType.TCET_Available:
                         return "CurrentAvailable";
-                    // No case returns a path for this kind, so PropertyName is null here even
-                    // though getValue reads Location.CostCenter.
+                    // Binds the same member that getValue reads, Location.CostCenter.
                     case TableControlElementType.TCET_LocationCostCenter:
-                        break;
+                        return "Location.CostCenter";
                     case TableControlElementType.TCET_LocationContact:
                         return "Location.ContactPerson";
                     case TableControlElementType.TCET_LastPosition:
