@@ -711,6 +711,7 @@ namespace WPF_Smart
         }
 
         private Dictionary<long, TimestampCacheItem> _TimestampCache = new Dictionary<long, TimestampCacheItem>();
+        private int _cacheLoadVersion = 0;
 
         public ICommand RetrieveDataCommand
         {
@@ -814,6 +815,7 @@ namespace WPF_Smart
 
         private async void LoadCachedTimestamps()
         {
+            int loadVersion = ++_cacheLoadVersion;
             TimestampInfoText = null;
             if (FormTracker != null)
             {
@@ -827,6 +829,8 @@ namespace WPF_Smart
                     // A cache hit still yields briefly so the cleared grid and the DataLoading
                     // flag reach the UI before the cached list is added back.
                     await Task.Delay(100);
+                    if (loadVersion != _cacheLoadVersion)
+                        return;
                     UpdateTimestampList(timestamps);
                     NoDataLoaded = false;
                 }
@@ -898,14 +902,14 @@ namespace WPF_Smart
             NoDataLoaded = true;
 
             _timestamps.Clear();
-            List<TrackerTimestamp> list = await Client.GetTrackerTimestampsAsync2(FormTracker.TrackerID, default(long?), start, end,
+            long trackerID = FormTracker.TrackerID;
+            List<TrackerTimestamp> list = await Client.GetTrackerTimestampsAsync2(trackerID, default(long?), start, end,
                 OrderByItem.GetDefault("Timestamp"));
 
             // FormTracker is read again after the await because the selection or edit mode may
             // have changed while loading; if it became null, the loaded list is dropped and not
-            // cached. If the user switched to another tracker, the list is still cached and shown
-            // under the new tracker's ID.
-            if (FormTracker != null && list != null)
+            // cached. If the user switched to another tracker, the list is dropped as well.
+            if (FormTracker != null && FormTracker.TrackerID == trackerID && list != null)
             {
                 AddCached(FormTracker.TrackerID, list);
                 UpdateTimestampList(list);
