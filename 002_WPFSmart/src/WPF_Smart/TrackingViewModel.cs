@@ -205,6 +205,7 @@ namespace WPF_Smart
             {
                  _activeTabIndex = value;
                 OnPropertyChanged("ActiveTabIndex");
+                RaiseActiveAssetChanged();
             }
         }
 
@@ -538,14 +539,15 @@ namespace WPF_Smart
             {
                 DataLoading = true;
 
-                List<TrackerTimestamp> timestamps = GetCached(ActiveAsset.AssetID);
+                Asset asset = ActiveAsset;
+                List<TrackerTimestamp> timestamps = GetCached(asset.AssetID);
                 if (timestamps != null)
                 {
                     // After this delay the selection may have changed, so ActiveAsset is checked
                     // again before the cached list is applied.
                     await Task.Delay(100);
 
-                    if (ActiveAsset != null)
+                    if (ActiveAsset != null && ActiveAsset == asset)
                     {
                         ActiveAsset.Timestamps = timestamps.ToObservableCollection();
 
@@ -619,12 +621,13 @@ namespace WPF_Smart
             // load leaves NoDataLoaded == true.
             NoDataLoaded = true;
 
+            Asset asset = ActiveAsset;
             List<TrackerTimestamp> timestamps =
-                await Client.GetTrackerTimestampsAsync2(null, ActiveAsset.AssetID, start, end, OrderByItem.GetDefault("Timestamp"), null);
+                await Client.GetTrackerTimestampsAsync2(null, asset.AssetID, start, end, OrderByItem.GetDefault("Timestamp"), null);
 
-            // The selection can become null while the request is awaited, so the result is applied
-            // only if an asset is still active.
-            if (ActiveAsset != null && timestamps != null)
+            // The selection can change while the request is awaited, so the result is applied
+            // only if the same asset is still active.
+            if (ActiveAsset != null && ActiveAsset == asset && timestamps != null)
             {
                 AddCached(ActiveAsset.AssetID, timestamps);
                 ActiveAsset.Timestamps = timestamps.ToObservableCollection();
