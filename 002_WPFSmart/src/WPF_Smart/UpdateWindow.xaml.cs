@@ -41,6 +41,7 @@ namespace WPF_Smart
 
 		private void BtCancel_Click(object sender, RoutedEventArgs e)
 			{
+			_abortDownload = true;
 			DialogResult = false;
 			}
 
@@ -52,6 +53,8 @@ namespace WPF_Smart
 
 		private void Completed()
 			{
+			if (_abortDownload)
+				return;
 			try
 				{
 				var process = new System.Diagnostics.Process();
