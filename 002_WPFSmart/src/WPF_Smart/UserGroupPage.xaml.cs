@@ -433,7 +433,7 @@ namespace WPF_Smart
         {
             if (e.Key == System.Windows.Input.Key.Delete)
             {
-                if (DataModel.Instance.SelectedUserGroup != null)
+                if (DataModel.Instance.SelectedUserGroup != null && Model.Instance.CurrentUserRights.CanDeleteUserGroup)
                 {
                     long? id = DataModel.Instance.SelectedUserGroup.UserGroupID;
                     DelUsergroupIntern(id);
