@@ -711,7 +711,8 @@ namespace WPF_Smart
 
       if (!EditUser.EmployeeID.HasValue)
       {
-        DoSaveEditUser();
+        if (DoSaveEditUser())
+          InEditMode = false;
         return;
       }
 
