@@ -27,7 +27,7 @@ namespace WPF_Smart
           e.Action == NotifyCollectionChangedAction.Replace)
       {
         // Handlers are detached from removed items and attached to added ones, so items no longer
-        // in the list raise no events. Reset events are not handled here.
+        // in the list raise no events. A Clear is handled in ClearItems.
         foreach (T item in e.OldItems)
         {
           item.PropertyChanged -= new PropertyChangedEventHandler(ItemPropertyChanged);
@@ -42,6 +42,14 @@ namespace WPF_Smart
         }
       }
       base.OnCollectionChanged(e);
+    }
+    protected override void ClearItems()
+    {
+      foreach (T item in this)
+      {
+        item.PropertyChanged -= new PropertyChangedEventHandler(ItemPropertyChanged);
+      }
+      base.ClearItems();
     }
     private void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
@@ -61,7 +69,7 @@ namespace WPF_Smart
       if (twoproperties)
         return (String)typeof(T).GetProperty(_sortby1).GetValue(item) + "|" + (String)typeof(T).GetProperty(_sortby2).GetValue(item);
 
-      return (String)typeof(T).GetProperty(_sortby1).GetValue(item);
+      return (String)typeof(T).GetProperty(_sortby1).GetValue(item) ?? "";
     }
 
     private void Quicksort(int left, int right)
