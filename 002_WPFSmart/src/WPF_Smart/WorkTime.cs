@@ -116,14 +116,14 @@ namespace WPF_Smart {
         }
 
         /// <summary>
-        /// Each part is floored, so a stored value just below a whole second yields the lower
-        /// second rather than rounding up.
+        /// Each part is floored from whole seconds; the stored value is first rounded to a
+        /// microsecond so floating-point error just below a whole second does not lose it.
         /// </summary>
         public void GetTime(out int Hour, out int Minute, out int Second) {
-            Hour = (int)Math.Floor(_Time);
-            double tmp = _Time - Hour;
-            Minute = (int)Math.Floor(tmp * 60.0);
-            Second = (int)Math.Floor((tmp * 60.0 - Minute) * 60.0);
+            long total = (long)Math.Floor(Math.Round(_Time * 3600.0, 6));
+            Hour = (int)(total / 3600);
+            Minute = (int)(total % 3600 / 60);
+            Second = (int)(total % 60);
         }
 
         /// <summary>
@@ -147,7 +147,10 @@ namespace WPF_Smart {
         }
 
         public int Hour {
-            get { return (int)Math.Floor(_Time); }
+            get {
+                GetTime(out var h, out _, out _);
+                return h;
+            }
             set {
                 if(value < 0) {
                     return;
@@ -160,16 +163,20 @@ namespace WPF_Smart {
                     _Time = MaxHoursPerDay;
                 }
                 else {
-                    // Replaces the whole hour and keeps the fraction, e.g. 7.5 with value 9 gives
-                    // 9.5.
-                    _Time = _Time - Math.Floor(_Time) + value;
+                    // Replaces the whole hour and keeps minutes and seconds, e.g. 7.5 with value 9
+                    // gives 9.5.
+                    GetTime(out _, out var m, out var s);
+                    _Time = value + m / (double)60 + s / (double)3600;
                 }
                 Notify();
             }
         }
 
         public int Minute {
-            get { return (int)Math.Floor((_Time - Math.Floor(_Time)) * 60); }
+            get {
+                GetTime(out _, out var m, out _);
+                return m;
+            }
             set {
                 if(value < 0) {
                     return;
