@@ -193,8 +193,13 @@ namespace WPF_Smart
 
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Rows.Clear();
+                IsValid = false;
+                Model.Instance.Finished();
+                MessageBox.Show(Model.Instance.MainWindow, "Fehler bei der Auswertung: " + ex.Message, "Auswertung", MessageBoxButton.OK, MessageBoxImage.Stop);
+                return;
             }
             Model.Instance.Finished();
             // Enables the save and print buttons, which are bound to IsValid.
@@ -465,9 +470,16 @@ namespace WPF_Smart
             string filename = dlg.FileName;
             await saveCSV(filename);
         }
-        private void ButtonSave_Click(object sender, RoutedEventArgs e)
+        private async void ButtonSave_Click(object sender, RoutedEventArgs e)
         {
-            ButtonSave();
+            try
+            {
+                await ButtonSave();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(Model.Instance.MainWindow, "Fehler beim Speichern: " + ex.Message, "Auswertung speichern", MessageBoxButton.OK, MessageBoxImage.Stop);
+            }
         }
 
         async Task<FlowDocument> CreateFlowDocument(double printableWidth, double printableHeight)
