@@ -258,9 +258,11 @@ namespace WPF_Smart.Evaluation
         /// </summary>
         private void Instance_OnDataLoaded()
         {
+            assetFieldLayout.Fields.Clear();
             InitColumns();
             ViewCollection = new AsyncFilterCollection<Asset>(Model.Instance.AssetList, Filter);
             viewmodel.LoadList();
+            viewmodel.PropertyChanged -= Viewmodel_PropertyChanged;
             viewmodel.PropertyChanged += Viewmodel_PropertyChanged;
             ViewCollection.Refresh();
 
