@@ -496,26 +496,36 @@ namespace WPF_Smart.Controls
 
                 ShowUploadProgress = true;
                 Model.Instance.MainWindow.IsEnabled = false;
-                FileReference fileRef = await Model.Instance.Client.UploadFile2Async(fileToUpload, null, null, progressEvent);
-                if (fileRef != null)
+                try
                 {
-                    Document doc = new Document();
-                    doc.DocumentType = "";
-                    doc.FileReferenceID = fileRef.FileReferenceID;
-                    doc.FileReference = fileRef;
-                    // A file uploaded into a confidential folder is itself marked confidential.
-                    if (parentNode.IsConfidential)
+                    FileReference fileRef = await Model.Instance.Client.UploadFile2Async(fileToUpload, null, null, progressEvent);
+                    if (fileRef != null)
                     {
-                        doc.FileReference.IsConfidential = true;
+                        Document doc = new Document();
+                        doc.DocumentType = "";
+                        doc.FileReferenceID = fileRef.FileReferenceID;
+                        doc.FileReference = fileRef;
+                        // A file uploaded into a confidential folder is itself marked confidential.
+                        if (parentNode.IsConfidential)
+                        {
+                            doc.FileReference.IsConfidential = true;
+                        }
+                        // The document is added to both the flat list and the folder, because the two
+                        // collections are kept separately.
+                        Documents.Add(doc);
+                        parentNode.Documents.Add(doc);
+                        parentNode.UpdateDocumentPath();
                     }
-                    // The document is added to both the flat list and the folder, because the two
-                    // collections are kept separately.
-                    Documents.Add(doc);
-                    parentNode.Documents.Add(doc);
-                    parentNode.UpdateDocumentPath();
                 }
-                ShowUploadProgress = false;
-                Model.Instance.MainWindow.IsEnabled = true;
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+                finally
+                {
+                    ShowUploadProgress = false;
+                    Model.Instance.MainWindow.IsEnabled = true;
+                }
             }
         }
 
@@ -565,19 +575,29 @@ namespace WPF_Smart.Controls
 
             ShowUploadProgress = true;
             Model.Instance.MainWindow.IsEnabled = false;
-            IEnumerable<FileReference> result = await FileManager.Instance.ClipboardPaste(null, progressEvent);
-            foreach (FileReference fileRef in result)
+            try
             {
-                Document doc = new Document();
-                doc.DocumentType = "";
-                doc.FileReferenceID = fileRef.FileReferenceID;
-                doc.FileReference = fileRef;
-                Documents.Add(doc);
-                selectedNode.Documents.Add(doc);
+                IEnumerable<FileReference> result = await FileManager.Instance.ClipboardPaste(null, progressEvent);
+                foreach (FileReference fileRef in result)
+                {
+                    Document doc = new Document();
+                    doc.DocumentType = "";
+                    doc.FileReferenceID = fileRef.FileReferenceID;
+                    doc.FileReference = fileRef;
+                    Documents.Add(doc);
+                    selectedNode.Documents.Add(doc);
+                }
+                selectedNode.UpdateDocumentPath();
             }
-            selectedNode.UpdateDocumentPath();
-            ShowUploadProgress = false;
-            Model.Instance.MainWindow.IsEnabled = true;
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                ShowUploadProgress = false;
+                Model.Instance.MainWindow.IsEnabled = true;
+            }
         }
 
         private void CopyFile(Document doc)
@@ -781,32 +801,42 @@ namespace WPF_Smart.Controls
         {
             ShowUploadProgress = true;
             Model.Instance.MainWindow.IsEnabled = false;
-            IEnumerable<FileReferenceWithPath> result = await FileManager.Instance.DropFiles(e, true, null, null, progressEvent);
-            foreach (FileReferenceWithPath fileRef in result)
+            try
             {
-                Document doc = new Document();
-                doc.DocumentType = "";
-                doc.FileReferenceID = fileRef.FileReference.FileReferenceID;
-                doc.FileReference = fileRef.FileReference;
-                // The flag comes from targetNode even when the file lands in a nested subfolder
-                // created from its path.
-                if (targetNode.IsConfidential)
+                IEnumerable<FileReferenceWithPath> result = await FileManager.Instance.DropFiles(e, true, null, null, progressEvent);
+                foreach (FileReferenceWithPath fileRef in result)
                 {
-                    doc.FileReference.IsConfidential = true;
+                    Document doc = new Document();
+                    doc.DocumentType = "";
+                    doc.FileReferenceID = fileRef.FileReference.FileReferenceID;
+                    doc.FileReference = fileRef.FileReference;
+                    // The flag comes from targetNode even when the file lands in a nested subfolder
+                    // created from its path.
+                    if (targetNode.IsConfidential)
+                    {
+                        doc.FileReference.IsConfidential = true;
+                    }
+                    if (fileRef.Path != "")
+                    {
+                        FolderTreeNode node = GetParentFolder(targetNode.GetPath() + "/" + fileRef.Path);
+                        node.Documents.Add(doc);
+                    }
+                    else
+                    {
+                        targetNode.Documents.Add(doc);
+                    }
+                    Documents.Add(doc);
                 }
-                if (fileRef.Path != "")
-                {
-                    FolderTreeNode node = GetParentFolder(targetNode.GetPath() + "/" + fileRef.Path);
-                    node.Documents.Add(doc);
-                }
-                else
-                {
-                    targetNode.Documents.Add(doc);
-                }
-                Documents.Add(doc);
             }
-            ShowUploadProgress = false;
-            Model.Instance.MainWindow.IsEnabled = true;
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                ShowUploadProgress = false;
+                Model.Instance.MainWindow.IsEnabled = true;
+            }
             targetNode.UpdateDocumentPath();
             // Folders created from dropped paths are appended unsorted, so the whole tree is
             // re-sorted at the end.
