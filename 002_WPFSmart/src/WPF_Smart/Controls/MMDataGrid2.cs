@@ -71,6 +71,7 @@ namespace WPF_Smart.Controls
         public MMDataGrid2()
         {
             Loaded += MMDataGrid_Loaded;
+            Unloaded += (s, e) => Model.Instance.UserConfigurations.CollectionChanged -= UserConfigurations_CollectionChanged;
             DataModel.Instance.OnShutdown += Instance_OnShutdown;
             if( IncludeAttributes != EntityTypes.etInvalid)
             {
@@ -180,9 +181,14 @@ namespace WPF_Smart.Controls
             {
                 DataGridName = this.Name;
             }
-            // Registered on every Loaded event, so a grid loaded again adds another handler.
+            // Registered on every Loaded event and dropped first, so a grid loaded again keeps
+            // one handler each; the configuration handler is dropped on Unloaded.
+            Model.Instance.UserConfigurations.CollectionChanged -= UserConfigurations_CollectionChanged;
             Model.Instance.UserConfigurations.CollectionChanged += UserConfigurations_CollectionChanged;
             UpdateFromConfig();
+            LostFocus -= MMDataGrid_LostFocus;
+            LostKeyboardFocus -= MMDataGrid_LostKeyboardFocus;
+            FieldPositionChanged -= MMDataGrid2_FieldPositionChanged;
             LostFocus += MMDataGrid_LostFocus;
             LostKeyboardFocus += MMDataGrid_LostKeyboardFocus;
             FieldPositionChanged += MMDataGrid2_FieldPositionChanged;

@@ -18,10 +18,9 @@ namespace WPF_Smart.Controls
     internal class MMListView : ListView
     {
         /// <summary>
-        /// Static, so one pending save timer is shared by every MMListView instance. Replacing it
-        /// for one list drops the timer held for another.
+        /// Per instance, so each list has its own pending save timer.
         /// </summary>
-        static System.Timers.Timer aTimer;
+        System.Timers.Timer aTimer;
         /// <summary>
         /// Serializable snapshot of the layout. XmlSerializer needs the public parameterless
         /// constructor and public fields.
@@ -186,6 +185,7 @@ namespace WPF_Smart.Controls
         public MMListView() : base()
         {
             Loaded += MMListView_Loaded;
+            Unloaded += (s, e) => Model.Instance.UserConfigurations.CollectionChanged -= UserConfigurations_CollectionChanged;
             LostFocus += MMListView_LostFocus;
             LostKeyboardFocus += MMListView_LostKeyboardFocus;
 
@@ -283,8 +283,8 @@ namespace WPF_Smart.Controls
             // same name share one stored layout.
             if (String.IsNullOrEmpty(ListViewName))
                 ListViewName = Name;
-            // Subscribed on Loaded, where ListViewName is known. Each Loaded event adds another
-            // handler.
+            // Subscribed on Loaded, where ListViewName is known, and dropped on Unloaded.
+            Model.Instance.UserConfigurations.CollectionChanged -= UserConfigurations_CollectionChanged;
             Model.Instance.UserConfigurations.CollectionChanged += UserConfigurations_CollectionChanged;
             UpdateFromConfig();
         }
