@@ -544,8 +544,9 @@ namespace ElneRel.SmartDispo.BusinessObjects
                         return;
                     }
 
-                    // otherwise just update the stamplist
-                    stamplist[dispostamp.Timestamp] = stamp;
+                    // otherwise just update the stamplist, under the stamp's own time
+                    stamplist.Remove(dispostamp.Timestamp);
+                    stamplist[stamp.Timestamp] = stamp;
                     return;
                 }
             }
