@@ -15,10 +15,7 @@ namespace WPF_Smart
     public class OrderIsKnownConverter
         : IValueConverter
     {
-        /// <summary>
-        /// This field holds an Order2BrushConverter, not an instance of this class.
-        /// </summary>
-        public static readonly IValueConverter Instance = new Order2BrushConverter();
+        public static readonly IValueConverter Instance = new OrderIsKnownConverter();
 
         public object Convert(object value, Type targetType, object parameter,
                                 System.Globalization.CultureInfo culture)
@@ -117,7 +114,7 @@ namespace WPF_Smart
     public class DeliveryIsKnownConverter
         : IValueConverter
     {
-        public static readonly IValueConverter Instance = new Order2BrushConverter();
+        public static readonly IValueConverter Instance = new DeliveryIsKnownConverter();
 
         public object Convert(object value, Type targetType, object parameter,
                                 System.Globalization.CultureInfo culture)
