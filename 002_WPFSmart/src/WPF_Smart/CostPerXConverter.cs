@@ -33,9 +33,9 @@ namespace WPF_Smart
                 if(value  is string)
                 {
                     double new_double;
-                    // A string is parsed in the current culture with decimal point and thousands
+                    // A string is parsed in the binding culture with decimal point and thousands
                     // separators; failure yields null.
-                    if (! double.TryParse(value as string, System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out new_double))
+                    if (! double.TryParse(value as string, System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, culture ?? System.Globalization.CultureInfo.CurrentCulture, out new_double))
                         return null;
                     return new object[]{new_double / Model.Instance.Config.CostPerXHours, Model.Instance.Config.CostPerXHours};
                 }            
