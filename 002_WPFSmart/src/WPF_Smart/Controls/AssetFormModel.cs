@@ -728,12 +728,15 @@ namespace WPF_Smart.Controls
                 DataLoading = true;
                 // A cache hit shows data without a server round trip. A miss either auto-loads or
                 // marks the form as empty.
-                var timestamps = GetCached(CurrentAsset.AssetID);
+                Asset asset = CurrentAsset;
+                var timestamps = GetCached(asset.AssetID);
                 if (timestamps != null)
                 {
                     // The short yield lets the loading indicator render before the list is
-                    // replaced.
+                    // replaced; a selection changed meanwhile loads its own.
                     await Task.Delay(100);
+                    if (CurrentAsset != asset)
+                        return;
                     CurrentAsset.Timestamps = timestamps.ToObservableCollection();
                     if (TimestampListModel != null)
                         TimestampListModel.UpdateTimestamps();
