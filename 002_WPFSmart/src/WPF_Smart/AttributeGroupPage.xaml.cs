@@ -252,7 +252,7 @@ namespace WPF_Smart
 
         private void lbAttributeGroups_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Delete)
+            if (e.Key == Key.Delete && DataModel.Instance.CurrentUserRights.CanDeleteAttributeGroup)
             {
                 DelAttributeGroupIntern();
             }
