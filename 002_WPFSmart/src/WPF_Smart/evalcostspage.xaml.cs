@@ -777,7 +777,7 @@ namespace WPF_Smart
                     // Width and height are passed in swapped order to match the landscape
                     // orientation set above. The document is then laid out with the swapped
                     // dimensions.
-                    ticket.PageMediaSize = new PageMediaSize((PageMediaSizeName)(ticket.PageMediaSize.PageMediaSizeName.Value + 1), ticket.PageMediaSize.Height.Value, ticket.PageMediaSize.Width.Value);
+                    ticket.PageMediaSize = new PageMediaSize(ticket.PageMediaSize.PageMediaSizeName.Value, ticket.PageMediaSize.Height.Value, ticket.PageMediaSize.Width.Value);
                     FlowDocument doc = await CreateFlowDocument(ticket.PageMediaSize.Width.Value, ticket.PageMediaSize.Height.Value);
                     doc.Name = FindResource("PrintDocName") as string;
                     printDlg.PrintDocument(((IDocumentPaginatorSource)doc).DocumentPaginator, (string)FindResource("PrintDocTitle"));

@@ -598,7 +598,7 @@ namespace WPF_Smart
                     // The page is switched to landscape and height and width are swapped.
                     // CreateFlowDocument then receives the landscape width as page width.
                     pc.PageOrientation = PageOrientation.Landscape;
-                    pc.PageMediaSize = new PageMediaSize((PageMediaSizeName)((int)pc.PageMediaSize.PageMediaSizeName.Value + 1),
+                    pc.PageMediaSize = new PageMediaSize(pc.PageMediaSize.PageMediaSizeName.Value,
                         pc.PageMediaSize.Height.Value, pc.PageMediaSize.Width.Value);
                     FlowDocument fd = await(CreateFlowDocument(pc.PageMediaSize.Width.Value,pc.PageMediaSize.Height.Value));
                     fd.Name = (String) FindResource("PrintDocName");
