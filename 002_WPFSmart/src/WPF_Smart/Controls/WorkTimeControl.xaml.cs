@@ -19,6 +19,7 @@ namespace WPF_Smart.Controls
         public WorkTimeControl()
         {
             InitializeComponent();
+            SetCurrentValue(CurrentSpansProperty, new ObservableCollection<WorkSpan>());
         }
 
         public static readonly DependencyProperty CurrentSpansProperty = DependencyProperty.Register(
