@@ -42,7 +42,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
             _containerType = FormFieldConfigContainerType.ctField;
             LoadConfig(config);
-
+            _caption.PropertyChanged += _caption_PropertyChanged;
+            _text.PropertyChanged += _text_PropertyChanged;
         }
 
         private void _caption_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

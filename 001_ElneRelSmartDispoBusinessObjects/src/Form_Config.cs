@@ -19,6 +19,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
         public Form_Config(string config)
         {
             LoadConfig(config);
+            _caption.PropertyChanged += _caption_PropertyChanged;
+            _text.PropertyChanged += _text_PropertyChanged;
         }
 
         /// <summary>
