@@ -62,8 +62,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
 		}
 
 		/// <summary>
-		/// Pages are deep-copied, but the parsed config object is shared with the source, so edits
-		/// through ConfigObject on either copy affect both until SaveConfigs.
+		/// Pages are deep-copied, and the copy gets its own config object, built from the source's
+		/// current config.
 		/// </summary>
 		public Form(Form st) : base(st)
 		{
@@ -82,7 +82,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 				_pages.Add(new FormPage(p));
 			}
 
-			_configObject = st._configObject;
+			_configObject = st._configObject != null ? new Form_Config(st._configObject.SaveConfig()) : null;
 		}
 
 		public override EntityBase Clone()
