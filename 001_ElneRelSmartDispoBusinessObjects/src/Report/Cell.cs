@@ -216,7 +216,7 @@ namespace ElneRel.SmartDispo.BusinessObjects.Report
         /// <summary>
         /// The cell as a string in locale culture.
         /// </summary>
-        public new string ToString()
+        public override string ToString()
         {
             // The same order as Data. Doubles always get two decimals in the current culture, so
             // 3.14159 shows as "3.14".
