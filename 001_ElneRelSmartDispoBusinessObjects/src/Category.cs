@@ -88,8 +88,9 @@ namespace ElneRel.SmartDispo.BusinessObjects
             this._assets = new List<Asset>();
             if (!withContent)
                 return;
-            foreach (Category c in node._children)
-                this._children.Add(new Category(c));
+            if (node._children != null)
+                foreach (Category c in node._children)
+                    this._children.Add(new Category(c));
 
             if (node._assets != null)
             {

@@ -77,10 +77,11 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
 			_pages = new ObservableCollection<FormPage>();
 
-			foreach (var p in st._pages)
-			{
-				_pages.Add(new FormPage(p));
-			}
+			if (st._pages != null)
+				foreach (var p in st._pages)
+				{
+					_pages.Add(new FormPage(p));
+				}
 
 			_configObject = st._configObject != null ? new Form_Config(st._configObject.SaveConfig()) : null;
 		}

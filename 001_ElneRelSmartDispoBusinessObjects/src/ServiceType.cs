@@ -44,17 +44,19 @@ namespace ElneRel.SmartDispo.BusinessObjects
             // Conditions and forms are copied one by one so the copy's collections are independent
             // of the source.
             _conditions = new List<ServiceType_Condition>();
-            // Throws if the source's conditions list is null, for example when it was replaced
-            // through the Conditions setter.
-            foreach (var c in st._conditions)
-            {
-                _conditions.Add(new ServiceType_Condition(c));
-            }
+            // A null list of the source, for example one replaced through the Conditions setter,
+            // leaves the copy's list empty.
+            if (st._conditions != null)
+                foreach (var c in st._conditions)
+                {
+                    _conditions.Add(new ServiceType_Condition(c));
+                }
             _forms = new ObservableCollection<ServiceType_Forms>();
-            foreach (var f in st._forms)
-            {
-                _forms.Add(new ServiceType_Forms(f));
-            }
+            if (st._forms != null)
+                foreach (var f in st._forms)
+                {
+                    _forms.Add(new ServiceType_Forms(f));
+                }
         }
 
         public static string TableName = "servicetype";

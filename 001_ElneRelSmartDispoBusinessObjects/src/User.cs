@@ -53,15 +53,17 @@ namespace ElneRel.SmartDispo.BusinessObjects
             // Rights lists are copied item by item, so editing the copy leaves the source's rights
             // unchanged.
             this._resourceRights = new List<ResourceRights>();
-            foreach (ResourceRights p in u._resourceRights)
-            {
-                this._resourceRights.Add(new ResourceRights(p));
-            }
+            if (u._resourceRights != null)
+                foreach (ResourceRights p in u._resourceRights)
+                {
+                    this._resourceRights.Add(new ResourceRights(p));
+                }
             this._locationRights = new List<LocationRights>();
-            foreach (LocationRights p in u._locationRights)
-            {
-                this._locationRights.Add(new LocationRights(p));
-            }
+            if (u._locationRights != null)
+                foreach (LocationRights p in u._locationRights)
+                {
+                    this._locationRights.Add(new LocationRights(p));
+                }
             // The group ID list is shared, not copied: changing it on the copy changes it on the
             // source too. UserGroupObjects is not copied at all and stays null.
             this._userGroups = u._userGroups;

@@ -24,10 +24,11 @@ namespace ElneRel.SmartDispo.BusinessObjects
             this._name = ug._name;
             this._isAdmin = ug._isAdmin;
             this._resourceRights = new List<ResourceRights>();
-            foreach (ResourceRights p in ug._resourceRights)
-            {
-                this._resourceRights.Add(new ResourceRights(p));
-            }
+            if (ug._resourceRights != null)
+                foreach (ResourceRights p in ug._resourceRights)
+                {
+                    this._resourceRights.Add(new ResourceRights(p));
+                }
         }
         #endregion
 
