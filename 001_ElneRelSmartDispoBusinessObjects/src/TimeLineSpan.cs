@@ -461,9 +461,9 @@ namespace ElneRel.SmartDispo.BusinessObjects
 					return actualdayoffset;
 				}else {
 
-					// On collision the start is set to the end of the span before until, which
+					// On collision the start is set to the end of the span before from, which
 					// only succeeds if no other span lies in between.
-					TimeLineSpan cSpan = list.getBefore (until);
+					TimeLineSpan cSpan = list.getBefore (from);
 
 					if (cSpan != null) {
 
@@ -504,8 +504,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
 				} else {
 
 					// On collision the end is extended or cut to the start of the next span after
-					// from.
-					TimeLineSpan cSpan = list.getNext (newfrom);
+					// until.
+					TimeLineSpan cSpan = list.getNext (until);
 					if (cSpan != null) {
 						dayoffset = (cSpan.from - until).TotalDays;
 						newfrom = from;

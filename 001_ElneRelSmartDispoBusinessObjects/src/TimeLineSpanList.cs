@@ -305,6 +305,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             {
                 dummyDateTime = join.until;
                 Remove(join.from);
+                Remove(org.from);
                 org.until = dummyDateTime;
 
                 Change(org.from, org);
@@ -350,6 +351,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             {
                 DateTime end1 = join.until;
                 Remove(join.from);
+                Remove(org.from);
                 org.until = end1;
 
                 Change(org.from, org);
@@ -612,7 +614,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
         /// <param name="until"></param>
         public bool isFree(DateTime from, DateTime until)
         {
-            TimeLineSpan old = getFromBefore(until);
+            // A span that starts right at until only touches the range.
+            TimeLineSpan old = getFromBefore(until.AddTicks(-1));
             if (old == null)
             {
                 return true;
@@ -1009,9 +1012,15 @@ namespace ElneRel.SmartDispo.BusinessObjects
             };
 
             // When the next span starts inside the new one, the new span is cut at that start, so
-            // it never overlaps a later span. An earlier span that reaches into it is not checked.
+            // it never overlaps a later span. A new span that starts inside an earlier span is
+            // refused.
             if (list.Values != null)
             {
+                TimeLineSpan prev = getFromBefore(tmpnewspan.from);
+                if (prev != null && prev.from < tmpnewspan.from && prev.until > tmpnewspan.from)
+                {
+                    return false;
+                }
                 // test if there is a span within the span
                 TimeLineSpan span = getNext(tmpnewspan.from);
                 if (span != null)
