@@ -24,6 +24,12 @@ namespace SmartDispo.Tests
             asset.WriteAccess = false;
             Assert.Equal((uint)UserRightTypes.urtRead, asset.Access);
 
+            // Taking create away leaves the rights that do not rest on it.
+            var documents = new ResourceRights((int)ResourceTypes.rtAsset, 0) { DeleteAccess = true, CanAccessConfidentialAttributes = true };
+            documents.CreateAccess = false;
+            Assert.True(documents.CanAccessConfidentialAttributes && documents.WriteAccess);
+            Assert.False(documents.DeleteAccess);
+
             // On tracker timestamps delete implies create and read, but not write.
             var stamps = new ResourceRights((int)ResourceTypes.rtTrackerTimestamp, 0) { DeleteAccess = true };
             Assert.True(stamps.CreateAccess && stamps.ReadAccess);
@@ -50,6 +56,20 @@ namespace SmartDispo.Tests
             rights.CurrentUser.LocationRights.Add(new LocationRights { LocationID = 5, Access = 0x1 });
             Assert.True(rights.CanReadLocation(5));
             Assert.False(rights.CanWriteLocation(5));
+        }
+
+        [Fact]
+        public void AClearedContainerTakesItsValuesOffTheEntity()
+        {
+            // A service form that switches its form clears the anonymous values this way.
+            var asset = new Asset { Attributes = new List<Attribute>() };
+            var container = new AttributeContainer(asset, new AttributeType { AttributeTypeID = 3 });
+            var value = new Attribute { TextAttribute = "x" };
+            container.Attributes.Add(value);
+            Assert.Contains(value, asset.Attributes);
+            container.Attributes.Clear();
+            value.TextAttribute = "y";
+            Assert.DoesNotContain(value, asset.Attributes);
         }
 
         [Fact]

@@ -126,6 +126,7 @@ namespace SmartDispo.Tests
             Assert.Equal("1:30:00(+1)", new WorkTime(25, 30).ToString());
             Assert.Equal(36, new WorkTime(36).Time);
             Assert.Equal(0, new WorkTime(36, 0, 1).Time);
+            Assert.Equal(13, new WorkTime(0, 0, 13).Second);
         }
     }
 }

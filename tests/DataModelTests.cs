@@ -284,6 +284,10 @@ namespace SmartDispo.Tests
             var start = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             var condition = new ServiceTask_Condition { ServiceTypeConditionID = 1, BaseDate = start, ServiceTask = new ServiceTask { ServiceTypeID = type.ServiceTypeID } };
             Assert.Equal(start.AddDays(25), condition.ThresholdDate);
+            // A condition whose type condition is gone has no dates.
+            var orphan = new ServiceTask_Condition { ServiceTypeConditionID = 2, BaseDate = start, ServiceTask = condition.ServiceTask };
+            Assert.Null(orphan.ThresholdDate);
+            Assert.Null(orphan.TargetDate);
         }
 
         [Fact]
