@@ -1025,12 +1025,11 @@ namespace WPF_Smart
 
 			bool isDone = false;
 
-			var outlist = new Dictionary<long, TimestampOutOfLimits>();
-			var inlist = new Dictionary<long, TimestampOutOfLimits>();
+			var tooEarly = new Dictionary<long, TimestampOutOfLimits>();
+			var tooLate = new Dictionary<long, TimestampOutOfLimits>();
 
-			// Despite its name this is one day (1 day, 0 h), not one hour; it is the tolerance on
-			// both sides of a location's start and end dates.
-			var HourSpaned = new TimeSpan(1, 0, 0, 0, 0);
+			// One day, the tolerance on both sides of a location's start and end dates.
+			var dayTolerance = new TimeSpan(1, 0, 0, 0, 0);
             do
 			{
 				timestamps = Model.Instance.Client.GetTrackerTimestamps(null, null, null, null, null, new SelectLimit(start, max));
@@ -1085,72 +1084,71 @@ namespace WPF_Smart
                     {
 						if(stamp.AssetID != null)
                         {
-							var asset = stamp.Location;
-							if (asset != null)
+							var location = stamp.Location;
+							if (location != null)
 							{
 								long atid = (long)stamp.AssetID;
-								long locid = asset.LocationID;
+								long locid = location.LocationID;
 								DateTime timestampLocal = stamp.TimestampLocal;
-								if(asset.EndDateLocal != null)
+								if(location.EndDateLocal != null)
 								{
 									// Stamps more than a day after the location's end are counted
-									// per asset, keeping the first one as a sample. Note that this
-									// list is named inlist and is reported as "too late".
-									if(timestampLocal > asset.EndDateLocal + HourSpaned)
+									// per asset in tooLate, keeping the first one as a sample.
+									if(timestampLocal > location.EndDateLocal + dayTolerance)
 									{
-										if(!inlist.ContainsKey(atid))
+										if(!tooLate.ContainsKey(atid))
 										{
 											var newitem = new TimestampOutOfLimits();
 											newitem.num=1;
 											newitem.sample=timestampLocal;
 											newitem.locationidsample = locid;
 											newitem.assetid = atid;
-											inlist.Add(atid,newitem);
+											tooLate.Add(atid,newitem);
 										}
 										else
-											inlist[atid].num++;
+											tooLate[atid].num++;
 
 									}
 								}
 
-								if(asset.StartDateLocal != null)
+								if(location.StartDateLocal != null)
 								{
 									// Stamps more than a day before the location's start go into
-									// outlist, reported as "too early".
-									if(timestampLocal < asset.StartDateLocal - HourSpaned)
+									// tooEarly.
+									if(timestampLocal < location.StartDateLocal - dayTolerance)
 									{
-										if(!outlist.ContainsKey(atid))
+										if(!tooEarly.ContainsKey(atid))
 										{
 											var newitem = new TimestampOutOfLimits();
 											newitem.num=1;
 											newitem.sample=timestampLocal;
 											newitem.locationidsample = locid;
 											newitem.assetid = atid;
-											outlist.Add(atid,newitem);
+											tooEarly.Add(atid,newitem);
 										}
 										else
-											outlist[atid].num++;
+											tooEarly[atid].num++;
 
 									}
 								}
 
 								if(Model.Instance.Client.License.DispoEnabled)
 								{
-									var merlinasset = Model.Instance.GetAsset(atid);
-									if(merlinasset != null)
+									var asset = Model.Instance.GetAsset(atid);
+									if(asset != null)
 									{
-										if(merlinasset.SpanList != null)
+										if(asset.SpanList != null)
 										{
 											// Only checked when dispo is licensed: warns if the
 											// asset's plan has no span at this location within a
 											// day either side of the stamp.
-											if(!merlinasset.SpanList.WasThere(locid,timestampLocal-HourSpaned,timestampLocal+HourSpaned))
+											if(!asset.SpanList.WasThere(locid,timestampLocal-dayTolerance,timestampLocal+dayTolerance))
 											{
-												var h = merlinasset.SpanList.getHit(timestampLocal);
+												var h = asset.SpanList.getHit(timestampLocal);
 												if(h != null && h.location != null)
-													worker_AddAssetWarning(String.Format(GetResource("NotPlannedThere"),merlinasset.ErpID,merlinasset.Name,timestampLocal,asset.Name,h.location.Name),null,atid);
+													worker_AddAssetWarning(String.Format(GetResource("NotPlannedThere"),asset.ErpID,asset.Name,timestampLocal,location.Name,h.location.Name),null,atid);
 												else
-													worker_AddAssetWarning(String.Format(GetResource("NotPlanned"),merlinasset.ErpID,merlinasset.Name,timestampLocal,asset.Name),null,atid);
+													worker_AddAssetWarning(String.Format(GetResource("NotPlanned"),asset.ErpID,asset.Name,timestampLocal,location.Name),null,atid);
 											}
 										}
 									}
@@ -1167,7 +1165,7 @@ namespace WPF_Smart
 			} while (!isDone);
 
 
-			foreach(var tmp in outlist.Values)
+			foreach(var tmp in tooEarly.Values)
             {
                 var asset = Model.Instance.GetAsset(tmp.assetid);
 				var location = Model.Instance.GetLocation(tmp.locationidsample);
@@ -1182,7 +1180,7 @@ namespace WPF_Smart
 				}
             }
 
-			foreach(var tmp in inlist.Values)
+			foreach(var tmp in tooLate.Values)
             {
                 var asset = Model.Instance.GetAsset(tmp.assetid);
 				var location = Model.Instance.GetLocation(tmp.locationidsample);
