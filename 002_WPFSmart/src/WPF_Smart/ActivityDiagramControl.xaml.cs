@@ -351,12 +351,12 @@ namespace WPF_Smart
                 // also gets one at x = 2, so the current month is always named.
                 if( d.Day == 1 )
                 {
-                    double m36 = cx;
-                    if (m36 < 2) m36 = 2;
+                    double monthLabelX = cx;
+                    if (monthLabelX < 2) monthLabelX = 2;
                     var t7 = new TextBlock
                     {
                         Text = d.ToString( "y" ),
-                        RenderTransform = new TranslateTransform( m36, 30 )
+                        RenderTransform = new TranslateTransform( monthLabelX, 30 )
                     };
                     canvas2.Children.Add( t7 );
                 }

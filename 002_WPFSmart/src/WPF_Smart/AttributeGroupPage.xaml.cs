@@ -98,13 +98,13 @@ namespace WPF_Smart
 
         private bool AttributeGroupFilter(object item)
         {
-            AttributeGroup task = item as AttributeGroup;
-            return task != null && AttributeGroupCurrentlyShown(task);
+            AttributeGroup attributeGroup = item as AttributeGroup;
+            return attributeGroup != null && AttributeGroupCurrentlyShown(attributeGroup);
         }
 
-        public bool AttributeGroupCurrentlyShown(AttributeGroup task)
+        public bool AttributeGroupCurrentlyShown(AttributeGroup attributeGroup)
         {
-            if (task == null)
+            if (attributeGroup == null)
             {
                 return false;
             }
@@ -115,7 +115,7 @@ namespace WPF_Smart
             }
             // Searches the text of all visible row values, so a match in any displayed column
             // keeps the row.
-            string datatext = string.Join(" ", lbAttributeGroups.GetRowValues(task));
+            string datatext = string.Join(" ", lbAttributeGroups.GetRowValues(attributeGroup));
             return Common.SearchCompare(searchtext, datatext);
         }
         #region Events

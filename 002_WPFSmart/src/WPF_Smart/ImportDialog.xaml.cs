@@ -188,33 +188,33 @@ namespace WPF_Smart {
         /// that same order.
         /// </summary>
         private void createTypeAttribCombos() {
-            int num1Asbf = 0;
+            int typeAttributeCount = 0;
             // The asset attribute part is cut to 500 entries so that it lines up with the at most
             // 500 combos built for it. Each attribute grid defines exactly 500 rows.
             while (ImportControlModel.StaticInstance.ImportAttribList.Count > 500)//number is taken from import
                 ImportControlModel.StaticInstance.ImportAttribList.RemoveAt(500);
-            int num1asbf = ImportControlModel.StaticInstance.ImportAttribList.Count;
+            int assetAttributeCount = ImportControlModel.StaticInstance.ImportAttribList.Count;
             List<AttributeType> attribTypeList = Model.Instance.GetAttributeTypes(EntityTypes.etAssetType);
             List<AttributeType> sortedTypeList = new List<AttributeType>();
             foreach (AttributeType at in attribTypeList)
                 if (!at.DeletedAt.HasValue) {
                     sortedTypeList.Add(at);
-                    num1Asbf++;
+                    typeAttributeCount++;
                 }
             sortedTypeList.Sort((item1, item2) => { return item1.Name.CompareTo(item2.Name); });
             ImportControlModel.StaticInstance.ImportAttribList.AddRange(sortedTypeList);
             ImportControlModel.StaticInstance.ImportNumAttribs = ImportControlModel.StaticInstance.ImportAttribList.Count();
             TypeAttributGrid.Children.Clear();
             
-            if (num1Asbf > 500)
-                num1Asbf = 500;
+            if (typeAttributeCount > 500)
+                typeAttributeCount = 500;
             // The attribute count covers both groups, each capped at 500. For example, 3 asset
             // attributes and 2 type attributes give 5 combos and 5 entries in ImportAttribIndices.
-            ImportControlModel.StaticInstance.ImportNumAttribs = num1asbf + num1Asbf;
-            if (num1Asbf == 0)
+            ImportControlModel.StaticInstance.ImportNumAttribs = assetAttributeCount + typeAttributeCount;
+            if (typeAttributeCount == 0)
                 TypeAttributeBox.Visibility = System.Windows.Visibility.Collapsed;
 
-            for (int i = 0; i < num1Asbf; i++) {
+            for (int i = 0; i < typeAttributeCount; i++) {
                 Label label = new Label() { Content = sortedTypeList[i].Name };
                 TypeAttributGrid.Children.Add(label);
                 Grid.SetColumn(label, 0);

@@ -142,15 +142,15 @@ namespace WPF_Smart
             {
                 return 0;
             }
-            AttributeGroup ggg = new AttributeGroup
+            AttributeGroup newGroup = new AttributeGroup
             {
                 Name = groupname
             };
             foreach (AttributeType grpatt in ImportControlModel.StaticInstance.ImportAttribList)
             {
-                ggg.AttributeTypes.Add(new AttributeGroup_AttributeType() { AttributeTypeID = grpatt.AttributeTypeID });
+                newGroup.AttributeTypes.Add(new AttributeGroup_AttributeType() { AttributeTypeID = grpatt.AttributeTypeID });
             }
-            AttributeGroup result = Model.Instance.DataCache.InternalClient.CreateAttributeGroup(ggg);
+            AttributeGroup result = Model.Instance.DataCache.InternalClient.CreateAttributeGroup(newGroup);
             if (result != null)
             {
                 AttributeGroupList.Add(result);
@@ -448,10 +448,10 @@ namespace WPF_Smart
 
                 // Same key format as GetAssetSearchDictionary, so an existing asset is found by
                 // lowercased, trimmed name plus ERP ID.
-                string arbkombAdOID = name.ToLower().Trim() + " / " + erpid.ToLower().Trim();
+                string searchKey = name.ToLower().Trim() + " / " + erpid.ToLower().Trim();
                 Asset a = null;
                 long aid;
-                if (SearchDict.TryGetValue(arbkombAdOID, out aid))
+                if (SearchDict.TryGetValue(searchKey, out aid))
                 {
                     AssetList.TryGetValue(aid, out a);
                 }
@@ -730,9 +730,9 @@ namespace WPF_Smart
 
                             if (a != null) 
                             {
-                                if (!SearchDict.ContainsKey(arbkombAdOID))
+                                if (!SearchDict.ContainsKey(searchKey))
                                 {
-                                    SearchDict.Add(arbkombAdOID, a.AssetID);
+                                    SearchDict.Add(searchKey, a.AssetID);
                                 }
                             }
                         }
@@ -781,9 +781,9 @@ namespace WPF_Smart
 
                                 if (a != null)
                                 {
-                                    if (!SearchDict.ContainsKey(arbkombAdOID))
+                                    if (!SearchDict.ContainsKey(searchKey))
                                     {
-                                        SearchDict.Add(arbkombAdOID, a.AssetID);
+                                        SearchDict.Add(searchKey, a.AssetID);
                                     }
                                 }
                             }

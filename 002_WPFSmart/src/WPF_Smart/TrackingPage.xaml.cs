@@ -154,7 +154,7 @@ namespace WPF_Smart
                 }
                 else
                 {
-                    MapModel.GlobalMapModel.MarkCateogry(e.NewValue, true);
+                    MapModel.GlobalMapModel.MarkCategory(e.NewValue, true);
                 }
             }
         }

@@ -837,20 +837,20 @@ namespace WPF_Smart.Controls
             // Tracker history is requested in one batch for every row about to be built, or for
             // every visible row when always is set. Each row is then filled in individually from
             // the cache.
-            List<long> timestamps = new List<long>();
+            List<long> assetIds = new List<long>();
 
             for (int i = visfirst; i <= vislast; i++)
             {
                 if(clist[i] == null || always)
                 {
                     var asset = (Asset)ItemsView.GetItemAt(i);
-                    timestamps.Add(asset.AssetID);
+                    assetIds.Add(asset.AssetID);
                 }
             }
 
             // Not awaited. The batch load runs in the background while the rows below are built,
             // and the rows show whatever the cache holds until GetTimestamps refreshes them.
-            GetTimestamps(timestamps);
+            GetTimestamps(assetIds);
 
             for (int i = visfirst; i <= vislast; i++)
             {

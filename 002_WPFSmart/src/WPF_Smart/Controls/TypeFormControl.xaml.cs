@@ -122,9 +122,9 @@ namespace WPF_Smart.Controls
 					}
 				}
 
-				string songPath = dlg.FileName;
+				string picturePath = dlg.FileName;
 
-				FileReference fileReference = await Model.Instance.Client.UploadFileAsync2(songPath);
+				FileReference fileReference = await Model.Instance.Client.UploadFileAsync2(picturePath);
 
 				Document document2 = new Document() { DocumentType = "profile_foto,default", FileReferenceID = fileReference.FileReferenceID, FileReference = fileReference };
 

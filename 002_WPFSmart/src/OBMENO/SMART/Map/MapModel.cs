@@ -375,7 +375,7 @@ namespace OBMENO.SMART.Map
         /// <summary>
         /// Marks the assets of the category and of its subcategories.
         /// </summary>
-        public void MarkCateogry(Category category, bool zoom)
+        public void MarkCategory(Category category, bool zoom)
         {
             var ids = new HashSet<long>();
             var open = new Stack<Category>();
