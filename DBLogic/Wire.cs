@@ -92,7 +92,7 @@ namespace ElneRel.SmartDispo.DBLogic
     }
 
     /// <summary>
-    /// The Status values of CallReply. The client checks -510 and -514 by number.
+    /// The Status values of CallReply. The client checks InventoryPeriodOverlap and OverlappingTimespans.
     /// </summary>
     public static class ErrorCodes
     {

@@ -54,7 +54,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             _documents = null;
             _importKey = "";
             Version = 1;
-            Status = 1;
+            Status = (int)StatusValues.svNormal;
             _attributeCollection = new AttributeCollection(this);
             _attributeContainerCollection = new AttributeContainerCollection(this);
         }

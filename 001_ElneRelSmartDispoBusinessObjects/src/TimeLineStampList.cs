@@ -513,7 +513,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
         /// <summary>
         /// Applies a stamp from sync. It is matched by AssetTimestampID rather than by time, and a
-        /// match with Status 99 deletes the stored stamp. Only memory changes; the cache is not
+        /// match with Status svDeleted deletes the stored stamp. Only memory changes; the cache is not
         /// called.
         /// </summary>
         internal void LoadUpdatedTimestamp(AssetTimestamp stamp)
@@ -537,7 +537,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 if (dispostamp.AssetTimestampID == stamp.AssetTimestampID)
                 {
                     // we found the timestamp
-                    if (stamp.Status == 99)
+                    if (stamp.Status == (int)StatusValues.svDeleted)
                     {
                         // deleted stamp, so throw it out of our list
                         stamplist.Remove(dispostamp.Timestamp);
@@ -552,7 +552,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             }
 
             // apparently it's a new stamp - may be some stamps copied locally and now syncced -> add it
-            if (stamp.Status != 99)
+            if (stamp.Status != (int)StatusValues.svDeleted)
             {
                 // An unknown ID whose time matches an existing key replaces the stamp stored
                 // there.

@@ -319,7 +319,7 @@ namespace WPF_Smart
             ti.AssetID = asset.AssetID;
             ti.Location = asset.Location;
             ti.Timestamp = DateTime.UtcNow;
-            ti.TrackerStatus = 0;
+            ti.TrackerStatus = (int)TrackerStatus.tsDefault;
             ti.Amount = 1;
             ti.RelationEnum = RelationType.rtAbsolute;
             // QR trackers are preferred over other assigned trackers.

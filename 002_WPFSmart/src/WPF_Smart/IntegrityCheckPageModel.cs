@@ -553,7 +553,7 @@ namespace WPF_Smart
                     continue;
                 }
                 // Status 4 assets are skipped here, in CheckErpIDs and in CheckDoubleUseTracker.
-                if (asset.Status == 4)
+                if (asset.Status == (int)StatusValues.svArchive)
                 {
                     continue;
                 }
@@ -727,7 +727,7 @@ namespace WPF_Smart
 
 			foreach (var asset in Model.Instance.AssetList)
 			{
-				if (asset.Status == 4)
+				if (asset.Status == (int)StatusValues.svArchive)
                 {
 					continue;
                 }
@@ -794,7 +794,7 @@ namespace WPF_Smart
 
 			foreach (var asset in Model.Instance.AssetList)
             {
-                if (asset.Status == 4)
+                if (asset.Status == (int)StatusValues.svArchive)
                 {
                     continue;
                 }

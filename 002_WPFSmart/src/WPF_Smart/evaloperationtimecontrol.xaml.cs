@@ -88,8 +88,8 @@ namespace WPF_Smart
             foreach (Asset asset in Model.Instance.AssetList)
             {
                 if (asset.Timestamps == null) continue;
-                // Assets with status 4 are excluded from the evaluation.
-                if (asset.Status == 4) continue;
+                // Archived assets are excluded from the evaluation.
+                if (asset.Status == (int)StatusValues.svArchive) continue;
                 long assetid = asset.AssetID;
                 TrackerTimeline timeline;
                 if (!list.TryGetValue(assetid, out timeline))

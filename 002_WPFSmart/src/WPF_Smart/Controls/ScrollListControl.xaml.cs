@@ -125,7 +125,7 @@ namespace WPF_Smart.Controls
 
                 TLC = new TimeLineControl();
                 Grid.SetColumn(TLC, 2);
-                TLC.Height = 26.0;
+                TLC.Height = LineHeight;
                 // The scale spans the rows' timelines only, right of the name columns, so rows and
                 // scale centre the period on the same width and their dates line up.
                 TLC.SizeChanged += (s, e) => control.Scale.Margin = new Thickness(control.ItemGrid.ColumnDefinitions[0].ActualWidth + control.ItemGrid.ColumnDefinitions[1].ActualWidth, 0, 0, 0);
@@ -521,7 +521,7 @@ namespace WPF_Smart.Controls
                 // Assets that are not plannable appear only in the tracking-table mode.
                 if (asset.NotPlanable == true && !ShowTrackingTable) return false;
 
-                if ((int)asset.Status == 4) return false;
+                if (asset.Status == (int)StatusValues.svArchive) return false;
 
                 // Only items with an amount of at most 1 get a timeline row.
                 if (asset.Amount > 1) return false;

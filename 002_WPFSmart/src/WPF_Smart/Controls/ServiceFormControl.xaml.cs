@@ -45,7 +45,7 @@ namespace WPF_Smart.Controls {
             List<User> l = new List<User>();
             User u = Model.Instance.CurrentUser;
             foreach (User user in DataModel.Instance.UserList) {
-                if (user.Status == 5)
+                if (user.Status == (int)StatusValues.svReadOnly)
                     continue;
                 UserRights ur = new UserRights(user);
                 if (!ur.CanWriteServiceTask && !ur.IsAdmin)

@@ -161,7 +161,7 @@ namespace WPF_Smart.Controls
 
                 Asset a = item as Asset;
 
-                if (a.Status == 4)
+                if (a.Status == (int)StatusValues.svArchive)
                     return false;
 
                 foreach (TableControlFilter tableControlFilter in this.viewmodel.FilterSet.Filter)

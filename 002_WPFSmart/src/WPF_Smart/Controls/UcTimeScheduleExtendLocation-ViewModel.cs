@@ -321,7 +321,7 @@ namespace WPF_Smart.Controls
                         oi.EndDateLocal = ExtendTo;
                         oi.StartDateLocal = ca.until;
                         oi.ItemID = ca.asset.AssetID;
-                        oi.ItemType = 1;
+                        oi.ItemType = (int)EntityTypes.etAsset;
 
                         order.OrderItems.Add(oi);
                         numsuccess++;

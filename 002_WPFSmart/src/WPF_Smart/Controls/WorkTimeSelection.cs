@@ -208,7 +208,7 @@ namespace WPF_Smart.Controls
 
                     // The end must stay below 36 hours, so a day's spans can run past midnight
                     // into the next morning.
-                    if (span.EndHour.Time + v >= 36)
+                    if (span.EndHour.Time + v >= WorkTimeSingleDayControl.MaxHoursPerDay)
                     {
                         ret = false;
                         break;
@@ -324,7 +324,7 @@ namespace WPF_Smart.Controls
                 SelectableWorkSpan span = GetSpan(sspan);
                 if (span != null)
                 {
-                    if (span.EndHour.Time + v >= 36)
+                    if (span.EndHour.Time + v >= WorkTimeSingleDayControl.MaxHoursPerDay)
                     {
                         ret = false;
                         break;

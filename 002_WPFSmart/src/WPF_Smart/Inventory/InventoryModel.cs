@@ -845,10 +845,10 @@ namespace WPF_Smart.Inventory
                         EditMode = false;
                         return inv;
                     }
-                    // Status -510 gets its own message about overlapping time spans. Any other
+                    // An overlapping period gets its own message about overlapping time spans. Any other
                     // failure shows the server's error text. In both cases the form stays in edit
                     // mode so the input is not lost.
-                    if (Client.LastError_Status == -510)
+                    if (Client.LastError_Status == ErrorCodes.InventoryPeriodOverlap)
                         MessageBox.Show(GetSR("Inventory_Timespanoverlaping"));
                     else
                         MessageBox.Show(string.Format(GetSR("Inventory_ServerSaveError"), Client.LastError_Message));
@@ -872,7 +872,7 @@ namespace WPF_Smart.Inventory
                         SelectedInventory = inv;
                         return inv;
                     }
-                    if (Client.LastError_Status == -510)
+                    if (Client.LastError_Status == ErrorCodes.InventoryPeriodOverlap)
                         MessageBox.Show(GetSR("Inventory_Timespanoverlaping"));
                     else
                         MessageBox.Show(string.Format(GetSR("Inventory_ServerCreateError"), Client.LastError_Message));

@@ -141,9 +141,9 @@ namespace OBMENO.SMART.Dispo
         var ch = await Client.UpdateCrewLocationTimespanAsync(_locationTimespan);
         if (ch == null)
         {
-          // -514 is reported as an overlap; other failures show the server message. Either way the
+          // An overlap is reported as such; other failures show the server message. Either way the
           // dialog stays open.
-          if (Client.LastError_Status==-514)
+          if (Client.LastError_Status == TDXLibrary.ErrorValue.OverlappingTimespans)
           {
             MessageBox.Show("Die gewählte Zeitspanne ist bereits belegt", "Planung");
           }
@@ -162,7 +162,7 @@ namespace OBMENO.SMART.Dispo
 				var ch = await Client.CreateCrewLocationTimespanAsync(_locationTimespan);
 				if (ch == null)
 				{
-					if (Client.LastError_Status == -514)
+					if (Client.LastError_Status == TDXLibrary.ErrorValue.OverlappingTimespans)
 					{
 						MessageBox.Show("Die gewählte Zeitspanne ist bereits belegt", "Planung");
 					}
