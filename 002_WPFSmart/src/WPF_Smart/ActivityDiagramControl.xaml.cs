@@ -320,14 +320,13 @@ namespace WPF_Smart
                 // labels drawn later.
                 canvas2.Children.Insert( 0, r );
 
-                double wkx = mx;
                 var t5 = new TextBlock
                 {
                     Text = "KW" + Workdays.GetIso8601WeekOfYear(m),
                     Foreground = Brushes.White,
                     FontSize = 20,
                     FontWeight = FontWeights.Bold,
-                    RenderTransform = new TranslateTransform( wkx, 26 )
+                    RenderTransform = new TranslateTransform( mx, 26 )
                 };
                 canvas2.Children.Insert( 1, t5 );
                 m = m.AddDays( 7 );

@@ -71,8 +71,6 @@ namespace WPF_Smart
 
         private void dtCategory_NodeDragEnd(object sender, Infragistics.DragDrop.DragDropEventArgs e)
         {
-            // The drop target is read but not used.
-            var x = e.DropTarget;
         }
 
     }

@@ -804,8 +804,7 @@ namespace WPF_Smart
                 if (string.IsNullOrWhiteSpace(text2))
                     return true;
 
-                var text1 = rowText;
-                return Common.SearchCompare(text2, text1);
+                return Common.SearchCompare(text2, rowText);
             }
             catch
             {

@@ -385,7 +385,6 @@ namespace WPF_Smart
         /// </summary>
         public void import()
         {
-            DateTime t1 = DateTime.Now; // timer
             InitLists();
             Dictionary<string, long> SearchDict = GetAssetSearchDictionary(); // Such Dictionary wie im AssignControll
 
@@ -829,7 +828,6 @@ namespace WPF_Smart
 
             numnewcats = catlist.Count() - nnc;
 
-            DateTime t2 = DateTime.Now;
         }
 
         /// <summary>

@@ -1275,7 +1275,7 @@ namespace WPF_Smart
                         continue;
                     }
 
-                    if (span.from <= earlyest && (int)span.ProcessingState < (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_DeliveryConfirmed)
+                    if (span.from <= earlyest && span.ProcessingState < (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_DeliveryConfirmed)
 					{
 						// The start of the transfer is the previous span's location in this
 						// asset's list, falling back to the default location. previousLocID only
@@ -1340,7 +1340,7 @@ namespace WPF_Smart
 
 					// The return side: an ended span without a closing is checked for a transfer
 					// from its location back to the default pickup location.
-					if(span.until < earlyest && (int)span.ProcessingState < (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_EndTransportPrepared)
+					if(span.until < earlyest && span.ProcessingState < (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_EndTransportPrepared)
                     {
 						long start = 0;
 						if (span.LocationID != null)

@@ -9,7 +9,7 @@ namespace WPF_Smart
 	{
 		private bool Intern;
 
-		public static readonly DependencyProperty EditAvailabilityProperty = DependencyProperty.Register("EditAvailability", typeof(bool), typeof(NewAvailabilityWindow), new PropertyMetadata((bool)false, EditChanged));
+		public static readonly DependencyProperty EditAvailabilityProperty = DependencyProperty.Register("EditAvailability", typeof(bool), typeof(NewAvailabilityWindow), new PropertyMetadata(false, EditChanged));
 
 		public NewAvailabilityWindow()
 		{

@@ -219,7 +219,6 @@ namespace WPF_Smart.Controls
         /// </summary>
         private void tbTime_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var changes = e.Changes.ToList();
             int index = tbTime.CaretIndex;
             string text = tbTime.Text;
             if (text == null || text.Length < 1)

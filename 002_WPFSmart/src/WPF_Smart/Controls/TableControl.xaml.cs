@@ -520,10 +520,8 @@ namespace WPF_Smart.Controls
 
             // Create and fill table
             int numcolumns = viewmodel.Columns.Count;
-            // assetnum and paragraph1 are only used as an empty spacer paragraph before the table.
-            // The rows themselves come from the grid's items, so they follow the current sort and
-            // filter.
-            int assetnum = this.view.Count;
+            // paragraph1 is only used as an empty spacer paragraph before the table. The rows
+            // themselves come from the grid's items, so they follow the current sort and filter.
 
             // Calculate column widths
             double[] columnwidths = new double[numcolumns];

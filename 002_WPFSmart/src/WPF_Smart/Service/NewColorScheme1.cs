@@ -40,7 +40,7 @@ namespace WPF_Smart.Service
             // Freezing makes the brush read-only and usable across threads, and lets WPF skip
             // change tracking.
             solidColorBrush.Freeze();
-            return (Brush) solidColorBrush;
+            return solidColorBrush;
         }
     }
 }
