@@ -1,9 +1,0 @@
-using System.Windows;
-using System.Windows.Controls;
-
-namespace WPF_Smart
-{
-    public partial class AssetPage : UserControl
-    {
-    }
-}
