@@ -17,7 +17,7 @@ namespace WPF_Smart.Service
     {
         public static readonly DependencyProperty TasksProperty = DependencyProperty.Register("Tasks", typeof(List<Appointment>), typeof(ServiceCalendarPage));
 
-        private readonly XamScheduleDataManager DataManager = new XamScheduleDataManager { ColorScheme = new NewColorScheme1(), DialogFactory = new CustomAppointmentDialogFactory() };
+        private readonly XamScheduleDataManager DataManager = new XamScheduleDataManager { ColorScheme = new ServiceCalendarColorScheme(), DialogFactory = new CustomAppointmentDialogFactory() };
 
         public ServiceCalendarPage()
         {

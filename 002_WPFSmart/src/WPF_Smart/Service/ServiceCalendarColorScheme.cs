@@ -11,7 +11,7 @@ namespace WPF_Smart.Service
     /// <summary>
     ///     Custom color scheme
     /// </summary>
-    public class NewColorScheme1 : Office2010ColorScheme
+    public class ServiceCalendarColorScheme : Office2010ColorScheme
     {
         /// <summary>
         ///     Create the brush for a component part
