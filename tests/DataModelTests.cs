@@ -28,21 +28,21 @@ namespace SmartDispo.Tests
     [Collection(nameof(DataModelTests))]
     public class DataModelTests : IDisposable
     {
-        readonly LoopbackServer _server = new LoopbackServer();
+        readonly LoopbackServer _loopback = new LoopbackServer();
         readonly SmartDispoClientProxy _other;
         readonly DataModel _model;
 
         public DataModelTests()
         {
             _model = DataModel.Instance;
-            _other = _server.SignIn();
+            _other = _loopback.SignIn();
         }
 
         public void Dispose()
         {
             _model.AppShutdown(false);
             ElneRel.SmartDispo.BusinessObjects.Common.SetClientDBHelper(null);
-            _server.Dispose();
+            _loopback.Dispose();
         }
 
         void SignIn()
@@ -53,7 +53,7 @@ namespace SmartDispo.Tests
                 _model.OnDataLoaded += handler;
                 SynchronizationContext context = SynchronizationContext.Current;
                 SynchronizationContext.SetSynchronizationContext(null);
-                bool signedIn = _model.Login(_server.Url, "admin", "admin");
+                bool signedIn = _model.Login(_loopback.Url, "admin", "admin");
                 SynchronizationContext.SetSynchronizationContext(context);
                 Assert.True(signedIn, _model.Client.LastError_Message);
                 Assert.True(loaded.Wait(15000));
@@ -137,7 +137,7 @@ namespace SmartDispo.Tests
                 _model.OnDataLoaded += handler;
                 try
                 {
-                    context.Post(_ => _model.Login(_server.Url, "admin", "admin"), null);
+                    context.Post(_ => _model.Login(_loopback.Url, "admin", "admin"), null);
                     Assert.True(loaded.Wait(15000), string.Join("\n", context.Thrown));
                     Assert.Empty(context.Thrown);
                     Assert.Equal("False", _model.GetUserConfiguration(Configuration.HIDECOMPLETEDDNOTES));

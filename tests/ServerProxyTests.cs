@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using ElneRel.SmartDispo.BusinessObjects;
 using ElneRel.SmartDispo.DBLogic;
@@ -24,14 +22,8 @@ namespace SmartDispo.Tests
 
         public ServerProxyTests()
         {
-            _admin = SignIn();
+            _admin = _loopback.SignIn();
         }
-
-        string _url => _loopback.Url;
-        string _folder => _loopback.Folder;
-        Server _server => _loopback.Server;
-        void StartServer() => _loopback.Start();
-        SmartDispoClientProxy SignIn() => _loopback.SignIn();
 
         public void Dispose()
         {
@@ -41,7 +33,7 @@ namespace SmartDispo.Tests
         [Fact]
         public void SignInResumeAndSignOutWithTheLicenceRefused()
         {
-            var proxy = new SmartDispoClientProxy(_url);
+            var proxy = new SmartDispoClientProxy(_loopback.Url);
             Assert.False(proxy.Login("admin", "wrong"));
             Assert.Equal(ErrorCodes.Refused, proxy.LastError_Status);
 
@@ -55,7 +47,7 @@ namespace SmartDispo.Tests
             var cookie = proxy.SessionCookie.Split(';').Select(p => p.Split('=')).ToDictionary(p => p[0].Trim(), p => p[1]);
             Assert.True(DateTime.TryParse(cookie["expires"], new CultureInfo("de"), DateTimeStyles.None, out DateTime expires));
             Assert.True(expires > DateTime.Now);
-            var resumed = new SmartDispoClientProxy(_url);
+            var resumed = new SmartDispoClientProxy(_loopback.Url);
             Assert.True(resumed.ResumeSession(cookie["SmartDispoSession"]));
             long userID = proxy.CurrentUser.UserID;
             Assert.Equal(userID, resumed.CurrentUser.UserID);
@@ -75,9 +67,9 @@ namespace SmartDispo.Tests
             Assert.True(updated.Version > created.Version);
 
             // The data folder keeps it over a restart of the server.
-            _server.Dispose();
-            StartServer();
-            var proxy = SignIn();
+            _loopback.Server.Dispose();
+            _loopback.Start();
+            var proxy = _loopback.SignIn();
             Assert.Equal("Tools 2", proxy.GetAttributeGroup(created.AttributeGroupID).Name);
 
             created.Name = "stale";
@@ -109,7 +101,7 @@ namespace SmartDispo.Tests
         [Fact]
         public void ChangeFeedRaisesTheNotificationsAndLocksHoldOffOthers()
         {
-            var other = SignIn();
+            var other = _loopback.SignIn();
             long since = _admin.GetChanges(0).CurrentVersion;
 
             var group = _admin.CreateAttributeGroup(new AttributeGroup { Name = "Locked" });
@@ -163,7 +155,7 @@ namespace SmartDispo.Tests
         {
             var content = new byte[200000];
             new Random(1).NextBytes(content);
-            string path = Path.Combine(_folder, "upload.bin");
+            string path = Path.Combine(_loopback.Folder, "upload.bin");
             File.WriteAllBytes(path, content);
 
             FileReference file = await _admin.UploadFile2Async(path, null, null, (pos, length) => { });
@@ -190,7 +182,7 @@ namespace SmartDispo.Tests
             var writers = _admin.CreateUserGroup(new UserGroup { Name = "Schreiben", ResourceRights = new List<ResourceRights> { new ResourceRights((int)ResourceTypes.rtAsset, (uint)UserRightTypes.urtWrite) } });
             Assert.NotNull(_admin.CreateUser(new User { Username = "anna", Password = "pw", UserGroups = new List<long> { readers.UserGroupID, writers.UserGroupID } }));
 
-            var anna = new SmartDispoClientProxy(_url);
+            var anna = new SmartDispoClientProxy(_loopback.Url);
             Assert.True(anna.Login("anna", "pw"));
             var rights = new UserRights(anna.CurrentUser);
             Assert.True(rights.Can(ResourceTypes.rtAsset, UserRightTypes.urtRead) && rights.Can(ResourceTypes.rtAsset, UserRightTypes.urtWrite));

@@ -6,17 +6,17 @@ using Xunit;
 
 namespace SmartDispo.Tests
 {
-    public class BusinessObjectsNewTests
+    public class EmployeeCrewInventoryObjectsTests
     {
         [Fact]
-        public void NewEntityKindsAreCreatedAsTheirOwnType()
+        public void EntityKindsFromOrganizationalUnitToInventoryItemAreCreatedAsTheirOwnType()
         {
             for (var t = EntityTypes.etOrganizationalUnit; t <= EntityTypes.etInventoryItem; t++)
                 Assert.Equal(t, EntityBase.CreateEntity(t).InheritEntityType);
         }
 
         [Fact]
-        public void NewResourceKindsFollowTheRightsRules()
+        public void EmployeeCrewAndServiceTaskRightsFollowTheRules()
         {
             var user = new User();
             user.ResourceRights.Add(new ResourceRights((int)ResourceTypes.rtEmployee, (uint)UserRightTypes.urtCreate));
