@@ -104,15 +104,15 @@ namespace ElneRel.SmartDispo.DBLogic
 
         /// <summary>
         /// Begins a session: the first load on the cache's thread, then a sync every SyncInterval.
-        /// client reads, notifier writes and raises the entity notifications; initialRunDone runs
+        /// client reads, cachedClient writes and raises the entity notifications; initialRunDone runs
         /// on the context once the lists are filled.
         /// </summary>
-        internal void Start(SmartDispoClientProxy client, CachedClient notifier, Action initialRunDone)
+        internal void Start(SmartDispoClientProxy client, CachedClient cachedClient, Action initialRunDone)
         {
             Stop();
             _context = SynchronizationContext.Current;
             InternalClient = client;
-            _client = notifier;
+            _client = cachedClient;
             _initialRunDone = initialRunDone;
             IsInitialRunDone = false;
             _version = CurrentInventoryVersion = CurrentServiceReportVersion = 0;

@@ -46,32 +46,32 @@ namespace ElneRel.SmartDispo.StandInServer
         bool NumberChildRows(object parent, string parentKey, long parentID, bool fresh)
         {
             bool changed = false;
-            foreach (PropertyInfo list in parent.GetType().GetProperties().Where(p => p.IsDefined(typeof(DataMemberAttribute), true) && p.GetIndexParameters().Length == 0))
+            foreach (PropertyInfo property in parent.GetType().GetProperties().Where(p => p.IsDefined(typeof(DataMemberAttribute), true) && p.GetIndexParameters().Length == 0))
             {
-                if (!(list.GetValue(parent) is IEnumerable rows) || list.PropertyType == typeof(string))
+                if (!(property.GetValue(parent) is IEnumerable rows) || property.PropertyType == typeof(string))
                     continue;
                 foreach (object row in rows)
                 {
                     Type type = row?.GetType();
                     string key = type?.GetField("PrimaryKey", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as string;
-                    PropertyInfo id = key == null || row is EntityBase ? null : type.GetProperty(key);
-                    if (id == null || id.PropertyType != typeof(long))
+                    PropertyInfo keyProperty = key == null || row is EntityBase ? null : type.GetProperty(key);
+                    if (keyProperty == null || keyProperty.PropertyType != typeof(long))
                         break;
-                    bool isNew = fresh || (long)id.GetValue(row) <= 0;
+                    bool isNew = fresh || (long)keyProperty.GetValue(row) <= 0;
                     if (isNew)
                     {
                         string table = (string)type.GetField("TableName", BindingFlags.Public | BindingFlags.Static).GetValue(null);
                         long last;
                         _childIDs.TryGetValue(table, out last);
-                        id.SetValue(row, _childIDs[table] = last + 1);
+                        keyProperty.SetValue(row, _childIDs[table] = last + 1);
                     }
-                    PropertyInfo up = type.GetProperty(parentKey);
-                    if (up != null && up.PropertyType == typeof(long) && (long)up.GetValue(row) != parentID)
+                    PropertyInfo parentKeyProperty = type.GetProperty(parentKey);
+                    if (parentKeyProperty != null && parentKeyProperty.PropertyType == typeof(long) && (long)parentKeyProperty.GetValue(row) != parentID)
                     {
-                        up.SetValue(row, parentID);
+                        parentKeyProperty.SetValue(row, parentID);
                         changed = true;
                     }
-                    changed |= isNew | NumberChildRows(row, key, (long)id.GetValue(row), isNew);
+                    changed |= isNew | NumberChildRows(row, key, (long)keyProperty.GetValue(row), isNew);
                 }
             }
             return changed;
