@@ -433,7 +433,7 @@ namespace WPF_Smart
                             span = span,
                             Orderer = span.Order?.OrdererID,
                             OrderedAt = span.Order?.CreatedAtLocal,
-                            bitpattern = 2
+                            bitpattern = (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_PickingPlanned
                         };
                         var draftdelivery = new DraftDelivery()
                         {
@@ -458,7 +458,7 @@ namespace WPF_Smart
                         span = span,
                         Orderer = span.Order?.OrdererID,
                         OrderedAt = span.Order?.CreatedAtLocal,
-                        bitpattern = 16
+                        bitpattern = (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_DeliveryPlanned
                     };
                     var note = new DraftDelivery()
                     {
@@ -577,7 +577,7 @@ namespace WPF_Smart
                         span = span,
                         Orderer = span.Order?.OrdererID,
                         OrderedAt = span.Order?.CreatedAtLocal,
-                        bitpattern = 128
+                        bitpattern = (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_EndPickingPlanned
                     };
                     var draftdelivery = new DraftDelivery()
                     {
@@ -601,7 +601,7 @@ namespace WPF_Smart
                         span = span,
                         Orderer = span.Order?.OrdererID,
                         OrderedAt = span.Order?.CreatedAtLocal,
-                        bitpattern = 1024
+                        bitpattern = (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_EndTransportPlanned
                     };
                     var note = new DraftDelivery()
                     {

@@ -294,7 +294,7 @@ namespace WPF_Smart
                     draftdeliveryitem.span.ProcessingState |= draftdeliveryitem.bitpattern;
                     if (draftdeliveryitem.span.list != null)
                     {
-                        if ((!IsPicking) && (draftdeliveryitem.span.ProcessingState >= 16))
+                        if ((!IsPicking) && (draftdeliveryitem.span.ProcessingState >= (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_DeliveryPlanned))
                         {
                             if ((draftdeliveryitem.span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_Reserved) || (draftdeliveryitem.span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_Reserved))
                             {

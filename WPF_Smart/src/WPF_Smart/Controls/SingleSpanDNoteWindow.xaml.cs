@@ -243,31 +243,31 @@ namespace WPF_Smart.Controls
             if (CreateComiss1 == true)
             {
                 CreateDelivery(DeliveryType.dtPicking, Span.from, sourceloc, Span.location, Span.location.AddressObject);
-                Span.ProcessingState |= 2;
+                Span.ProcessingState |= (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_PickingPlanned;
             }
 
             if (CreateDNote1 == true)
             {
                 CreateDelivery(DeliveryType.dtDelivery, Span.from, sourceloc, Span.location, Span.location.AddressObject);
-                Span.ProcessingState |= 16;
+                Span.ProcessingState |= (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_DeliveryPlanned;
             }
 
             if (CreateComiss2 == true)
             {
                 CreateDelivery(DeliveryType.dtPicking, Span.until, Span.location, destloc, destloc.AddressObject);
-                Span.ProcessingState |= 128;
+                Span.ProcessingState |= (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_EndPickingPlanned;
             }
 
             if (CreateDNote2 == true)
             {
                 CreateDelivery(DeliveryType.dtDelivery, Span.until, Span.location, destloc, destloc.AddressObject);
-                Span.ProcessingState |= 1024;
+                Span.ProcessingState |= (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_EndTransportPlanned;
             }
 
             // Update State and Status of the Span
             if (Span.ProcessingState != oldstate)
             {
-                if (Span.ProcessingState >= 16)
+                if (Span.ProcessingState >= (int)TimeLineSpan.TimeLineSpanProcessStates.TLSPS_DeliveryPlanned)
                 {
                     if (Span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_Released || Span.spantype.typeid == TimeLineSpan.TimeLineSpanTypes.TLST_Delivered)
                     {
