@@ -27,7 +27,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         Double? _minimumDouble;
         Double? _maximumDouble;
         int? _maximumListEntries;
-        int? _fixListEntires;
+        int? _fixListEntries;
         ObservableCollection<LocalizedString> _possibleListNames;
         bool _mandatory = false;
         FormFieldConfigContainerType _containerType;
@@ -473,7 +473,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         public double? MinimumDouble { get => _minimumDouble; set { _minimumDouble = value; OnPropertyChanged("MinimumDouble"); } }
         public double? MaximumDouble { get => _maximumDouble; set { _maximumDouble = value; OnPropertyChanged("MaximumDouble"); } }
         public int? MaximumListEntries { get => _maximumListEntries; set { _maximumListEntries = value; OnPropertyChanged("MaximumListEntries"); } }
-        public int? FixListEntries { get => _fixListEntires; set { _fixListEntires = value; OnPropertyChanged("FixListEntries"); } }
+        public int? FixListEntries { get => _fixListEntries; set { _fixListEntries = value; OnPropertyChanged("FixListEntries"); } }
         public ObservableCollection<LocalizedString> PossibleListNames { get => _possibleListNames; set { _possibleListNames = value; OnPropertyChanged("PossibleListNames"); } }
         public bool Mandatory { get => _mandatory; set { _mandatory = value; OnPropertyChanged("Mandatory"); } }
         /// <summary>
@@ -790,7 +790,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                             att = reader.GetAttribute("FixEntries");
                             if (att != null)
                             {
-                                _fixListEntires = Convert.ToInt32(att);
+                                _fixListEntries = Convert.ToInt32(att);
                             }
                             reader.Read();
                         }

@@ -26,9 +26,9 @@ namespace ElneRel.SmartDispo.BusinessObjects
     /// Only resource and access are set; the ID and user group stay zero until assigned, so such an
     /// instance compares by reference.
     /// </summary>
-    public ResourceRights(int resourece, uint access)
+    public ResourceRights(int resource, uint access)
     {
-      _resource = resourece;
+      _resource = resource;
       _access = access;
     }
 

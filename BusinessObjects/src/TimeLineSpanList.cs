@@ -902,7 +902,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             AssetTimestamp stamp;
             while (i < stamps.Count)
             {
-                stamp = (AssetTimestamp)stamps[i];
+                stamp = stamps[i];
 
                 // A span starts only at a stamp with non-zero State and a location, and ends at
                 // the next stamp whatever that stamp is.

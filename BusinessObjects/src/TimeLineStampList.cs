@@ -452,8 +452,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             date = Common.DispoHelper?.CleanTime(date) ?? date;
             if (stamplist.ContainsKey(date))
             {
-                int rv = stamplist.IndexOfKey(date);
-                return rv;
+                return stamplist.IndexOfKey(date);
             }
 
             return -1;
