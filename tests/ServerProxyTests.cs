@@ -130,9 +130,9 @@ namespace SmartDispo.Tests
         public void UserConfigurationBelongsToItsUser()
         {
             long me = _admin.CurrentUser.UserID;
-            Assert.NotNull(_admin.CreateConfiguration(new Configuration { Name = "FONTSIZE", Value = "14", UserID = me }));
+            Assert.NotNull(_admin.CreateConfiguration(new Configuration { Name = Configuration.FONTSIZE, Value = "14", UserID = me }));
             Assert.NotNull(_admin.CreateConfiguration(new Configuration { Name = "PWDLength", Value = "8" }));
-            Assert.Null(_admin.CreateConfiguration(new Configuration { Name = "FONTSIZE", Value = "9", UserID = me + 1 }));
+            Assert.Null(_admin.CreateConfiguration(new Configuration { Name = Configuration.FONTSIZE, Value = "9", UserID = me + 1 }));
             Assert.Equal(ErrorCodes.Refused, _admin.LastError_Status);
             Assert.Equal(2, _admin.GetAll(EntityTypes.etConfiguration).Count);
         }

@@ -120,12 +120,12 @@ namespace ElneRel.SmartDispo.StandInServer
                     Wire.Write(response.OutputStream, reply);
                 }
                 else
-                    response.StatusCode = 404;
+                    response.StatusCode = (int)HttpStatusCode.NotFound;
             }
             catch (Exception ex)
             {
                 Console.Error.WriteLine(ex);
-                response.StatusCode = 500;
+                response.StatusCode = (int)HttpStatusCode.InternalServerError;
             }
             finally
             {
