@@ -308,7 +308,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 Remove(org.from);
                 org.until = dummyDateTime;
 
-                Change(org.from, org);
+                Add(org);
                 return;
             }
 
@@ -354,7 +354,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 Remove(org.from);
                 org.until = end1;
 
-                Change(org.from, org);
+                Add(org);
             }
         }
 
