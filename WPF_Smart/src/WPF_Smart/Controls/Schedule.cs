@@ -1229,14 +1229,14 @@ namespace WPF_Smart.Controls
 			newspan.until = enddate;
 			if (list.Values != null)
 			{
-				// A new span that would run into the next span is cut to end where that one
-				// starts.
 				// A new span that starts inside an earlier span is refused.
 				TimeLineSpan prev = getFromBefore(newspan.from);
 				if (prev != null && prev.from < newspan.from && prev.until > newspan.from)
 				{
 					return false;
 				}
+				// A new span that would run into the next span is cut to end where that one
+				// starts.
 				TimeLineSpan next = getNext(newspan.from);
 				if (next != null)
 				{
