@@ -210,9 +210,10 @@ namespace OBMENO.SMART.Dispo
                 foreach (EmployeeLocationTimespanIndex t in _locationTimespanIndexByEmployee[empID])
                 {
                     // Overlap uses strict comparisons, so ranges that only touch do not count. For
-                    // a query from 08:00 to 12:00, a span from 12:00 to 14:00 is left out and a
-                    // span from 10:00 to 14:00 is included.
-                    if ((t.Start > start && t.Start < end) || (t.End > start && t.End < end) || (t.Start < start && t.End > end))
+                    // a query from 08:00 to 12:00, a span from 12:00 to 14:00 is left out, and
+                    // spans from 08:00 to 12:00, from 10:00 to 14:00 and from 10:00 without end
+                    // are included.
+                    if (t.Start < end && (!t.End.HasValue || t.End > start))
                     {
                         LocationTimespan ts = null;
                         if (_locationTimespanCache.ContainsKey(t.ID))
@@ -260,7 +261,7 @@ namespace OBMENO.SMART.Dispo
         /// </summary>
         public bool IsLocationInDateRange(long empID, long locID, DateTime start, DateTime end)
         {
-            if (_locationTimespanIndexByEmployee.ContainsKey(empID) && _locationTimespanIndexByEmployee[empID].Where(a => a.LocID.HasValue ? (a.LocID.Value == locID ? (a.Start > start && a.Start < end) || (a.End > start && a.End < end) || (a.Start < start && (!a.End.HasValue || a.End > end)) : false) : false).Count() > 0)
+            if (_locationTimespanIndexByEmployee.ContainsKey(empID) && _locationTimespanIndexByEmployee[empID].Where(a => a.LocID.HasValue ? (a.LocID.Value == locID ? (a.Start < end && (!a.End.HasValue || a.End > start)) : false) : false).Count() > 0)
             {
                 return true;
             }
@@ -279,7 +280,7 @@ namespace OBMENO.SMART.Dispo
             {
                 foreach (EmployeeLocationTimespanIndex t in _locationTimespanIndexByLocation[locID])
                 {
-                    if ((t.Start > start && t.Start < end) || (t.End > start && t.End < end) || (t.Start < start && t.End > end))
+                    if (t.Start < end && (!t.End.HasValue || t.End > start))
                     {
                         LocationTimespan ts = null;
                         if (_locationTimespanCache.ContainsKey(t.ID))
@@ -357,7 +358,7 @@ namespace OBMENO.SMART.Dispo
             {
                 foreach (EmployeeAbsenceTimespanIndex t in _absenceTimespanIndex[empID])
                 {
-                    if ((t.Start > start && t.Start < end) || (t.End > start && t.End < end) || (t.Start < start && t.End > end))
+                    if (t.Start < end && t.End > start)
                     {
                         AbsenceTimespan ts = null;
                         if (_absenceTimespanCache.ContainsKey(t.ID))
