@@ -72,13 +72,28 @@ namespace SmartDispo.Tests
             Assert.True(Task.WaitAll(new Task[] { block, stamps, none }, 5000));
             Assert.Equal(7, Assert.Single(stamps.Result).AssetID);
         }
+
+        [Fact]
+        public void ATimestampWriteTheServerRefusesStaysQueuedUntilItIsSent()
+        {
+            // As the timeline's stamp list sends its writes (TimeLineStampList, DispoHelper).
+            Asset asset = _admin.CreateAsset(new Asset { Name = "Bagger" });
+            var cache = new TimestampWriteCache(new TimeLineStampList { Asset = asset });
+            WPF_Smart.Model.Instance.Client = new SmartDispoClientProxy(_loopback.Url);
+            cache.CreateAssetTimestamp(new AssetTimestamp { AssetID = asset.AssetID, Timestamp = System.DateTime.Now });
+
+            Assert.False(cache.EmptyAddList());
+            WPF_Smart.Model.Instance.Client = _admin;
+            Assert.True(cache.EmptyAddList());
+            Assert.Single(Assert.Single(_admin.GetAssetTimestamps(asset.AssetID)).Timestamps);
+        }
     }
 }
 
 namespace WPF_Smart
 {
     /// <summary>
-    /// What TimestampCache, compiled in here, reads of the client's Model (which needs WPF): its proxy.
+    /// What TimestampCache and TimestampWriteCache, compiled in here, read of the client's Model (which needs WPF): its proxy.
     /// </summary>
     class Model
     {

@@ -126,10 +126,11 @@ namespace WPF_Smart.Controls
                 {
                     timestamp = Model.Instance.Client.UpdateAssetTimestamp(item);
                 }
-                addList.Remove(oldid);
 
+                // A write the server refused stays queued and is sent again with the next flush.
                 if (timestamp != null)
                 {
+                    addList.Remove(oldid);
                     if (translateList.ContainsKey(oldid))
                     {
                         translateList[oldid] = timestamp;
@@ -158,8 +159,10 @@ namespace WPF_Smart.Controls
                 
             }
 
-            addList.Clear();
-            RemoveDirty();
+            if (addList.Count < 1)
+            {
+                RemoveDirty();
+            }
             }
             finally
             {
