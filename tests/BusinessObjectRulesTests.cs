@@ -73,6 +73,15 @@ namespace SmartDispo.Tests
         }
 
         [Fact]
+        public void AFormSavedWithoutReadingItsConfigKeepsIt()
+        {
+            // The forms page saves the form it shows this way (FormsPage).
+            var form = new Form { Config = "<Form_Config />" };
+            form.SaveConfigs();
+            Assert.Equal("<Form_Config />", form.Config);
+        }
+
+        [Fact]
         public void RightsListsLeaveOutTheEmptyResource()
         {
             var group = new UserGroup();

@@ -285,8 +285,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
 		}
 
 		/// <summary>
-		/// Writes the parsed config back into Config; with no parsed object Config is cleared to
-		/// empty, so an unread Config string is dropped rather than kept.
+		/// Writes the parsed config back into Config; with no parsed object the Config string is
+		/// kept as it is, as pages and fields keep theirs.
 		/// </summary>
 		public void SaveConfigs()
 		{
@@ -294,10 +294,6 @@ namespace ElneRel.SmartDispo.BusinessObjects
 			if (_configObject != null)
 			{
 				Config = _configObject.SaveConfig();
-			}
-			else
-			{
-				Config = "";
 			}
 
 			// pages
