@@ -82,6 +82,19 @@ namespace SmartDispo.Tests
         }
 
         [Fact]
+        public void AConditionModeKeepsTheAttributesItsTypeAndSourceNeed()
+        {
+            var onAttribute = new ServiceType_Condition { ConditionType = ConditionTypes.ctAttribute, SourceType = ConditionSourceType.csUserInput, CurrentAttributeTypeID = 5, BaseAttributeTypeID = 7 };
+            onAttribute.Mode = ServiceTypeConditionModes.Value;
+            Assert.Equal(5, onAttribute.CurrentAttributeTypeID);
+            Assert.Null(onAttribute.BaseAttributeTypeID);
+
+            var now = new ServiceType_Condition { ConditionType = ConditionTypes.ctNow, SourceType = ConditionSourceType.csAttribute, BaseAttributeTypeID = 7 };
+            now.Mode = ServiceTypeConditionModes.Date;
+            Assert.Equal(7, now.BaseAttributeTypeID);
+        }
+
+        [Fact]
         public void RightsListsLeaveOutTheEmptyResource()
         {
             var group = new UserGroup();

@@ -432,12 +432,12 @@ namespace ElneRel.SmartDispo.BusinessObjects
                         SourceType = ConditionSourceType.csUserInput;
                     }
 
-                    if (SourceType != ConditionSourceType.csAttribute)
+                    if (ConditionType != ElneRel.SmartDispo.BusinessObjects.ConditionTypes.ctAttribute)
                     {
                         CurrentAttributeType = null;
                     }
 
-                    if (ConditionType != ElneRel.SmartDispo.BusinessObjects.ConditionTypes.ctAttribute)
+                    if (SourceType != ConditionSourceType.csAttribute)
                     {
                         BaseAttributeType = null;
                     }
