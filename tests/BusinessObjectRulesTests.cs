@@ -73,6 +73,15 @@ namespace SmartDispo.Tests
         }
 
         [Fact]
+        public void AUserCopyHasItsOwnGroups()
+        {
+            var user = new User { UserGroups = new List<long> { 1 } };
+            var copy = new User(user);
+            copy.UserGroups.Add(2);
+            Assert.Equal(new List<long> { 1 }, user.UserGroups);
+        }
+
+        [Fact]
         public void AFormSavedWithoutReadingItsConfigKeepsIt()
         {
             // The forms page saves the form it shows this way (FormsPage).

@@ -64,9 +64,9 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 {
                     this._locationRights.Add(new LocationRights(p));
                 }
-            // The group ID list is shared, not copied: changing it on the copy changes it on the
-            // source too. UserGroupObjects is not copied at all and stays null.
-            this._userGroups = u._userGroups;
+            // The group ID list is copied as well. UserGroupObjects is not copied at all and stays
+            // null; the edit form fills it from the IDs.
+            this._userGroups = u._userGroups != null ? new List<long>(u._userGroups) : new List<long>();
         }
         #endregion
 
