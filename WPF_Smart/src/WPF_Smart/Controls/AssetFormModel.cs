@@ -227,6 +227,14 @@ namespace WPF_Smart.Controls
             var result = dlg.ShowDialog();
             if (result == true)
             {
+                string filename = dlg.FileName;
+                // The upload runs before the document is attached, so the asset never holds a
+                // document without a file reference. A failed upload leaves the photos as they
+                // were.
+                var file = await this.AppModel.Client.UploadFileAsync2(filename);
+                if (file == null)
+                    return;
+
                 // Remove default
                 foreach (var doc in this.CurrentAsset.Documents)
                 {
@@ -235,11 +243,6 @@ namespace WPF_Smart.Controls
                     if (doc.DocumentType.Equals("profile_foto,default"))
                         doc.DocumentType = "profile_foto";
                 }
-
-                string filename = dlg.FileName;
-                // The upload runs before the document is attached, so the asset never holds a
-                // document without a file reference.
-                var file = await this.AppModel.Client.UploadFileAsync2(filename);
 
                 var doc2 = new Document();
                 doc2.DocumentType = "profile_foto,default";

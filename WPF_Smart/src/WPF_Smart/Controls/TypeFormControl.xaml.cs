@@ -111,6 +111,15 @@ namespace WPF_Smart.Controls
 
 			if(dlg.ShowDialog() == true)
 			{
+				string picturePath = dlg.FileName;
+
+				// A failed upload leaves the photos as they were.
+				FileReference fileReference = await Model.Instance.Client.UploadFileAsync2(picturePath);
+				if (fileReference == null)
+				{
+					return;
+				}
+
 				// Any existing default is demoted to a plain "profile_foto" before the new one is
 				// added. ProfileFileReference takes the first match, so an older default left in
 				// place would keep being shown.
@@ -121,10 +130,6 @@ namespace WPF_Smart.Controls
 						document.DocumentType = "profile_foto";
 					}
 				}
-
-				string picturePath = dlg.FileName;
-
-				FileReference fileReference = await Model.Instance.Client.UploadFileAsync2(picturePath);
 
 				Document document2 = new Document() { DocumentType = "profile_foto,default", FileReferenceID = fileReference.FileReferenceID, FileReference = fileReference };
 

@@ -208,6 +208,10 @@ namespace OBMENO.SMART.Forms
                 // Field is read again after the await. If it was rebound during the upload, the
                 // file goes to the new field.
                 FileReference fileRef = await Model.Instance.Client.UploadFileAsync2(fullfilename);
+                if (fileRef == null)
+                {
+                    return;
+                }
 
                 // The ID and type are set before FileReference, so any listener reacting to the
                 // FileReference change already sees matching link data.

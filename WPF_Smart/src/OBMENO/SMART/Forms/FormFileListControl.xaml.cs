@@ -97,6 +97,10 @@ namespace OBMENO.SMART.Forms
                 string fullfilename = dlg.FileName;
 
                 FileReference fileRef = await Model.Instance.Client.UploadFileAsync2(fullfilename);
+                if (fileRef == null)
+                {
+                    return;
+                }
 
                 Attribute attribute = new Attribute();
                 attribute.EntityIDAttribute = fileRef.FileReferenceID;
