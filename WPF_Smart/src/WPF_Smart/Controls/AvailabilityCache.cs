@@ -131,7 +131,7 @@ namespace WPF_Smart.Controls
         }
         /// <summary>
         /// Returns the first overlapping entry in list order, not the one that covers the most of
-        /// the range.
+        /// the range. Entries blocked by BlockAvailableBetween are passed over.
         /// </summary>
         public AssetAvailability GetOne(long AssetID, long LocationID, DateTime from, DateTime until)
         {
@@ -140,7 +140,7 @@ namespace WPF_Smart.Controls
             List<AssetAvailability> list = data[AssetID];
             foreach (AssetAvailability avail in list)
             {
-                if (avail.StartDate < until && avail.EndDate > from && avail.LocationID == LocationID)
+                if (avail.StartDate < until && avail.EndDate > from && avail.LocationID == LocationID && avail.StatusEnum != StatusValues.svLocked)
                 {
                     return avail;
                 }
