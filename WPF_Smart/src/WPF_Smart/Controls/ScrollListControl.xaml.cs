@@ -879,9 +879,9 @@ namespace WPF_Smart.Controls
                         Storyboard.SetTarget(animateBrushColor, nRow.TLC);
                         Storyboard.SetTargetProperty(animateBrushColor, new PropertyPath("(Background).(SolidColorBrush.Color)"));
                         storyBoard.Begin(this);
-                        // This call re-enters Reset and Recalc while the current pass is still
-                        // building rows.
-                        SetAssetHighlighted(asset, false);
+                        // The flag is taken off directly: SetAssetHighlighted would re-enter Reset
+                        // and Recalc while this pass is still building rows.
+                        highlighted.Remove(asset.AssetID);
                     }
 
                     SetupTLCinRow(nRow);
