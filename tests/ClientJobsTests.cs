@@ -74,6 +74,42 @@ namespace SmartDispo.Tests
         }
 
         [Fact]
+        public async Task TheTimestampCacheLoadsAgainForARangeItDoesNotCover()
+        {
+            System.DateTime now = System.DateTime.UtcNow;
+            Assert.NotNull(_admin.AddTrackerTimestamp(new TrackerTimestamp { TrackerID = 1, AssetID = 7, Timestamp = now }));
+            Assert.NotNull(_admin.AddTrackerTimestamp(new TrackerTimestamp { TrackerID = 1, AssetID = 7, Timestamp = now.AddYears(1) }));
+            WPF_Smart.Model.Instance.Client = _admin;
+            var cache = new TimestampCache();
+
+            Assert.Single(await cache.GetTimestampsAsync(7, now.AddDays(-1), now.AddDays(1)));
+            // A start without an end reaches past the cached end.
+            Assert.Equal(2, (await cache.GetTimestampsAsync(7, now.AddDays(-1), null)).Count);
+            // A request while a wider load runs waits for it.
+            Task<List<TrackerTimestamp>> wider = cache.GetTimestampsAsync(7, null, null);
+            Assert.Equal(2, (await cache.GetTimestampsAsync(7, now.AddDays(-1), null)).Count);
+            Assert.Equal(2, (await wider).Count);
+
+            // The blocking call returns on a thread that runs nothing posted to it, as a UI thread.
+            Task<List<TrackerTimestamp>> blocking = Task.Run(() =>
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+                return cache.GetTimestamps(8, null, null);
+            });
+            Assert.Same(blocking, await Task.WhenAny(blocking, Task.Delay(5000)));
+        }
+
+        /// <summary>
+        /// The context of a thread that waits: what is posted to it never runs.
+        /// </summary>
+        class BlockedContext : System.Threading.SynchronizationContext
+        {
+            public override void Post(System.Threading.SendOrPostCallback d, object state)
+            {
+            }
+        }
+
+        [Fact]
         public void ATimestampWriteTheServerRefusesStaysQueuedUntilItIsSent()
         {
             // As the timeline's stamp list sends its writes (TimeLineStampList, DispoHelper).

@@ -19,8 +19,8 @@ namespace WPF_Smart.Controls
         }
 
         /// <summary>
-        /// A null a counts as earliest and a null b as latest, so a null start covers any start and
-        /// a null end covers any end.
+        /// Compares two start dates, where null is unbounded and so the earliest: a null a comes
+        /// before any b, and a null b only follows a null a.
         /// </summary>
         private bool IsBeforeOrEqual(DateTime? a, DateTime? b)
         {
@@ -38,16 +38,17 @@ namespace WPF_Smart.Controls
         }
 
         /// <summary>
-        /// Mirror of IsBeforeOrEqual: a null b is always met, and a null a only meets a null b.
+        /// Mirror of IsBeforeOrEqual for two end dates, where null is the latest: a null a comes
+        /// after any b, and a null b only follows a null a.
         /// </summary>
         private bool IsAfterOrEqual(DateTime? a, DateTime? b)
         {
-            if (!b.HasValue)
+            if (!a.HasValue)
             {
                 return true;
             }
 
-            if (!a.HasValue)
+            if (!b.HasValue)
             {
                 return false;
             }
@@ -57,8 +58,9 @@ namespace WPF_Smart.Controls
 
         public List<TrackerTimestamp> GetTimestamps(long assetid, DateTime? startdate, DateTime? enddate)
         {
-            // Blocks on the async call through .Result.
-            return GetTimestampsAsync(assetid, startdate, enddate).Result;
+            // Blocks on the async call through .Result. The call runs on the thread pool, so its
+            // continuations do not wait for the blocked calling thread.
+            return Task.Run(() => GetTimestampsAsync(assetid, startdate, enddate)).Result;
         }
 
         public async Task<List<TrackerTimestamp>> GetTimestampsAsync(long assetid, DateTime? startdate, DateTime? enddate)
@@ -69,7 +71,7 @@ namespace WPF_Smart.Controls
                 return null;
             }
 
-            if (!IsBeforeOrEqual(startdate, enddate))
+            if (startdate > enddate)
             {
                 return null;
             }
@@ -79,8 +81,9 @@ namespace WPF_Smart.Controls
             if (data.ContainsKey(assetid))
             {
                 cache = data[assetid];
-                // Waits for another load of the same asset to finish before checking its range.
-                if (!cache.loaded)
+                // Waits for another load of the same asset, a first one or a wider reload, to
+                // finish before checking its range.
+                if (!cache.loaded || cache.loading)
                 {
                     while (cache.loading) await Task.Delay(50);
                 }
@@ -156,7 +159,7 @@ namespace WPF_Smart.Controls
                 return;
             }
 
-            if (!IsBeforeOrEqual(startdate, enddate))
+            if (startdate > enddate)
             {
                 return;
             }
@@ -168,7 +171,7 @@ namespace WPF_Smart.Controls
                 if (data.ContainsKey(assetid))
                 {
                     var cache = data[assetid];
-                    if (!cache.loaded)
+                    if (!cache.loaded || cache.loading)
                     {
                         while (cache.loading) await Task.Delay(50);
                     }
