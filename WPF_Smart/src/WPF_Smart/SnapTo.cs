@@ -110,12 +110,11 @@ namespace WPF_Smart
         /// <returns>The Rounded time.</returns>
         static public DateTime Rounded(DateTime dt, TimeSpan snapto)
         {
-            // Zero or negative spans return the time unchanged, which also keeps the division by
-            // minutes from seeing zero.
-            if (snapto.TotalMinutes > 0)
+            // Spans are rounded to whole minutes, so 90 seconds becomes 2 minutes. Spans that
+            // round to zero minutes or below return the time unchanged, which also keeps the
+            // division by minutes from seeing zero.
+            if (Math.Round(snapto.TotalMinutes) > 0)
             {
-                // Spans are rounded to whole minutes, so 90 seconds becomes 2 minutes and anything
-                // below 30 seconds becomes 0 and divides by zero.
                 return Rounded(dt, (int)Math.Round(snapto.TotalMinutes));
             }
             return dt;
