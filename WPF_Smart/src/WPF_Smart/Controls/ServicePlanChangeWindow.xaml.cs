@@ -291,16 +291,15 @@ namespace WPF_Smart.Controls
                         bool ok = true;
                         if (ica.Deleteit)
                         {
-                            // A delete counts as an error when there is no old task ID or the task
-                            // no longer exists on the server.
+                            // A delete counts as an error when there is no old task ID, the task
+                            // no longer exists on the server or the server refuses the delete.
                             ok = false;
                             if (ica.OldTaskID != null)
                             {
                                 ServiceTask st = await Model.Instance.Client.GetServiceTaskAsync2(ica.OldTaskID.Value);
                                 if (st != null)
                                 {
-                                    await Model.Instance.Client.DeleteServiceTaskAsync2(st);
-                                    ok = true;
+                                    ok = await Model.Instance.Client.DeleteServiceTaskAsync2(st);
                                 }
                             }
                             if (ok)
@@ -334,16 +333,16 @@ namespace WPF_Smart.Controls
                                 else
                                 {
                                     // An overwrite recreates the task only after the old one has
-                                    // been found and deleted. If the old task is missing, nothing
-                                    // is created and the row counts as an error.
+                                    // been found and deleted. If the old task is missing or its
+                                    // delete fails, nothing is created and the row counts as an
+                                    // error.
                                     ok = false;
                                     if (ica.OldTaskID != null)
                                     {
                                         ServiceTask st = await Model.Instance.Client.GetServiceTaskAsync2(ica.OldTaskID.Value);
                                         if (st != null)
                                         {
-                                            await Model.Instance.Client.DeleteServiceTaskAsync2(st);
-                                            ok = true;
+                                            ok = await Model.Instance.Client.DeleteServiceTaskAsync2(st);
                                         }
                                     }
                                     if (ok)
