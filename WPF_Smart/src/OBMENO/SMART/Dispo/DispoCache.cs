@@ -392,9 +392,7 @@ namespace OBMENO.SMART.Dispo
                     {
                         if (c.ID != t.ID)
                         {
-                            if ((c.Start > t.Start) && (c.Start < t.End) ||
-                                (c.End > t.Start) && (c.End < t.End) ||
-                                (c.Start < t.Start && c.End > t.End))
+                            if ((!t.End.HasValue || c.Start < t.End) && (!c.End.HasValue || c.End > t.Start))
                             {
                                 return true;
                             }
