@@ -129,7 +129,8 @@ namespace SmartDispo.Tests
 namespace WPF_Smart
 {
     /// <summary>
-    /// What TimestampCache and TimestampWriteCache, compiled in here, read of the client's Model (which needs WPF): its proxy.
+    /// What TimestampCache and TimestampWriteCache, compiled in here, read of the client's Model
+    /// (which needs WPF): its proxy.
     /// </summary>
     class Model
     {

@@ -113,9 +113,10 @@ namespace WPF_Smart
             // Spans are rounded to whole minutes, so 90 seconds becomes 2 minutes. Spans that
             // round to zero minutes or below return the time unchanged, which also keeps the
             // division by minutes from seeing zero.
-            if (Math.Round(snapto.TotalMinutes) > 0)
+            int minutes = (int)Math.Round(snapto.TotalMinutes);
+            if (minutes > 0)
             {
-                return Rounded(dt, (int)Math.Round(snapto.TotalMinutes));
+                return Rounded(dt, minutes);
             }
             return dt;
         }

@@ -83,10 +83,7 @@ namespace WPF_Smart.Controls
                 cache = data[assetid];
                 // Waits for another load of the same asset, a first one or a wider reload, to
                 // finish before checking its range.
-                if (!cache.loaded || cache.loading)
-                {
-                    while (cache.loading) await Task.Delay(50);
-                }
+                while (cache.loading) await Task.Delay(50);
 
                 // A cache hit needs the cached range to enclose the requested one on both sides.
                 if (IsBeforeOrEqual(cache.startdate, startdate) && IsAfterOrEqual(cache.enddate, enddate))
@@ -171,10 +168,7 @@ namespace WPF_Smart.Controls
                 if (data.ContainsKey(assetid))
                 {
                     var cache = data[assetid];
-                    if (!cache.loaded || cache.loading)
-                    {
-                        while (cache.loading) await Task.Delay(50);
-                    }
+                    while (cache.loading) await Task.Delay(50);
 
                     if (IsBeforeOrEqual(cache.startdate, startdate) && IsAfterOrEqual(cache.enddate, enddate))
                     {
